@@ -1,0 +1,617 @@
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using System;
+using DocxWindows;
+
+internal partial class Module1
+{
+    internal static int ss(DocxInfo docxInfo)
+    {
+        bool xt = true;
+        OpenXmlElement? a;
+        StyleDefinitionsPart? b;
+        DocxStyle? h;
+        OpenXmlElement? l;
+        Style? c;
+        int s = 0;
+        if (docxInfo.docPart.ThemePart != null)
+        {
+            sp(docxInfo);
+            sq(docxInfo);
+        }
+        b = docxInfo.docPart.StyleDefinitionsPart;
+        if (b != null && b.Styles.StylesPart != null)
+        {
+            for (l = b.Styles.FirstChild; l != null; l = l.NextSibling())
+            {
+                if (l is Style)
+                {
+                    // Counts every style element, including ones without a StyleId, and the total
+                    // is passed to kw.
+                    s++;
+                    c = (Style)l;
+                    // Styles are appended in document order and duplicates are kept; st returns
+                    // the first one with a matching id.
+                    if (docxInfo.docxStyles.first == null)
+                    {
+                        docxInfo.docxStyles.last = new DocxStyle();
+                        docxInfo.docxStyles.first = docxInfo.docxStyles.last;
+                        docxInfo.docxStyles.last.next = null;
+                    }
+                    else
+                    {
+                        docxInfo.docxStyles.last.next = new DocxStyle();
+                        docxInfo.docxStyles.last = docxInfo.docxStyles.last.next;
+                    }
+                    if (c.StyleId != null)
+                    {
+                        docxInfo.docxStyles.last.styleId = c.StyleId.Value;
+                    }
+                    if (c.Default != null)
+                    {
+                        docxInfo.docxStyles.last.defaultStyle = c.Default.Value;
+                    }
+                    if (c.Type != null)
+                    {
+                        docxInfo.docxStyles.last.styleType = c.Type.Value;
+                    }
+                    for (a = c.FirstChild; a != null; a = a.NextSibling())
+                    {
+                        if (a is StyleName)
+                        {
+                            if (((StyleName)a).Val != null)
+                            {
+                                docxInfo.docxStyles.last.styleName = ((StyleName)a).Val.Value;
+                            }
+                        }
+                        else if (a is BasedOn)
+                        {
+                            if (((BasedOn)a).Val != null)
+                            {
+                                docxInfo.docxStyles.last.basedOn = ((BasedOn)a).Val.Value;
+                            }
+                        }
+                        else if (a is LinkedStyle)
+                        {
+                            if (((LinkedStyle)a).Val != null)
+                            {
+                                docxInfo.docxStyles.last.link = ((LinkedStyle)a).Val.Value;
+                            }
+                        }
+                        else if (a is StyleParagraphProperties)
+                        {
+                            // Only the first child is kept. su walks from it with NextSibling, so
+                            // this stands for the whole property list.
+                            docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)a).FirstChild;
+                        }
+                        else if (a is StyleRunProperties)
+                        {
+                            docxInfo.docxStyles.last.rPrElement = ((StyleRunProperties)a).FirstChild;
+                        }
+                        else if (a is StyleTableProperties)
+                        {
+                            docxInfo.docxStyles.last.tblPrElement = ((StyleTableProperties)a).FirstChild;
+                        }
+                        else if (a is StyleTableCellProperties)
+                        {
+                            docxInfo.docxStyles.last.tcPrElement = ((StyleTableCellProperties)a).FirstChild;
+                        }
+                        else if (a is TableStyleConditionalFormattingTableRowProperties)
+                        {
+                            docxInfo.docxStyles.last.trPrElement = ((TableStyleConditionalFormattingTableRowProperties)a).FirstChild;
+                        }
+                        else if (a is TableStyleProperties)
+                        {
+                            sr(docxInfo.docxStyles.last, a);
+                        }
+                    }
+                }
+            }
+        }
+        // Defaults already set by an earlier call are kept, and the values below are layered on
+        // top of them.
+        if (docxInfo.docxPrgPrDefault == null)
+        {
+            var docxPrgPr = docxInfo.docxPrgPrDefault = new DocxPrgPr();
+            kw(docxPrgPr, s);
+        }
+        if (docxInfo.docxRunPrDefault == null)
+        {
+            var docxRunPr = docxInfo.docxRunPrDefault = new DocxRunPr();
+            kz(docxRunPr);
+        }
+        if (docxInfo.docxPrgPrDefaultNoStyle == null)
+        {
+            var docxPrgPr = docxInfo.docxPrgPrDefaultNoStyle = new DocxPrgPr();
+            kw(docxPrgPr, s);
+        }
+        if (docxInfo.docxRunPrDefaultNoStyle == null)
+        {
+            var docxRunPr = docxInfo.docxRunPrDefaultNoStyle = new DocxRunPr();
+            kz(docxRunPr);
+        }
+        if (b != null && b.Styles.DocDefaults != null)
+        {
+            if (b.Styles.DocDefaults.ParagraphPropertiesDefault != null)
+            {
+                OpenXmlElement pElement = b.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
+                re(docxInfo, pElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+            }
+            if (b.Styles.DocDefaults.RunPropertiesDefault != null)
+            {
+                OpenXmlElement rElement = b.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
+                ra(docxInfo, rElement, docxInfo.docxRunPrDefault, 1);
+            }
+            // These values are recorded before default styles are applied, so they hold the
+            // document-wide values that the checks below compare against. Without a DocDefaults
+            // element they keep whatever kz and kw set.
+            docxInfo.docxRunPrDefault.defaultFontSize = docxInfo.docxRunPrDefault.fontSize;
+            docxInfo.docxPrgPrDefault.defaultJustification = docxInfo.docxPrgPrDefault.justification;
+        }
+        // This runs after the document defaults are read and before any default style is layered
+        // on. As a result, the NoStyle pair is handed the defaults as the document declares them,
+        // without default styles.
+        ky(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
+        la(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
+        h = docxInfo.docxStyles.first;
+        if (h != null)
+        {
+            while (true)
+            {
+                // Every style flagged as default is applied, whatever its type, in document order.
+                // A later default style therefore overrides an earlier one on the same property.
+                if (h.defaultStyle == xt)
+                {
+
+                    OpenXmlElement? drawPrElement;
+                    OpenXmlElement? docxDocSettings;
+                    drawPrElement = h.pPrElement;
+                    if (drawPrElement != null)
+                    {
+                        re(docxInfo, drawPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+                    }
+                    docxDocSettings = h.rPrElement;
+                    if (docxDocSettings != null)
+                    {
+                        ra(docxInfo, docxDocSettings, docxInfo.docxRunPrDefault, 1);
+                    }
+                    var docSettings = docxInfo.docxDocSettings;
+                    if (docSettings.overrideTableStyleFontSizeAndJustification == 0)
+                    {
+                        DocxRunPr docxRunPr;
+                        int defaultFontSize;
+                        int fontSize;
+                        docxRunPr = docxInfo.docxRunPrDefault;
+                        fontSize = docxRunPr.fontSize;
+                        // The flag is set only when the default style moved the size from one of
+                        // 22 and 24 to the other. Any other size leaves the flag untouched.
+                        if (fontSize == 22 || fontSize == 24)
+                        {
+                            defaultFontSize = docxRunPr.defaultFontSize;
+                            if (defaultFontSize == 22 || defaultFontSize == 24)
+                            {
+                                if (fontSize != defaultFontSize)
+                                {
+                                    docSettings.setDefaultFontSizeToTableStyle = 1;
+                                }
+                            }
+                        }
+                    }
+                    var docxDocSettings2 = docxInfo.docxDocSettings;
+                    if (docxDocSettings2.overrideTableStyleFontSizeAndJustification == 0)
+                    {
+                        DocxPrgPr docxPrgPr = docxInfo.docxPrgPrDefault;
+                        // Flagged when the default style ends at Left while the document default
+                        // was something else. Both checks run once per default style, so a flag
+                        // once set stays set.
+                        if (docxPrgPr.justification == JustificationValues.Left && docxPrgPr.defaultJustification != JustificationValues.Left)
+                        {
+                            docxDocSettings2.setDefaultJustificationToTableStyle = 1;
+                        }
+                    }
+                }
+                h = h.next;
+                if (h == null) break;
+            }
+        }
+        return 1;
+    }
+
+    /// <summary>
+    /// Linear search from the head of the list. It returns null when no id matches, despite the
+    /// non-nullable return type, so callers must test the result.
+    /// </summary>
+    internal static DocxStyle st(DocxInfo docxInfo, string styleId)
+    {
+        DocxStyle? docxStyle = docxInfo.docxStyles.first;
+        if (docxStyle != null)
+        {
+            do
+            {
+                if (docxStyle.styleId.Equals(styleId))
+                {
+                    return docxStyle;
+                }
+                docxStyle = docxStyle.next;
+            } while (docxStyle != null);
+        }
+        return null!;
+    }
+
+    /// <summary>
+    /// Returns -1 when no id is given, when the style is not found, or when its paragraph
+    /// properties carry no numbering id. Otherwise it returns the first numId found.
+    /// </summary>
+    internal static int su(DocxInfo docxInfo, string? numStyleLink)
+    {
+        if (numStyleLink == null)
+        {
+            return -1;
+        }
+        OpenXmlElement? drawPrElement, drawRowPrElement;
+        DocxStyle? docxStyle = st(docxInfo, numStyleLink);
+        if (docxStyle != null)
+        {
+            drawPrElement = docxStyle.pPrElement;
+            if (drawPrElement != null)
+            {
+                for (drawRowPrElement = drawPrElement; drawRowPrElement != null; drawRowPrElement = drawRowPrElement.NextSibling())
+                {
+                    if (drawRowPrElement is NumberingProperties)
+                    {
+                        OpenXmlElement? firstChild;
+                        firstChild = drawRowPrElement.FirstChild;
+                        if (firstChild != null)
+                        {
+                            do
+                            {
+                                if (firstChild is NumberingId)
+                                {
+                                    return (int)((NumberingId)firstChild).Val.Value;
+                                }
+                                firstChild = firstChild.NextSibling();
+                            } while (firstChild != null);
+                        }
+                    }
+                }
+            }
+        }
+        return -1;
+    }
+
+    internal static unsafe void tf(DocxInfo docxInfo, TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
+    {
+        // The block behind pDrawTblPr is written as raw bytes at fixed offsets up to byte 56, so
+        // it must be at least 56 bytes long and laid out to match these offsets, whatever the
+        // declared TableProperties type looks like.
+        byte* drawTblPr = (byte*)pDrawTblPr;
+        *(double*)(drawTblPr + 8) = docxTblPr.tableIndent;
+        *(int*)(drawTblPr + 16) = 0;
+        *(int*)(drawTblPr + 20) = 0;
+        // Assigned before the lp call below, which receives docxInfo; keep this order.
+        docxInfo.controls.xPrgPos = docxTableHeight.xTableStartPos;
+        var docxPrgPr = docxInfo.docxPrgPr;
+        double tableWidth = docxTableHeight.tableWidth;
+        *(double*)(drawTblPr + 24) = lp(docxInfo, docxPrgPr, tableWidth, tableWidth, 0.0, 0.0, 1, docxPrgPr.textDirection ? 1 : 0);
+        *(double*)(drawTblPr + 32) = docxInfo.controls.yStartPos;
+        *(int*)(drawTblPr + 40) = 3;
+        *(int*)(drawTblPr + 44) = 5;
+        *(int*)drawTblPr = docxInfo.docxPrgPr.textDirection ? 1 : 0;
+        *(double*)(drawTblPr + 48) = 0.0;
+    }
+
+    internal static DocxTableStylePropertites sv(DocxInfo docxInfo, OpenXmlElement tblStylePrElement, int useLocal, DocxPrgPr docxPrgPr, DocxRunPr docxRunPr, DocxTblPr docxTblPr)
+    {
+        TableStyleProperties? tableStyleProperties;
+        OpenXmlElement? tblStyleCondFormTblCellProp, styleParProp, tblStyleCondFormTableRowProp, condFormTableProp, runBaseStyleProp;
+        DocxTableStylePropertites docxTableStylePropertites = new DocxTableStylePropertites();
+        // tblStylePrElement must be a direct child of a TableStyleProperties element, or this cast
+        // throws.
+        tableStyleProperties = (TableStyleProperties)tblStylePrElement.Parent;
+        if (tableStyleProperties.TableStyleConditionalFormattingTableProperties != null)
+        {
+            condFormTableProp = tableStyleProperties.TableStyleConditionalFormattingTableProperties.FirstChild;
+            // With useLocal nonzero, every value goes into the new object that is returned. With
+            // zero, the caller's objects receive the values and the returned object is left as
+            // constructed.
+            if (useLocal != 0)
+            {
+                tq(docxInfo, condFormTableProp, docxTableStylePropertites.tblPr, 0);
+            }
+            else
+            {
+                tq(docxInfo, condFormTableProp, docxTblPr, 0);
+            }
+        }
+        if (tableStyleProperties.TableStyleConditionalFormattingTableRowProperties != null)
+        {
+            tblStyleCondFormTableRowProp = tableStyleProperties.TableStyleConditionalFormattingTableRowProperties.FirstChild;
+            if (useLocal != 0)
+            {
+                // Row and cell properties land in the table-level target too; there is no separate
+                // row or cell object here.
+                tr(docxInfo, tblStyleCondFormTableRowProp, docxTableStylePropertites.tblPr);
+            }
+            else
+            {
+                tr(docxInfo, tblStyleCondFormTableRowProp, docxTblPr);
+            }
+        }
+        if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
+        {
+            tblStyleCondFormTblCellProp = tableStyleProperties.TableStyleConditionalFormattingTableCellProperties.FirstChild;
+            if (useLocal != 0)
+            {
+                tt(docxInfo, tblStyleCondFormTblCellProp, docxTableStylePropertites.tblPr);
+            }
+            else
+            {
+                tt(docxInfo, tblStyleCondFormTblCellProp, docxTblPr);
+            }
+        }
+        if (tableStyleProperties.StyleParagraphProperties != null)
+        {
+            styleParProp = tableStyleProperties.StyleParagraphProperties.FirstChild;
+            if (useLocal != 0)
+            {
+                re(docxInfo, styleParProp, docxTableStylePropertites.pPr, null, 1, 0);
+            }
+            else
+            {
+                re(docxInfo, styleParProp, docxPrgPr, null, 1, 0);
+            }
+        }
+        if (tableStyleProperties.RunPropertiesBaseStyle != null)
+        {
+            runBaseStyleProp = tableStyleProperties.RunPropertiesBaseStyle.FirstChild;
+            if (useLocal != 0)
+            {
+                ra(docxInfo, runBaseStyleProp, docxTableStylePropertites.rPr, 1);
+            }
+            else
+            {
+                ra(docxInfo, runBaseStyleProp, docxRunPr, 1);
+            }
+        }
+        return docxTableStylePropertites;
+    }
+
+    /// <summary>
+    /// Applies a style's chain to whichever targets are non-null; a null target skips that
+    /// category.
+    /// </summary>
+    internal static int sw(DocxInfo docxInfo, DocxStyle docxStyle, DocxTblPr? docxTblPr, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    {
+        DocxStyle? docxStyle2;
+        // The base style is resolved first, so its values are laid down and this style's own
+        // values then override them. Bases of another style type are skipped.
+        if (docxStyle.basedOn != null)
+        {
+            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            if (docxStyle2 != null && Equals(docxStyle.styleType, docxStyle2.styleType))
+            {
+                sw(docxInfo, docxStyle2, docxTblPr, docxPrgPr, docxRunPr);
+            }
+        }
+        DocxTableStylePropertitesList? docxTableStylePropertitesList;
+        OpenXmlElement? rPrElement, pPrElement, tcPrElement, trPrElement, tblPrElement;
+        tblPrElement = docxStyle.tblPrElement;
+        if (tblPrElement != null && docxTblPr != null)
+        {
+            tq(docxInfo, tblPrElement, docxTblPr, 0);
+        }
+        trPrElement = docxStyle.trPrElement;
+        if (trPrElement != null && docxTblPr != null)
+        {
+            tr(docxInfo, trPrElement, docxTblPr);
+        }
+        tcPrElement = docxStyle.tcPrElement;
+        if (tcPrElement != null && docxTblPr != null)
+        {
+            tt(docxInfo, tcPrElement, docxTblPr);
+        }
+        pPrElement = docxStyle.pPrElement;
+        if (pPrElement != null && docxPrgPr != null)
+        {
+            re(docxInfo, pPrElement, docxPrgPr, null, 1, 0);
+        }
+        rPrElement = docxStyle.rPrElement;
+        if (rPrElement != null && docxRunPr != null)
+        {
+            ra(docxInfo, rPrElement, docxRunPr, 1);
+        }
+        docxTableStylePropertitesList = docxStyle.tblStylePrElement;
+        if (docxTableStylePropertitesList != null && docxTblPr != null)
+        {
+            // Replaced, not merged: the most derived style in the chain that has conditional
+            // formats wins.
+            docxTblPr.tblStylePr = docxTableStylePropertitesList;
+        }
+        return 1;
+    }
+
+    internal static int sx(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    {
+        DocxStyle? docxStyle2, docxStyle3;
+        OpenXmlElement? rPrElement, pPrElement;
+        // The caller's flag is saved here and restored at the end. The base style is flagged while
+        // its own chain is applied and then reset to false.
+        bool isBasedOnStyle = docxStyle.isBasedOnStyle;
+        if (docxStyle.basedOn != null)
+        {
+            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            if (docxStyle2 != null)
+            {
+                // The base is flagged even when its type differs and it is not applied. re
+                // receives this flag as its last argument.
+                docxStyle2.isBasedOnStyle = true;
+                if (Equals(docxStyle.styleType, docxStyle2.styleType))
+                {
+                    sx(docxInfo, docxStyle2, null, docxPrgPr, docxRunPr);
+                }
+                docxStyle2.isBasedOnStyle = false;
+            }
+        }
+        // Skips the link back to the style we came from, so sx and sy don't bounce between a
+        // linked pair forever.
+        if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
+        {
+            docxStyle3 = st(docxInfo, docxStyle.link);
+            if (docxStyle3 != null && Equals(StyleValues.Character, docxStyle3.styleType))
+            {
+                // Only the run properties of the linked character style are applied, and they go
+                // in before this style's own, so this style's run values win.
+                sy(docxInfo, docxStyle3, docxStyle.styleId, docxRunPr);
+            }
+        }
+        pPrElement = docxStyle.pPrElement;
+        if (pPrElement != null && docxPrgPr != null)
+        {
+            re(docxInfo, pPrElement, docxPrgPr, null, 1, isBasedOnStyle ? 1 : 0);
+        }
+        rPrElement = docxStyle.rPrElement;
+        if (rPrElement != null && docxRunPr != null)
+        {
+            ra(docxInfo, rPrElement, docxRunPr, 1);
+        }
+        docxStyle.isBasedOnStyle = isBasedOnStyle;
+        return 1;
+    }
+
+    internal static int sy(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxRunPr? docxRunPr)
+    {
+        DocxStyle docxStyle2;
+        DocxStyle docxStyle3;
+        OpenXmlElement rPrElement;
+        if (docxStyle.basedOn != null)
+        {
+            docxStyle3 = st(docxInfo, docxStyle.basedOn);
+            if (docxStyle3 != null && Equals(docxStyle.styleType, docxStyle3.styleType))
+            {
+                sy(docxInfo, docxStyle3, null, docxRunPr);
+            }
+        }
+        if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
+        {
+            docxStyle2 = st(docxInfo, docxStyle.link);
+            if (docxStyle2 != null && Equals(StyleValues.Paragraph, docxStyle2.styleType))
+            {
+                // The linked paragraph style gets a null paragraph target, so only its run
+                // properties are applied. Passing this style's id stops sx from linking straight
+                // back.
+                sx(docxInfo, docxStyle2, docxStyle.styleId, null, docxRunPr);
+            }
+        }
+        rPrElement = docxStyle.rPrElement;
+        if (rPrElement != null && docxRunPr != null)
+        {
+            ra(docxInfo, rPrElement, docxRunPr, 1);
+        }
+        return 1;
+    }
+
+    internal static void tg(RowProperties DrawRowPr, DocxTableRow docxRowPr)
+    {
+    }
+
+    internal static void ti(DocxConditionalFormatStyle dstCnfStyle, DocxConditionalFormatStyle srcCnfStyle)
+    {
+        dstCnfStyle.band1Horz = srcCnfStyle.band1Horz;
+        dstCnfStyle.band1Vert = srcCnfStyle.band1Vert;
+        dstCnfStyle.band2Horz = srcCnfStyle.band2Horz;
+        dstCnfStyle.band2Vert = srcCnfStyle.band2Vert;
+        dstCnfStyle.firstCol = srcCnfStyle.firstCol;
+        dstCnfStyle.firstRow = srcCnfStyle.firstRow;
+        dstCnfStyle.lastCol = srcCnfStyle.lastCol;
+        dstCnfStyle.lastRow = srcCnfStyle.lastRow;
+        dstCnfStyle.neCell = srcCnfStyle.neCell;
+        dstCnfStyle.nwCell = srcCnfStyle.nwCell;
+        dstCnfStyle.seCell = srcCnfStyle.seCell;
+        dstCnfStyle.swCell = srcCnfStyle.swCell;
+    }
+
+    internal static int tj(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
+    {
+        int i;
+        OpenXmlElement? gridColumnElement;
+        int j;
+        int columnIndex = 0;
+        double columnWidth, fWidth;
+        DocxControls docxControls;
+        double[] gridColumns;
+        int count, columnCount;
+        double columnShift, fWidth2, tableRight, overlap;
+        gridColumnElement = ((TableGrid)element).FirstChild;
+        if (gridColumnElement != null)
+        {
+            do
+            {
+                if (gridColumnElement is GridColumn)
+                {
+                    fWidth = jw(((GridColumn)gridColumnElement).Width.Value, docxInfo.pageDPI, docxInfo.culture);
+                    // The cast drops the fraction, so a width of 1440.7 is stored as 1440, and the
+                    // sums below work on whole values.
+                    columnWidth = (int)fWidth;
+                    // gridColumn must already have room for every gridCol child, because nothing
+                    // here grows it.
+                    docxTblPr.gridColumn[columnIndex] = columnWidth;
+                    columnIndex++;
+                }
+                gridColumnElement = gridColumnElement.NextSibling();
+            } while (gridColumnElement != null);
+        }
+        docxTblPr.gridColumnCount = columnIndex;
+        // Narrowing applies only beside square-wrapped objects, and never to floating tables.
+        if (docxInfo.bSquareWrap == 1 && docxTblPr.floatTable == 0)
+        {
+            i = 0;
+            while (i < docxInfo.wrapSquareCount)
+            {
+                docxControls = docxInfo.controls;
+                double yPos = docxInfo.wrapSquareArray[i].yPos;
+                double height = docxInfo.wrapSquareArray[i].height;
+                // The current y must fall strictly inside the object's vertical span, so a table
+                // starting exactly on its top or bottom edge is not narrowed. Only the first
+                // matching object is used.
+                if (docxControls.yPos > yPos && docxControls.yPos < height + yPos)
+                {
+                    break;
+                }
+                i++;
+            }
+            if (i < docxInfo.wrapSquareCount)
+            {
+                fWidth2 = 0.0;
+                j = 0;
+                count = docxTblPr.gridColumnCount;
+                if (0 < count)
+                {
+                    gridColumns = docxTblPr.gridColumn;
+                    do
+                    {
+                        fWidth2 = gridColumns[j] + fWidth2;
+                        j++;
+                    } while (j < count);
+                }
+                tableRight = docxTblPr.tableIndent + fWidth2;
+                // Reads wrapSquareArray[i] before i is reused as the column counter below; moving
+                // this after that loop would index the wrong entry.
+                overlap = tableRight - docxInfo.wrapSquareArray[i].xPos;
+                columnCount = docxTblPr.gridColumnCount;
+                // Spreads the overlap evenly across the columns. With an indent of 20, three
+                // 100-wide columns and the wrap object at x 250, the right edge is 320, the
+                // overlap is 70, and each column shrinks by about 23.33 to 76.67. With no grid
+                // columns this divides by zero and gives infinity or NaN, but the loop below then
+                // never runs.
+                columnShift = overlap / columnCount;
+                for (i = 0; i < docxTblPr.gridColumnCount; i++)
+                {
+                    gridColumns = docxTblPr.gridColumn;
+                    gridColumns[i] -= columnShift;
+                }
+            }
+        }
+        return 1;
+    }
+}
