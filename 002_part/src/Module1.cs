@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Packaging;
 using System.Runtime.InteropServices;
+using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {
@@ -1205,8 +1206,8 @@ internal static unsafe int DrawShapeGradient(PptxWindows.Pptx Pptx, ltdrw.Engine
 	{
 		DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 		Style = shapeElement.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-		// A style gradient is used only when shape slot 8 (height) is nonzero, so flat shapes skip
-		// the theme lookup.
+		// A style gradient is used only when int slot 8 says the shape's fill came from its style,
+		// so shapes with a fill of their own skip the theme lookup.
 		if (null != Style && Style.FillReference != null && ((int*)pMyShape)[8] != 0
 			&& Style.FillReference.Index.Value > 0 && Style.FillReference.Index.Value < 1000
 			&& Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
@@ -2477,383 +2478,107 @@ internal static unsafe void memcpy(PptxWindows._MYRUNPROPERTIES* dest, PptxWindo
     L_MemoryCopy(dest, src, count);
 }
 
-[DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+// The host functions this part calls. Each keeps its native signature and forwards to the
+// stand-in of the same name in stubs/.
 [System.Security.SuppressUnmanagedCodeSecurity]
-[System.Security.SecurityCritical]
-[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-public static extern unsafe void* DecodePointer(void* _Ptr);
+internal static unsafe void* L_MemoryCopy(void* p0, void* p1, uint size) => HostKernel.L_MemoryCopy(p0, p1, size);
 
-[DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
-[System.Security.SecurityCritical]
-[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-public static extern unsafe void* EncodePointer(void* _Ptr);
+internal static unsafe char* L_IntGetResourceDirectory(L_LEADResourceDirectory directory) => HostKernel.L_IntGetResourceDirectory(directory);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_LocalFree(void* p0, int line, char* p1);
+internal static unsafe ltdrw.Pen* SetDrawPen(ltdrw.Engine* p0, uint color, uint p2, int p3, ltdrw.Pen** p4) => ltdrw.DrawingEngine.SetDrawPen(p0, color, p2, p3, p4);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* L_MemoryCopy(void* p0, void* p1, uint size);
+internal static unsafe int DeleteFileW(char* lpFileName) => Win32.DeleteFileW(lpFileName);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* L_LocalRealloc(void* p0, uint size, int line, char* p1);
+internal static uint GetSysColor(int index) => Win32.GetSysColor(index);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void delete(void* p0);
+internal static unsafe void FreeDrawPen(ltdrw.Engine* p0, ltdrw.Pen* p1, ltdrw.Pen** p2) => ltdrw.DrawingEngine.FreeDrawPen(p0, p1, p2);
 
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
+internal static unsafe int AddDrawLine(ltdrw.Engine* p0, ltdrw.Pen* pen, double p2, double p3, double p4, double p5) => ltdrw.DrawingEngine.AddDrawLine(p0, pen, p2, p3, p4, p5);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_MemorySet(void* p0, int value, uint p2);
+internal static unsafe int AddDrawRectangle(ltdrw.Engine* p0, ltdrw.Pen* p1, ltdrw.Brush* p2, double p3, double p4, double p5, double p6) => ltdrw.DrawingEngine.AddDrawRectangle(p0, p1, p2, p3, p4, p5, p6);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void deleteArray(void* p0, uint size);
+internal static unsafe void InitEngine(ltdrw.Engine* obj) => ltdrw.DrawingEngine.InitEngine(obj);
 
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void __std_exception_destroy(__std_exception_data* p0);
+internal static unsafe int AddDrawPolyDraw(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, L_POINTD* points, byte* types, int count, int p6) => ltdrw.DrawingEngine.AddDrawPolyDraw(p0, pen, brush, points, types, count, p6);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe char* L_IntGetResourceDirectory(L_LEADResourceDirectory directory);
+internal static unsafe int AddDrawPolygon(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, L_POINTD* points, int count, int p5) => ltdrw.DrawingEngine.AddDrawPolygon(p0, pen, brush, points, count, p5);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe ltdrw.Pen* SetDrawPen(ltdrw.Engine* p0, uint color, uint p2, int p3, ltdrw.Pen** p4);
+internal static unsafe int L_GrayScaleBitmap(_BITMAPHANDLE* p0, int depth) => HostKernel.L_GrayScaleBitmap(p0, depth);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int DeleteFileW(char* lpFileName);
+internal static unsafe int L_FlipBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FlipBitmap(p0);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern uint GetSysColor(int index);
+internal static unsafe int L_ReverseBitmap(_BITMAPHANDLE* p0) => HostKernel.L_ReverseBitmap(p0);
 
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int wcscpy_s(char* p0, uint byteCount, char* p2);
+internal static unsafe int L_ContBrightIntBitmap(_BITMAPHANDLE* p0, int nCont, int nBrig, int nStep, uint flags) => HostKernel.L_ContBrightIntBitmap(p0, nCont, nBrig, nStep, flags);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void FreeDrawPen(ltdrw.Engine* p0, ltdrw.Pen* p1, ltdrw.Pen** p2);
+internal static unsafe int AddDrawPolyLine(ltdrw.Engine* p0, ltdrw.Pen* pen, L_POINTD* points, int count) => ltdrw.DrawingEngine.AddDrawPolyLine(p0, pen, points, count);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* L_LocalAlloc(uint p0, uint size, int line, char* p3);
+internal static unsafe void L_FreeBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FreeBitmap(p0);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawLine(ltdrw.Engine* p0, ltdrw.Pen* pen, double p2, double p3, double p4, double p5);
+internal static unsafe ltdrw.Brush* SetDrawBrush(ltdrw.Engine* p0, uint color, uint p2, uint p3, ltdrw.Brush** p4) => ltdrw.DrawingEngine.SetDrawBrush(p0, color, p2, p3, p4);
 
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int wcsncpy_s(char* p0, uint byteCount, char* p2, uint byteCount2);
+internal static unsafe int L_Drw_FromBitmap(ltdrw.EngineType type, ltdrw.Engine** p1, _BITMAPHANDLE* p2) => ltdrw.DrawingEngine.L_Drw_FromBitmap(type, p1, p2);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawRectangle(ltdrw.Engine* p0, ltdrw.Pen* p1, ltdrw.Brush* p2, double p3, double p4, double p5, double p6);
+internal static unsafe int L_AutoBinaryBitmap(_BITMAPHANDLE* p0, uint flags) => HostKernel.L_AutoBinaryBitmap(p0, flags);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void InitEngine(ltdrw.Engine* obj);
+internal static unsafe void FreeDrawClipRgn(ltdrw.Engine* p0, int p1) => ltdrw.DrawingEngine.FreeDrawClipRgn(p0, p1);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_ResourceRemove(RESOURCE_TYPE Type, void* Resource, int line, char* p3);
+internal static unsafe int AddDrawText(ltdrw.Engine* p0, char* p1, int length, tagLOGFONTW* lf, double p4, double p5, double p6, double p7, uint corlor1, uint color2, ltdrw.Alignment alignment) => ltdrw.DrawingEngine.AddDrawText(p0, p1, length, lf, p4, p5, p6, p7, corlor1, color2, alignment);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawBezierToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, L_POINTD* points, int count);
+internal static unsafe int AddDrawImage(ltdrw.Engine* p0, _BITMAPHANDLE* hBitmap, int p2, int p3, int p4, int p5, int p6, int p7, int p8, int p9) => ltdrw.DrawingEngine.AddDrawImage(p0, hBitmap, p2, p3, p4, p5, p6, p7, p8, p9);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawPolyDraw(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, L_POINTD* points, byte* types, int count, int p6);
+internal static unsafe int SetDrawClipRgn(ltdrw.Engine* p0, double left, double top, double right, double bottom) => ltdrw.DrawingEngine.SetDrawClipRgn(p0, left, top, right, bottom);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int StrokeAndFillDrawPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, ltdrw.Pen* pen, ltdrw.Brush* brush);
+internal static unsafe void FreeDrawBrush(ltdrw.Engine* p0, ltdrw.Brush* brush, ltdrw.Brush** p3) => ltdrw.DrawingEngine.FreeDrawBrush(p0, brush, p3);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawPolygon(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, L_POINTD* points, int count, int p5);
+internal static unsafe void EndEngine(ltdrw.Engine* obj) => ltdrw.DrawingEngine.EndEngine(obj);
 
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_GrayScaleBitmap(_BITMAPHANDLE* p0, int depth);
+internal static unsafe int L_Drw_Destroy(ltdrw.Engine* p0) => ltdrw.DrawingEngine.L_Drw_Destroy(p0);
 
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_ResourceAdd(RESOURCE_TYPE Type, void* Resource, int line, char* p3);
+internal static ltdrw.EngineType L_Drw_GetDefaultEngine() => ltdrw.DrawingEngine.L_Drw_GetDefaultEngine();
 
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_FlipBitmap(_BITMAPHANDLE* p0);
+internal static unsafe int AddDrawArc(ltdrw.Engine* p0, ltdrw.Pen* pen, double left, double top, double right, double bottom, double xStartArc, double yStartArc, double xEndArc, double yEndArc) => ltdrw.DrawingEngine.AddDrawArc(p0, pen, left, top, right, bottom, xStartArc, yStartArc, xEndArc, yEndArc);
 
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_ReverseBitmap(_BITMAPHANDLE* p0);
+internal static unsafe int AddDrawEllipse(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, double left, double top, double right, double bottom) => ltdrw.DrawingEngine.AddDrawEllipse(p0, pen, brush, left, top, right, bottom);
 
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_ContBrightIntBitmap(_BITMAPHANDLE* p0, int nCont, int nBrig, int nStep, uint flags);
+internal static unsafe int GetDrawTextExtent(ltdrw.Engine* p0, char* text, int length, tagLOGFONTW* lf, tagSIZE* extent) => ltdrw.DrawingEngine.GetDrawTextExtent(p0, text, length, lf, extent);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawPolyLine(ltdrw.Engine* p0, ltdrw.Pen* pen, L_POINTD* points, int count);
+internal static unsafe int L_SizeBitmap(_BITMAPHANDLE* p0, int desiredWidth, int desiredHeight, uint options) => HostKernel.L_SizeBitmap(p0, desiredWidth, desiredHeight, options);
 
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_FreeBitmap(_BITMAPHANDLE* p0);
+internal static int L_IsSupportLocked(uint p0) => HostKernel.L_IsSupportLocked(p0);
 
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 [System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe ltdrw.Brush* SetDrawBrush(ltdrw.Engine* p0, uint color, uint p2, uint p3, ltdrw.Brush** p4);
-
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_Drw_FromBitmap(ltdrw.EngineType type, ltdrw.Engine** p1, _BITMAPHANDLE* p2);
-
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_RotateBitmap(_BITMAPHANDLE* p0, int angle, uint p2, uint p3);
-
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void L_Matrix_RotateAt(L_MATRIX* matrix, double p1, double p2, double p3);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern int __CxxQueryExceptionSize();
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int FillDrawPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, ltdrw.Brush* brush);
-
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_AutoBinaryBitmap(_BITMAPHANDLE* p0, uint flags);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawPie(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, double p3, double p4, double p5, double p6, double p7, double p8, double p9, double p10);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern int L_GetScreenDpiX();
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void FreeDrawClipRgn(ltdrw.Engine* p0, int p1);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void __CxxUnregisterExceptionObject(void* exceptionObject, int p1);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe char* wcschr(char* p0, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)] char c);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawArcToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, int p2, double p3, double p4, double p5, double p6, double p7, double p8, double p9, double p10);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawPolyDrawToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, L_POINTD* points, byte* types, int count, int p5);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
-
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_Drw_Create(ltdrw.EngineType type, ltdrw.Engine** p1);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int GetDrawStringPath(ltdrw.Engine* p0, tagLOGFONTW* logFont, char* p2, int length, int p4, int p5, DRAWTEXTALIGN p6, DRAWTEXTALIGN xOrigin, int p8, _DRAWSTRINGPATH* stringPath);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawTextToCell(ltdrw.Engine* p0, GraphicsCell* cell, char* p2, int len, tagLOGFONTW* logFont, double p5, double p6, double p7, double p8, uint clr1, uint clr2, ltdrw.Alignment alignment);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawText(ltdrw.Engine* p0, char* p1, int length, tagLOGFONTW* lf, double p4, double p5, double p6, double p7, uint corlor1, uint color2, ltdrw.Alignment alignment);
-
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern int L_GetScreenDpiY();
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawImage(ltdrw.Engine* p0, _BITMAPHANDLE* hBitmap, int p2, int p3, int p4, int p5, int p6, int p7, int p8, int p9);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int StrokeDrawPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, ltdrw.Pen* pen);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int SetDrawClipRgn(ltdrw.Engine* p0, double left, double top, double right, double bottom);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void FreeDrawFont(ltdrw.Engine* p0, int font, int* p2);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void FreeDrawBrush(ltdrw.Engine* p0, ltdrw.Brush* brush, ltdrw.Brush** p3);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void delete(void* p0, uint size);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void delete(void* p0, std.nothrow_t* nothrow);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void EndEngine(ltdrw.Engine* obj);
-
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_Drw_Destroy(ltdrw.Engine* p0);
-
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* L_LocalAllocInit(uint p0, uint size, int line, char* p3);
-
-[DllImport("ltfil20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern ltdrw.EngineType L_Drw_GetDefaultEngine();
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int wcscat_s(char* p0, uint byteCount, char* p2);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawArc(ltdrw.Engine* p0, ltdrw.Pen* pen, double left, double top, double right, double bottom, double xStartArc, double yStartArc, double xEndArc, double yEndArc);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int SetDrawFont(ltdrw.Engine* p0, tagLOGFONTW* logFont, int* p2);
-
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_FillBitmap(_BITMAPHANDLE* p0, uint color);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe ltdrw.GraphicsPath* CreateDrawPath(ltdrw.Engine* p0);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void FreeDrawStringPath(ltdrw.Engine* p0, _DRAWSTRINGPATH* p1);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawEllipse(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, double left, double top, double right, double bottom);
-
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_CopyBitmapRect(_BITMAPHANDLE* hDestBitmap, _BITMAPHANDLE* hSrcBitmap, uint rgbBkgrColor, int p3, int p4, uint p5, uint p6);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void DeleteDrawPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawLineToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, int p2, int p3, int p4, int p5, int p6);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void EndDrawPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, int p2);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* @new(uint size, std.nothrow_t* nothrow);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawEllipseToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, int contraintRectLeft, int contraintRectTop, int contraintRectRight, int contraintRectBottom);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int GetDrawTextExtent(ltdrw.Engine* p0, char* text, int length, tagLOGFONTW* lf, tagSIZE* extent);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void DestroyGraphicsTable(GraphicsTable* table);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawMovetoToPath(ltdrw.Engine* p0, ltdrw.GraphicsPath* path, int p2, int p3);
-
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int L_SizeBitmap(_BITMAPHANDLE* p0, int desiredWidth, int desiredHeight, uint options);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe double modf(double value, double* p1);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawStringPath(ltdrw.Engine* p0, _DRAWSTRINGPATH* stringPath, uint format, int p3, uint dx, uint dy, uint cx, uint cy);
-
-[DllImport("Ltkrnutl20n.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern int L_IsSupportLocked(uint p0);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int AddDrawRoundRect(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, double left, double top, double right, double bottom, double width, double height);
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe void* _getFiberPtrId();
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern void _cexit();
-
-[DllImport("KERNEL32.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern void Sleep(uint milliseconds);
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern void abort();
-
-[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern void __security_init_cookie();
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern void terminate();
-
-[DllImport("", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl, SetLastError = true)]
-[System.Security.SuppressUnmanagedCodeSecurity]
-internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+internal static unsafe int AddDrawRoundRect(ltdrw.Engine* p0, ltdrw.Pen* pen, ltdrw.Brush* brush, double left, double top, double right, double bottom, double width, double height) => ltdrw.DrawingEngine.AddDrawRoundRect(p0, pen, brush, left, top, right, bottom, width, height);
 }
