@@ -1,0 +1,82 @@
+// The host's part for one document: it calls the filter's entry functions the way the native
+// imaging host does and prints what they hand back. The drawing engine stand-in prints one line
+// per drawing call while the page is rendered.
+extern alias pptx;
+
+using System;
+using System.IO;
+
+unsafe class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length < 1)
+        {
+            Console.Error.WriteLine("usage: example FILE [PAGE] [--remove-printer-part]");
+            return 2;
+        }
+        string fileName = args[0];
+        int page = args.Length > 1 && int.TryParse(args[1], out int n) ? n : 1;
+        bool removePrinterPart = Array.IndexOf(args, "--remove-printer-part") >= 0;
+
+        switch (Path.GetExtension(fileName).ToLowerInvariant())
+        {
+            case ".pptx":
+                return RunPptx(fileName, page, removePrinterPart);
+            default:
+                Console.Error.WriteLine("not a format this example handles: " + fileName);
+                return 2;
+        }
+    }
+
+    static int RunPptx(string fileName, int page, bool removePrinterPart)
+    {
+        pptx::Module1.HookDomain(1);
+        try
+        {
+            fixed (char* pszFileName = fileName)
+            {
+                if (removePrinterPart)
+                    Console.WriteLine($"PPTRemovePrinterPart: {(pptx::Module1.PPTRemovePrinterPart(pszFileName))}");
+
+                int isPresentation = pptx::Module1.GetPPTFlg(pszFileName);
+                Console.WriteLine($"GetPPTFlg: {isPresentation}");
+                if (isPresentation == 0)
+                    return 1;
+
+                pptx::PptxWindows._PPTXOPTIONS options = default;
+                options.uPageNumber = (uint)page;
+                options.uXResolution = 96;
+                options.uYResolution = 96;
+
+                _INFODISPATCH infoDispatch = default;
+                int width, height, totalPages, bitsPerPixel;
+                int ret = pptx::Module1.GetInformation(&infoDispatch, pszFileName, &options, &width, &height, &totalPages, &bitsPerPixel);
+                Console.WriteLine($"GetInformation: {ret} pages={totalPages} width={width} height={height} bpp={bitsPerPixel}");
+
+                _LOADDISPATCH loadDispatch = default;
+                _BITMAPHANDLE bitmap = default;
+                ret = pptx::Module1.LoadFile(&loadDispatch, pszFileName, &options, &bitmap, 0);
+                Console.WriteLine($"LoadFile page {page}: {ret} bitmap={bitmap.Width}x{bitmap.Height}x{bitmap.BitsPerPixel}");
+                HostKernel.L_FreeBitmap(&bitmap);
+            }
+
+            pptx::PptxWindows._METADATA metadata = default;
+            int metaRet = pptx::Module1.GetPPTXMetaData(&metadata, fileName);
+            Console.WriteLine($"GetPPTXMetaData: {metaRet}");
+            Console.WriteLine($"  title: {new string(metadata.Title)}");
+            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
+            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
+            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
+            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
+            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
+            Console.WriteLine($"  created: {new string(metadata.Created)}");
+            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            return 0;
+        }
+        finally
+        {
+            pptx::Module1.HookDomain(0);
+        }
+    }
+}
