@@ -66,11 +66,10 @@ public unsafe struct tagLOGFONTW
 }
 
 /// <summary>
-/// Kernel calls. Return 1 for success, -1 for bad arguments or unknown data, -2 for out of memory.
+/// Kernel calls. Return 1 for success, -1 for bad arguments or unknown data.
 /// </summary>
 public static unsafe class HostKernel
 {
-    private static readonly object ResourceLock = new object();
     private static char* resourceDirectory;
 
     /// <summary>
@@ -79,32 +78,17 @@ public static unsafe class HostKernel
     /// </summary>
     public static char* L_IntGetResourceDirectory(L_LEADResourceDirectory directory)
     {
-        lock (ResourceLock)
+        if (resourceDirectory == null)
         {
-            if (resourceDirectory == null)
-            {
-                string path = AppContext.BaseDirectory;
-                char* copy = (char*)Marshal.AllocHGlobal((path.Length + 1) * sizeof(char));
-                for (int i = 0; i < path.Length; i++)
-                {
-                    copy[i] = path[i];
-                }
-                copy[path.Length] = '\0';
-                resourceDirectory = copy;
-            }
-            return resourceDirectory;
+            resourceDirectory = (char*)Marshal.StringToHGlobalUni(AppContext.BaseDirectory);
         }
+        return resourceDirectory;
     }
 
     public static void* L_MemoryCopy(void* dest, void* src, uint size)
     {
         Buffer.MemoryCopy(src, dest, size, size);
         return dest;
-    }
-
-    public static void L_MemorySet(void* p, int value, uint size)
-    {
-        Unsafe.InitBlockUnaligned(p, (byte)value, size);
     }
 
     /// <summary>
@@ -118,25 +102,9 @@ public static unsafe class HostKernel
             return -1;
         }
         int bitsPerPixel = bitmap->BitsPerPixel == 0 ? 24 : bitmap->BitsPerPixel;
-        if (bitsPerPixel < 0)
-        {
-            return -1;
-        }
         long bytesPerLine = RowBytes(width, bitsPerPixel);
         long total = bytesPerLine * height;
-        if (bytesPerLine > int.MaxValue || total > int.MaxValue)
-        {
-            return -2;
-        }
-        byte* data;
-        try
-        {
-            data = (byte*)Marshal.AllocHGlobal((nint)total);
-        }
-        catch (OutOfMemoryException)
-        {
-            return -2;
-        }
+        byte* data = (byte*)Marshal.AllocHGlobal((nint)total);
         Unsafe.InitBlockUnaligned(data, 0, (uint)total);
 
         if (bitmap->Data != null)
@@ -230,15 +198,7 @@ public static unsafe class HostKernel
         int width = bitmap->Width;
         int height = bitmap->Height;
         int newStride = (int)RowBytes(width, 8);
-        byte* grey;
-        try
-        {
-            grey = (byte*)Marshal.AllocHGlobal((nint)((long)newStride * height));
-        }
-        catch (OutOfMemoryException)
-        {
-            return -2;
-        }
+        byte* grey = (byte*)Marshal.AllocHGlobal((nint)((long)newStride * height));
         Unsafe.InitBlockUnaligned(grey, 0, (uint)((long)newStride * height));
         for (int y = 0; y < height; y++)
         {
@@ -344,19 +304,13 @@ public static unsafe class HostKernel
         }
         long width;
         long height;
-        if (!ReadImageSize(buffer, size, out width, out height)
-            || width < 1 || height < 1 || width > int.MaxValue || height > int.MaxValue)
+        if (!ReadImageSize(buffer, size, out width, out height) || width < 1 || height < 1)
         {
             return -1;
         }
         *bitmap = default(_BITMAPHANDLE);
         bitmap->BitsPerPixel = 24;
-        int ret = L_SizeBitmap(bitmap, (int)width, (int)height, 0);
-        if (ret != 1)
-        {
-            *bitmap = default(_BITMAPHANDLE);
-            return ret;
-        }
+        L_SizeBitmap(bitmap, (int)width, (int)height, 0);
         Unsafe.InitBlockUnaligned(bitmap->Data, 0xFF, (uint)((long)bitmap->BytesPerLine * bitmap->Height));
         return 1;
     }

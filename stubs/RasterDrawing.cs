@@ -72,10 +72,6 @@ namespace RasterDrawing
                 return -1;
             }
             Engine* created = NewEngine(null);
-            if (created == null)
-            {
-                return -2;
-            }
             *engine = created;
             Write("L_Drw_Create engine=" + created->Id);
             return 1;
@@ -88,10 +84,6 @@ namespace RasterDrawing
                 return -1;
             }
             Engine* created = NewEngine(bitmap);
-            if (created == null)
-            {
-                return -2;
-            }
             *engine = created;
             Write("L_Drw_FromBitmap engine=" + created->Id + " bitmap=" + BitmapText(bitmap));
             return 1;
@@ -350,15 +342,7 @@ namespace RasterDrawing
 
         private static Engine* NewEngine(_BITMAPHANDLE* bitmap)
         {
-            Engine* engine;
-            try
-            {
-                engine = (Engine*)Marshal.AllocHGlobal(sizeof(Engine));
-            }
-            catch (OutOfMemoryException)
-            {
-                return null;
-            }
+            Engine* engine = (Engine*)Marshal.AllocHGlobal(sizeof(Engine));
             Unsafe.InitBlockUnaligned(engine, 0, (uint)sizeof(Engine));
             engine->Id = Interlocked.Increment(ref lastEngineId);
             engine->Bitmap = bitmap;

@@ -16,10 +16,10 @@ namespace Tests
     /// </summary>
     internal static class SampleDeck
     {
-        public const string PrinterSettingsUri = "/ppt/printerSettings/printerSettings1.bin";
-        public const string PrinterSettingsContentType = "application/vnd.openxmlformats-officedocument.presentationml.printerSettings";
-        public const string PrinterSettingsRelType = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings";
-        public const string TableStyleId = "{5C22544A-7EE6-4342-B048-85BDC9FD1C3A}";
+        const string PrinterSettingsUri = "/ppt/printerSettings/printerSettings1.bin";
+        const string PrinterSettingsContentType = "application/vnd.openxmlformats-officedocument.presentationml.printerSettings";
+        const string PrinterSettingsRelType = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/printerSettings";
+        const string TableStyleId = "{5C22544A-7EE6-4342-B048-85BDC9FD1C3A}";
 
         private const string NsA = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"";
         private const string Ns = NsA

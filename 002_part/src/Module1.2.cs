@@ -284,7 +284,7 @@ internal static unsafe int DrawGradientStops(PptxWindows.Pptx Pptx, ltdrw.Engine
         ((double*)points)[6] = cx + cs * s0 - sn * dAcross; ((double*)points)[7] = cy + sn * s0 + cs * dAcross;
 
         ltdrw.Brush* pBrush = SetDrawBrush(engineDispatch, GetGradientColor(Positions, Colors, (i + 0.5) / nBands), 0, 0, null);
-        AddDrawPolygon(engineDispatch, null, pBrush, points, 4, 0);
+        AddDrawPolygon(engineDispatch, null, pBrush, points, 4, 1);
         FreeDrawBrush(engineDispatch, pBrush, null);
     }
     FreeDrawClipRgn(engineDispatch, 0);

@@ -463,7 +463,7 @@ internal static unsafe void DrawPresetGeometry(PptxWindows.Pptx Pptx, ltdrw.Engi
         SetShapePoint(pMyShape, Pts[2 * i] * dWidth, Pts[2 * i + 1] * dHeight, &points[i]);
 
     if (bOpen == 0)
-        AddDrawPolygon(engineDispatch, pPen, pBrush, points, nCount, 0);
+        AddDrawPolygon(engineDispatch, pPen, pBrush, points, nCount, 1);
     else if (nCount == 2)
         AddDrawLine(engineDispatch, pPen, ((double*)points)[0], ((double*)points)[1], ((double*)points)[2], ((double*)points)[3]);
     else
@@ -579,7 +579,7 @@ internal static unsafe void DrawCustomGeometry(PptxWindows.Pptx Pptx, ltdrw.Engi
             AddDrawPolyDraw(engineDispatch,
                 Path.Stroke != null && !Path.Stroke.Value ? null : pPen,
                 Path.Fill != null && Path.Fill.Value == D.PathFillModeValues.None ? null : pBrush,
-                points, types, Types.Count, 0);
+                points, types, Types.Count, 1);
         }
     }
 }
