@@ -322,6 +322,53 @@ namespace Tests
             Assert.Equal(2, lines.Split('\n').Count(line => line.Contains("AddDrawText \"\u2022\"") || line.Contains("AddDrawText \"I")));
         }
 
+        const string NsA = "xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\"";
+
+        [Fact]
+        public void Gradients_DrawBandsFromTheShapeOrFromTheStyle()
+        {
+            string path = Deck();
+            EditSlide(path, 1, (doc, slide) =>
+            {
+                P.Shape[] shapes = slide.CommonSlideData.ShapeTree.Elements<P.Shape>().ToArray();
+                D.SolidFill solid = shapes[2].ShapeProperties.GetFirstChild<D.SolidFill>();
+                solid.InsertAfterSelf(new D.GradientFill($"<a:gradFill {NsA}><a:gsLst><a:gs pos=\"0\"><a:srgbClr val=\"FF0000\"/></a:gs>"
+                    + "<a:gs pos=\"100000\"><a:srgbClr val=\"0000FF\"/></a:gs></a:gsLst><a:lin ang=\"0\"/></a:gradFill>"));
+                solid.Remove();
+                // Fill style 2 of the theme is a gradient of the placeholder colour.
+                shapes[3].ShapeStyle.FillReference.Index = 2;
+            });
+            string lines = Render(path, 2, out int ret);
+            Assert.Equal(1, ret);
+            // Red to blue, left to right, in four bands clipped to the box; the outline follows unfilled.
+            Assert.Contains("SetDrawClipRgn rect=(48,528,240,624)", lines);
+            Assert.Contains("AddDrawPolygon pen=null brush=solid(0xFF2000DF) fill=alternate points=(48,288) (96,288) (96,864) (48,864)", lines);
+            Assert.Contains("AddDrawPolygon pen=null brush=solid(0xFFDF0020) fill=alternate", lines);
+            Assert.Contains("AddDrawRectangle pen=(0xFF000000,w=1,solid) brush=null rect=(48,528,240,624)", lines);
+            Assert.Contains("SetDrawClipRgn rect=(288,528,384,624)", lines);
+            Assert.Contains("AddDrawEllipse pen=(0xFFBD814F,w=1,solid) brush=null rect=(288,528,384,624)", lines);
+            Assert.Equal(8, lines.Split('\n').Count(line => line.StartsWith("AddDrawPolygon pen=null")));
+        }
+
+        [Fact]
+        public void Geometry_RotatesPresetsAndTracesCustomPaths()
+        {
+            string path = Deck();
+            EditSlide(path, 1, (doc, slide) =>
+            {
+                P.Shape[] shapes = slide.CommonSlideData.ShapeTree.Elements<P.Shape>().ToArray();
+                shapes[2].ShapeProperties.Transform2D.Rotation = 5400000;
+                P.Shape child = slide.CommonSlideData.ShapeTree.Elements<P.GroupShape>().First().Elements<P.Shape>().First();
+                child.ShapeProperties.GetFirstChild<D.PresetGeometry>().Remove();
+                child.ShapeProperties.Transform2D.InsertAfterSelf(new D.CustomGeometry($"<a:custGeom {NsA}><a:pathLst><a:path w=\"2\" h=\"2\">"
+                    + "<a:moveTo><a:pt x=\"1\" y=\"0\"/></a:moveTo><a:lnTo><a:pt x=\"2\" y=\"2\"/></a:lnTo><a:lnTo><a:pt x=\"0\" y=\"2\"/></a:lnTo><a:close/></a:path></a:pathLst></a:custGeom>"));
+            });
+            string lines = Render(path, 2, out int ret);
+            Assert.Equal(1, ret);
+            Assert.Contains("AddDrawPolygon pen=(0xFF000000,w=1,solid) brush=solid(0xFF0000FF) fill=alternate points=(192,480) (192,672) (96,672) (96,480)", lines);
+            Assert.Contains("AddDrawPolyDraw pen=null brush=solid(0xFF00FF00) fill=alternate points=M(624,528) L(672,576) L(576,576) Z", lines);
+        }
+
         [Fact]
         public void ProcessPicture_AppliesEffectsButNotTheLockedBiLevel()
         {
