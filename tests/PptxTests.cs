@@ -370,6 +370,23 @@ namespace Tests
         }
 
         [Fact]
+        public void Text_WrapsAtTheBoxWidthAndAlignsEachLine()
+        {
+            string path = Deck();
+            EditSlide(path, 1, (doc, slide) =>
+            {
+                D.Paragraph para = slide.CommonSlideData.ShapeTree.Elements<P.Shape>().ElementAt(2).TextBody.Elements<D.Paragraph>().First();
+                para.PrependChild(new D.ParagraphProperties { Alignment = D.TextAlignmentTypeValues.Right });
+                para.Elements<D.Run>().First().Text.Text = "one two three four five six";
+            });
+            string lines = Render(path, 2, out int ret);
+            Assert.Equal(1, ret);
+            // 19-pixel text, 9.5 pixels a character, in the 172.8 pixels between the insets.
+            Assert.Contains("AddDrawText \"one two three four\" font=Calibri/-19/700 rect=(59.4,532.8,230.4,551.8)", lines);
+            Assert.Contains("AddDrawText \"five six\" font=Calibri/-19/700 rect=(154.4,551.8,230.4,570.8)", lines);
+        }
+
+        [Fact]
         public void ProcessPicture_AppliesEffectsButNotTheLockedBiLevel()
         {
             var pict = new P.Picture(new P.BlipFill(new D.Blip(

@@ -247,10 +247,10 @@ internal static unsafe void DrawShape(PptxWindows.Pptx Pptx, ltdrw.Engine* engin
         ((uint*)&MyPptxBrush)[2] |= (uint)AlphaVal << 24;
     }
 
+    // A drawn gradient leaves only the outline to draw.
     ltdrw.Brush* pBrush = null;
-    if (((int*)&MyPptxBrush)[5] != 0 && DrawShapeGradient(Pptx, engineDispatch, Element, pMyShape) != 0)
-        pBrush = null;
-    else if (((int*)&MyPptxBrush)[1] != 1)
+    int bGradient = ((int*)&MyPptxBrush)[5] != 0 ? DrawShapeGradient(Pptx, engineDispatch, Element, pMyShape) : 0;
+    if (bGradient == 0 && ((int*)&MyPptxBrush)[1] != 1)
         pBrush = SetDrawBrush(engineDispatch, ((uint*)&MyPptxBrush)[2], (uint)((int*)&MyPptxBrush)[1], (uint)((int*)&MyPptxBrush)[3], null);
     ltdrw.Pen* pPen = GetPenFromOutline(Pptx, engineDispatch, SpPr.GetFirstChild<D.Outline>(), Style);
 

@@ -108,6 +108,7 @@ internal static unsafe void DrawTextBody(PptxWindows.Pptx Pptx, ltdrw.Engine* en
         double x = dMarL + GetEmuPixels(Pptx, ParagProp.Indent, 0, 1);
         double dLineHeight = 0;
         int nLineStart = Segments.Count;
+        int nSegmentPiece = -1;         // the piece the line's last segment holds
         tagSIZE Extent;
 
         if (Bullet != null)
@@ -146,6 +147,7 @@ internal static unsafe void DrawTextBody(PptxWindows.Pptx Pptx, ltdrw.Engine* en
                 x = dMarL;
                 dLineHeight = 0;
                 nLineStart = Segments.Count;
+                nSegmentPiece = -1;
                 continue;
             }
 
@@ -161,11 +163,16 @@ internal static unsafe void DrawTextBody(PptxWindows.Pptx Pptx, ltdrw.Engine* en
                     nPiece--;
                     goto NextPiece;
                 }
-                var Last = Segments.Count > nLineStart ? Segments[Segments.Count - 1] : default;
-                if (Segments.Count > nLineStart && Last.Text != Bullet && Last.X + Last.Width == x && RunPropertiesEqual(&Last.RunProp, &RunProp))
-                    Segments[Segments.Count - 1] = (Last.Text + Word.Value, Last.X, 0, Last.Width + Extent.cx, Math.Max(Last.Height, Extent.cy), RunProp, Align);
+                if (nSegmentPiece == nPiece)
+                {
+                    var Last = Segments[Segments.Count - 1];
+                    Segments[Segments.Count - 1] = (Last.Text + Word.Value, Last.X, 0, Last.Width + Extent.cx, Last.Height, RunProp, Align);
+                }
                 else
+                {
                     Segments.Add((Word.Value, x, 0, Extent.cx, Extent.cy, RunProp, Align));
+                }
+                nSegmentPiece = nPiece;
                 x += Extent.cx;
                 dLineHeight = Math.Max(dLineHeight, Extent.cy);
             }
@@ -188,11 +195,6 @@ internal static unsafe void DrawTextBody(PptxWindows.Pptx Pptx, ltdrw.Engine* en
                 dLeft + Seg.X + Seg.Width, dTop + dOffset + Seg.Y + Seg.Height, SegRunProp.clrText, Pptx.MyPptxSlide.clBackColor, Seg.Align);
         }
     }
-}
-
-internal static unsafe bool RunPropertiesEqual(PptxWindows._MYRUNPROPERTIES* pFirst, PptxWindows._MYRUNPROPERTIES* pSecond)
-{
-    return new ReadOnlySpan<byte>(pFirst, sizeof(PptxWindows._MYRUNPROPERTIES)).SequenceEqual(new ReadOnlySpan<byte>(pSecond, sizeof(PptxWindows._MYRUNPROPERTIES)));
 }
 
 internal static unsafe tagSIZE GetTextExtent(PptxWindows.Pptx Pptx, ltdrw.Engine* engineDispatch, string Text, PptxWindows._MYRUNPROPERTIES* pRunProp, double dFontScale)
