@@ -2,6 +2,7 @@
 // imaging host does and prints what they hand back. The drawing engine stand-in prints one line
 // per drawing call while the page is rendered.
 extern alias pptx;
+extern alias xlsx;
 
 using System;
 using System.IO;
@@ -12,17 +13,20 @@ unsafe class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: example FILE [PAGE] [--remove-printer-part]");
+            Console.Error.WriteLine("usage: example FILE [PAGE] [--remove-printer-part] [--all-pages]");
             return 2;
         }
         string fileName = args[0];
         int page = args.Length > 1 && int.TryParse(args[1], out int n) ? n : 1;
         bool removePrinterPart = Array.IndexOf(args, "--remove-printer-part") >= 0;
+        bool allPages = Array.IndexOf(args, "--all-pages") >= 0;
 
         switch (Path.GetExtension(fileName).ToLowerInvariant())
         {
             case ".pptx":
                 return RunPptx(fileName, page, removePrinterPart);
+            case ".xlsx":
+                return RunXlsx(fileName, page, allPages);
             default:
                 Console.Error.WriteLine("not a format this example handles: " + fileName);
                 return 2;
@@ -77,6 +81,59 @@ unsafe class Program
         finally
         {
             pptx::Module1.HookDomain(0);
+        }
+    }
+
+    static int RunXlsx(string fileName, int page, bool allPages)
+    {
+        xlsx::Module1.HookDomain(1);
+        try
+        {
+            fixed (char* pszFileName = fileName)
+            {
+                int format = xlsx::Module1.VerifyFileFormat(pszFileName);
+                Console.WriteLine($"VerifyFileFormat: {format}");
+                if (format != 1)
+                    return 1;
+
+                // Load flags 2 count every printed page of a letter-size page; 0 gives one page
+                // per sheet at the sheet's size.
+                xlsx::XlsxWindows._XLSXOPTIONS options = default;
+                options.dWidth = 8.5;
+                options.dHeight = 11;
+                options.uPageNumber = (uint)page;
+                options.uXResolution = 96;
+                options.uYResolution = 96;
+                options.uLoadFlags = allPages ? 2u : 0u;
+
+                _INFODISPATCH infoDispatch = default;
+                xlsx::XlsxWindows.NativeFilterData filterData = default;
+                int width, height, totalPages, bitsPerPixel;
+                int ret = xlsx::Module1.GetInformation(&infoDispatch, pszFileName, &options, &width, &height, &totalPages, &bitsPerPixel, &filterData);
+                Console.WriteLine($"GetInformation: {ret} pages={totalPages} width={width} height={height} bpp={bitsPerPixel}");
+                if (ret != 1)
+                    return 1;
+
+                xlsx::Module1.FreeFilterData(&filterData);
+                Console.WriteLine("FreeFilterData: done");
+            }
+
+            xlsx::XlsxWindows._METADATA metadata = default;
+            int metaRet = xlsx::Module1.ReadMetadata(&metadata, fileName);
+            Console.WriteLine($"ReadMetadata: {metaRet}");
+            Console.WriteLine($"  title: {new string(metadata.Title)}");
+            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
+            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
+            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
+            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
+            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
+            Console.WriteLine($"  created: {new string(metadata.Created)}");
+            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            return 0;
+        }
+        finally
+        {
+            xlsx::Module1.HookDomain(0);
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for the native host kernel: bitmap handles, memory helpers, simple pixel
-// operations, the support-lock check and a header-only image loader.
+// Stand-in for the native host kernel: bitmap handles, memory helpers, redirected file access,
+// simple pixel operations, the support-lock check and a header-only image loader.
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -38,6 +39,29 @@ public struct L_POINTD
 public enum L_LEADResourceDirectory
 {
     Application = 0
+}
+
+public struct tagPOINT
+{
+    public int x;
+    public int y;
+}
+
+/// <summary>Only held by pointer; no member is read.</summary>
+public struct tagLOGBRUSH
+{
+}
+
+/// <summary>How a rasterized document is sized on its page. Fixed keeps the page size.</summary>
+public enum RASTERIZEDOC_SIZEMODE
+{
+    SIZEMODE_FIXED = 0
+}
+
+/// <summary>A file opened by L_RedirectedOpen: a GCHandle of its stream.</summary>
+public struct L_HFILE__
+{
+    public IntPtr Stream;
 }
 
 public struct tagSIZE
@@ -89,6 +113,69 @@ public static unsafe class HostKernel
     {
         Buffer.MemoryCopy(src, dest, size, size);
         return dest;
+    }
+
+    public static void L_MemorySet(void* dest, int value, uint size)
+    {
+        Unsafe.InitBlockUnaligned(dest, (byte)value, size);
+    }
+
+    /// <summary>
+    /// Resizes a block from this allocator, keeping its contents; a null block is allocated anew.
+    /// line and file name the caller for diagnostics and are not used.
+    /// </summary>
+    public static void* L_LocalRealloc(void* block, uint size, int line, char* file)
+    {
+        return block == null ? (void*)Marshal.AllocHGlobal((nint)size) : (void*)Marshal.ReAllocHGlobal((nint)block, (nint)size);
+    }
+
+    public static void L_LocalFree(void* block, int line, char* file)
+    {
+        Marshal.FreeHGlobal((nint)block);
+    }
+
+    /// <summary>
+    /// Opens a file as _wopen does: the low two flag bits choose read (0), write (1) or both (2);
+    /// the other flags and the permission mode are not used. Returns (L_HFILE__*)-1 when the file
+    /// cannot be opened.
+    /// </summary>
+    public static L_HFILE__* L_RedirectedOpen(char* fileName, int flags, int mode)
+    {
+        FileStream stream;
+        try
+        {
+            FileAccess access = (flags & 3) == 0 ? FileAccess.Read : (flags & 3) == 1 ? FileAccess.Write : FileAccess.ReadWrite;
+            stream = new FileStream(new string(fileName), FileMode.Open, access, FileShare.ReadWrite);
+        }
+        catch (Exception)
+        {
+            return (L_HFILE__*)(-1);
+        }
+        L_HFILE__* file = (L_HFILE__*)Marshal.AllocHGlobal(sizeof(L_HFILE__));
+        file->Stream = GCHandle.ToIntPtr(GCHandle.Alloc(stream));
+        return file;
+    }
+
+    /// <summary>Returns the count of bytes read, 0 at the end of the file, or -1.</summary>
+    public static int L_RedirectedRead(L_HFILE__* file, byte* buffer, uint count)
+    {
+        try
+        {
+            return ((FileStream)GCHandle.FromIntPtr(file->Stream).Target).Read(new Span<byte>(buffer, (int)count));
+        }
+        catch (Exception)
+        {
+            return -1;
+        }
+    }
+
+    public static int L_RedirectedClose(L_HFILE__* file)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(file->Stream);
+        ((FileStream)handle.Target).Dispose();
+        handle.Free();
+        Marshal.FreeHGlobal((nint)file);
+        return 1;
     }
 
     /// <summary>

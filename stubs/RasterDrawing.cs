@@ -277,6 +277,21 @@ namespace RasterDrawing
             return 1;
         }
 
+        /// <summary>
+        /// Pie wedge of the ellipse inside the bounding box, from the start radial point to the end
+        /// one, filled with the brush.
+        /// </summary>
+        public static int AddDrawPie(Engine* engine, Pen* pen, Brush* brush, double left, double top, double right, double bottom, double xStart, double yStart, double xEnd, double yEnd)
+        {
+            if (engine == null)
+            {
+                return -1;
+            }
+            Write("AddDrawPie " + PenText(pen) + " " + BrushText(brush) + " rect=" + RectText(left, top, right, bottom)
+                + " start=" + PointText(xStart, yStart) + " end=" + PointText(xEnd, yEnd));
+            return 1;
+        }
+
         /// <summary>color1 is the text colour, color2 the background.</summary>
         public static int AddDrawText(Engine* engine, char* text, int length, tagLOGFONTW* lf, double left, double top, double right, double bottom, uint color1, uint color2, Alignment alignment)
         {

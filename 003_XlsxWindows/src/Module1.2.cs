@@ -422,25 +422,25 @@ partial class Module1
     {
         try
         {
-            IntPtr myworksheetArray = (IntPtr)(*(int*)((byte*)pfltData + 4)); // myworksheetArray
+            IntPtr myworksheetArray = pfltData->hMySheets; // myworksheetArray
             GCHandle sheetsHandle = GCHandle.FromIntPtr(myworksheetArray);
             XlsX.MySheets = (XlsxWindows.MyWorksheet[])sheetsHandle.Target;
 
-            IntPtr definedNamesPtr = (IntPtr)(*(int*)((byte*)pfltData + 8)); // definedNames
+            IntPtr definedNamesPtr = pfltData->hDefinedNames; // definedNames
             GCHandle definedNamesHandle = GCHandle.FromIntPtr(definedNamesPtr);
             XlsX.definedNames = (Dictionary<string, string>)definedNamesHandle.Target;
 
-            IntPtr sheetNamesPtr = (IntPtr)(*(int*)((byte*)pfltData + 12)); // sheetNames
+            IntPtr sheetNamesPtr = pfltData->hSheetNames; // sheetNames
             GCHandle sheetNamesHandle = GCHandle.FromIntPtr(sheetNamesPtr);
             XlsX.sheetNames = (Dictionary<string, string>)sheetNamesHandle.Target;
 
-            IntPtr spreadsheetDocPtr = (IntPtr)(*(int*)((byte*)pfltData + 16)); // XlsxDoc
+            IntPtr spreadsheetDocPtr = pfltData->hXlsxDoc; // XlsxDoc
             GCHandle spreadsheetDocHandle = GCHandle.FromIntPtr(spreadsheetDocPtr);
             XlsX.XlsxDoc = (SpreadsheetDocument)spreadsheetDocHandle.Target;
 
-            XlsX.nTotalPages = (int)(*(int*)((byte*)pfltData + 20)); // nWorkSheetCount
+            XlsX.nTotalPages = pfltData->nWorkSheetCount; // nWorkSheetCount
 
-            int nWorkSheetCount = (int)(*(int*)((byte*)pfltData + 20));
+            int nWorkSheetCount = pfltData->nWorkSheetCount;
 
             // A requested page past the sheet count is clamped to the last sheet before the page
             // is mapped to a sheet.
@@ -545,7 +545,7 @@ partial class Module1
             DestOptions.uPageNumber = (uint)*(int*)((byte*)pSrcOptions + 24); // uPageNumber;
             DestOptions.uXResolution = (uint)*(int*)((byte*)pSrcOptions + 28); // uXResolution;
             DestOptions.uYResolution = (uint)*(int*)((byte*)pSrcOptions + 32); // uYResolution;
-            DestOptions.uSizeMode = (RASTERIZEDOC_SIZEMODE)*(int*)((byte*)pSrcOptions + 40);// uSizeMode;
+            DestOptions.uSizeMode = (RASTERIZEDOC_SIZEMODE)(*(int*)((byte*)pSrcOptions + 40));// uSizeMode;
         }
         else
         {
@@ -757,7 +757,7 @@ partial class Module1
         int nPage = 1;
         if (uFlags == 2)
         {
-            IntPtr myworksheetArray = (IntPtr)(*(int*)((byte*)pfltData + 4)); // myworksheetArray
+            IntPtr myworksheetArray = pfltData->hMySheets; // myworksheetArray
             GCHandle gCHandle = GCHandle.FromIntPtr(myworksheetArray);
             MyWorksheet[] mySheets = (MyWorksheet[])gCHandle.Target;
             if (mySheets != null)
@@ -788,7 +788,7 @@ partial class Module1
     internal static unsafe int GetPagesBeforeSheetFromData(XlsxWindows.NativeFilterData* pfltData, int nSheetNo)
     {
         int nPageCount = 0;
-        IntPtr myworksheetArray = (IntPtr)(*(int*)((byte*)pfltData + 4)); // myworksheetArray
+        IntPtr myworksheetArray = pfltData->hMySheets; // myworksheetArray
         GCHandle gCHandle = GCHandle.FromIntPtr(myworksheetArray);
         MyWorksheet[] mySheets = (MyWorksheet[])gCHandle.Target;
         if (nSheetNo > 1 && mySheets != null)

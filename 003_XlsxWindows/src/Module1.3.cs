@@ -111,7 +111,7 @@ internal partial class Module1
                                     }
                                 }
 
-                                if (ExistsInArray(MySheet, AdObj) != 0)
+                                if (IsCellMerged(MySheet, AdObj) != 0)
                                 {
                                     MySheet.SortedCells.Add(AdObj);
                                 }

@@ -394,10 +394,9 @@ partial class Module1
         )
     {        
         // FontSize is in points and the resolution is in dots per inch, so one point is 1/72 inch.
-        // The extra factor of 20 in 1440 makes this result one twentieth of points times dpi. With
-        // size 11, a resolution of 1440 and a scale of 1, the height is 11. Adding 0.5 rounds to
-        // the nearest whole value.
-        int fHeight = (int)(((double)TempFont.FontSize.Val * Xlsx.Options.uYResolution * dScale) / (double)1440 + 0.5);
+        // With size 11, a resolution of 96 and a scale of 1, the height is 15. Adding 0.5 rounds
+        // to the nearest whole value.
+        int fHeight = (int)(((double)TempFont.FontSize.Val * Xlsx.Options.uYResolution * dScale) / (double)72 + 0.5);
         // A negative LOGFONT height asks GDI to match the character height rather than the cell
         // height.
         pMyLogFont.lfHeight = -fHeight;
@@ -507,11 +506,11 @@ partial class Module1
         pLogFont->lfHeight = pMyLogFont.lfHeight;
         pLogFont->lfWidth = pMyLogFont.lfWidth;
         pLogFont->lfWeight = pMyLogFont.lfWeight;
-        pLogFont->lfCharSet = pMyLogFont.lfCharSet;
-        pLogFont->lfItalic = pMyLogFont.lfItalic;
-        pLogFont->lfStrikeOut = pMyLogFont.lfStrikeOut;
-        pLogFont->lfUnderline = pMyLogFont.lfUnderline;
-        pLogFont->lfPitchAndFamily = pMyLogFont.lfPitchAndFamily;
+        pLogFont->lfCharSet = (sbyte)pMyLogFont.lfCharSet;
+        pLogFont->lfItalic = (sbyte)pMyLogFont.lfItalic;
+        pLogFont->lfStrikeOut = (sbyte)pMyLogFont.lfStrikeOut;
+        pLogFont->lfUnderline = (sbyte)pMyLogFont.lfUnderline;
+        pLogFont->lfPitchAndFamily = (sbyte)pMyLogFont.lfPitchAndFamily;
         byte* pChar = (byte*)pLogFont;
         // 28 is the byte offset of lfFaceName in LOGFONTW. The five 4-byte LONG fields come first,
         // then eight 1-byte fields. The face name buffer holds 32 UTF-16 characters.
@@ -527,11 +526,11 @@ partial class Module1
         // MarshalLogFont that means the zeroed buffer.
         if (!string.IsNullOrEmpty(StrSource))
         {
-            // The unmanaged copy is freed right after use. It must not be referenced once sd
-            // returns.
+            // The unmanaged copy is freed right after use. It must not be referenced once
+            // CopyWideText returns.
             IntPtr intPtr = Marshal.StringToHGlobalUni(StrSource);
             char* pvSource = (char*)(void*)intPtr;
-            sd(pwszDest, (uint)nDstLen, pvSource);
+            CopyWideText(pwszDest, (uint)nDstLen, pvSource);
             IntPtr ptr = new IntPtr((void*)pvSource);
             Marshal.FreeHGlobal(ptr);            
         }
@@ -543,7 +542,7 @@ partial class Module1
         {
             IntPtr intPtr = Marshal.StringToHGlobalUni(StrSource);
             char* pvSource = (char*)(void*)intPtr;
-            sd(pszDest, (uint)nDstLen, pvSource);
+            CopyWideText(pszDest, (uint)nDstLen, pvSource);
             IntPtr ptr = new IntPtr((void*)pvSource);
             Marshal.FreeHGlobal(ptr);            
         }
@@ -560,8 +559,8 @@ partial class Module1
         if (null != Filling.GradientFill)
         {
             //  solid color              
-            pMyXlsxBrush->lnType = (int)XlsxWindows._MYXLSXBRUSHTYPE.FILL_SOLID;
-            pMyXlsxBrush->uSolidColor0 = Module1.GetSpreadsheetColorValue(Xlsx,
+            pMyXlsxBrush->dwFillType = (int)XlsxWindows._MYXLSXBRUSHTYPE.FILL_SOLID;
+            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)Module1.GetSpreadsheetColorValue(Xlsx,
                Filling.GradientFill.GetFirstChild<GradientStop>().Color);
 
         }
@@ -586,7 +585,7 @@ partial class Module1
         }
         else if (ClrType.PresetColor != null)
         {
-            return GetColorFromPreset(ClrType.PresetColor);
+            return PresetColorToArgb(ClrType.PresetColor);
         }
         else if (ClrType.RgbColorModelHex != null)
         {
@@ -605,7 +604,7 @@ partial class Module1
         }
         else if (ClrType.SchemeColor != null)
         {
-            return GetColorFromScheme(Xlsx, ClrType.SchemeColor);
+            return SchemeColorToArgb(Xlsx, ClrType.SchemeColor);
         }
         else if (ClrType.SystemColor != null)
         {
@@ -857,7 +856,7 @@ partial class Module1
         // rows of 15 points each, row 4 has a top of 45.
         for (i = nVertFirst; i < nRowIndex; i++)
         {
-            prcDimensions->top += Module1.GetRowHeightPoints(
+            prcDimensions->rTop += Module1.GetRowHeightPoints(
         Xlsx,
         MySheet,
               (UInt32)i);
@@ -866,18 +865,18 @@ partial class Module1
 
         for (i = nHorizFirst; i < nColIndex; i++)
         {
-            prcDimensions->left += Module1.GetColumnWidth(
+            prcDimensions->rLeft += Module1.GetColumnWidthPoints(
               Xlsx,
               MySheet,
               (UInt32)i);
         }
         // Bottom and right hold the cell's own height and width, not absolute edges. Callers add
         // them to top and left.
-        prcDimensions->bottom = Module1.GetRowHeightPoints(
+        prcDimensions->rBottom = Module1.GetRowHeightPoints(
           Xlsx,
           MySheet,
           (UInt32)nRowIndex);
-        prcDimensions->right = Module1.GetColumnWidth(
+        prcDimensions->rRight = Module1.GetColumnWidthPoints(
           Xlsx,
           MySheet,
           (UInt32)nColIndex);

@@ -10,23 +10,6 @@ using PresetPatternValues = DocumentFormat.OpenXml.Drawing.PresetPatternValues;
 
 partial class Module1
 {
-    /// <summary>
-    /// memset is a C runtime export and uses the cdecl calling convention.
-    /// </summary>
-    [SuppressUnmanagedCodeSecurity]
-    [System.Runtime.InteropServices.DllImportAttribute("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl, EntryPoint = "memset")]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static unsafe extern void L_MemorySet(void* pDestination, Int32 c, UInt32 dwLength);
-
-    /// <summary>
-    /// GetSysColor is a user32 export and uses the stdcall calling convention. It returns a
-    /// COLORREF.
-    /// </summary>
-    [SuppressUnmanagedCodeSecurity]
-    [System.Runtime.InteropServices.DllImportAttribute("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall, EntryPoint = "GetSysColor")]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    internal static extern UInt32 GetSysColor(Int32 nIndex);
-
     internal static unsafe void GetTwoCellAnchorRect(XlsxReader Xlsx, MyWorksheet MySheet, DocumentFormat.OpenXml.Drawing.Spreadsheet.TwoCellAnchor TwoCell, NativeRect* prcDimensions)
     {
         // The caller's rectangle is copied and then overwritten with zeros, so any values passed
@@ -206,7 +189,7 @@ partial class Module1
             case PresetPatternValues.Cross:
             case PresetPatternValues.SmallGrid:
             case PresetPatternValues.LargeGrid:
-            case PresetPatternValues.DottedGrid:
+            case PresetPatternValues.DotGrid:
                 {
                     pMyXlsxBrush->dwFillType = 2;
                     pMyXlsxBrush->dwColourOrHatchStyle = (Int32)GetColorValue(Xlsx, PatFill.GetFirstChild<DocumentFormat.OpenXml.Drawing.ForegroundColor>());

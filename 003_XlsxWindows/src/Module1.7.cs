@@ -9,7 +9,6 @@ using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Color = DocumentFormat.OpenXml.Drawing.Color;
 using Windows = System.Windows;
 
 

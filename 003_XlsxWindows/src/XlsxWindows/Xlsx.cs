@@ -11,7 +11,6 @@ using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Color = DocumentFormat.OpenXml.Drawing.Color;
 using Windows = System.Windows;
 
 using System.Drawing.Drawing2D;
