@@ -196,7 +196,8 @@ partial class Module1
     /// </summary>
     internal static int gn(int nYear, int nDayOfYear)
     {
-        for (int nMonth = 1; nMonth < gm(nYear, nDayOfYear); nMonth++)
+        int nLastMonth = gm(nYear, nDayOfYear);
+        for (int nMonth = 1; nMonth < nLastMonth; nMonth++)
         {
             nDayOfYear -= DaysInMonth(nYear, nMonth);
         }
