@@ -278,8 +278,8 @@ namespace RasterDrawing
         }
 
         /// <summary>
-        /// Pie wedge of the ellipse inside the bounding box, from the start radial point to the end
-        /// one, filled with the brush.
+        /// Pie wedge of the ellipse inside the bounding box, swept counterclockwise on screen from
+        /// the start radial point to the end one, filled with the brush.
         /// </summary>
         public static int AddDrawPie(Engine* engine, Pen* pen, Brush* brush, double left, double top, double right, double bottom, double xStart, double yStart, double xEnd, double yEnd)
         {

@@ -11,130 +11,77 @@ partial class Module1
 {
     // The table outline. Each piece is drawn with a border of the table's style: the outer edges
     // and corners from the whole-table part, the line under the header row from the header-row
-    // part, and the lines above and below the totals row from the totals-row part. A corner is the
+    // part, and the lines above and below the totals row from the totals-row part (the one below
+    // over the table's bottom edge). A corner is the
     // square join where a horizontal border meets a side, drawn only for borders wider than one
-    // pixel. Every piece returns 1 when drawn or when its border is absent.
+    // pixel. Every piece returns 1 when drawn or when its border or row is absent. The numbers
+    // name the table's edges as GetTableEdges gives them: 0 left, 1 top, 2 right, 3 bottom, 4 the
+    // bottom of the header row, 5 the top of the totals row.
 
     internal static unsafe int DrawRacetrackAxisTopLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
     {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        int hr = DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, e[0], e[1], e[2], e[1]);
-        if (1 != hr || e[4] < 0)
-            return hr;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, e[0], e[4], e[2], e[4]);
+        int hr = DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, 0, 1, 2, 1, 0);
+        return (1 != hr) ? hr : DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, 0, 4, 2, 4, 4);
     }
 
     internal static unsafe int DrawRacetrackAxisBottomLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
     {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] < 0)
-            return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, e[0], e[3], e[2], e[3]);
-        int hr = DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, e[0], e[5], e[2], e[5]);
-        if (1 != hr)
-            return hr;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, e[0], e[3], e[2], e[3]);
+        int hr = DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, 0, 3, 2, 3, 0);
+        if (1 == hr)
+            hr = DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, 0, 5, 2, 5, 5);
+        return (1 != hr) ? hr : DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, 0, 3, 2, 3, 5);
     }
 
-    internal static unsafe int DrawRacetrackAxisLeftLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
+    internal static unsafe int DrawRacetrackAxisLeftLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 1, 0, 1, 0, 3, 0);
+
+    internal static unsafe int DrawRacetrackAxisRightLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 2, 2, 1, 2, 3, 0);
+
+    internal static unsafe int DrawRacetrackTopLeftCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, 0, 1, 0, 1, 0);
+
+    internal static unsafe int DrawRacetrackTopRightCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, 2, 1, 2, 1, 0);
+
+    internal static unsafe int DrawRacetrackBottomLeftCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, 0, 3, 0, 3, 0);
+
+    internal static unsafe int DrawRacetrackBottomRightCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, 2, 3, 2, 3, 0);
+
+    internal static unsafe int DrawRacetrackTopLeftBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, 0, 4, 0, 4, 4);
+
+    internal static unsafe int DrawRacetrackTopRightBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, 2, 4, 2, 4, 4);
+
+    internal static unsafe int DrawRacetrackBottomLeftTopCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, 0, 5, 0, 5, 5);
+
+    internal static unsafe int DrawRacetrackBottomRightTopCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, 2, 5, 2, 5, 5);
+
+    internal static unsafe int DrawRacetrackBottomLeftBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, 0, 3, 0, 3, 5);
+
+    internal static unsafe int DrawRacetrackBottomRightBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject) =>
+        DrawRacetrackPiece(Xlsx, MySheet, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, 2, 3, 2, 3, 5);
+
+    /// <summary>
+    /// One piece of the outline, from edge (nX1, nY1) to edge (nX2, nY2), along border nSide of
+    /// the style part. nRow 4 draws it only with a header row, 5 only with a totals row, 0 always.
+    /// </summary>
+    internal static unsafe int DrawRacetrackPiece(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject, TableStyleValues Part, int nSide, int nX1, int nY1, int nX2, int nY2, int nRow)
     {
         double* e = stackalloc double[6];
         GetTableEdges(Xlsx, MySheet, TableObject, e);
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 1, e[0], e[1], e[0], e[3]);
-    }
-
-    internal static unsafe int DrawRacetrackAxisRightLine(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 2, e[2], e[1], e[2], e[3]);
-    }
-
-    internal static unsafe int DrawRacetrackTopLeftCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, e[0], e[1], e[0], e[1]);
-    }
-
-    internal static unsafe int DrawRacetrackTopRightCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 0, e[2], e[1], e[2], e[1]);
-    }
-
-    internal static unsafe int DrawRacetrackBottomLeftCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] >= 0)
+        if (nRow > 0 && e[nRow] < 0)
+        {
             return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, e[0], e[3], e[0], e[3]);
-    }
+        }
 
-    internal static unsafe int DrawRacetrackBottomRightCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] >= 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.WholeTable, 3, e[2], e[3], e[2], e[3]);
-    }
-
-    internal static unsafe int DrawRacetrackTopLeftBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[4] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, e[0], e[4], e[0], e[4]);
-    }
-
-    internal static unsafe int DrawRacetrackTopRightBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[4] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.HeaderRow, 3, e[2], e[4], e[2], e[4]);
-    }
-
-    internal static unsafe int DrawRacetrackBottomLeftTopCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, e[0], e[5], e[0], e[5]);
-    }
-
-    internal static unsafe int DrawRacetrackBottomRightTopCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 0, e[2], e[5], e[2], e[5]);
-    }
-
-    internal static unsafe int DrawRacetrackBottomLeftBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, e[0], e[3], e[0], e[3]);
-    }
-
-    internal static unsafe int DrawRacetrackBottomRightBottomCorner(XlsxReader Xlsx, MyWorksheet MySheet, Engine* engineDispatch, XlsxObject TableObject)
-    {
-        double* e = stackalloc double[6];
-        GetTableEdges(Xlsx, MySheet, TableObject, e);
-        if (e[5] < 0)
-            return 1;
-        return DrawTableBorder(Xlsx, engineDispatch, TableObject, TableStyleValues.TotalRow, 3, e[2], e[3], e[2], e[3]);
+        return DrawTableBorder(Xlsx, engineDispatch, TableObject, Part, nSide, e[nX1], e[nY1], e[nX2], e[nY2]);
     }
 
     /// <summary>
@@ -247,12 +194,7 @@ partial class Module1
         bool bHorizontal = null != Bar.BarDirection && BarDirectionValues.Bar == Bar.BarDirection.Val.Value;
         List<List<double>> Series = new List<List<double>>();
         List<OpenXmlElement> SeriesElements = new List<OpenXmlElement>(Bar.Elements<BarChartSeries>());
-
-        foreach (OpenXmlElement SeriesElement in SeriesElements)
-        {
-            Series.Add(GetChartSeriesValues(SeriesElement));
-        }
-        int nCategories = GetChartValueRange(Series, &dMin, &dMax);
+        int nCategories = ReadChartSeries(SeriesElements, Series, &dMin, &dMax);
         int hr = DrawChartFrame(Xlsx, engineDispatch, ChartSpace, rcChart, &rcPlot);
         if (1 != hr || 0 == nCategories)
         {
@@ -301,12 +243,7 @@ partial class Module1
         LineChart Line = ChartSpace.GetFirstChild<Chart>().PlotArea.GetFirstChild<LineChart>();
         List<List<double>> Series = new List<List<double>>();
         List<OpenXmlElement> SeriesElements = new List<OpenXmlElement>(Line.Elements<LineChartSeries>());
-
-        foreach (OpenXmlElement SeriesElement in SeriesElements)
-        {
-            Series.Add(GetChartSeriesValues(SeriesElement));
-        }
-        int nCategories = GetChartValueRange(Series, &dMin, &dMax);
+        int nCategories = ReadChartSeries(SeriesElements, Series, &dMin, &dMax);
         int hr = DrawChartFrame(Xlsx, engineDispatch, ChartSpace, rcChart, &rcPlot);
         if (1 != hr || 0 == nCategories)
         {
@@ -383,7 +320,8 @@ partial class Module1
         }
         ComputePieSectionCenters(&PieChart);
 
-        // The rim first, then the top; a slice runs from where the one before it ended.
+        // The rim first, then the top; a slice runs from where the one before it ended. The engine
+        // sweeps counterclockwise from the start point, so each slice is passed end first.
         double dDepth = PieChart._dWidth * 0.1;
         for (int nLayer = 0; nLayer < 2 && 1 == hr; nLayer++)
         {
@@ -432,16 +370,19 @@ partial class Module1
     }
 
     /// <summary>
-    /// The smallest and largest value, zero included and never equal, and the category count.
+    /// Reads each series' values into Series and gives the smallest and largest value, zero
+    /// included and never equal; returns the category count.
     /// </summary>
-    internal static unsafe int GetChartValueRange(List<List<double>> Series, double* pdMin, double* pdMax)
+    internal static unsafe int ReadChartSeries(List<OpenXmlElement> SeriesElements, List<List<double>> Series, double* pdMin, double* pdMax)
     {
         int nCategories = 0;
 
         *pdMin = 0;
         *pdMax = 0;
-        foreach (List<double> Values in Series)
+        foreach (OpenXmlElement SeriesElement in SeriesElements)
         {
+            List<double> Values = GetChartSeriesValues(SeriesElement);
+            Series.Add(Values);
             nCategories = Math.Max(nCategories, Values.Count);
             foreach (double dValue in Values)
             {
