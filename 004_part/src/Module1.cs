@@ -217,4 +217,80 @@ internal class Module1
             xpsDocument.Close();
         }
     }
+
+    /// <summary>
+    /// Writes pages of doc, numbered from 1 across the sequence, into the new file newDocument:
+    /// page pageNumber alone, or every page but pageToSkip when pageNumber is 0. Returns the
+    /// number of pages written, or -5 when a page fails to load or to write.
+    /// </summary>
+    internal static unsafe int WriteXpsFixedPages(XpsDocument doc, int pageNumber, int pageToSkip, string newDocument)
+    {
+        int numPages = 0;
+        int written = 0;
+        XpsDocument xpsDocument = new XpsDocument(newDocument, FileAccess.ReadWrite);
+        try
+        {
+            SerializerWriterCollator vxpsd = XpsDocument.CreateXpsDocumentWriter(xpsDocument).CreateVisualsCollator();
+            vxpsd.BeginBatchWrite();
+            foreach (DocumentReference dr in doc.GetFixedDocumentSequence().References)
+            {
+                foreach (PageContent pageContent in dr.GetDocument(false).Pages)
+                {
+                    numPages++;
+                    if (numPages == pageNumber || (pageNumber == 0 && numPages != pageToSkip))
+                    {
+                        FixedPage fixedPage = null;
+                        int ret = GetXpsFixedPage(&fixedPage, pageContent);
+                        if (ret == 1)
+                            ret = AddXpsFixedPage(fixedPage, vxpsd);
+                        if (ret != 1)
+                            return ret;
+                        written++;
+                    }
+                }
+            }
+            vxpsd.EndBatchWrite();
+        }
+        finally
+        {
+            xpsDocument.Close();
+        }
+        return written;
+    }
+
+    /// <summary>
+    /// Writes the documents of leadDocument and then those of sourceDocument into a new file and
+    /// copies it over targetDocument, so the target may be one of the two.
+    /// </summary>
+    internal static void MergeXpsDocuments(string targetDocument, string leadDocument, string sourceDocument)
+    {
+        string newDocument = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        FixedDocumentSequence seqNew = new FixedDocumentSequence();
+        AddXPSDocuments(leadDocument, seqNew);
+        AddXPSDocuments(sourceDocument, seqNew);
+        XpsDocument xpsDocument = new XpsDocument(newDocument, FileAccess.ReadWrite);
+        try
+        {
+            XpsDocument.CreateXpsDocumentWriter(xpsDocument).Write(seqNew);
+        }
+        finally
+        {
+            xpsDocument.Close();
+        }
+        ReplaceXpsFile(targetDocument, newDocument);
+    }
+
+    internal static void ReplaceXpsFile(string targetDocument, string newDocument)
+    {
+        FileStream fileStream = new FileStream(targetDocument, FileMode.Create, FileAccess.Write);
+        try
+        {
+            WriteStream(fileStream, newDocument);
+        }
+        finally
+        {
+            fileStream.Close();
+            File.Delete(newDocument);
+        }
+    }
 }
