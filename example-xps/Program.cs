@@ -2,6 +2,7 @@
 // imaging host does and prints what they hand back. The filters run on WPF, so this program
 // builds everywhere but runs only on Windows. The files it writes go to the temp folder.
 extern alias xpsinterop;
+extern alias xpsreader;
 
 using System;
 using System.IO;
@@ -21,7 +22,10 @@ unsafe class Program
         string outDir = Path.Combine(Path.GetTempPath(), "example-xps");
         Directory.CreateDirectory(outDir);
 
-        return RunXpsInterop(fileName, page, outDir);
+        Console.WriteLine("XpsInterop:");
+        int ret = RunXpsInterop(fileName, page, outDir);
+        Console.WriteLine("XpsReader:");
+        return RunXpsReader(fileName, page) | ret;
     }
 
     static int RunXpsInterop(string fileName, int page, string outDir)
@@ -57,6 +61,32 @@ unsafe class Program
             Console.WriteLine($"CreateXPSStreamPages page.xps + file: {ret} {mergedFile} pages={PageCount(pszMerged)}");
             ret = xpsinterop::Module1.RemovePagesFromXpsFile(pszMerged, 1);
             Console.WriteLine($"RemovePagesFromXpsFile page 1: {ret} pages={PageCount(pszMerged)}");
+        }
+        return 0;
+    }
+
+    static int RunXpsReader(string fileName, int page)
+    {
+        ushort* result = stackalloc ushort[256];
+        using (xpsreader::CXPSReader reader = new xpsreader::CXPSReader(19))
+        {
+            reader.mFileName = fileName;
+            // The host's display list that the metadata and the page go to; the engine stand-in prints
+            // one line per call it receives.
+            reader.mCDLHandler = (IntPtr)1;
+            fixed (char* pszFile = fileName)
+                Console.WriteLine($"ValidateUri: {reader.ValidateUri((ushort*)pszFile)}");
+
+            bool opened = reader.OpenXPSFile(result);
+            Console.WriteLine($"OpenXPSFile: {opened} {new string((char*)result)}");
+            if (!opened)
+                return 1;
+            Console.WriteLine($"GetNumPages: {reader.GetNumPages(result)}");
+            reader.GetMetadata();
+
+            bool rendered = reader.ReadPage(page - 1, result);
+            Console.WriteLine($"ReadPage {page}: {rendered} {new string((char*)result)}");
+            Console.WriteLine($"CloseFile: {reader.CloseFile()}");
         }
         return 0;
     }

@@ -316,7 +316,7 @@ unsafe partial class CXPSReader : IDisposable
 
     private Color mBackgroundColor { get { return m_backgroundColor; } set { m_backgroundColor = value; } }
     
-    private IntPtr mCDLHandler { get { return m_CDLHandler; } set { m_CDLHandler = value; } }
+    public IntPtr mCDLHandler { get { return m_CDLHandler; } set { m_CDLHandler = value; } }
 
     private Dictionary<string, int> mLinkTargetCollectionDict { get { return m_linkTargetCollectionDict; } set { m_linkTargetCollectionDict = value; } }
 
