@@ -13,20 +13,21 @@ unsafe class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: example FILE [PAGE] [--remove-printer-part] [--all-pages]");
+            Console.Error.WriteLine("usage: example FILE [PAGE] [--remove-printer-part] [--all-pages] [--from-file]");
             return 2;
         }
         string fileName = args[0];
         int page = args.Length > 1 && int.TryParse(args[1], out int n) ? n : 1;
         bool removePrinterPart = Array.IndexOf(args, "--remove-printer-part") >= 0;
         bool allPages = Array.IndexOf(args, "--all-pages") >= 0;
+        bool fromFile = Array.IndexOf(args, "--from-file") >= 0;
 
         switch (Path.GetExtension(fileName).ToLowerInvariant())
         {
             case ".pptx":
                 return RunPptx(fileName, page, removePrinterPart);
             case ".xlsx":
-                return RunXlsx(fileName, page, allPages);
+                return RunXlsx(fileName, page, allPages, fromFile);
             default:
                 Console.Error.WriteLine("not a format this example handles: " + fileName);
                 return 2;
@@ -84,7 +85,7 @@ unsafe class Program
         }
     }
 
-    static int RunXlsx(string fileName, int page, bool allPages)
+    static int RunXlsx(string fileName, int page, bool allPages, bool fromFile)
     {
         xlsx::Module1.HookDomain(1);
         try
@@ -106,16 +107,30 @@ unsafe class Program
                 options.uYResolution = 96;
                 options.uLoadFlags = allPages ? 2u : 0u;
 
+                // The page is rendered from the filter data of the info pass, or, with
+                // --from-file, straight from the file as a host without that data does.
                 _INFODISPATCH infoDispatch = default;
                 xlsx::XlsxWindows.NativeFilterData filterData = default;
-                int width, height, totalPages, bitsPerPixel;
-                int ret = xlsx::Module1.GetInformation(&infoDispatch, pszFileName, &options, &width, &height, &totalPages, &bitsPerPixel, &filterData);
-                Console.WriteLine($"GetInformation: {ret} pages={totalPages} width={width} height={height} bpp={bitsPerPixel}");
-                if (ret != 1)
-                    return 1;
+                int width, height, totalPages, bitsPerPixel, ret;
+                if (!fromFile)
+                {
+                    ret = xlsx::Module1.GetInformation(&infoDispatch, pszFileName, &options, &width, &height, &totalPages, &bitsPerPixel, &filterData);
+                    Console.WriteLine($"GetInformation: {ret} pages={totalPages} width={width} height={height} bpp={bitsPerPixel}");
+                    if (ret != 1)
+                        return 1;
+                }
 
-                xlsx::Module1.FreeFilterData(&filterData);
-                Console.WriteLine("FreeFilterData: done");
+                _LOADDISPATCH loadDispatch = default;
+                _BITMAPHANDLE bitmap = default;
+                ret = xlsx::Module1.LoadFile(&loadDispatch, pszFileName, &options, &bitmap, 0, fromFile ? null : &filterData);
+                Console.WriteLine($"LoadFile page {page}: {ret} bitmap={bitmap.Width}x{bitmap.Height}x{bitmap.BitsPerPixel}");
+                HostKernel.L_FreeBitmap(&bitmap);
+
+                if (!fromFile)
+                {
+                    xlsx::Module1.FreeFilterData(&filterData);
+                    Console.WriteLine("FreeFilterData: done");
+                }
             }
 
             xlsx::XlsxWindows._METADATA metadata = default;

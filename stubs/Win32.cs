@@ -1,7 +1,22 @@
-// Stand-in for the operating-system calls the filters use: file deletion and the default
-// system colour table.
+// Stand-in for the operating-system calls the filters use: file deletion, the default
+// system colour table and date formatting.
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text;
+
+/// <summary>A calendar date and time, as the date formatting call takes it.</summary>
+public struct _SYSTEMTIME
+{
+    public ushort wYear;
+    public ushort wMonth;
+    public ushort wDayOfWeek;
+    public ushort wDay;
+    public ushort wHour;
+    public ushort wMinute;
+    public ushort wSecond;
+    public ushort wMilliseconds;
+}
 
 public static unsafe class Win32
 {
@@ -68,6 +83,91 @@ public static unsafe class Win32
     public static uint GetSysColor(int index)
     {
         return index >= 0 && index < SystemColors.Length ? SystemColors[index] : 0;
+    }
+
+    /// <summary>
+    /// Formats a date with a picture string in the locale's names: d and dd the day, ddd and dddd
+    /// the day's name, M and MM the month, MMM and MMMM its name, y the year without its century
+    /// and leading zero, yy the same with it, yyyy the whole year, g the era; text in single quotes
+    /// ('' for a quote) and every other character are copied. A null picture takes the locale's
+    /// short date. Locale 0 and the user default (0x400) are the current culture. The day of the
+    /// week is worked out from the date and flags is not read. Returns the characters written with
+    /// the terminator, the count needed when size is 0, or 0 for a date that does not exist or a
+    /// buffer too small.
+    /// </summary>
+    public static int GetDateFormatW(uint locale, uint flags, _SYSTEMTIME* date, char* format, char* buffer, int size)
+    {
+        CultureInfo culture = locale == 0 || locale == 0x400 ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo((int)locale);
+        DateTimeFormatInfo names = culture.DateTimeFormat;
+        DateTime day;
+        try
+        {
+            day = date == null ? DateTime.Today : new DateTime(date->wYear, date->wMonth, date->wDay);
+        }
+        catch (ArgumentOutOfRangeException)
+        {
+            return 0;
+        }
+        string picture = format == null ? names.ShortDatePattern : new string(format);
+        StringBuilder text = new StringBuilder();
+        for (int i = 0; i < picture.Length; i++)
+        {
+            char c = picture[i];
+            if (c == '\'')
+            {
+                while (++i < picture.Length)
+                {
+                    if (picture[i] == '\'')
+                    {
+                        if (i + 1 >= picture.Length || picture[i + 1] != '\'')
+                        {
+                            break;
+                        }
+                        i++;
+                    }
+                    text.Append(picture[i]);
+                }
+                continue;
+            }
+            int run = 1;
+            while (i + run < picture.Length && picture[i + run] == c)
+            {
+                run++;
+            }
+            i += run - 1;
+            switch (c)
+            {
+                case 'd':
+                    text.Append(run == 1 ? day.Day.ToString() : run == 2 ? day.Day.ToString("00") : run == 3 ? names.GetAbbreviatedDayName(day.DayOfWeek) : names.GetDayName(day.DayOfWeek));
+                    break;
+                case 'M':
+                    text.Append(run == 1 ? day.Month.ToString() : run == 2 ? day.Month.ToString("00") : run == 3 ? names.GetAbbreviatedMonthName(day.Month) : names.GetMonthName(day.Month));
+                    break;
+                case 'y':
+                    text.Append(run == 1 ? (day.Year % 100).ToString() : run == 2 ? (day.Year % 100).ToString("00") : day.Year.ToString());
+                    break;
+                case 'g':
+                    text.Append(names.GetEraName(names.Calendar.GetEra(day)));
+                    break;
+                default:
+                    text.Append(c, run);
+                    break;
+            }
+        }
+        if (size == 0)
+        {
+            return text.Length + 1;
+        }
+        if (text.Length + 1 > size)
+        {
+            return 0;
+        }
+        for (int i = 0; i < text.Length; i++)
+        {
+            buffer[i] = text[i];
+        }
+        buffer[text.Length] = '\0';
+        return text.Length + 1;
     }
 
     private static uint Rgb(int red, int green, int blue)

@@ -1,16 +1,20 @@
 using System;
+using System.IO;
 using System.Text;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using A = DocumentFormat.OpenXml.Drawing;
+using C = DocumentFormat.OpenXml.Drawing.Charts;
+using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
 namespace Tests
 {
     /// <summary>
     /// Builds a small .xlsx for the spreadsheet tests: a theme, a stylesheet, shared strings,
-    /// a defined name, core properties and two sheets. "Summary" holds a merged title, numbers,
-    /// text, a date, a percentage, a fraction, a custom format, fills, borders and formulas;
-    /// "Data" is 120 rows long, three printed letter pages at 96 dpi.
+    /// a defined name, core properties and three sheets. "Summary" holds a merged title, numbers,
+    /// text, a date, a percentage, a fraction, a custom format, fills, a conditional fill, borders
+    /// and formulas; "Data" is 120 rows long, three printed letter pages at 96 dpi; "Chart" holds
+    /// a table, a formula on its text, and a column chart of it, a picture and a triangle.
     /// </summary>
     internal static class SampleWorkbook
     {
@@ -21,7 +25,7 @@ namespace Tests
 
         // Cell formats (the s attribute): 0 default, 1 bold centred title, 2 #,##0.00 with a thin
         // border, 3 date, 4 0.00%, 5 # ?/?, 6 yellow fill, 7 custom 0.0 "kg", 8 accent-1 tinted fill.
-        static readonly string[] SharedStrings = { "Quarterly summary", "Item", "Amount", "Date", "Share", "Widgets", "Gadgets", "Ratio", "Total", "Weight" };
+        static readonly string[] SharedStrings = { "Quarterly summary", "Item", "Amount", "Date", "Share", "Widgets", "Gadgets", "Ratio", "Total", "Weight", "Region", "Sales", "North", "South", "West" };
 
         public static void Create(string path)
         {
@@ -34,8 +38,18 @@ namespace Tests
                 book.AddNewPart<ThemePart>("rId4").Theme = new A.Theme(ThemeXml);
                 book.AddNewPart<SharedStringTablePart>("rId5").SharedStringTable = new SharedStringTable(SharedStringsXml);
 
+                WorksheetPart chart = book.AddNewPart<WorksheetPart>("rId6");
+                DrawingsPart drawing = chart.AddNewPart<DrawingsPart>("rId1");
+                chart.AddNewPart<TableDefinitionPart>("rId2").Table = new Table(TableXml);
+                drawing.AddNewPart<ChartPart>("rId1").ChartSpace = new C.ChartSpace(ChartXml);
+                using (MemoryStream png = new MemoryStream(SampleDeck.Png(4, 3)))
+                    drawing.AddImagePart(ImagePartType.Png, "rId2").FeedData(png);
+                drawing.WorksheetDrawing = new Xdr.WorksheetDrawing(DrawingXml);
+                chart.Worksheet = new Worksheet(ChartSheetXml);
+
                 book.Workbook = new Workbook($"<workbook {Ns}><sheets>"
-                    + "<sheet name=\"Summary\" sheetId=\"1\" r:id=\"rId1\"/><sheet name=\"Data\" sheetId=\"2\" r:id=\"rId2\"/></sheets>"
+                    + "<sheet name=\"Summary\" sheetId=\"1\" r:id=\"rId1\"/><sheet name=\"Data\" sheetId=\"2\" r:id=\"rId2\"/>"
+                    + "<sheet name=\"Chart\" sheetId=\"3\" r:id=\"rId6\"/></sheets>"
                     + "<definedNames><definedName name=\"Rate\">Summary!$D$3</definedName></definedNames></workbook>");
                 summary.Worksheet = new Worksheet(SummaryXml);
                 data.Worksheet = new Worksheet(DataXml);
@@ -69,7 +83,50 @@ namespace Tests
             + "<row r=\"6\">" + Str("A6", "Total")
             + "<c r=\"B6\" s=\"2\"><f>SUM(B3:B4)</f><v>3734.5</v></c><c r=\"D6\" s=\"4\"><f ca=\"1\">D3+D4</f><v>0</v></c></row>"
             + "<row r=\"7\">" + Str("A7", "Weight") + Num("B7", 12.5, 7) + "</row>"
-            + "</sheetData><mergeCells count=\"1\"><mergeCell ref=\"A1:D1\"/></mergeCells></worksheet>";
+            + "</sheetData><mergeCells count=\"1\"><mergeCell ref=\"A1:D1\"/></mergeCells>"
+            + "<conditionalFormatting sqref=\"B3:B4\"><cfRule type=\"expression\" dxfId=\"0\" priority=\"1\"><formula>$B3&gt;2000</formula></cfRule></conditionalFormatting></worksheet>";
+
+        // The table A1:B4 in the default table style, a formula on its first region's name, and
+        // the drawing: the chart over D3:I15, the 64 by 48 pixel picture at A7 and the triangle,
+        // turned a quarter, over A11:B15.
+        static string ChartSheetXml =>
+            $"<worksheet {Ns}><sheetData>"
+            + "<row r=\"1\">" + Str("A1", "Region") + Str("B1", "Sales") + "<c r=\"D1\" t=\"str\"><f ca=\"1\">CONCATENATE(A2,\" leads\")</f><v></v></c></row>"
+            + "<row r=\"2\">" + Str("A2", "North") + Num("B2", 120) + "</row>"
+            + "<row r=\"3\">" + Str("A3", "South") + Num("B3", 80) + "</row>"
+            + "<row r=\"4\">" + Str("A4", "West") + Num("B4", 100) + "</row>"
+            + "</sheetData><drawing r:id=\"rId1\"/><tableParts count=\"1\"><tablePart r:id=\"rId2\"/></tableParts></worksheet>";
+
+        static string TableXml =>
+            $"<table {Ns} id=\"1\" name=\"Sales\" displayName=\"Sales\" ref=\"A1:B4\"><autoFilter ref=\"A1:B4\"/>"
+            + "<tableColumns count=\"2\"><tableColumn id=\"1\" name=\"Region\"/><tableColumn id=\"2\" name=\"Sales\"/></tableColumns>"
+            + "<tableStyleInfo name=\"TableStyleMedium2\" showFirstColumn=\"0\" showLastColumn=\"0\" showRowStripes=\"1\" showColumnStripes=\"0\"/></table>";
+
+        static string ChartXml =>
+            "<c:chartSpace xmlns:c=\"http://schemas.openxmlformats.org/drawingml/2006/chart\" " + NsA + "><c:chart><c:plotArea><c:layout/>"
+            + "<c:barChart><c:barDir val=\"col\"/><c:grouping val=\"clustered\"/><c:ser><c:idx val=\"0\"/><c:order val=\"0\"/>"
+            + "<c:val><c:numRef><c:f>Chart!$B$2:$B$4</c:f><c:numCache><c:ptCount val=\"3\"/><c:pt idx=\"0\"><c:v>120</c:v></c:pt>"
+            + "<c:pt idx=\"1\"><c:v>80</c:v></c:pt><c:pt idx=\"2\"><c:v>100</c:v></c:pt></c:numCache></c:numRef></c:val></c:ser>"
+            + "<c:gapWidth val=\"150\"/><c:axId val=\"1\"/><c:axId val=\"2\"/></c:barChart></c:plotArea></c:chart></c:chartSpace>";
+
+        static string Marker(string name, int col, int row) =>
+            $"<xdr:{name}><xdr:col>{col}</xdr:col><xdr:colOff>0</xdr:colOff><xdr:row>{row}</xdr:row><xdr:rowOff>0</xdr:rowOff></xdr:{name}>";
+
+        static string DrawingXml =>
+            "<xdr:wsDr xmlns:xdr=\"http://schemas.openxmlformats.org/drawingml/2006/spreadsheetDrawing\" " + NsA
+            + " xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\">"
+            + "<xdr:twoCellAnchor>" + Marker("from", 3, 2) + Marker("to", 9, 15)
+            + "<xdr:graphicFrame macro=\"\"><xdr:nvGraphicFramePr><xdr:cNvPr id=\"2\" name=\"Chart 1\"/><xdr:cNvGraphicFramePr/></xdr:nvGraphicFramePr>"
+            + "<xdr:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"0\" cy=\"0\"/></xdr:xfrm><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/chart\">"
+            + "<c:chart xmlns:c=\"http://schemas.openxmlformats.org/drawingml/2006/chart\" r:id=\"rId1\"/></a:graphicData></a:graphic></xdr:graphicFrame><xdr:clientData/></xdr:twoCellAnchor>"
+            + "<xdr:twoCellAnchor>" + Marker("from", 0, 10) + Marker("to", 2, 15)
+            + "<xdr:sp macro=\"\" textlink=\"\"><xdr:nvSpPr><xdr:cNvPr id=\"4\" name=\"Triangle 3\"/><xdr:cNvSpPr/></xdr:nvSpPr>"
+            + "<xdr:spPr><a:xfrm rot=\"5400000\"><a:off x=\"0\" y=\"0\"/><a:ext cx=\"0\" cy=\"0\"/></a:xfrm><a:prstGeom prst=\"triangle\"><a:avLst/></a:prstGeom>"
+            + "<a:solidFill><a:srgbClr val=\"FF0000\"/></a:solidFill><a:ln w=\"12700\"><a:solidFill><a:srgbClr val=\"000000\"/></a:solidFill></a:ln></xdr:spPr></xdr:sp><xdr:clientData/></xdr:twoCellAnchor>"
+            + "<xdr:oneCellAnchor>" + Marker("from", 0, 6) + "<xdr:ext cx=\"609600\" cy=\"457200\"/>"
+            + "<xdr:pic><xdr:nvPicPr><xdr:cNvPr id=\"3\" name=\"Picture 2\"/><xdr:cNvPicPr/></xdr:nvPicPr>"
+            + "<xdr:blipFill><a:blip r:embed=\"rId2\"/><a:stretch><a:fillRect/></a:stretch></xdr:blipFill>"
+            + "<xdr:spPr><a:prstGeom prst=\"rect\"><a:avLst/></a:prstGeom></xdr:spPr></xdr:pic><xdr:clientData/></xdr:oneCellAnchor></xdr:wsDr>";
 
         static string DataXml
         {
@@ -114,7 +171,7 @@ namespace Tests
             + "<xf numFmtId=\"164\" fontId=\"0\" fillId=\"0\" borderId=\"0\" xfId=\"0\" applyNumberFormat=\"1\"/>"
             + "<xf numFmtId=\"0\" fontId=\"0\" fillId=\"3\" borderId=\"0\" xfId=\"0\" applyFill=\"1\"/></cellXfs>"
             + "<cellStyles count=\"1\"><cellStyle name=\"Normal\" xfId=\"0\" builtinId=\"0\"/></cellStyles>"
-            + "<dxfs count=\"0\"/><tableStyles count=\"0\" defaultTableStyle=\"TableStyleMedium2\"/></styleSheet>";
+            + "<dxfs count=\"1\"><dxf><fill><patternFill><bgColor rgb=\"FFFFC7CE\"/></patternFill></fill></dxf></dxfs><tableStyles count=\"0\" defaultTableStyle=\"TableStyleMedium2\"/></styleSheet>";
 
         static string ThemeXml
         {

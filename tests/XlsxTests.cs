@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
@@ -54,6 +55,29 @@ namespace Tests
             return reader;
         }
 
+        // Renders a page as the host does, from the file or from the filter data, and gives the
+        // engine's lines, then the bitmap's size.
+        static string Render(string path, X._XLSXOPTIONS options, out int ret, X.NativeFilterData* filterData = null, _LOADDISPATCH* dispatch = null)
+        {
+            var output = new StringWriter();
+            RasterDrawing.DrawingEngine.Output = output;
+            _BITMAPHANDLE bitmap = default;
+            try
+            {
+                fixed (char* pszFileName = path)
+                    ret = M.LoadFile(dispatch, pszFileName, &options, &bitmap, dispatch != null ? 1 : 0, filterData);
+                output.WriteLine($"bitmap={bitmap.Width}x{bitmap.Height}");
+            }
+            finally
+            {
+                RasterDrawing.DrawingEngine.Output = null;
+                HostKernel.L_FreeBitmap(&bitmap);
+            }
+            return output.ToString();
+        }
+
+        static int Count(string lines, string text) => lines.Split('\n').Count(line => line.Contains(text));
+
         static int CellIndex(X.XlsxReader reader, string reference) =>
             reader.MySheets[reader.nCurrWorksheet].SortedCells.FindIndex(c => ((Cell)c.Element).CellReference == reference);
 
@@ -94,16 +118,16 @@ namespace Tests
             Assert.Equal(1, Info(path, Options(2, 0), out int width, out int height, out int pages, &filterData));
             // One page per sheet, at the size of the page's sheet but never under a letter page:
             // 120 rows of 20 pixels.
-            Assert.Equal((2, 816, 2400), (pages, width, height));
+            Assert.Equal((3, 816, 2400), (pages, width, height));
 
             var reader = new X.XlsxReader();
             var options = Options(5, 0);
             M.CopyLoadOptions(reader.Options, &options);
             Assert.Equal(1, M.LoadFromFilterData(reader, &options, &filterData));
-            Assert.Equal((2u, 1), (options.uPageNumber, reader.nCurrWorksheet));
-            Assert.Equal(new[] { "Summary", "Data" }, reader.sheetNames.Keys);
+            Assert.Equal((3u, 2), (options.uPageNumber, reader.nCurrWorksheet));
+            Assert.Equal(new[] { "Summary", "Data", "Chart" }, reader.sheetNames.Keys);
             Assert.Equal("Summary!$D$3", reader.definedNames["Rate"]);
-            Assert.Equal(2, reader.XlsxDoc.WorkbookPart.WorksheetParts.Count());
+            Assert.Equal(3, reader.XlsxDoc.WorkbookPart.WorksheetParts.Count());
 
             M.FreeFilterData(&filterData);
             Assert.Equal(IntPtr.Zero, filterData.hXlsxDoc);
@@ -111,18 +135,94 @@ namespace Tests
 
             // All pages: every printed page of every sheet, at the option size.
             Assert.Equal(1, Info(path, Options(3, 2), out width, out height, out pages, &filterData));
-            Assert.Equal((4, 816, 1056), (pages, width, height));
+            Assert.Equal((5, 816, 1056), (pages, width, height));
             Assert.Equal(2, M.GetSheetFromPageData(&filterData, 2, 3));
             Assert.Equal(1, M.GetPagesBeforeSheetFromData(&filterData, 2));
             M.FreeFilterData(&filterData);
 
             // One page per sheet at the caller's size.
             Assert.Equal(1, Info(path, Options(1, 1, 11, 8.5), out width, out height, out pages, &filterData));
-            Assert.Equal((2, 1056, 816), (pages, width, height));
+            Assert.Equal((3, 1056, 816), (pages, width, height));
             M.FreeFilterData(&filterData);
 
             File.WriteAllText(path, "not a package");
             Assert.Equal(-9, Info(path, Options(1, 0), out _, out _, out _, &filterData));
+        }
+
+        [Fact]
+        public void LoadFile_DrawsThePageFromTheFile()
+        {
+            string path = Workbook();
+            string lines = Render(path, Options(1, 0), out int ret);
+            Assert.Equal(1, ret);
+            // Each number as its format shows it, at its cell, with its fill and borders.
+            Assert.Contains("AddDrawText \"1,234.50\" font=Calibri/-15/400 rect=(142,57,222,72) color=0xFF000000 back=0xFFFFFFFF align=Right", lines);
+            Assert.Contains("AddDrawText \"3/15/2023\" font=Calibri/-15/400 rect=(226,57,306,72)", lines);
+            Assert.Contains("AddDrawText \"25.00%\" font=Calibri/-15/400 rect=(310,57,390,72)", lines);
+            Assert.Contains("AddDrawText \"1 1/4\" font=Calibri/-15/400 rect=(142,97,222,112)", lines);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFF00FFFF) rect=(0,72,140,92)", lines);
+            Assert.Contains("AddDrawLine pen=(0xFF000000,w=1,solid) from=(140,52) to=(224,52)", lines);
+            // The merged title once across A1:D1, and D3+D4 worked out again over its stored 0.
+            Assert.Equal(1, Count(lines, "Quarterly summary"));
+            Assert.Contains("AddDrawText \"Quarterly summary\" font=Calibri/-19/700 rect=(2,13,390,32) color=0xFF64381F back=0xFFFFFFFF align=Center", lines);
+            Assert.Contains("AddDrawText \"100.00%\" font=Calibri/-15/400 rect=(310,117,390,132)", lines);
+            Assert.Matches("EndEngine engine=(\\d+)\nL_Drw_Destroy engine=\\1\nbitmap=816x1056\n$", lines.Replace("\r", ""));
+
+            // The chart's columns up from its axis, the picture at its anchor.
+            lines = Render(path, Options(3, 0), out ret);
+            Assert.Equal(1, ret);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFFC47244) rect=(228.48,66,264.32,274)", lines);
+            Assert.Contains("AddDrawImage bitmap=4x3x24 dst=(0,120,64,48) src=(0,0,4,3)", lines);
+        }
+
+        [Fact]
+        public void LoadFile_DrawsFromTheFilterDataAsFromTheFileUntilItIsFreed()
+        {
+            string path = Workbook();
+            X.NativeFilterData filterData = default;
+            Assert.Equal(1, Info(path, Options(1, 0), out _, out _, out _, &filterData));
+
+            string Lines(string text) => Regex.Replace(text, "engine=\\d+", "engine=n");
+            string fromFile = Lines(Render(path, Options(1, 0), out int ret));
+            // The same data draws its page again and again alike, merged title included.
+            Assert.Equal(fromFile, Lines(Render(path, Options(1, 0), out ret, &filterData)));
+            Assert.Equal(fromFile, Lines(Render(path, Options(1, 0), out ret, &filterData)));
+            Assert.Equal(1, ret);
+
+            // A host engine in the dispatch is drawn into and left to the host.
+            RasterDrawing.Engine* engine;
+            RasterDrawing.DrawingEngine.L_Drw_Create(RasterDrawing.EngineType.Raster, &engine);
+            _LOADDISPATCH dispatch = new _LOADDISPATCH { pEngine = engine };
+            string lines = Render(path, Options(3, 0), out ret, &filterData, &dispatch);
+            Assert.Equal(1, ret);
+            Assert.StartsWith("InitEngine engine=" + engine->Id, lines);
+            Assert.DoesNotContain("L_Drw_", lines);
+            RasterDrawing.DrawingEngine.L_Drw_Destroy(engine);
+
+            M.FreeFilterData(&filterData);
+            Render(path, Options(1, 0), out ret, &filterData);
+            Assert.Equal(-9, ret);
+        }
+
+        [Fact]
+        public void LoadFile_WithAllPagesDrawsThePrintedPageAndRefusesOneThatIsNot()
+        {
+            // Page 3 is the long sheet's second: rows 53 to 104 moved up by the 52 rows of its
+            // first and clipped to its own rows.
+            string path = Workbook();
+            string lines = Render(path, Options(3, 2), out int ret);
+            Assert.Equal(1, ret);
+            Assert.Contains("SetDrawClipRgn rect=(0,0,168,1040)", lines);
+            Assert.Contains("AddDrawText \"53\" font=Calibri/-15/400 rect=(2,5,54,20)", lines);
+            Assert.Contains("AddDrawText \"104\" font=Calibri/-15/400 rect=(2,1025,54,1040)", lines);
+            Assert.DoesNotContain("\"51\"", lines);
+            Assert.DoesNotContain("\"106\"", lines);
+
+            foreach (uint page in new uint[] { 0, 6 })
+            {
+                Render(path, Options(page, 2), out ret);
+                Assert.Equal(-9, ret);
+            }
         }
 
         [Fact]
@@ -171,7 +271,7 @@ namespace Tests
                 // Letter pages: 52 rows of 20 pixels fit in 1056, so 120 rows take three pages.
                 reader = Load(doc, 2, 3);
                 X.MyWorksheet data = reader.MySheets[1];
-                Assert.Equal((4, 1, 3), (reader.nTotalPages, reader.nCurrWorksheet, data.nNumPages));
+                Assert.Equal((5, 1, 3), (reader.nTotalPages, reader.nCurrWorksheet, data.nNumPages));
                 Assert.Equal((0, -1040, 168, 1040), (data.pPages[1].fHdr, data.pPages[1].fVer, data.pPages[1].fWidth, data.pPages[1].fHeight));
                 Assert.Equal(320, data.pPages[2].fHeight);
 
@@ -198,7 +298,7 @@ namespace Tests
 
         static void AddColumns(SpreadsheetDocument doc, string cols)
         {
-            Worksheet sheet = doc.WorkbookPart.WorksheetParts.Last().Worksheet;
+            Worksheet sheet = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId2")).Worksheet;
             sheet.InsertAt(new Columns("<x:cols xmlns:x=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\">" + cols + "</x:cols>"), 0);
             sheet.Save();
         }
@@ -227,6 +327,140 @@ namespace Tests
                 X.MyWorksheet summary = reader.MySheets[0];
                 foreach (var (cell, format) in new[] { ("B3", "#,##0.00"), ("C3", "M/d/yyyy"), ("D3", "0.00%"), ("B5", "# ?/?"), ("B7", "0.0 \"kg\""), ("A3", "General") })
                     Assert.Equal(format, M.GetNumberFormatCode(reader, summary, CellIndex(reader, cell)));
+                M.FreeSheetPages(reader.MySheets);
+            }
+        }
+
+        [Fact]
+        public void PageClipping_ASheetsPageIsItsFirstPrintedPageUnlessTheSizeModeScales()
+        {
+            // Load flags 1: the long sheet's first letter page, clipped to its 52 rows.
+            string path = Workbook();
+            var options = Options(2, 1);
+            string lines = Render(path, options, out int ret);
+            Assert.Contains("SetDrawClipRgn rect=(0,0,168,1040)", lines);
+            Assert.Contains("AddDrawText \"52\" font=Calibri/-15/400 rect=(2,1025,54,1040)", lines);
+            Assert.DoesNotContain("\"54\"", lines);
+
+            // Another size mode culls nothing.
+            options.uSizeMode = (RASTERIZEDOC_SIZEMODE)1;
+            lines = Render(path, options, out ret);
+            Assert.Contains("AddDrawText \"120\" font=Calibri/-15/400 rect=(2,2385,54,2400)", lines);
+        }
+
+        [Fact]
+        public void MergedCells_DrawOnceAcrossTheRangeWithTheLastColumnsRightEdge()
+        {
+            // D1, the last cell of the merged title, takes the bordered format.
+            string path = Workbook(doc =>
+            {
+                Worksheet summary = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId1")).Worksheet;
+                summary.Descendants<Cell>().First(c => c.CellReference == "D1").StyleIndex = 2;
+                summary.Save();
+            });
+            string lines = Render(path, Options(1, 0), out int ret);
+
+            // One fill hides the grid inside the range; the right edge is D1's, its other edges
+            // are not drawn at D1's own place.
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFFFFFFFF) rect=(0,0,392,32)", lines);
+            Assert.Equal(1, Count(lines, "rect=(0,0,392,32)"));
+            Assert.Contains("AddDrawLine pen=(0xFF000000,w=1,solid) from=(392,0) to=(392,32)", lines);
+            Assert.DoesNotContain("from=(308,0) to=(392,0)", lines);
+            Assert.Equal(1, Count(lines, "Quarterly summary"));
+        }
+
+        [Fact]
+        public void CellText_AlignsWrapsIndentsAndShowsTruthValues()
+        {
+            // Beside the long sheet's first row: words wrapped at the top of D1, a truth value in
+            // E1 and text indented two levels in F1.
+            string path = Workbook(doc =>
+            {
+                Stylesheet styles = doc.WorkbookPart.WorkbookStylesPart.Stylesheet;
+                styles.CellFormats.Append(new CellFormat(new Alignment { WrapText = true, Vertical = VerticalAlignmentValues.Top }) { NumberFormatId = 0, ApplyAlignment = true },
+                    new CellFormat(new Alignment { Horizontal = HorizontalAlignmentValues.Left, Indent = 2 }) { NumberFormatId = 0, ApplyAlignment = true });
+                styles.Save();
+                Worksheet data = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId2")).Worksheet;
+                data.Descendants<Row>().First().Append(new Cell { CellReference = "D1", DataType = CellValues.String, CellValue = new CellValue("one two three"), StyleIndex = 9 },
+                    new Cell { CellReference = "E1", DataType = CellValues.Boolean, CellValue = new CellValue("1") },
+                    new Cell { CellReference = "F1", DataType = CellValues.String, CellValue = new CellValue("Indented"), StyleIndex = 10 });
+                data.Save();
+            });
+            string lines = Render(path, Options(2, 0), out int ret);
+            Assert.Contains("AddDrawText \"one two\" font=Calibri/-15/400 rect=(170,0,222,15)", lines);
+            Assert.Contains("AddDrawText \"three\" font=Calibri/-15/400 rect=(170,15,222,30)", lines);
+            Assert.Contains("AddDrawText \"TRUE\" font=Calibri/-15/400 rect=(226,5,278,20) color=0xFF000000 back=0xFFFFFFFF align=Center", lines);
+            Assert.Contains("AddDrawText \"Indented\" font=Calibri/-15/400 rect=(300,5,334,20) color=0xFF000000 back=0xFFFFFFFF align=Left", lines);
+        }
+
+        [Fact]
+        public void Charts_ScaleTheirValuesToThePlot()
+        {
+            // South's sales turned negative: the value axis runs from -40 to 120, so zero sits a
+            // quarter of the way up the 208-pixel plot.
+            string path = Workbook(doc => SetChartXml(doc, xml => xml.Replace("<c:v>80</c:v>", "<c:v>-40</c:v>")));
+            string lines = Render(path, Options(3, 0), out int ret);
+            Assert.Contains("AddDrawLine pen=(0xFF868686,w=1,solid) from=(201.6,222) to=(470.4,222)", lines);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFFC47244) rect=(228.48,66,264.32,222)", lines);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFFC47244) rect=(318.08,222,353.92,274)", lines);
+
+            // As a 3-D pie the values share the turn: 144, 96 and 120 degrees, drawn rim first.
+            path = Workbook(doc => SetChartXml(doc, xml => xml.Replace("c:barChart", "c:pie3DChart").Replace("<c:barDir val=\"col\"/><c:grouping val=\"clustered\"/>", "")
+                .Replace("<c:gapWidth val=\"150\"/><c:axId val=\"1\"/><c:axId val=\"2\"/>", "")));
+            lines = Render(path, Options(3, 0), out ret);
+            Assert.Equal(6, Count(lines, "AddDrawPie"));
+        }
+
+        static void SetChartXml(SpreadsheetDocument doc, Func<string, string> edit)
+        {
+            ChartPart chart = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId6")).DrawingsPart.ChartParts.First();
+            chart.ChartSpace = new DocumentFormat.OpenXml.Drawing.Charts.ChartSpace(edit(chart.ChartSpace.OuterXml));
+            chart.ChartSpace.Save();
+        }
+
+        [Fact]
+        public void Shapes_AreFlippedThenTurnedAboutTheirCentre()
+        {
+            // The triangle over A11:B15 turned a quarter clockwise points right; flipped upside
+            // down first, it points left.
+            string path = Workbook();
+            Assert.Contains("AddDrawPolygon pen=(0xFF000000,w=1,solid) brush=solid(0xFF0000FF) fill=alternate points=(106,250.03) (5.96,305.97) (6.04,193.97)", Render(path, Options(3, 0), out int ret));
+            path = Workbook(doc =>
+            {
+                var drawing = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId6")).DrawingsPart.WorksheetDrawing;
+                drawing.Descendants<A.Transform2D>().First().VerticalFlip = true;
+                drawing.Save();
+            });
+            Assert.Contains("fill=alternate points=(6,249.97) (105.96,306.03) (106.04,194.03)", Render(path, Options(3, 0), out ret));
+        }
+
+        [Fact]
+        public void NumberFormats_ShowNumbersFractionsDatesTimesAndText()
+        {
+            using (var doc = SpreadsheetDocument.Open(Workbook(), false))
+            {
+                X.XlsxReader reader = Load(doc, 0);
+                uint color = 0;
+                foreach (var (format, value, expected) in new[]
+                {
+                    ("General", 1234.5, "1234.5"), ("General", 1.0 / 3, "0.3333333333"), ("#,##0.00", 1234567.891, "1,234,567.89"), ("0", 2.5, "3"),
+                    ("#.##", 0.5, ".5"), ("0.0?", 1.5, "1.5 "), ("#,##0,", 1234567, "1,235"), ("0.00%", 0.1234, "12.34%"),
+                    ("0.00E+00", 12345, "1.23E+04"), ("0.00E+00", 0.00012, "1.20E-04"), ("##0.0E+0", 12345, "12.3E+3"), ("0.0E+0", 9.99, "1.0E+1"),
+                    ("# ?/?", 1.25, "1 1/4"), ("?/?", 1.25, "5/4"), ("# ?/8", 2.3, "2 2/8"), ("# ?/?", 3, "3"), ("# ?/?", 0.5, "1/2"),
+                    ("0.0 \"kg\"", 12.5, "12.5 kg"), ("\\$#,##0_);(\\$#,##0)", -1234, "($1,234)"), ("#,##0.00", -5, "-5.00"),
+                    ("0;-0;\"zero\"", 0, "zero"), ("[$\u20ac-407] #,##0.00", 3, "\u20ac 3.00"),
+                    ("M/d/yyyy", 45000, "3/15/2023"), ("d-mmm-yy", 45000, "15-Mar-23"), ("dddd, mmmm d", 45000, "Wednesday, March 15"),
+                    ("h:mm AM/PM", 45031.75, "6:00 PM"), ("H:mm:ss", 0.5 + 5 / 86400.0, "12:00:05"), ("[h]:mm:ss", 1.5, "36:00:00"),
+                    ("mm:ss.0", 4.32 / 86400, "00:04.3"), ("yyyy-mm-dd hh:mm", 45031.75, "2023-04-15 18:00"), ("m/d/yy h:mm", 45000.999999, "3/16/23 0:00"),
+                })
+                    Assert.Equal(expected, M.FormatCellValue(reader, value, null, format, &color));
+                Assert.Equal(0u, color);
+
+                // A colour in brackets goes to the caller; text takes the text section or stays.
+                Assert.Equal("5", M.FormatCellValue(reader, -5, null, "0;[Red]0", &color));
+                Assert.Equal(0xFF0000FFu, color);
+                Assert.Equal("Widgets units", M.FormatCellValue(reader, 0, "Widgets", "0;0;0;@\" units\"", &color));
+                Assert.Equal("Widgets", M.FormatCellValue(reader, 0, "Widgets", "0.00", &color));
                 M.FreeSheetPages(reader.MySheets);
             }
         }

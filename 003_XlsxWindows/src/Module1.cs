@@ -89,4 +89,52 @@ internal partial class Module1
 
     [SuppressUnmanagedCodeSecurity]
     internal static int L_IsSupportLocked(uint p0) => HostKernel.L_IsSupportLocked(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int GetDateFormatW(uint p0, uint p1, _SYSTEMTIME* p2, char* p3, char* p4, int p5) => Win32.GetDateFormatW(p0, p1, p2, p3, p4, p5);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int AddDrawText(Engine* p0, char* p1, int p2, tagLOGFONTW* p3, double p4, double p5, double p6, double p7, uint p8, uint p9, Alignment p10) => DrawingEngine.AddDrawText(p0, p1, p2, p3, p4, p5, p6, p7, p8, p9, p10);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int GetDrawTextExtent(Engine* p0, char* p1, int p2, tagLOGFONTW* p3, tagSIZE* p4) => DrawingEngine.GetDrawTextExtent(p0, p1, p2, p3, p4);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int L_Drw_Destroy(Engine* p0) => DrawingEngine.L_Drw_Destroy(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static EngineType L_Drw_GetDefaultEngine() => DrawingEngine.L_Drw_GetDefaultEngine();
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe void InitEngine(Engine* p0) => DrawingEngine.InitEngine(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int AddDrawPolygon(Engine* p0, Pen* p1, Brush* p2, L_POINTD* p3, int p4, int p5) => DrawingEngine.AddDrawPolygon(p0, p1, p2, p3, p4, p5);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int L_FlipBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FlipBitmap(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int L_ReverseBitmap(_BITMAPHANDLE* p0) => HostKernel.L_ReverseBitmap(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe void L_FreeBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FreeBitmap(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int L_Drw_FromBitmap(EngineType p0, Engine** p1, _BITMAPHANDLE* p2) => DrawingEngine.L_Drw_FromBitmap(p0, p1, p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe void FreeDrawClipRgn(Engine* p0, int p1) => DrawingEngine.FreeDrawClipRgn(p0, p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int AddDrawImage(Engine* p0, _BITMAPHANDLE* p1, int p2, int p3, int p4, int p5, int p6, int p7, int p8, int p9) => DrawingEngine.AddDrawImage(p0, p1, p2, p3, p4, p5, p6, p7, p8, p9);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int SetDrawClipRgn(Engine* p0, double p1, double p2, double p3, double p4) => DrawingEngine.SetDrawClipRgn(p0, p1, p2, p3, p4);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe void EndEngine(Engine* p0) => DrawingEngine.EndEngine(p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    internal static unsafe int L_SizeBitmap(_BITMAPHANDLE* p0, int p1, int p2, uint p3) => HostKernel.L_SizeBitmap(p0, p1, p2, p3);
 }
