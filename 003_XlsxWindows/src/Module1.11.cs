@@ -468,7 +468,8 @@ partial class Module1
                 Fraction[i] = ' ';
         }
 
-        // The whole part goes at the first digit code, the exponent's digits after the E.
+        // The whole part goes at the first digit code (at the point when none is before it), the
+        // exponent's digits after the E.
         StringBuilder Result = new StringBuilder();
         int nDecimal = 0, nFirstDigit = Tokens.FindIndex(IsDigitCode);
         int nExponentDigits = (nExponentAt >= 0) ? Tokens.GetRange(nExponentAt, Tokens.Count - nExponentAt).FindAll(IsDigitCode).Count : 0;
@@ -482,7 +483,7 @@ partial class Module1
             else if (IsDigitCode(t) && i >= nIntEnd && i < nEnd)
                 Result.Append((nDecimal < nFraction) ? Fraction[nDecimal++].ToString() : "");
             else if ("." == t && i < nEnd)
-                Result.Append(NumberFormat.NumberDecimalSeparator);
+                Result.Append((0 == nIntDigits) ? strInt : "").Append(NumberFormat.NumberDecimalSeparator);
             else if ("%" == t)
                 Result.Append(NumberFormat.PercentSymbol);
             else if (i == nExponentAt)
