@@ -35,6 +35,44 @@ public struct L_POINTD
     public double y;
 }
 
+public struct _VECTORPOINT
+{
+    public double X;
+    public double Y;
+}
+
+/// <summary>
+/// The host's request to fit a document page into a given size. The filter acts on it only while
+/// m_dwFlags is nonzero; dimensionsUnit 0 means pixels (m_width, m_height), 2 millimetres, any
+/// other value inches.
+/// </summary>
+public struct _RASTERIZEDOCOPTIONS
+{
+    public uint m_dwFlags;
+    public int dimensionsUnit;
+    public double m_width;
+    public double m_height;
+    public double m_widthMM;
+    public double m_heightMM;
+    public double m_widthInch;
+    public double m_heightInch;
+}
+
+/// <summary>
+/// The host's file I/O block for a filter; pUserData holds the filter's GCHandle.
+/// </summary>
+public struct _FILTERIOINFO
+{
+    public int uStructSize;
+    public int uFlags;
+    public nint pUserData;
+}
+
+/// <summary>Kinds of objects the host collects from a page; only passed through.</summary>
+public enum PDFTOOLS_OBJECT_TYPE
+{
+}
+
 public enum L_LEADResourceDirectory
 {
     Application = 0

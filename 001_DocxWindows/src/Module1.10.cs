@@ -65,7 +65,7 @@ using DocumentFormat.OpenXml.Packaging;
                         // tm is handed the first border child rather than the tcBorders element
                         // itself.
                         DocumentFormat.OpenXml.OpenXmlElement cBorderElem = ((DocumentFormat.OpenXml.Wordprocessing.TableCellBorders)element).GetFirstChild<OpenXmlElement>();
-                        Module1.tm(docxInfo, cBorderElem, docxTblPr.cell.borders);
+                        Module1.getTableBorders(docxInfo, cBorderElem, docxTblPr.cell.borders);
                     }
                     // 设置自动拟合文本
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellFitText)
@@ -83,11 +83,11 @@ using DocumentFormat.OpenXml.Packaging;
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellMargin)
                     {
                         DocumentFormat.OpenXml.OpenXmlElement cMarginElem = ((DocumentFormat.OpenXml.Wordprocessing.TableCellMargin)element).GetFirstChild<OpenXmlElement>();
-                        Module1.tk(docxInfo, cMarginElem, docxTblPr.cell.cellMargin);
+                        Module1.getTableCellMargins(docxInfo, cMarginElem, docxTblPr.cell.cellMargin);
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.ConditionalFormatStyle)
                     {
-                        Module1.qy(docxInfo, element, docxTblPr.cell.cnfStyle);
+                        Module1.LfDocx_Set_CNFStyle_Style(docxInfo, element, docxTblPr.cell.cnfStyle);
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellVerticalAlignment)
                     {
@@ -102,7 +102,7 @@ using DocumentFormat.OpenXml.Packaging;
                         // is set only when both are present.
                         if (((DocumentFormat.OpenXml.Wordprocessing.TableWidthType)element).Type is not null && ((DocumentFormat.OpenXml.Wordprocessing.TableWidthType)element).Width is not null)
                         {
-                            docxTblPr.cell.width = jx(
+                            docxTblPr.cell.width = TableUnitWidthStringToPixels(
                                     docxInfo,
                                     ((DocumentFormat.OpenXml.Wordprocessing.TableWidthType)element).Type.Value,
                                     ((DocumentFormat.OpenXml.Wordprocessing.TableWidthType)element).Width.Value
@@ -140,14 +140,14 @@ using DocumentFormat.OpenXml.Packaging;
                             {
                                 if (shading.Val == DocumentFormat.OpenXml.Wordprocessing.ShadingPatternValues.Solid)
                                 {
-                                    docxTblPr.cell.shadingBackgroundColor = jj(shading.Fill.Value, 0xFF000000u);
+                                    docxTblPr.cell.shadingBackgroundColor = HexColorToUInt(shading.Fill.Value, 0xFF000000u);
                                     docxTblPr.cell.haveShading = true;
                                 }
                                 else
                                 {
                                     if (shading.Val != DocumentFormat.OpenXml.Wordprocessing.ShadingPatternValues.Clear && shading.Val != DocumentFormat.OpenXml.Wordprocessing.ShadingPatternValues.Nil)
                                     {
-                                        docxTblPr.cell.shadingBackgroundColor = jj(shading.Fill.Value, 0xFFE1E1E1u);
+                                        docxTblPr.cell.shadingBackgroundColor = HexColorToUInt(shading.Fill.Value, 0xFFE1E1E1u);
                                         docxTblPr.cell.haveShading = true;
                                     }
                                 }
@@ -158,7 +158,7 @@ using DocumentFormat.OpenXml.Packaging;
                                 // auto.
                                 if (!shading.Fill.Value.Equals("auto") && !shading.Fill.Value.Equals("Auto"))
                                 {
-                                    docxTblPr.cell.shadingBackgroundColor = jj(shading.Fill.Value, 0xFFFFFFFFu);
+                                    docxTblPr.cell.shadingBackgroundColor = HexColorToUInt(shading.Fill.Value, 0xFFFFFFFFu);
                                     docxTblPr.cell.haveShading = true;
                                 }
                             }
@@ -168,7 +168,7 @@ using DocumentFormat.OpenXml.Packaging;
                         // color replaces whatever fill color was set above.
                         if (shading.Color is not null && !shading.Color.Value.Equals("auto") && !shading.Color.Value.Equals("Auto"))
                         {
-                            docxTblPr.cell.shadingPatternColor = jj(shading.Color.Value, 0xFFFFFFFFu);
+                            docxTblPr.cell.shadingPatternColor = HexColorToUInt(shading.Color.Value, 0xFFFFFFFFu);
                             if (shading.Val.InnerText.Equals("solid"))
                             {
                                 docxTblPr.cell.shadingBackgroundColor = docxTblPr.cell.shadingPatternColor;
@@ -178,7 +178,7 @@ using DocumentFormat.OpenXml.Packaging;
                         // Only the text2 theme fill sets a text color for shaded cells.
                         if (shading.ThemeFill is not null && shading.ThemeFill.InnerText.Equals("text2"))
                         {
-                            docxTblPr.cell.shadingTextColor = ts(docxInfo, shading.ThemeFill.InnerText);
+                            docxTblPr.cell.shadingTextColor = getThemeColor(docxInfo, shading.ThemeFill.InnerText);
                             docxTblPr.cell.haveShadingText = true;
                         }
 
@@ -186,7 +186,7 @@ using DocumentFormat.OpenXml.Packaging;
                     else
                     {
 
-                        qx(docxInfo, element);
+                        SkipElement(docxInfo, element);
 
                     }
 

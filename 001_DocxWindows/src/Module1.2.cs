@@ -416,7 +416,7 @@ internal partial class Module1
                 docxPrgBdr = paragraphBorderList.prgBdrs[intCounter];
                 // Each entry's stored height also includes half of the paragraph's spacing after,
                 // so the gap between merged paragraphs stays inside the shared box.
-                docxPrgBdr.bdrHeight = jv(docxInfo.docxPrgPr.spacing.after / 2, docxInfo.pageDPI) + docxPrgBdr.bdrHeight;
+                docxPrgBdr.bdrHeight = PointsToPixels(docxInfo.docxPrgPr.spacing.after / 2, docxInfo.pageDPI) + docxPrgBdr.bdrHeight;
                 if (paragraphBorderList.prgBdrs[intCounter].type == (DocxWindows.DocxParagraphBorderType)3)
                 {
                     // The group's box starts at the position of its type-1 entry. Its height is
@@ -701,7 +701,7 @@ internal partial class Module1
             // Integer division happens before jv is called, so a line value of 285 passes 14. Rule
             // 1 always replaces the measured height, and any other rule only raises it to this
             // minimum.
-            minHeight = jv(docxPrgPr.spacing.line / 10 / 2, docxInfo.pageDPI);
+            minHeight = PointsToPixels(docxPrgPr.spacing.line / 10 / 2, docxInfo.pageDPI);
             if (object.Equals(docxPrgPr.spacing.lineRule, (LineSpacingRuleValues)1))
             {
                 lineHeight = minHeight;
@@ -790,7 +790,7 @@ internal partial class Module1
                                         if (childChild is ParagraphBorders)
                                         {
                                             paragraphBorderList.prgBdrs[intCount].havePrgBorders = true;
-                                            rc(docxInfo, childChild, paragraphBorderList.prgBdrs[intCount].bdr);
+                                            LfDocx_Set_Att_Style_Paragraph_Border(docxInfo, childChild, paragraphBorderList.prgBdrs[intCount].bdr);
                                             if (intCount > 0)
                                             {
                                                 ma(paragraphBorderList.prgBdrs, intCount);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO.Packaging;
-using System.Windows;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Validation;
@@ -11,8 +10,8 @@ using Drawing = DocumentFormat.OpenXml.Drawing;
 using DocxWindows;
 using DocumentFormat.OpenXml.Drawing;
 using System.Xml.XPath;
-using System.Windows.Media.Animation;
 using System.Security;
+using ltdrw = RasterDrawing;
 
 partial class Module1
 {
@@ -44,13 +43,13 @@ partial class Module1
                     // Properties elements are handed on from their first child and add no height.
                     DocumentFormat.OpenXml.OpenXmlElement ch1 = ((DocumentFormat.OpenXml.OpenXmlElement)(((DocumentFormat.OpenXml.Wordprocessing.SdtProperties)element)));
                     DocumentFormat.OpenXml.OpenXmlElement child = ch1.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
-                    rm(docxInfo, child);
+                    LfDocx_Set_Style_Paragraph_RunProperties(docxInfo, child);
                 }
                 else if ((element is DocumentFormat.OpenXml.Wordprocessing.SdtEndCharProperties))
                 {
                     DocumentFormat.OpenXml.OpenXmlElement ch1 = ((DocumentFormat.OpenXml.OpenXmlElement)(((DocumentFormat.OpenXml.Wordprocessing.SdtEndCharProperties)element)));
                     DocumentFormat.OpenXml.OpenXmlElement child = ch1.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
-                    rn(docxInfo, child);
+                    LfDocx_Set_Style_Paragraph_SdtEndCharProperties(docxInfo, child);
                 }
                 else if ((element is DocumentFormat.OpenXml.Wordprocessing.SdtContentBlock))
                 {
@@ -67,7 +66,7 @@ partial class Module1
                     // One slot per child of the block. rl fills them, and any slot it leaves null
                     // is skipped in the sum below.
                     sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))].contents = new DocxWindows.DocxSdtContHeight[((DocumentFormat.OpenXml.OpenXmlElement)(((DocumentFormat.OpenXml.Wordprocessing.SdtContentBlock)element))).ChildElements.Count];
-                    rl(docxInfo, child, sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))], docxPrgShapes, isParent, isParentfirst, childFirst, childLast, logicalWidth);
+                    LfDocx_Set_Att_Style_Paragraph(docxInfo, child, sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))], docxPrgShapes, isParent, isParentfirst, childFirst, childLast, logicalWidth);
                     // Sums the child heights into contHeight, e.g. children of 12, null and 18
                     // give 30.
                     int num = ((int)(0));
@@ -344,7 +343,7 @@ partial class Module1
                             {
                                 dst[(num)].levels[(num3)] = new DocxWindows.DocxLevel();
                                 dst[(num)].levels[(num3)].curNum = ((int)(src[(num)].levels[(num3)].curNum));
-                                dst[(num)].levels[(num3)].lvl = ((int)(src[(num)].levels[(num3)].lvl));
+                                dst[(num)].levels[(num3)].lvl = (src[(num)].levels[(num3)].lvl);
                                 num3 = num3 + 1;
                             }
                             while ((num3 < src[(num)].levels.Length));
@@ -695,21 +694,21 @@ partial class Module1
         dest.bKeepLinesTemp = ((int)(src.bKeepLinesTemp));
         dest.curr = ((DocxWindows.DocxPrgLinePr)(src.curr));
         dest.currPrgChildCount = ((int)(src.currPrgChildCount));
-        dest.currPrgContextualSpacing = ((int)(src.currPrgContextualSpacing));
+        dest.currPrgContextualSpacing = (src.currPrgContextualSpacing);
         dest.currPrgSpacingAfter = ((double)(src.currPrgSpacingAfter));
         dest.currPrgSpacingBefore = ((double)(src.currPrgSpacingBefore));
         dest.currPrgStyle = (src.currPrgStyle);
         dest.first = ((DocxWindows.DocxPrgLinePr)(src.first));
         dest.firstPrgLineNum = ((int)(src.firstPrgLineNum));
-        dest.flags.havePageBreak = ((int)(src.flags.havePageBreak));
-        dest.flags.inTable = ((int)(src.flags.inTable));
+        dest.flags.havePageBreak = (src.flags.havePageBreak);
+        dest.flags.inTable = (src.flags.inTable);
         dest.last = ((DocxWindows.DocxPrgLinePr)(src.last));
         dest.lastLineLineSpacing = ((double)(src.lastLineLineSpacing));
         dest.lastPageBreakLine = ((int)(src.lastPageBreakLine));
         dest.lastPrgLineNum = ((int)(src.lastPrgLineNum));
         dest.linesCount = ((int)(src.linesCount));
         dest.nextIndex = ((int)(src.nextIndex));
-        dest.prevPrgContextualSpacing = ((int)(src.prevPrgContextualSpacing));
+        dest.prevPrgContextualSpacing = (src.prevPrgContextualSpacing);
         dest.prevPrgSpacingAfter = ((double)(src.prevPrgSpacingAfter));
         dest.prevPrgStyle = (src.prevPrgStyle);
         dest.prgHeight = ((double)(src.prgHeight));
@@ -731,13 +730,13 @@ partial class Module1
         {
             positionVerRel = ((DocxWindows.MsoPositionVertical)(pictStyle.positionVerRel));
         }
-        if ((positionVerRel == DocxWindows.MsoPositionVertical.Bottom))
+        if ((positionVerRel == DocxWindows.MsoPositionVertical.msoPositionBottom))
         {
             DocxWindows.MsoPositionRelative positionVer;
             {
                 positionVer = ((DocxWindows.MsoPositionRelative)(pictStyle.positionVer));
             }
-            if ((positionVer == DocxWindows.MsoPositionRelative.Paragraph) || (positionVer == DocxWindows.MsoPositionRelative.Line))
+            if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionText) || (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionCharacter))
             {
                 DocxWindows.DocxControls controls;
                 {
@@ -749,7 +748,7 @@ partial class Module1
                     num = ((double)(controls.yPos - pictStyle.height + controls.yStartPos));
                 }
             }
-            else if (positionVer == DocxWindows.MsoPositionRelative.Page)
+            else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
             {
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
@@ -766,13 +765,13 @@ partial class Module1
                 }
             }
         }
-        else if (positionVerRel == DocxWindows.MsoPositionVertical.Top)
+        else if (positionVerRel == DocxWindows.MsoPositionVertical.msoPositionTop)
         {
             DocxWindows.MsoPositionRelative positionVer;
             {
                 positionVer = ((DocxWindows.MsoPositionRelative)(pictStyle.positionVer));
             }
-            if ((positionVer == DocxWindows.MsoPositionRelative.Paragraph) || (positionVer == DocxWindows.MsoPositionRelative.Line))
+            if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionText) || (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionCharacter))
             {
                 DocxWindows.DocxControls controls;
                 {
@@ -782,7 +781,7 @@ partial class Module1
                     num = ((double)(controls.yStartPos + controls.yPos));
                 }
             }
-            else if ((positionVer == DocxWindows.MsoPositionRelative.Page))
+            else if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea))
             {
                 // The top of the page is 0, with no yStartPos offset.
                 num = ((double)(0));
@@ -801,13 +800,13 @@ partial class Module1
                 }
             }
         }
-        else if (positionVerRel == DocxWindows.MsoPositionVertical.Center)
+        else if (positionVerRel == DocxWindows.MsoPositionVertical.msoPositionCenter)
         {
             DocxWindows.MsoPositionRelative positionVer;
             {
                 positionVer = ((DocxWindows.MsoPositionRelative)(pictStyle.positionVer));
             }
-            if ((positionVer == DocxWindows.MsoPositionRelative.Paragraph) || (positionVer == DocxWindows.MsoPositionRelative.Line))
+            if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionText) || (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionCharacter))
             {
                 DocxWindows.DocxControls controls;
                 {
@@ -818,7 +817,7 @@ partial class Module1
                     num = ((double)(controls.yPos - (pictStyle.height * 0.5) + controls.yStartPos));
                 }
             }
-            else if (positionVer == DocxWindows.MsoPositionRelative.Page)
+            else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
             {
                 DocxWindows.DocxControls controls;
                 {
@@ -833,7 +832,7 @@ partial class Module1
                                         + controls.yStartPos)));
                     // In a footer the full page height is used with no offset, e.g. 1056 * 0.5 -
                     // 50 = 478.
-                    if ((docxInfo.bodyType == DocxWindows.DocxBodyType.Footer))
+                    if ((docxInfo.bodyType == DocxWindows.DocxBodyType.type_Footer))
                     {
                         DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
                         num = ((double)(((curSectPr.pageHeight * 0.5)
@@ -849,7 +848,7 @@ partial class Module1
                 }
                 // Only header and footer use the full page height here. Body content uses the
                 // logical page height plus the offset.
-                if (bodyType != DocxWindows.DocxBodyType.Header && bodyType != DocxWindows.DocxBodyType.Footer)
+                if (bodyType != DocxWindows.DocxBodyType.type_Header && bodyType != DocxWindows.DocxBodyType.type_Footer)
                 {
                     DocxWindows.DocxControls controls;
                     {

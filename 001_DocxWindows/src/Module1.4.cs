@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Drawing.Wordprocessing;
-using static DocxWindows;
+using DocxWindows;
 
-internal class Module1
+internal partial class Module1
 {
     /// <summary>
     /// Returns the left x of a floating picture for right, center and left alignment. Any other
@@ -309,11 +309,11 @@ internal class Module1
         {
             // Cx and Cy are converted with the page DPI. A missing value leaves the existing size
             // untouched.
-            docxDrawing.width = jp(docxInfo.pageDPI, extent.Cx.Value);
+            docxDrawing.width = EmuToPixels(docxInfo.pageDPI, extent.Cx.Value);
         }
         if (extent.Cy != null)
         {
-            docxDrawing.height = jp(docxInfo.pageDPI, extent.Cy.Value);
+            docxDrawing.height = EmuToPixels(docxInfo.pageDPI, extent.Cy.Value);
         }
     }
 
@@ -369,7 +369,7 @@ internal class Module1
         if (solidFill.SystemColor != null)
         {
             SystemColor systemColor = solidFill.SystemColor;
-            docxInfo.docxRunPr.color = jj(systemColor.LastColor, 0u);
+            docxInfo.docxRunPr.color = HexColorToUInt(systemColor.LastColor, 0u);
         }
         return (uint)baseColor;
     }
@@ -387,7 +387,7 @@ internal class Module1
                     {
                         // Only a formula of the form "val N" is used. N is parsed with the current
                         // culture, and a later adj guide overwrites an earlier one.
-                        string[] array = jt(shapeGuide.Formula.Value, " ");
+                        string[] array = SplitValue(shapeGuide.Formula.Value, " ");
                         if (array[0] == "val")
                         {
                             shapeDraw.adjustValue = Convert.ToDouble(array[1]);
@@ -541,18 +541,18 @@ internal class Module1
     /// </summary>
     internal static int oa(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, string styleValue, OpenXmlElement element, DocxPictureStyle pictStyle, int fGroup)
     {
-        string[] array = jt(styleValue, ";");
+        string[] array = SplitValue(styleValue, ";");
         for (int i = 0; i < array.Length; i++)
         {
-            string[] array2 = jt(array[i], ":");
+            string[] array2 = SplitValue(array[i], ":");
             array2[0] = array2[0].ToLower();
             if (array2[0].Equals("height"))
             {
-                pictStyle.height = ju(docxInfo, array2[1]);
+                pictStyle.height = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("width"))
             {
-                pictStyle.width = ju(docxInfo, array2[1]);
+                pictStyle.width = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("visibility"))
             {
@@ -692,7 +692,7 @@ internal class Module1
             }
             else if (array2[0].Equals("rotation"))
             {
-                pictStyle.rotation = ju(docxInfo, array2[1]);
+                pictStyle.rotation = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("flip"))
             {
@@ -707,7 +707,7 @@ internal class Module1
             }
             else if (array2[0].Equals("z-index"))
             {
-                pictStyle.zIndex = jd(array2[1]);
+                pictStyle.zIndex = StringToInt(array2[1]);
                 // Shapes are registered in two passes. While getPrgShapes is false only
                 // shapesCount grows. On the second pass, entries are filled at curIndex up to that
                 // count. position must come before z-index in the style for a non-static picture
@@ -743,35 +743,35 @@ internal class Module1
             }
             else if (array2[0].Equals("top"))
             {
-                pictStyle.top = ju(docxInfo, array2[1]);
+                pictStyle.top = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("left"))
             {
-                pictStyle.left = ju(docxInfo, array2[1]);
+                pictStyle.left = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("margin-top"))
             {
-                pictStyle.marginTop = ju(docxInfo, array2[1]);
+                pictStyle.marginTop = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("margin-left"))
             {
-                pictStyle.marginLeft = ju(docxInfo, array2[1]);
+                pictStyle.marginLeft = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("mso-wrap-distance-left"))
             {
-                pictStyle.wrapDistanceLeft = ju(docxInfo, array2[1]);
+                pictStyle.wrapDistanceLeft = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("mso-wrap-distance-right"))
             {
-                pictStyle.wrapDistanceRight = ju(docxInfo, array2[1]);
+                pictStyle.wrapDistanceRight = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("mso-wrap-distance-top"))
             {
-                pictStyle.wrapDistanceTop = ju(docxInfo, array2[1]);
+                pictStyle.wrapDistanceTop = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("mso-wrap-distance-bottom"))
             {
-                pictStyle.wrapDistanceBottom = ju(docxInfo, array2[1]);
+                pictStyle.wrapDistanceBottom = MeasureToPixels(docxInfo, array2[1]);
             }
             else if (array2[0].Equals("mso-wrap-style"))
             {
@@ -787,12 +787,12 @@ internal class Module1
             else if (array2[0].Equals("mso-left-percent"))
             {
                 // Percentages are in thousandths: 500 becomes 0.5.
-                pictStyle.leftPercent = ju(docxInfo, array2[1]) / 1000.0;
+                pictStyle.leftPercent = MeasureToPixels(docxInfo, array2[1]) / 1000.0;
                 pictStyle.bLeftPercent = 1;
             }
             else if (array2[0].Equals("mso-top-percent"))
             {
-                pictStyle.topPercent = ju(docxInfo, array2[1]) / 1000.0;
+                pictStyle.topPercent = MeasureToPixels(docxInfo, array2[1]) / 1000.0;
                 pictStyle.bTopPercent = 1;
             }
             else if (array2[0].Equals("v-text-anchor"))

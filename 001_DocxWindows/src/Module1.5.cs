@@ -99,8 +99,8 @@ internal partial class Module1
             int i = 0;
             // A stored handle lets a load pass reuse the abstract list built earlier, so counters
             // keep their state. The list is rebuilt only when none is present.
-            uint handleValue = (uint)pPageInfo->docxAbstractNumListPtr;
-            if (0u != handleValue && docxInfo.flags.isLoad != 0)
+            nint handleValue = pPageInfo->docxAbstractNumListPtr;
+            if (0 != handleValue && docxInfo.flags.isLoad != 0)
             {
                 GCHandle gCHandle = GCHandle.FromIntPtr(new IntPtr(handleValue));
                 docxInfo.docxAbstractNumList = (DocxWindows.DocxAbstractNumbering[])gCHandle.Target;
@@ -174,7 +174,7 @@ internal partial class Module1
                         {
                             if (!(docxInfo.docxAbstractNumList[j].numStyleLink == null))
                             {
-                                int abstractNumId = LfDxu_GetNumFromStyle(docxInfo, docxInfo.docxAbstractNumList[j].numStyleLink);
+                                int abstractNumId = su(docxInfo, docxInfo.docxAbstractNumList[j].numStyleLink);
                                 using (List<NumberingInstance>.Enumerator enumerator3 = new List<NumberingInstance>(docxInfo.numPart.Numbering.Descendants<NumberingInstance>()).GetEnumerator())
                                 {
                                     while (enumerator3.MoveNext())
@@ -482,12 +482,12 @@ internal partial class Module1
                         prevText = LfDxg_Roman(prevNum, false);
                         break;
                     case NumberFormatValues.UpperLetter:
-                        curText = LfDxg_Letter(curNum, true);
-                        prevText = LfDxg_Letter(prevNum, true);
+                        curText = NumberToLetters(curNum, true);
+                        prevText = NumberToLetters(prevNum, true);
                         break;
                     case NumberFormatValues.LowerLetter:
-                        curText = LfDxg_Letter(curNum, false);
-                        prevText = LfDxg_Letter(prevNum, false);
+                        curText = NumberToLetters(curNum, false);
+                        prevText = NumberToLetters(prevNum, false);
                         break;
                     default:
                         curText = Convert.ToString(curNum, culture);
@@ -573,7 +573,7 @@ internal partial class Module1
         if (tabStop.Position != null)
         {
             // The position is converted with the page DPI and the document culture.
-            docxTab.tabPos = LfDxg_Position(tabStop.Position.InnerText, docxInfo.pageDPI, docxInfo.culture);
+            docxTab.tabPos = TwipsOrPointsToPixels(tabStop.Position.InnerText, docxInfo.pageDPI, docxInfo.culture);
         }
 
         if (tabStop.Val != null)
@@ -720,7 +720,7 @@ internal partial class Module1
         if (indentation.Hanging != null)
         {
             DocxWindows.DocxPrIndentation docxPrIndentation = docxPrs.indentation;
-            docxPrIndentation.hanging = LfDxg_Position(indentation.Hanging.Value, docxInfo.pageDPI, docxInfo.culture);
+            docxPrIndentation.hanging = TwipsOrPointsToPixels(indentation.Hanging.Value, docxInfo.pageDPI, docxInfo.culture);
             // Hanging and first-line indents are mutually exclusive in indentType: 2 means
             // hanging, 1 means first line. When both are present, first line is read later and
             // wins.
@@ -730,24 +730,24 @@ internal partial class Module1
         if (indentation.FirstLine != null)
         {
             DocxWindows.DocxPrIndentation docxPrIndentation2 = docxPrs.indentation;
-            docxPrIndentation2.firstLine = LfDxg_Position(indentation.FirstLine.Value, docxInfo.pageDPI, docxInfo.culture);
+            docxPrIndentation2.firstLine = TwipsOrPointsToPixels(indentation.FirstLine.Value, docxInfo.pageDPI, docxInfo.culture);
             docxPrIndentation2.indentType = 1;
         }
 
         if (indentation.Left != null)
         {
-            docxPrs.indentation.left = LfDxg_Position(indentation.Left.Value, docxInfo.pageDPI, docxInfo.culture);
+            docxPrs.indentation.left = TwipsOrPointsToPixels(indentation.Left.Value, docxInfo.pageDPI, docxInfo.culture);
         }
 
         if (indentation.Right != null)
         {
-            docxPrs.indentation.right = LfDxg_Position(indentation.Right.Value, docxInfo.pageDPI, docxInfo.culture);
+            docxPrs.indentation.right = TwipsOrPointsToPixels(indentation.Right.Value, docxInfo.pageDPI, docxInfo.culture);
         }
 
         // Start is read after Left, so it overrides Left when both are given.
         if (indentation.Start != null)
         {
-            docxPrs.indentation.left = LfDxg_Position(indentation.Start.Value, docxInfo.pageDPI, docxInfo.culture);
+            docxPrs.indentation.left = TwipsOrPointsToPixels(indentation.Start.Value, docxInfo.pageDPI, docxInfo.culture);
         }
 
         return 1;
@@ -812,7 +812,7 @@ internal partial class Module1
                         // Each new page keeps its own copy of the numbering state at the break.
                         // Rendering that page can then start its counters from there.
                         docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList = new DocxWindows.DocxAbstractNumbering[num2];
-                        LfDxu_CopyAbstractNumList(docxInfo.docxAbstractNumList, docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList);
+                        mo(docxInfo.docxAbstractNumList, docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList);
                     }
                 }
 

@@ -132,7 +132,7 @@ internal partial class Module1
         RunBorder.haveBorder = 1;
 
         if (bdr.Color != null)
-            RunBorder.color = docx_ConvertFromHexValue(bdr.Color.Value, 0xFF000000);
+            RunBorder.color = HexColorToUInt(bdr.Color.Value, 0xFF000000);
 
         if (bdr.Val != null)
             RunBorder.type = (DocumentFormat.OpenXml.Wordprocessing.BorderValues)bdr.Val;
@@ -161,7 +161,7 @@ internal partial class Module1
         PrBorder.haveBorder = 1;
 
         if (borderType.Color != null)
-            PrBorder.color = docx_ConvertFromHexValue(borderType.Color.Value, 0xFF000000);
+            PrBorder.color = HexColorToUInt(borderType.Color.Value, 0xFF000000);
 
         if (borderType.Val != null)
             PrBorder.type = (DocumentFormat.OpenXml.Wordprocessing.BorderValues)borderType.Val;
@@ -224,7 +224,7 @@ internal partial class Module1
         DocumentFormat.OpenXml.Wordprocessing.Shading shading;
         shading = (DocumentFormat.OpenXml.Wordprocessing.Shading)element;
 
-        if (shading.Fill != null) docxPrs.shading.fill = docx_ConvertFromHexValue(shading.Fill.Value, 0xFFFFFFFF);
+        if (shading.Fill != null) docxPrs.shading.fill = HexColorToUInt(shading.Fill.Value, 0xFFFFFFFF);
 
         return 1;
     }
@@ -351,13 +351,13 @@ internal partial class Module1
             switch ((int)(get_formats_from_fldValue(words, docxInfo.curSectPr.numberFormat)))
             {
                 case (int)DocumentFormat.OpenXml.Wordprocessing.NumberFormatValues.UpperLetter:
-                    fldValue = numToUCLetters(pageNumber, true); break;
+                    fldValue = NumberToLetters(pageNumber, true); break;
                 case (int)DocumentFormat.OpenXml.Wordprocessing.NumberFormatValues.LowerLetter:
-                    fldValue = numToUCLetters(pageNumber, false); break;
+                    fldValue = NumberToLetters(pageNumber, false); break;
                 case (int)DocumentFormat.OpenXml.Wordprocessing.NumberFormatValues.UpperRoman:
-                    fldValue = numToROMAN(pageNumber, true); break;
+                    fldValue = LfDxg_Roman(pageNumber, true); break;
                 case (int)DocumentFormat.OpenXml.Wordprocessing.NumberFormatValues.LowerRoman:
-                    fldValue = numToROMAN(pageNumber, false); break;
+                    fldValue = LfDxg_Roman(pageNumber, false); break;
                 default:
                     // Plain numbers are formatted with the document culture.
                     fldValue = Convert.ToString(pageNumber, docxInfo.culture); break;
@@ -674,7 +674,7 @@ internal partial class Module1
         // 取得绘制段落的坐标,宽度,高度
         DocxWindows.RectDimensions rc = new DocxWindows.RectDimensions();
 
-        ret = LfDocx_Get_Rect_OfDocParagraph(docxInfo, docxPrgPr, xPos, yPos, paragraphBorderList, rc);
+        ret = lr(docxInfo, docxPrgPr, xPos, yPos, paragraphBorderList, rc);
 
         // A non-1 result from measuring is passed back unchanged, and no side is drawn.
         if (ret != 1) return ret;
@@ -730,19 +730,19 @@ internal partial class Module1
     ///<returns></returns>
     internal static unsafe CRedirectToFile* CRedirectToFile_Init(CRedirectToFile* a)
     {
-        *((int*)a) = redirectOutputFn;
-        *((int*)((nint)a + 4)) = redirectExitFn;
-        *((int*)((nint)a + 8)) = redirectInputBufferFn;
-        *((int*)((nint)a + 12)) = redirectInputExitFn;
-        *((int*)((nint)a + 16)) = redirectCloseFn;
-        *((int*)((nint)a + 36)) = 0;
-        *((int*)((nint)a + 32)) = 0;
-        *((int*)((nint)a + 28)) = 0;
-        *((int*)((nint)a + 24)) = 0;
-        *((int*)((nint)a + 20)) = 0;
-        *((int*)((nint)a + 40)) = 0;
-        // The block is treated as eleven 4-byte slots. Callbacks go at offsets 0 to 16, and
-        // offsets 20 to 40 are cleared. Offset 40 is the slot CRedirectToFile_Drop tests, so a
+        *((nint*)a) = redirectOutputFn;
+        *((nint*)((nint)a + 8)) = redirectExitFn;
+        *((nint*)((nint)a + 16)) = redirectInputBufferFn;
+        *((nint*)((nint)a + 24)) = redirectInputExitFn;
+        *((nint*)((nint)a + 32)) = redirectCloseFn;
+        *((nint*)((nint)a + 72)) = 0;
+        *((nint*)((nint)a + 64)) = 0;
+        *((nint*)((nint)a + 56)) = 0;
+        *((nint*)((nint)a + 48)) = 0;
+        *((nint*)((nint)a + 40)) = 0;
+        *((nint*)((nint)a + 80)) = 0;
+        // The block is treated as eleven pointer-sized slots. Callbacks go at offsets 0 to 32, and
+        // offsets 40 to 80 are cleared. Offset 80 is the slot CRedirectToFile_Drop tests, so a
         // freshly initialised block drops nothing.
         return a;
     }
@@ -754,9 +754,9 @@ internal partial class Module1
     internal static unsafe void CRedirectToFile_Drop(CRedirectToFile* a)
     {
 
-        // A nonzero value at offset 40 marks an active redirect. Zero makes this a no-op, which is
+        // A nonzero value at offset 80 marks an active redirect. Zero makes this a no-op, which is
         // why Init clears that slot.
-        if (*((int*)((nint)a + 40)) != 0)
+        if (*((nint*)((nint)a + 80)) != 0)
             CRedirectToFile_DropRedirect(a);
     }
     ///<summary>
@@ -766,10 +766,10 @@ internal partial class Module1
     ///<returns></returns>
     internal static unsafe void FilterIOInfo_FreeUserData(_FILTERIOINFO* pFileIOInfo)
     {
-        // The 32-bit value at offset 8 must be a handle from GCHandle.ToIntPtr that has not been
+        // The pointer-sized value at offset 8 must be a handle from GCHandle.ToIntPtr that has not been
         // freed yet. Call this once per handle: a zero value makes FromIntPtr throw, and a handle
         // must not be freed twice.
-        IntPtr aholder = new IntPtr(*((int*)((nint)pFileIOInfo + 8)));
+        IntPtr aholder = new IntPtr(*((nint*)((nint)pFileIOInfo + 8)));
         GCHandle hTU = GCHandle.FromIntPtr(aholder);
         hTU.Free();
     }

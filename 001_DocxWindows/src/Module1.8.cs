@@ -3,6 +3,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using System;
 using DocxWindows;
+using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {
@@ -17,8 +18,8 @@ internal partial class Module1
         int s = 0;
         if (docxInfo.docPart.ThemePart != null)
         {
-            sp(docxInfo);
-            sq(docxInfo);
+            BrabeRioThemParser(docxInfo);
+            BrabeRioThemeColor(docxInfo);
         }
         b = docxInfo.docPart.StyleDefinitionsPart;
         if (b != null && b.Styles.StylesPart != null)
@@ -103,7 +104,7 @@ internal partial class Module1
                         }
                         else if (a is TableStyleProperties)
                         {
-                            sr(docxInfo.docxStyles.last, a);
+                            BrabeRioStyleOpenXmlParser(docxInfo.docxStyles.last, a);
                         }
                     }
                 }
@@ -114,7 +115,7 @@ internal partial class Module1
         if (docxInfo.docxPrgPrDefault == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefault = new DocxPrgPr();
-            kw(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, s);
         }
         if (docxInfo.docxRunPrDefault == null)
         {
@@ -124,7 +125,7 @@ internal partial class Module1
         if (docxInfo.docxPrgPrDefaultNoStyle == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefaultNoStyle = new DocxPrgPr();
-            kw(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, s);
         }
         if (docxInfo.docxRunPrDefaultNoStyle == null)
         {
@@ -136,12 +137,12 @@ internal partial class Module1
             if (b.Styles.DocDefaults.ParagraphPropertiesDefault != null)
             {
                 OpenXmlElement pElement = b.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
-                re(docxInfo, pElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+                LfDxu_SetPrgPr(docxInfo, pElement, docxInfo.docxPrgPrDefault, null, 1, 0);
             }
             if (b.Styles.DocDefaults.RunPropertiesDefault != null)
             {
                 OpenXmlElement rElement = b.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
-                ra(docxInfo, rElement, docxInfo.docxRunPrDefault, 1);
+                LfDocx_Set_Att_Style_Paragraph(docxInfo, rElement, docxInfo.docxRunPrDefault, 1);
             }
             // These values are recorded before default styles are applied, so they hold the
             // document-wide values that the checks below compare against. Without a DocDefaults
@@ -152,7 +153,7 @@ internal partial class Module1
         // This runs after the document defaults are read and before any default style is layered
         // on. As a result, the NoStyle pair is handed the defaults as the document declares them,
         // without default styles.
-        ky(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
+        CopyParagraphProperties(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
         la(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
         h = docxInfo.docxStyles.first;
         if (h != null)
@@ -169,12 +170,12 @@ internal partial class Module1
                     drawPrElement = h.pPrElement;
                     if (drawPrElement != null)
                     {
-                        re(docxInfo, drawPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+                        LfDxu_SetPrgPr(docxInfo, drawPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
                     }
                     docxDocSettings = h.rPrElement;
                     if (docxDocSettings != null)
                     {
-                        ra(docxInfo, docxDocSettings, docxInfo.docxRunPrDefault, 1);
+                        LfDocx_Set_Att_Style_Paragraph(docxInfo, docxDocSettings, docxInfo.docxRunPrDefault, 1);
                     }
                     var docSettings = docxInfo.docxDocSettings;
                     if (docSettings.overrideTableStyleFontSizeAndJustification == 0)
@@ -280,7 +281,7 @@ internal partial class Module1
         return -1;
     }
 
-    internal static unsafe void tf(DocxInfo docxInfo, TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
+    internal static unsafe void tf(DocxInfo docxInfo, ltdrw.TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
     {
         // The block behind pDrawTblPr is written as raw bytes at fixed offsets up to byte 56, so
         // it must be at least 56 bytes long and laid out to match these offsets, whatever the
@@ -317,11 +318,11 @@ internal partial class Module1
             // constructed.
             if (useLocal != 0)
             {
-                tq(docxInfo, condFormTableProp, docxTableStylePropertites.tblPr, 0);
+                getTableProperties(docxInfo, condFormTableProp, docxTableStylePropertites.tblPr, 0);
             }
             else
             {
-                tq(docxInfo, condFormTableProp, docxTblPr, 0);
+                getTableProperties(docxInfo, condFormTableProp, docxTblPr, 0);
             }
         }
         if (tableStyleProperties.TableStyleConditionalFormattingTableRowProperties != null)
@@ -355,11 +356,11 @@ internal partial class Module1
             styleParProp = tableStyleProperties.StyleParagraphProperties.FirstChild;
             if (useLocal != 0)
             {
-                re(docxInfo, styleParProp, docxTableStylePropertites.pPr, null, 1, 0);
+                LfDxu_SetPrgPr(docxInfo, styleParProp, docxTableStylePropertites.pPr, null, 1, 0);
             }
             else
             {
-                re(docxInfo, styleParProp, docxPrgPr, null, 1, 0);
+                LfDxu_SetPrgPr(docxInfo, styleParProp, docxPrgPr, null, 1, 0);
             }
         }
         if (tableStyleProperties.RunPropertiesBaseStyle != null)
@@ -367,11 +368,11 @@ internal partial class Module1
             runBaseStyleProp = tableStyleProperties.RunPropertiesBaseStyle.FirstChild;
             if (useLocal != 0)
             {
-                ra(docxInfo, runBaseStyleProp, docxTableStylePropertites.rPr, 1);
+                LfDocx_Set_Att_Style_Paragraph(docxInfo, runBaseStyleProp, docxTableStylePropertites.rPr, 1);
             }
             else
             {
-                ra(docxInfo, runBaseStyleProp, docxRunPr, 1);
+                LfDocx_Set_Att_Style_Paragraph(docxInfo, runBaseStyleProp, docxRunPr, 1);
             }
         }
         return docxTableStylePropertites;
@@ -399,7 +400,7 @@ internal partial class Module1
         tblPrElement = docxStyle.tblPrElement;
         if (tblPrElement != null && docxTblPr != null)
         {
-            tq(docxInfo, tblPrElement, docxTblPr, 0);
+            getTableProperties(docxInfo, tblPrElement, docxTblPr, 0);
         }
         trPrElement = docxStyle.trPrElement;
         if (trPrElement != null && docxTblPr != null)
@@ -414,12 +415,12 @@ internal partial class Module1
         pPrElement = docxStyle.pPrElement;
         if (pPrElement != null && docxPrgPr != null)
         {
-            re(docxInfo, pPrElement, docxPrgPr, null, 1, 0);
+            LfDxu_SetPrgPr(docxInfo, pPrElement, docxPrgPr, null, 1, 0);
         }
         rPrElement = docxStyle.rPrElement;
         if (rPrElement != null && docxRunPr != null)
         {
-            ra(docxInfo, rPrElement, docxRunPr, 1);
+            LfDocx_Set_Att_Style_Paragraph(docxInfo, rPrElement, docxRunPr, 1);
         }
         docxTableStylePropertitesList = docxStyle.tblStylePrElement;
         if (docxTableStylePropertitesList != null && docxTblPr != null)
@@ -468,12 +469,12 @@ internal partial class Module1
         pPrElement = docxStyle.pPrElement;
         if (pPrElement != null && docxPrgPr != null)
         {
-            re(docxInfo, pPrElement, docxPrgPr, null, 1, isBasedOnStyle ? 1 : 0);
+            LfDxu_SetPrgPr(docxInfo, pPrElement, docxPrgPr, null, 1, isBasedOnStyle ? 1 : 0);
         }
         rPrElement = docxStyle.rPrElement;
         if (rPrElement != null && docxRunPr != null)
         {
-            ra(docxInfo, rPrElement, docxRunPr, 1);
+            LfDocx_Set_Att_Style_Paragraph(docxInfo, rPrElement, docxRunPr, 1);
         }
         docxStyle.isBasedOnStyle = isBasedOnStyle;
         return 1;
@@ -506,12 +507,12 @@ internal partial class Module1
         rPrElement = docxStyle.rPrElement;
         if (rPrElement != null && docxRunPr != null)
         {
-            ra(docxInfo, rPrElement, docxRunPr, 1);
+            LfDocx_Set_Att_Style_Paragraph(docxInfo, rPrElement, docxRunPr, 1);
         }
         return 1;
     }
 
-    internal static void tg(RowProperties DrawRowPr, DocxTableRow docxRowPr)
+    internal static void tg(ltdrw.RowProperties DrawRowPr, DocxTableRow docxRowPr)
     {
     }
 
@@ -549,7 +550,7 @@ internal partial class Module1
             {
                 if (gridColumnElement is GridColumn)
                 {
-                    fWidth = jw(((GridColumn)gridColumnElement).Width.Value, docxInfo.pageDPI, docxInfo.culture);
+                    fWidth = TwipsOrPointsToPixels(((GridColumn)gridColumnElement).Width.Value, docxInfo.pageDPI, docxInfo.culture);
                     // The cast drops the fraction, so a width of 1440.7 is stored as 1440, and the
                     // sums below work on whole values.
                     columnWidth = (int)fWidth;

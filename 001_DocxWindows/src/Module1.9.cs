@@ -39,37 +39,37 @@ static partial class Module1
                         // The left and right cell margins pass the width's raw text to
                         // getTableMarginWidth. The other sides pass the parsed value to
                         // getTableWidth.
-                        cellMargin.left = getTableMarginWidth(docxInfo, margin.Type, margin.Width.InnerText);
+                        cellMargin.left = TableWidthStringToPixels(docxInfo, margin.Type, margin.Width.InnerText);
                     }
                     else if(current as TableCellRightMargin != null)
                     {
                         TableCellRightMargin margin = (TableCellRightMargin)current;
-                        cellMargin.right = getTableMarginWidth(docxInfo, margin.Type, margin.Width.InnerText);
+                        cellMargin.right = TableWidthStringToPixels(docxInfo, margin.Type, margin.Width.InnerText);
                     }
                     else if(current as TopMargin != null)
                     {
                         TopMargin margin = (TopMargin)current;
-                        cellMargin.top = getTableWidth(docxInfo, margin.Type, margin.Width.Value);
+                        cellMargin.top = TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value);
                     }
                     else if(current as BottomMargin != null)
                     {
                         BottomMargin margin = (BottomMargin)current;
-                        cellMargin.bottom = getTableWidth(docxInfo, margin.Type, margin.Width.Value);
+                        cellMargin.bottom = TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value);
                     }
                     else if(current as StartMargin != null)
                     {
                         StartMargin margin = (StartMargin)current;
-                        cellMargin.left = getTableWidth(docxInfo, margin.Type, margin.Width.Value);
+                        cellMargin.left = TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value);
                     }
                     else if(current as EndMargin != null)
                     {
                         EndMargin margin = (EndMargin)current;
-                        cellMargin.right = getTableWidth(docxInfo, margin.Type, margin.Width.Value) ;
+                        cellMargin.right = TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value) ;
                     }
                     else if(current as RightMargin != null)
                     {
                         RightMargin margin = (RightMargin)current;
-                        cellMargin.right =getTableWidth(docxInfo, margin.Type, margin.Width.Value) ;
+                        cellMargin.right =TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value) ;
                     }
 
                     current = current.NextSibling();
@@ -97,7 +97,7 @@ static partial class Module1
 
             // With no width attribute, tableIndent keeps whatever an earlier pass stored.
             if(tableIndentation.Width!=null)
-                docxTblPr.tableIndent = getTableWidth(docxInfo ,enumType, tableIndentation.Width.InnerText);
+                docxTblPr.tableIndent = TableUnitWidthStringToPixels(docxInfo ,enumType, tableIndentation.Width.InnerText);
 
             return 1;
     }
@@ -126,7 +126,7 @@ static partial class Module1
                 if(topBorder.Val!=null)
                tableBorder.top.value = topBorder.Val.Value;
                 if(topBorder.Color!=null)
-                    tableBorder.top.color = getColor(topBorder.Color.Value, 0xFF000000);
+                    tableBorder.top.color = HexColorToUInt(topBorder.Color.Value, 0xFF000000);
                 if(topBorder.Size!=null)
                 {
                     // Size is parsed as a double and truncated, so "4.5" gives 4.
@@ -144,7 +144,7 @@ static partial class Module1
                 if(bottomBorder.Val!=null)
                     tableBorder.bottom.value = bottomBorder.Val.Value;
                 if(bottomBorder.Color!=null)
-                    tableBorder.bottom.color = getColor(bottomBorder.Color.Value, 0xFF000000);
+                    tableBorder.bottom.color = HexColorToUInt(bottomBorder.Color.Value, 0xFF000000);
                 if(bottomBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(bottomBorder.Size.InnerText);
@@ -163,7 +163,7 @@ static partial class Module1
                 if(leftBorder.Val!=null)
                     tableBorder.left.value = leftBorder.Val.Value;
                 if(leftBorder.Color!=null)
-                    tableBorder.left.color = getColor(leftBorder.Color.Value, 0xFF000000);
+                    tableBorder.left.color = HexColorToUInt(leftBorder.Color.Value, 0xFF000000);
                 if(leftBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(leftBorder.Size.InnerText);
@@ -183,7 +183,7 @@ static partial class Module1
                 if(startBorder.Val!=null)
                     tableBorder.left.value =startBorder.Val.Value;
                 if(startBorder.Color!=null)
-                    tableBorder.left.color=getColor(startBorder.Color.Value, 0xFF000000);
+                    tableBorder.left.color=HexColorToUInt(startBorder.Color.Value, 0xFF000000);
                 if(startBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(startBorder.Size.InnerText);
@@ -202,7 +202,7 @@ static partial class Module1
                     tableBorder.right.value = rightBorder.Val.Value;
 
                 if(rightBorder.Color!=null)
-                    tableBorder.right.color = getColor(rightBorder.Color.Value, 0xFF000000);
+                    tableBorder.right.color = HexColorToUInt(rightBorder.Color.Value, 0xFF000000);
                 if(rightBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(rightBorder.Size.InnerText);
@@ -223,7 +223,7 @@ static partial class Module1
                     tableBorder.right.value = endBorder.Val.Value;
 
                 if(endBorder.Color!=null)
-                    tableBorder.right.color = getColor(endBorder.Color.Value, 0xFF000000);
+                    tableBorder.right.color = HexColorToUInt(endBorder.Color.Value, 0xFF000000);
                 if(endBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(endBorder.Size.InnerText);
@@ -242,7 +242,7 @@ static partial class Module1
                     tableBorder.insideHor.value = insideHBorder.Val.Value;
 
                 if(insideHBorder.Color!=null)
-                    tableBorder.insideHor.color = getColor(insideHBorder.Color.Value, 0xFF000000);
+                    tableBorder.insideHor.color = HexColorToUInt(insideHBorder.Color.Value, 0xFF000000);
                 if(insideHBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(insideHBorder.Size.InnerText);
@@ -261,7 +261,7 @@ static partial class Module1
                     tableBorder.insideVer.value = insideVBorder.Val.Value;
 
                 if(insideVBorder.Color!=null)
-                    tableBorder.insideVer.color = getColor(insideVBorder.Color.Value, 0xFF000000);
+                    tableBorder.insideVer.color = HexColorToUInt(insideVBorder.Color.Value, 0xFF000000);
                 if(insideVBorder.Size!=null)
                 {
                     int val = (int)Convert.ToDouble(insideVBorder.Size.InnerText);

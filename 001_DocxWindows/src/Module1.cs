@@ -787,18 +787,18 @@ static internal partial class Module1
 		int i = 0;
 		if ((i < pPageInfo->ndxPageCount))
 		{
-			DocxWindows._PAGEINFO* m_closeLink_ptr = (DocxWindows._PAGEINFO*)(((byte*)pPageInfo) + 172);
+			DocxWindows._PAGEINFO* m_closeLink_ptr = (DocxWindows._PAGEINFO*)(((byte*)pPageInfo) + 176);
 			do
 			{
-				int num2 = *((int*)(((byte*)m_closeLink_ptr) - 4));
+				nint num2 = *((nint*)(((byte*)m_closeLink_ptr) - 8));
 				if ((0 != num2))
 				{
 					IntPtr ptr = new IntPtr(num2);
 					GCHandle handle2 = GCHandle.FromIntPtr(ptr);
 					handle2.Free();
 				}
-				uint num = (uint)*((int*)m_closeLink_ptr);
-				if (((uint)0U != num))
+				nint num = *((nint*)m_closeLink_ptr);
+				if ((0 != num))
 				{
 					IntPtr ptr = new IntPtr(num);
 					GCHandle handle1 = GCHandle.FromIntPtr(ptr);
@@ -1109,4 +1109,63 @@ static internal partial class Module1
 		CopyBorder(docxPrgPrDst.prgBorders.right, docxPrgPrSrc.prgBorders.right);
 		CopyBorder(docxPrgPrDst.prgBorders.bottom, docxPrgPrSrc.prgBorders.bottom);
 	}
+
+	// The host functions this part calls. Each keeps its native signature and forwards to the
+	// stand-in of the same name in stubs/.
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe char* L_IntGetResourceDirectory(L_LEADResourceDirectory directory) => HostKernel.L_IntGetResourceDirectory(directory);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int DeleteFileW(char* lpFileName) => Win32.DeleteFileW(lpFileName);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int L_LoadBitmapMemory(byte* buffer, int size, _BITMAPHANDLE* bitmap) => HostKernel.L_LoadBitmapMemory(buffer, size, bitmap);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe void L_FreeBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FreeBitmap(p0);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe void EndEngine(RasterDrawing.Engine* obj) => RasterDrawing.DrawingEngine.EndEngine(obj);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int L_Drw_Destroy(RasterDrawing.Engine* p0) => RasterDrawing.DrawingEngine.L_Drw_Destroy(p0);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe RasterDrawing.Pen* SetDrawPen(RasterDrawing.Engine* p0, uint color, uint p2, int p3, RasterDrawing.Pen** p4) => RasterDrawing.DrawingEngine.SetDrawPen(p0, color, p2, p3, p4);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe void FreeDrawPen(RasterDrawing.Engine* p0, RasterDrawing.Pen* p1, RasterDrawing.Pen** p2) => RasterDrawing.DrawingEngine.FreeDrawPen(p0, p1, p2);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe RasterDrawing.Brush* SetDrawBrush(RasterDrawing.Engine* p0, uint color, uint p2, uint p3, RasterDrawing.Brush** p4) => RasterDrawing.DrawingEngine.SetDrawBrush(p0, color, p2, p3, p4);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe void FreeDrawBrush(RasterDrawing.Engine* p0, RasterDrawing.Brush* brush, RasterDrawing.Brush** p3) => RasterDrawing.DrawingEngine.FreeDrawBrush(p0, brush, p3);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawLine(RasterDrawing.Engine* p0, RasterDrawing.Pen* pen, double p2, double p3, double p4, double p5) => RasterDrawing.DrawingEngine.AddDrawLine(p0, pen, p2, p3, p4, p5);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawRectangle(RasterDrawing.Engine* p0, RasterDrawing.Pen* p1, RasterDrawing.Brush* p2, double p3, double p4, double p5, double p6) => RasterDrawing.DrawingEngine.AddDrawRectangle(p0, p1, p2, p3, p4, p5, p6);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawRoundRect(RasterDrawing.Engine* p0, RasterDrawing.Pen* pen, RasterDrawing.Brush* brush, double left, double top, double right, double bottom, double width, double height) => RasterDrawing.DrawingEngine.AddDrawRoundRect(p0, pen, brush, left, top, right, bottom, width, height);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawEllipse(RasterDrawing.Engine* p0, RasterDrawing.Pen* pen, RasterDrawing.Brush* brush, double left, double top, double right, double bottom) => RasterDrawing.DrawingEngine.AddDrawEllipse(p0, pen, brush, left, top, right, bottom);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawPolyDraw(RasterDrawing.Engine* p0, RasterDrawing.Pen* pen, RasterDrawing.Brush* brush, L_POINTD* points, byte* types, int count, int p6) => RasterDrawing.DrawingEngine.AddDrawPolyDraw(p0, pen, brush, points, types, count, p6);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawImage(RasterDrawing.Engine* p0, _BITMAPHANDLE* hBitmap, int p2, int p3, int p4, int p5, int p6, int p7, int p8, int p9) => RasterDrawing.DrawingEngine.AddDrawImage(p0, hBitmap, p2, p3, p4, p5, p6, p7, p8, p9);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int AddDrawText(RasterDrawing.Engine* p0, char* p1, int length, tagLOGFONTW* lf, double p4, double p5, double p6, double p7, uint color1, uint color2, RasterDrawing.Alignment alignment) => RasterDrawing.DrawingEngine.AddDrawText(p0, p1, length, lf, p4, p5, p6, p7, color1, color2, alignment);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int GetDrawTextExtent(RasterDrawing.Engine* p0, char* text, int length, tagLOGFONTW* lf, tagSIZE* extent) => RasterDrawing.DrawingEngine.GetDrawTextExtent(p0, text, length, lf, extent);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int GetDrawTextMetrics(RasterDrawing.Engine* p0, tagLOGFONTW* p1, RasterDrawing.FontMetrics* p2) => RasterDrawing.DrawingEngine.GetDrawTextMetrics(p0, p1, p2);
 }

@@ -69,7 +69,7 @@ internal partial class Module1 {
         if( element != null) {
             if( columnsElement.Space != null) {
 // Alloc Columns default Space
-                space = (int)jw( columnsElement.Space.Value, docxInfo.pageDPI, docxInfo.culture);
+                space = (int)TwipsOrPointsToPixels( columnsElement.Space.Value, docxInfo.pageDPI, docxInfo.culture);
             }
         }
         // equalWidth stays true when the element or its equalWidth attribute is absent, so those
@@ -131,10 +131,10 @@ internal partial class Module1 {
                             docxSectPr.columns.col[colIndex].width = 0;
                             docxSectPr.columns.col[colIndex].space = space;
                             if( column.Width != null) {
-                                docxSectPr.columns.col[colIndex].width = jw( column.Width.Value, docxInfo.pageDPI, docxInfo.culture);
+                                docxSectPr.columns.col[colIndex].width = TwipsOrPointsToPixels( column.Width.Value, docxInfo.pageDPI, docxInfo.culture);
                             }
                             if( column.Space != null) {
-                                docxSectPr.columns.col[colIndex].space = jw( column.Space.Value, docxInfo.pageDPI, docxInfo.culture);
+                                docxSectPr.columns.col[colIndex].space = TwipsOrPointsToPixels( column.Space.Value, docxInfo.pageDPI, docxInfo.culture);
                             }
                             colIndex = colIndex + 1;
                         }
@@ -176,19 +176,19 @@ internal partial class Module1 {
         // A side with no element leaves its entry in pgBorders unchanged.
         if( pageBorders.TopBorder != null) {
 // 顶部线条
-            rb( pageBorders.TopBorder, pgBorders.top);
+            LfDocx_Set_BorderType_Style( pageBorders.TopBorder, pgBorders.top);
         }
         if( pageBorders.LeftBorder != null) {
 // 左边线条
-            rb( pageBorders.LeftBorder, pgBorders.left);
+            LfDocx_Set_BorderType_Style( pageBorders.LeftBorder, pgBorders.left);
         }
         if( pageBorders.RightBorder != null) {
 // 右边线条
-            rb( pageBorders.RightBorder, pgBorders.right);
+            LfDocx_Set_BorderType_Style( pageBorders.RightBorder, pgBorders.right);
         }
         if( pageBorders.BottomBorder != null) {
 // 底部线条
-            rb( pageBorders.BottomBorder, pgBorders.bottom);
+            LfDocx_Set_BorderType_Style( pageBorders.BottomBorder, pgBorders.bottom);
         }
 /// 页面边框属性解析代码
         return 1;

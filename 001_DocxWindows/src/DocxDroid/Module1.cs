@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
-using System.Windows;
-using System.Windows.Media;
-using System.Windows.Controls;
-using System.Data.OleDb;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using DocumentFormat.OpenXml;
@@ -15,13 +11,8 @@ using DocxWindows;
 using C = DocumentFormat.OpenXml.Drawing.Charts;
 using A = DocumentFormat.OpenXml.Drawing;
 using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
-using MCE = DocumentFormat.OpenXml.MarkupCompatibilityExtensions;
 using VT = DocumentFormat.OpenXml.VariantTypes;
-using PIC2010 = DocumentFormat.OpenXml.Office2010.Drawing.Picture;
-using B2013 = DocumentFormat.OpenXml.Office.Word.Drawing;
 
-namespace DocxDroid
-{
     partial class Module1
     {
         /// <summary>
@@ -387,7 +378,7 @@ namespace DocxDroid
 
                 // повернення параметрів шрифтів, після рендерингу Table2
                 la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
-                ky(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
+                CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
             }
 
             ub(docxInfo, docxTableHeight, docxTblPr, element, isParent, childFirst, childLast, rowFirst, rowlast);
@@ -730,7 +721,7 @@ namespace DocxDroid
             if (flags.isLoad != 0 || flags.getDocxObjects != 0)
             {
                 la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
-                ky(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
+                CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
                 if (docxInfo.flags.isLoad == 0)
                 {
                     lg(docxTblPr);
@@ -886,4 +877,3 @@ namespace DocxDroid
             return 1;
         }
     }
-}

@@ -1,6 +1,7 @@
 using System;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
+using RasterDrawing;
 namespace DocxWindows
 {
 	/// <summary>
@@ -614,7 +615,7 @@ namespace DocxWindows
 		public int setDefaultFontSizeToTableStyle;
 		public int setDefaultJustificationToTableStyle;
 	}
-	unsafe internal class DocxFromFieldData
+	unsafe internal class DocxFormFieldData
 	{
 		public string name;
 		public int size;
@@ -627,7 +628,7 @@ namespace DocxWindows
 		public bool isFormText;
 		public string fldText;
 		public bool inTOC;
-		public readonly DocxFromFieldData ffData = new DocxFromFieldData();
+		public readonly DocxFormFieldData ffData = new DocxFormFieldData();
 	}
 	/// <summary>
 	/// Page position of the first or last element: parent, child, line and row indices, plus the
@@ -1093,9 +1094,9 @@ namespace DocxWindows
 		public DocxPictureStyle()
 		{
 			this.visibility = true;
-			this.position = MsoPosition.Static;
-			this.positionHorRel = MsoPositionRelative.Char;
-			this.positionVer = MsoPositionRelative.Margin;
+			this.position = MsoPosition.msoPositionStatic;
+			this.positionHorRel = MsoPositionRelative.msoRelativePositionCharacter;
+			this.positionVer = MsoPositionRelative.msoRelativePositionMargin;
 			this.wrapStyle = MsoWrapStyle.Square;
 			this.textBoxAnchor = "top";
 		}

@@ -10,10 +10,8 @@ using DocumentFormat.OpenXml.Office.CustomUI;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
 
+using DocxWindows;
 
-
-namespace DocxWindows
-{
     partial class Module1 {
     /// <summary>
     /// Computes where a picture is drawn. For absolute placement, a base from margin, page or
@@ -31,12 +29,12 @@ namespace DocxWindows
      MsoPosition eMsoPosition = pictStyle.position; 
      if (eMsoPosition == MsoPosition.msoPositionAbsolute) {
       eMsoPositionRelative = pictStyle.positionVer;
-      if (eMsoPositionRelative == MsoPositionRelative.msoRelativeMargin) {
+      if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionMargin) {
        *yPos = docxInfo.controls.yPos + docxInfo.curSectPr.marginTop + pictStyle.marginTop;
-       if (docxInfo.bodyType == DocxBodyType.headerType && pictStyle.bTopPercent == (int)enumBoolean.enumTrue) {
+       if (docxInfo.bodyType == DocxBodyType.type_Header && pictStyle.bTopPercent == (int)enumBoolean.enumTrue) {
         *yPos = docxInfo.curSectPr.headerHeight * pictStyle.topPercent + pictStyle.marginTop;
        }
-      } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePage) {
+      } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea) {
        *yPos = pictStyle.marginTop;
        if (pictStyle.bTopPercent == (int)enumBoolean.enumTrue) {
         *yPos = docxInfo.curSectPr.pageHeight + pictStyle.topPercent;
@@ -49,11 +47,11 @@ namespace DocxWindows
       }
       eMsoPositionVertical = pictStyle.positionVerRel;
       // Center, top and bottom alignment discard the offset computed above.
-      if (eMsoPositionVertical == MsoPositionVertical.msoCenter || eMsoPositionVertical == MsoPositionVertical.msoBottom || eMsoPositionVertical == MsoPositionVertical.msoTop) {
+      if (eMsoPositionVertical == MsoPositionVertical.msoPositionCenter || eMsoPositionVertical == MsoPositionVertical.msoPositionBottom || eMsoPositionVertical == MsoPositionVertical.msoPositionTop) {
        *yPos = ms(docxInfo, pictStyle);
       }
       eMsoPositionRelative = pictStyle.positionHorRel;
-      if (eMsoPositionRelative == MsoPositionRelative.msoRelativeMargin) {
+      if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionMargin) {
        docxPrgLinePr = docxInfo.docxPrgLinePr.curr;
        if (docxPrgLinePr != null) {
         docxPrgPr = docxInfo.docxPrgPr;
@@ -63,7 +61,7 @@ namespace DocxWindows
         controls = docxInfo.controls;
         *xPos = lp(docxInfo, docxPrgPr, controls.pageLogicalWidth, 0, pictStyle.width, controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0) + pictStyle.marginLeft;
        }
-      } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePage) {
+      } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea) {
        *xPos = pictStyle.marginLeft;
        if (pictStyle.bLeftPercent == (int)enumBoolean.enumTrue) {
         *xPos = docxInfo.curSectPr.pageWidth * pictStyle.leftPercent + pictStyle.marginLeft;
@@ -75,7 +73,7 @@ namespace DocxWindows
        }
       }
       eMsoPositionHorizontal = pictStyle.positionHor;
-      if (eMsoPositionHorizontal == MsoPositionHorizontal.msoCenter || eMsoPositionHorizontal == MsoPositionHorizontal.msoRight || eMsoPositionHorizontal == MsoPositionHorizontal.msoLeft) {
+      if (eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionCenter || eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionRight || eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionLeft) {
        *xPos = mt(docxInfo, pictStyle);
       }
      } else if (eMsoPosition == MsoPosition.msoPositionRelative) {
@@ -111,17 +109,17 @@ namespace DocxWindows
     /// </summary>
     internal static int oc(DocxInfo docxInfo, string styleValue, DocxTextPathStyle textPathStyle)
     {
-     var parameters = jt(styleValue, ";");
+     var parameters = SplitValue(styleValue, ";");
      for (int index = 0; index < parameters.Length; ++index) {
-      var aprameters = jt(parameters[index], ":");
+      var aprameters = SplitValue(parameters[index], ":");
       aprameters[0] = aprameters[0].ToLower();
       if (aprameters[0].Equals("font")) {
        textPathStyle.font = aprameters[1];
       } else if (aprameters[0].Equals("font-family")) {
-       var pgrtFonts = jt(aprameters[1], "\"");
+       var pgrtFonts = SplitValue(aprameters[1], "\"");
        textPathStyle.fontFamily = pgrtFonts[0];
       } else if (aprameters[0].Equals("font-size")) {
-       textPathStyle.fontSize = (int)ju(docxInfo, aprameters[1]);
+       textPathStyle.fontSize = (int)MeasureToPixels(docxInfo, aprameters[1]);
       } else if (aprameters[0].Equals("font-style")) {
        if (aprameters[1].Equals("normal")) {
         textPathStyle.italic = (int)enumBoolean.enumFalse;
@@ -145,7 +143,7 @@ namespace DocxWindows
        } else if (aprameters[1].Equals("lighter")) {
         textPathStyle.fontWeight = 100;
        } else {
-        textPathStyle.fontWeight = jd(aprameters[1]);
+        textPathStyle.fontWeight = StringToInt(aprameters[1]);
        }
       } else if (aprameters[0].Equals("text-decoration")) {
        // Underline can only be switched on here. Other decoration values leave the current setting
@@ -156,7 +154,7 @@ namespace DocxWindows
       } else if (aprameters[0].Equals("v-text-align")) {
        textPathStyle.vTextAlign = aprameters[1];
       } else if (aprameters[0].Equals("v-text-spacing")) {
-       textPathStyle.vTextSpacing = jd(aprameters[1]);
+       textPathStyle.vTextSpacing = StringToInt(aprameters[1]);
       }
      }
      return 1;
@@ -409,7 +407,7 @@ namespace DocxWindows
         }
        }
       } else if (isNumber == 1 && operationString != null) {
-       paramerters[inParIndex] = ju(docxInfo, operationString);
+       paramerters[inParIndex] = MeasureToPixels(docxInfo, operationString);
       }
      }
      return nCurIndex;
@@ -693,7 +691,7 @@ namespace DocxWindows
      }
      while (firstElem != null) {
       if (firstElem is V.Formula && shapeType.formulasCount < shapeType.formulasStruct.Length) {
-       string[] formula = jt(((V.Formula)firstElem).Equation.Value, " ");
+       string[] formula = SplitValue(((V.Formula)firstElem).Equation.Value, " ");
        if (formula.Length >= 1) {
         shapeType.formulasStruct[shapeType.formulasCount].operation = pn(formula[0]);
        }
@@ -757,16 +755,16 @@ namespace DocxWindows
       sectPr = docxInfo.curSectPr;
       height -= sectPr.marginBottom - mm(sectPr.pageBorders.bottom.space, docxInfo.pageDPI, 72.0);
      }
-     if (docxInfo.curSectPr.pageBorders.top.haveBorder != 0 && rx(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.top, x, y, width, y, docxInfo, BorderSide.borderSideTop) == -100) { // Top
+     if (docxInfo.curSectPr.pageBorders.top.haveBorder != 0 && LfDrawDmBorder(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.top, x, y, width, y, docxInfo, BorderSide.BorderTop) == -100) { // Top
       return -100;
      }
-     if (docxInfo.curSectPr.pageBorders.left.haveBorder != 0 && rx(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.left, x, y, x, height, docxInfo, BorderSide.borderSideLeft) == -100) { // Left
+     if (docxInfo.curSectPr.pageBorders.left.haveBorder != 0 && LfDrawDmBorder(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.left, x, y, x, height, docxInfo, BorderSide.BorderLeft) == -100) { // Left
       return -100;
      }
-     if (docxInfo.curSectPr.pageBorders.right.haveBorder != 0 && rx(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.right, width, y, width, height, docxInfo, BorderSide.borderSideRight) == -100) { // Right
+     if (docxInfo.curSectPr.pageBorders.right.haveBorder != 0 && LfDrawDmBorder(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.right, width, y, width, height, docxInfo, BorderSide.BorderRight) == -100) { // Right
       return -100;
      }
-     if (docxInfo.curSectPr.pageBorders.bottom.haveBorder != 0 && rx(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.bottom, x, height, width, height, docxInfo, BorderSide.borderSideBottom) == -100) { // Bottom
+     if (docxInfo.curSectPr.pageBorders.bottom.haveBorder != 0 && LfDrawDmBorder(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.bottom, x, height, width, height, docxInfo, BorderSide.BorderBottom) == -100) { // Bottom
       return -100;
      }
      return 1;
@@ -823,4 +821,3 @@ namespace DocxWindows
      }
     }
     }
-}
