@@ -14,13 +14,18 @@ internal partial class Module1
     /// first lays down that style's chain (sx), and the style's run properties go into
     /// docxInfo.docxRunPr. docxNum, when given, receives the numbering reference. isBasedOnStyle
     /// is nonzero while a style that another one is based on is applied; its properties apply the
-    /// same way. Always returns 1.
+    /// same way. A pPr itself (as the document defaults hold it) is read through its children.
+    /// Always returns 1.
     /// </summary>
     internal static int LfDxu_SetPrgPr(DocxInfo docxInfo, OpenXmlElement element, DocxPrgPr docxPrgPr, DocxNum docxNum, int isStyle, int isBasedOnStyle)
     {
         for (; element != null; element = element.NextSibling())
         {
-            if (element is ParagraphStyleId pStyleId)
+            if (element is ParagraphPropertiesBaseStyle || element is ParagraphProperties)
+            {
+                LfDxu_SetPrgPr(docxInfo, element.FirstChild, docxPrgPr, docxNum, isStyle, isBasedOnStyle);
+            }
+            else if (element is ParagraphStyleId pStyleId)
             {
                 if (isStyle == 0 && pStyleId.Val != null)
                 {
@@ -150,13 +155,18 @@ internal partial class Module1
     /// <summary>
     /// Applies run properties, starting at element and walking its siblings (the children of an
     /// rPr), onto docxRunPr. With isStyle zero an rStyle first lays down that character style's
-    /// chain (sy). Theme fonts resolve through the theme when one was read. Always returns 1.
+    /// chain (sy). Theme fonts resolve through the theme when one was read. An rPr itself (as
+    /// the document defaults hold it) is read through its children. Always returns 1.
     /// </summary>
     internal static int LfDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxRunPr docxRunPr, int isStyle)
     {
         for (; element != null; element = element.NextSibling())
         {
-            if (element is RunStyle runStyle)
+            if (element is RunPropertiesBaseStyle || element is RunProperties)
+            {
+                LfDocx_Set_Att_Style_Paragraph(docxInfo, element.FirstChild, docxRunPr, isStyle);
+            }
+            else if (element is RunStyle runStyle)
             {
                 if (isStyle == 0 && runStyle.Val != null)
                 {
