@@ -1,10 +1,12 @@
 // The host's part for one document: it calls the filter's entry functions the way the native
 // imaging host does and prints what they hand back. The drawing engine stand-in prints one line
 // per drawing call while the page is rendered.
+extern alias docx;
 extern alias pptx;
 
 using System;
 using System.IO;
+using System.Reflection;
 
 unsafe class Program
 {
@@ -21,6 +23,8 @@ unsafe class Program
 
         switch (Path.GetExtension(fileName).ToLowerInvariant())
         {
+            case ".docx":
+                return RunDocx(fileName);
             case ".pptx":
                 return RunPptx(fileName, page, removePrinterPart);
             default:
@@ -77,6 +81,48 @@ unsafe class Program
         finally
         {
             pptx::Module1.HookDomain(0);
+        }
+    }
+
+    static int RunDocx(string fileName)
+    {
+        docx::Module1.HookAssemblyResolve(1);
+        Console.WriteLine($"HookAssemblyResolve(1): {ProbeResolver()}");
+        try
+        {
+            docx::DocxWindows._METADATA metadata = default;
+            int metaRet = docx::Module1.ReadMetadata(&metadata, fileName);
+            Console.WriteLine($"ReadMetadata: {metaRet}");
+            Console.WriteLine($"  title: {new string(metadata.Title)}");
+            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
+            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
+            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
+            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
+            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
+            Console.WriteLine($"  created: {new string(metadata.Created)}");
+            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            return 0;
+        }
+        finally
+        {
+            docx::Module1.HookAssemblyResolve(0);
+            Console.WriteLine($"HookAssemblyResolve(0): {ProbeResolver()}");
+        }
+    }
+
+    /// <summary>
+    /// Asks the runtime for an Open XML SDK assembly it cannot find by itself, so that only an
+    /// attached resolver answers.
+    /// </summary>
+    static string ProbeResolver()
+    {
+        try
+        {
+            return "a probe resolves to " + Assembly.Load("DocumentFormat.OpenXml.Probe" + Guid.NewGuid().ToString("N")).GetName().Name;
+        }
+        catch (FileNotFoundException)
+        {
+            return "a probe is not resolved";
         }
     }
 }

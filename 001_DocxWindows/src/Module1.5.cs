@@ -471,7 +471,9 @@ internal partial class Module1
                 int prevNum = Math.Max(curNum - 1, docxLvl.start);
                 string curText;
                 string prevText;
-                switch (docxLvl.numFrm)
+                // Each placeholder takes its own level's number format.
+                NumberFormatValues numFrm = i != ilvl && levels[i].lvl?.NumberingFormat?.Val != null ? levels[i].lvl.NumberingFormat.Val.Value : docxLvl.numFrm;
+                switch (numFrm)
                 {
                     case NumberFormatValues.UpperRoman:
                         curText = LfDxg_Roman(curNum, true);
