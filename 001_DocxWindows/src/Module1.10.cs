@@ -1,9 +1,4 @@
-using System;
-using System.Runtime.InteropServices.ComTypes;
-using System.Xml.XPath;
 using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Packaging;
 
     internal partial class Module1
     {
@@ -62,7 +57,7 @@ using DocumentFormat.OpenXml.Packaging;
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellBorders)
                     {
-                        // tm is handed the first border child rather than the tcBorders element
+                        // getTableBorders is handed the first border child rather than the tcBorders element
                         // itself.
                         DocumentFormat.OpenXml.OpenXmlElement cBorderElem = ((DocumentFormat.OpenXml.Wordprocessing.TableCellBorders)element).GetFirstChild<OpenXmlElement>();
                         Module1.getTableBorders(docxInfo, cBorderElem, docxTblPr.cell.borders);
@@ -133,7 +128,7 @@ using DocumentFormat.OpenXml.Packaging;
 
                         if (shading.Fill is not null)
                         {
-                            // When fill and color are both auto, the fallback color handed to jj
+                            // When fill and color are both auto, the fallback color handed to HexColorToUInt
                             // depends on the pattern. Clear and nil patterns leave the cell
                             // without shading.
                             if (shading.Fill.Value.Equals("auto") && shading.Color is not null && shading.Color.Value.Equals("auto"))

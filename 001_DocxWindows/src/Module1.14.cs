@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocxWindows;
-using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {

@@ -1,6 +1,3 @@
-using System;
-using System.Runtime.CompilerServices;
-using System.Security;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing.Wordprocessing;
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -698,7 +695,7 @@ internal partial class Module1
         }
         else
         {
-            // Integer division happens before jv is called, so a line value of 285 passes 14. Rule
+            // Integer division happens before PointsToPixels is called, so a line value of 285 passes 14. Rule
             // 1 always replaces the measured height, and any other rule only raises it to this
             // minimum.
             minHeight = PointsToPixels(docxPrgPr.spacing.line / 10 / 2, docxInfo.pageDPI);

@@ -1,16 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.IO.Packaging;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Validation;
-using DocumentFormat.OpenXml.Wordprocessing;
-using Drawing = DocumentFormat.OpenXml.Drawing;
-using DocxWindows;
-using DocumentFormat.OpenXml.Drawing;
-using System.Xml.XPath;
-using System.Security;
 using ltdrw = RasterDrawing;
 
 partial class Module1
@@ -63,7 +51,7 @@ partial class Module1
                         childLast = ch2.ChildElements.Count;
                     }
                     sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))] = new DocxWindows.DocxSdtContentBlock();
-                    // One slot per child of the block. rl fills them, and any slot it leaves null
+                    // One slot per child of the block. LfDocx_Set_Att_Style_Paragraph fills them, and any slot it leaves null
                     // is skipped in the sum below.
                     sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))].contents = new DocxWindows.DocxSdtContHeight[((DocumentFormat.OpenXml.OpenXmlElement)(((DocumentFormat.OpenXml.Wordprocessing.SdtContentBlock)element))).ChildElements.Count];
                     LfDocx_Set_Att_Style_Paragraph(docxInfo, child, sdtBlockHeight.sdtConts[((int)(sdtBlockHeight.countStdCont))], docxPrgShapes, isParent, isParentfirst, childFirst, childLast, logicalWidth);

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 
 using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Wordprocessing;
 
 using DocxWindows;
 

@@ -1,7 +1,6 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using System;
 using DocxWindows;
 using ltdrw = RasterDrawing;
 
@@ -29,7 +28,7 @@ internal partial class Module1
                 if (l is Style)
                 {
                     // Counts every style element, including ones without a StyleId, and the total
-                    // is passed to kw.
+                    // is passed to InitParagraphProperties.
                     s++;
                     c = (Style)l;
                     // Styles are appended in document order and duplicates are kept; st returns
@@ -146,7 +145,7 @@ internal partial class Module1
             }
             // These values are recorded before default styles are applied, so they hold the
             // document-wide values that the checks below compare against. Without a DocDefaults
-            // element they keep whatever kz and kw set.
+            // element they keep whatever kz and InitParagraphProperties set.
             docxInfo.docxRunPrDefault.defaultFontSize = docxInfo.docxRunPrDefault.fontSize;
             docxInfo.docxPrgPrDefault.defaultJustification = docxInfo.docxPrgPrDefault.justification;
         }
@@ -444,7 +443,7 @@ internal partial class Module1
             docxStyle2 = st(docxInfo, docxStyle.basedOn);
             if (docxStyle2 != null)
             {
-                // The base is flagged even when its type differs and it is not applied. re
+                // The base is flagged even when its type differs and it is not applied. LfDxu_SetPrgPr
                 // receives this flag as its last argument.
                 docxStyle2.isBasedOnStyle = true;
                 if (Equals(docxStyle.styleType, docxStyle2.styleType))

@@ -1,18 +1,7 @@
-using System.Data;
-using DataTable = System.Data.DataTable;
 using System;
 using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Validation;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocxWindows;
-using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
-using Drawing = DocumentFormat.OpenXml.Drawing;
-using x = DocumentFormat.OpenXml.Office2010.Word.Drawing;
-using m = DocumentFormat.OpenXml.Math;
-using v = DocumentFormat.OpenXml.Vml;
-using w10 = DocumentFormat.OpenXml.Vml.Office;
-using w = DocumentFormat.OpenXml.Vml.Wordprocessing;
 
 static partial class Module1
 {

@@ -1,10 +1,6 @@
-using System;
-using System.Xml.Xsl;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Drawing;
-using System.Runtime.CompilerServices;
 using ParagraphProperties = DocumentFormat.OpenXml.Wordprocessing.ParagraphProperties;
 using TableStyleProperties = DocumentFormat.OpenXml.Wordprocessing.TableStyleProperties;
 

@@ -1,17 +1,7 @@
-using System;
 using System.Collections.Generic;
-using System.IO.Compression;
-using System.Xml.Linq;
-using System.Xml.XPath;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Validation;
-using DocumentFormat.OpenXml.Math;
 using DocxWindows;
-using C = DocumentFormat.OpenXml.Drawing.Charts;
-using A = DocumentFormat.OpenXml.Drawing;
-using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
-using VT = DocumentFormat.OpenXml.VariantTypes;
 
     partial class Module1
     {

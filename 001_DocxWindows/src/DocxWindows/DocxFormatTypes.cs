@@ -1,4 +1,3 @@
-using System;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using RasterDrawing;

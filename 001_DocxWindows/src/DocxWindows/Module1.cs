@@ -1,13 +1,7 @@
 using System;
 using System.Collections.Generic;
-using A = DocumentFormat.OpenXml.Drawing;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 using V = DocumentFormat.OpenXml.Vml;
-using O = DocumentFormat.OpenXml.Vml.Office;
-using M = DocumentFormat.OpenXml.Math;
-using WW = DocumentFormat.OpenXml.Office2010.Word;
-using DocumentFormat.OpenXml.Office.CustomUI;
-using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
 
 using DocxWindows;
@@ -133,7 +127,7 @@ using DocxWindows;
         textPathStyle.smallCaps = (int)enumBoolean.enumFalse;
        }
       } else if (aprameters[0].Equals("font-weight")) {
-       // Keywords map to CSS-style weights. Any other text is parsed as a number by jd.
+       // Keywords map to CSS-style weights. Any other text is parsed as a number by StringToInt.
        if (aprameters[1].Equals("normal")) {
         textPathStyle.fontWeight = 400;
        } else if (aprameters[1].Equals("bold")) {
