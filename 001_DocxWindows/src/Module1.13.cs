@@ -133,7 +133,8 @@ internal partial class Module1
 
     /// <summary>
     /// Starts a new line record before the character at charIndex of the current text, using
-    /// the run's metrics; the first record of the paragraph starts the list.
+    /// the run's metrics; the first record of the paragraph starts the list, and any other ends
+    /// the first line.
     /// </summary>
     internal static unsafe DocxPrgLinePr LfDxu_NewLine(DocxInfo docxInfo, DocxRunPr docxRunPr, int charIndex)
     {
@@ -146,6 +147,7 @@ internal partial class Module1
         if (!isFirst)
         {
             docxInfo.docxPrgLinePr.last.lastCharIndex = docxInfo.docxPrgLinePr.last.firstCharIndex - 1;
+            docxInfo.controls.isFirstLine = false;
         }
         return docxInfo.docxPrgLinePr.last;
     }
@@ -296,7 +298,6 @@ internal partial class Module1
             if (tabPos > line.lineWidth && line.curPos > 0.0)
             {
                 line = LfDxu_NewLine(docxInfo, docxRunPr, 0);
-                docxInfo.controls.isFirstLine = false;
                 indent = ln(docxInfo, docxPrgPr);
                 tabPos = GetNextTabPos(docxInfo, indent, 0.0, docxPrgPr, &leader) - indent;
             }
@@ -384,7 +385,6 @@ internal partial class Module1
             }
             lines.nextIndex = lines.nextIndex + 1;
             LfDxu_NewLine(docxInfo, docxRunPr, 0);
-            docxInfo.controls.isFirstLine = false;
             return 1;
         }
         lines.nextIndex = lines.nextIndex + 1;
