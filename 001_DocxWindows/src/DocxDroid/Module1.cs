@@ -1,27 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.IO.Compression;
-using System.Windows;
-using System.Windows.Media;
-using System.Windows.Controls;
-using System.Data.OleDb;
-using System.Xml.Linq;
-using System.Xml.XPath;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Validation;
-using DocumentFormat.OpenXml.Math;
 using DocxWindows;
-using C = DocumentFormat.OpenXml.Drawing.Charts;
-using A = DocumentFormat.OpenXml.Drawing;
-using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
-using MCE = DocumentFormat.OpenXml.MarkupCompatibilityExtensions;
-using VT = DocumentFormat.OpenXml.VariantTypes;
-using PIC2010 = DocumentFormat.OpenXml.Office2010.Drawing.Picture;
-using B2013 = DocumentFormat.OpenXml.Office.Word.Drawing;
 
-namespace DocxDroid
-{
     partial class Module1
     {
         /// <summary>
@@ -387,7 +368,7 @@ namespace DocxDroid
 
                 // повернення параметрів шрифтів, після рендерингу Table2
                 la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
-                ky(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
+                CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
             }
 
             ub(docxInfo, docxTableHeight, docxTblPr, element, isParent, childFirst, childLast, rowFirst, rowlast);
@@ -730,7 +711,7 @@ namespace DocxDroid
             if (flags.isLoad != 0 || flags.getDocxObjects != 0)
             {
                 la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
-                ky(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
+                CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
                 if (docxInfo.flags.isLoad == 0)
                 {
                     lg(docxTblPr);
@@ -886,4 +867,3 @@ namespace DocxDroid
             return 1;
         }
     }
-}
