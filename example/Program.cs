@@ -8,6 +8,7 @@ extern alias xlsx;
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 unsafe class Program
 {
@@ -147,6 +148,34 @@ unsafe class Program
         Console.WriteLine($"HookAssemblyResolve(1): {ProbeResolver()}");
         try
         {
+            // The page block: a header and room for 64 page records of 192 bytes.
+            const int maxPages = 64;
+            docx::DocxWindows._PAGEINFO* pageInfo = (docx::DocxWindows._PAGEINFO*)NativeMemory.AllocZeroed((nuint)(112 + 192 * maxPages));
+            try
+            {
+                pageInfo->nMaxPages = maxPages;
+                fixed (char* pszFileName = fileName)
+                {
+                    docx::DocxWindows._DOCXOPTIONS options = default;
+                    options.uXResolution = 96;
+                    options.uYResolution = 96;
+                    _INFODISPATCH infoDispatch = default;
+                    int ret = docx::Module1.GetInformation(&infoDispatch, pszFileName, &options, pageInfo);
+                    Console.WriteLine($"GetInformation: {ret} pages={pageInfo->ndxPageCount} bpp={pageInfo->nBitsPerPixel}");
+                    if (ret != 1)
+                        return 1;
+                    docx::DocxWindows._PAGEINFOPAGE* record = &pageInfo->page;
+                    for (int i = 0; i < pageInfo->ndxPageCount; i++, record++)
+                        Console.WriteLine($"  page {i + 1}: width={record->m_width} height={record->m_height} page handle={(record->m_pageLink != 0 ? "set" : "none")} numbering handle={(record->m_closeLink != 0 ? "set" : "none")}");
+                }
+                docx::Module1.FreePageHandles(pageInfo);
+                Console.WriteLine("FreePageHandles: done");
+            }
+            finally
+            {
+                NativeMemory.Free(pageInfo);
+            }
+
             docx::DocxWindows._METADATA metadata = default;
             int metaRet = docx::Module1.ReadMetadata(&metadata, fileName);
             Console.WriteLine($"ReadMetadata: {metaRet}");

@@ -3,7 +3,10 @@ extern alias docx;
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using DocumentFormat.OpenXml.Packaging;
 using Xunit;
 using A = DocumentFormat.OpenXml.Drawing;
@@ -41,6 +44,190 @@ namespace Tests
             D._PAGEINFO pageInfo = default;
             M.LfDxu_GetNumbering(info, &pageInfo);
             return info;
+        }
+
+        // Runs the info pass on a saved file into a block with room for maxPages records.
+        static int GetInformation(string path, D._PAGEINFO* pageInfo, int maxPages)
+        {
+            pageInfo->nMaxPages = maxPages;
+            var options = new D._DOCXOPTIONS { uXResolution = 96, uYResolution = 96 };
+            _INFODISPATCH dispatch = default;
+            fixed (char* pszFileName = path)
+                return M.GetInformation(&dispatch, pszFileName, &options, pageInfo);
+        }
+
+        // Each page's size and record as the info pass hands them over, the handles then freed.
+        (int width, int height, D.DocxPageElements page)[] Pages(SampleDocument sample)
+        {
+            var pageInfo = (D._PAGEINFO*)NativeMemory.AllocZeroed(112 + 192 * 16);
+            try
+            {
+                Assert.Equal(1, GetInformation(Save(sample), pageInfo, 16));
+                Assert.Equal(24, pageInfo->nBitsPerPixel);
+                var pages = new (int, int, D.DocxPageElements)[pageInfo->ndxPageCount];
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    D._PAGEINFOPAGE* record = &pageInfo->page + i;
+                    pages[i] = (record->m_width, record->m_height, (D.DocxPageElements)GCHandle.FromIntPtr(record->m_pageLink).Target);
+                }
+                M.FreePageHandles(pageInfo);
+                return pages;
+            }
+            finally
+            {
+                NativeMemory.Free(pageInfo);
+            }
+        }
+
+        // Where a page starts or ends: body element, child of a content control, line, row (when
+        // the page splits a table).
+        static (int, int, int, int) At(D.DocxPageElementsFL at) => (at.parent, at.child, at.prgLineNum, at.splitedTable == 1 ? at.rowNum : -1);
+
+        // A paragraph of lines full lines at the default 10pt: 19 words of "abcd " fill a line
+        // 624 pixels wide.
+        static W.Paragraph Lines(int lines, string pPr = "") => (W.Paragraph)SampleDocument.Xml("<w:p>" + pPr + "<w:r><w:t>" + string.Concat(Enumerable.Repeat("abcd ", 19 * lines)) + "</w:t></w:r></w:p>");
+
+        [Fact]
+        public void GetInformation_ReportsTheReportsPagesAndRefusesWhatItCannotHold()
+        {
+            var pages = Pages(SampleDocument.Report());
+
+            // A4 for the first section, Letter for the last.
+            Assert.Equal(new[] { (794, 1123), (794, 1123), (794, 1123), (816, 1056) }, pages.Select(p => (p.width, p.height)));
+            // Page 2 opens after the page break, on the break paragraph's second line; page 4
+            // opens at the Letter section's first paragraph.
+            Assert.Equal((7, 0, 1, -1), At(pages[0].page.last));
+            Assert.Equal((7, 0, 2, -1), At(pages[1].page.first));
+            Assert.Equal((18, 0, 0, -1), At(pages[3].page.first));
+            Assert.Equal(1, pages[3].page.sectPr.secId);
+
+            var pageInfo = (D._PAGEINFO*)NativeMemory.AllocZeroed(112 + 192 * 16);
+            try
+            {
+                string notADocument = Path.Combine(dir, "notes.docx");
+                File.WriteAllText(notADocument, "not a package");
+                Assert.Equal(-9, GetInformation(notADocument, pageInfo, 16));
+                // Room for fewer pages than the document has: nothing is handed over, and the
+                // block says how many records it takes.
+                Assert.Equal(-9, GetInformation(Save(SampleDocument.Report()), pageInfo, 3));
+                Assert.Equal((0, 4, (nint)0), (pageInfo->ndxPageCount, pageInfo->nMaxPages, pageInfo->page.m_pageLink));
+            }
+            finally
+            {
+                NativeMemory.Free(pageInfo);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static WeakReference[] HandleTargets(D._PAGEINFO* pageInfo)
+        {
+            var targets = new System.Collections.Generic.List<WeakReference>();
+            for (int i = 0; i < pageInfo->ndxPageCount; i++)
+            {
+                D._PAGEINFOPAGE* record = &pageInfo->page + i;
+                foreach (nint handle in new[] { record->m_pageLink, record->m_closeLink }.Where(h => h != 0))
+                    targets.Add(new WeakReference(GCHandle.FromIntPtr(handle).Target));
+            }
+            return targets.ToArray();
+        }
+
+        [Fact]
+        public void FreePageHandles_LetsGoOfEveryPagesRecordAndNumbering()
+        {
+            var pageInfo = (D._PAGEINFO*)NativeMemory.AllocZeroed(112 + 192 * 16);
+            try
+            {
+                Assert.Equal(1, GetInformation(Save(SampleDocument.Report()), pageInfo, 16));
+                WeakReference[] targets = HandleTargets(pageInfo);
+                // Four page records and the numbering of the three pages after the list.
+                Assert.Equal(7, targets.Length);
+                M.FreePageHandles(pageInfo);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                GC.Collect();
+                Assert.All(targets, target => Assert.False(target.IsAlive));
+            }
+            finally
+            {
+                NativeMemory.Free(pageInfo);
+            }
+        }
+
+        [Fact]
+        public void Paging_SplitsParagraphsAtTheLineThatDoesNotFitAndBreaksWhereAsked()
+        {
+            var sample = new SampleDocument
+            {
+                Numbering = "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"1\"/><w:numFmt w:val=\"decimal\"/><w:lvlText w:val=\"%1.\"/></w:lvl></w:abstractNum>"
+                    + "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>",
+            };
+            sample.Body.Clear();
+            // 66 lines of 13 pixels fill the 864-pixel body.
+            sample.Body.Add(Lines(65));
+            // Its label and a tab leave room for 18 words on its first line: 5 lines, of which
+            // one fits on page 1.
+            sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:numPr><w:ilvl w:val=\"0\"/><w:numId w:val=\"1\"/></w:numPr></w:pPr><w:r><w:t>" + string.Concat(Enumerable.Repeat("abcd ", 90)) + "</w:t></w:r></w:p>"));
+            // Below 4 lines 62 of its 63 lines fit; widow control takes one more over.
+            sample.Body.Add(Lines(63));
+            sample.Body.Add(SampleDocument.Xml("<w:p><w:r><w:t>x</w:t><w:br w:type=\"page\"/><w:t>y</w:t></w:r></w:p>"));
+            sample.Body.Add(Lines(1, "<w:pPr><w:pageBreakBefore/></w:pPr>"));
+            var pages = Pages(sample);
+
+            Assert.Equal(5, pages.Length);
+            Assert.Equal(new[] { (0, 0, 0, -1), (1, 0, 2, -1), (2, 0, 62, -1), (3, 0, 2, -1), (4, 0, 0, -1) }, pages.Select(p => At(p.page.first)));
+            Assert.Equal(new[] { (1, 0, 1, -1), (2, 0, 61, -1), (3, 0, 1, -1), (3, -1, -1, -1), (5, -1, -1, -1) }, pages.Select(p => At(p.page.last)));
+            // Page 2 opens inside the numbered paragraph, so its numbering is the state before
+            // that paragraph's number, which rendering the page counts again.
+            Assert.Equal(1, pages[1].page.docxAbstractNumList[0].levels[0].curNum);
+            Assert.Equal(2, pages[2].page.docxAbstractNumList[0].levels[0].curNum);
+        }
+
+        [Fact]
+        public void Sections_SizeTheirPagesAndHeadersPushTheBodyDown()
+        {
+            var sample = new SampleDocument
+            {
+                Header = string.Concat(Enumerable.Repeat("<w:p><w:r><w:t>Header</w:t></w:r></w:p>", 10)),
+                FinalSection = SampleDocument.Section(11906, 16838, "<w:pgNumType w:start=\"1\"/>"),
+            };
+            sample.Body.Clear();
+            // Below a 130-pixel header that starts half an inch down, 782 pixels hold 60 lines.
+            sample.Body.Add(Lines(70));
+            sample.Body.Add(Lines(1, "<w:pPr>" + SampleDocument.Section(12240, 15840, "<w:headerReference w:type=\"default\" r:id=\"rIdHeader\"/>") + "</w:pPr>"));
+            // A continuous section goes on on the same page.
+            sample.Body.Add(Lines(1, "<w:pPr>" + SampleDocument.Section(12240, 15840, "<w:type w:val=\"continuous\"/>") + "</w:pPr>"));
+            sample.Body.Add(Lines(1));
+            var pages = Pages(sample);
+
+            Assert.Equal(new[] { (816, 1056), (816, 1056), (794, 1123) }, pages.Select(p => (p.width, p.height)));
+            Assert.Equal((0, 0, 60, -1), At(pages[0].page.last));
+            Assert.Equal((2, -1, -1, -1), At(pages[1].page.last));
+            Assert.Equal((3, 0, 0, -1), At(pages[2].page.first));
+            // The A4 section restarts its page numbers on page 3.
+            Assert.Equal((2, 3), (pages[2].page.sectPr.secId, pages[2].page.sectPr.secFirstPageNumbering));
+        }
+
+        [Fact]
+        public void Tables_SplitBetweenRowsUnderTheirHeaderRowsOrMoveWhole()
+        {
+            string Table(int rows) => "<w:tbl><w:tblGrid><w:gridCol w:w=\"2000\"/></w:tblGrid>"
+                + string.Concat(Enumerable.Range(0, rows).Select(r => "<w:tr>" + (r == 0 ? "<w:trPr><w:tblHeader/></w:trPr>" : "") + "<w:tc><w:p><w:r><w:t>" + r + "</w:t></w:r></w:p></w:tc></w:tr>")) + "</w:tbl>";
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            // Rows of 13 pixels: below 60 lines 6 rows fit, the others go to page 2 under the
+            // header row.
+            sample.Body.Add(Lines(60));
+            sample.Body.Add(SampleDocument.Xml(Table(10)));
+            // 13 + 4 * 13 + 61 * 13 fill page 2, so the next table's first row does not fit.
+            sample.Body.Add(Lines(61));
+            sample.Body.Add(SampleDocument.Xml(Table(2)));
+            var pages = Pages(sample);
+
+            Assert.Equal(3, pages.Length);
+            Assert.Equal((1, 0, -1, 5), At(pages[0].page.last));
+            Assert.Equal((1, 0, 0, 6), At(pages[1].page.first));
+            Assert.Equal((2, -1, -1, -1), At(pages[1].page.last));
+            Assert.Equal((3, 0, 0, -1), At(pages[2].page.first));
         }
 
         [Fact]
@@ -143,6 +330,15 @@ namespace Tests
             info.themeColor[0].clrValue = "4472C4";
             Assert.Equal(0xFFC47244u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent1 }, 7));
             Assert.Equal(7u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent6 }, 7));
+
+            // A cell's text2 theme fill is the theme's second dark colour.
+            using (var stream = new MemoryStream())
+            using (var doc = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                ThemePart theme = doc.AddMainDocumentPart().AddNewPart<ThemePart>();
+                theme.Theme = new A.Theme(new A.ThemeElements(new A.ColorScheme(new A.Dark2Color(new A.RgbColorModelHex { Val = "1F497D" }))));
+                Assert.Equal(0xFF7D491Fu, M.getThemeColor(new D.DocxInfo { docPart = doc.MainDocumentPart }, "text2"));
+            }
         }
 
         [Fact]

@@ -7,8 +7,8 @@ using DocxWindows;
 internal partial class Module1
 {
     /// <summary>
-    /// Lays out the sibling elements from element, childLast - childFirst of them (element is
-    /// the one at childFirst), at the current position and logicalWidth wide: paragraphs and
+    /// Lays out the siblings of element from the childFirst-th (lu skips to it), childLast -
+    /// childFirst of them, at the current position and logicalWidth wide: paragraphs and
     /// tables stack down from controls.yPos, runs and the other run content go onto the current
     /// paragraph's lines, content controls and hyperlinks are entered. With sdtContBlock each
     /// element's height is recorded in its contents slot. With isParent the elements are
@@ -18,6 +18,7 @@ internal partial class Module1
     internal static int LfDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxSdtContentBlock sdtContBlock, DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
     {
         int ret = 1;
+        element = lu(docxInfo, element, childFirst);
         for (int i = childFirst; i < childLast && element != null; i++, element = element.NextSibling())
         {
             double yPos = docxInfo.controls.yPos;
@@ -27,7 +28,7 @@ internal partial class Module1
             }
             else if (element is Table table)
             {
-                ret = LfDocx_Layout_Table(docxInfo, table, docxPrgShapes, isParent);
+                ret = LfDocx_Layout_Table(docxInfo, table, docxPrgShapes, isParent, new DocxTableHeight(), 0, -1);
             }
             else if (element is SdtBlock || element is SdtRun)
             {
@@ -264,24 +265,24 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Lays out one table at controls.yPos: ud measures its rows (ub) and places its cells, and
-    /// when rendering the cells are drawn (LfDxu_DrawTable). controls.yPos ends below the table.
+    /// Lays out one table at controls.yPos into docxTableHeight: ud measures its rows (ub) and
+    /// places the cells of rows rowFirst..rowLast (-1: through the last), and when rendering
+    /// those cells are drawn (LfDxu_DrawTable). controls.yPos ends below them.
     /// </summary>
-    internal static int LfDocx_Layout_Table(DocxInfo docxInfo, Table table, DocxPrgShapes docxPrgShapes, bool isParent)
+    internal static int LfDocx_Layout_Table(DocxInfo docxInfo, Table table, DocxPrgShapes docxPrgShapes, bool isParent, DocxTableHeight docxTableHeight, int rowFirst, int rowLast)
     {
         DocxTblPr docxTblPr = new DocxTblPr();
-        DocxTableHeight docxTableHeight = new DocxTableHeight();
         lf(docxTblPr);
         docxTableHeight.xTableStartPos = docxInfo.controls.xPrgPos;
         docxTableHeight.yTableStartPos = docxInfo.controls.yStartPos + docxInfo.controls.yPos;
         double top = docxInfo.controls.yPos;
         int isTable = docxInfo.flags.isTable;
         docxInfo.flags.isTable = 1;
-        double height = ud(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, 0, -1);
+        double height = ud(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, rowFirst, rowLast);
         int ret = 1;
         if (docxInfo.flags.isRender != 0)
         {
-            ret = LfDxu_DrawTable(docxInfo, docxTableHeight, docxTblPr, table, docxPrgShapes);
+            ret = LfDxu_DrawTable(docxInfo, docxTableHeight, docxTblPr, table, docxPrgShapes, rowFirst, rowLast);
         }
         docxInfo.flags.isTable = isTable;
         docxInfo.controls.yPos = top + height;
@@ -480,11 +481,12 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Draws a measured table: for each cell its shading, its content at the top left inside its
-    /// margins (moved down by its vertical alignment) and its merged borders (uc). Returns 1, or
-    /// -100 when drawing was stopped.
+    /// Draws the rows rowFirst..rowLast (-1: through the last) of a measured table, and the
+    /// header rows that ud repeats above a continued table: for each cell its shading, its
+    /// content at the top left inside its margins (moved down by its vertical alignment) and its
+    /// merged borders (uc). Returns 1, or -100 when drawing was stopped.
     /// </summary>
-    internal static int LfDxu_DrawTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, Table table, DocxPrgShapes docxPrgShapes)
+    internal static int LfDxu_DrawTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, Table table, DocxPrgShapes docxPrgShapes, int rowFirst, int rowLast)
     {
         DocxControls controls = docxInfo.controls;
         DocxPrgShapes cellShapes = docxPrgShapes ?? new DocxPrgShapes();
@@ -494,6 +496,12 @@ internal partial class Module1
             if (rowIndex >= docxTableHeight.rowsCount)
             {
                 break;
+            }
+            bool isHeader = docxInfo.flags.isLoad == 1 && rowFirst > 0 && docxTableHeight.hasTableHeader == 1 && rowIndex <= docxTableHeight.tableHeaderLastIndex;
+            if (!isHeader && (rowIndex < rowFirst || (rowLast >= 0 && rowIndex > rowLast)))
+            {
+                rowIndex++;
+                continue;
             }
             DocxRowHeight docxRowHeight = docxTableHeight.rows[rowIndex];
             List<TableCell> cells = LfDxu_GetRowCells(tableRow);
@@ -619,11 +627,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Makes sure docxPageElements has a record for every page up to the one after the current
-    /// page, so a page break can close the current page and open the next. Returns 1.
+    /// Closes the current page, when there is one, by gathering its behind-text drawings into its
+    /// record (mp), and makes sure docxPageElements has a record for every page up to the one
+    /// after it, so a page break can open the next page. Returns 1.
     /// </summary>
     internal static int LfDxu_AddInfoPageElements(DocxInfo docxInfo)
     {
+        if (docxInfo.docxPageElements != null)
+        {
+            mp(docxInfo);
+        }
         int count = docxInfo.curPageNum + 1;
         DocxPageElements[] pageElements = docxInfo.docxPageElements;
         if (pageElements == null || pageElements.Length < count)
@@ -662,7 +675,8 @@ internal partial class Module1
 
     /// <summary>
     /// Restarts the line state at position: x and y move there, the next line is a first line,
-    /// and the previous paragraph's spacing after is not carried over. Returns 1.
+    /// and the paragraph laid out before is not carried over to the next one (lx), so no
+    /// contextual spacing is taken against it. Returns 1.
     /// </summary>
     internal static int LfDxu_NewLineDataReset(DocxInfo docxInfo, DocxCurrentPosition position)
     {
@@ -670,7 +684,8 @@ internal partial class Module1
         docxInfo.controls.yPos = position.yPos;
         docxInfo.controls.isFirstLine = true;
         docxInfo.docxPrgLinePr.curr = null;
-        docxInfo.docxPrgLinePr.prevPrgSpacingAfter = 0.0;
+        docxInfo.docxPrgLinePr.currPrgStyle = null;
+        docxInfo.docxPrgLinePr.currPrgSpacingAfter = 0.0;
         return 1;
     }
 

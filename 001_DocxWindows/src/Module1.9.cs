@@ -421,8 +421,9 @@ static partial class Module1
     }
 
     /// <summary>
-    /// Every path returns uint.MaxValue whatever themeColor is, so callers always get the same "no
-    /// colour" result.
+    /// The theme's text2 colour (its second dark colour, as an RGB value or a system colour's last
+    /// value), packed as HexColorToUInt packs it; uint.MaxValue for any other name or when the
+    /// theme gives none.
     /// </summary>
     internal static uint getThemeColor(DocxInfo docxInfo, string themeColor)
     {
@@ -441,6 +442,14 @@ static partial class Module1
                         {
                             do
                             {
+                                if (child is DocumentFormat.OpenXml.Drawing.RgbColorModelHex rgbColor && rgbColor.Val != null)
+                                {
+                                    return HexColorToUInt(rgbColor.Val.Value, uint.MaxValue);
+                                }
+                                if (child is DocumentFormat.OpenXml.Drawing.SystemColor systemColor && systemColor.LastColor != null)
+                                {
+                                    return HexColorToUInt(systemColor.LastColor.Value, uint.MaxValue);
+                                }
                                 child = child.NextSibling();
                             } while (child != null);
                         }

@@ -131,8 +131,18 @@ namespace DocxWindows
     }
 
     /// <summary>
-    /// The host's page-information block. Page i's record starts at byte 112 + i * 192 and the host
-    /// allocates room for the records it asks for; page gives the first one.
+    /// The host's load options: the page to render (1-based) and the resolution in dots per inch.
+    /// </summary>
+    struct _DOCXOPTIONS
+    {
+        public uint uPageNumber;
+        public uint uXResolution;
+        public uint uYResolution;
+    }
+
+    /// <summary>
+    /// The host's page-information block. Page i's record starts at byte 112 + i * 192; the host
+    /// allocates nMaxPages records after the header, and page gives the first one.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 304)]
     struct _PAGEINFO
@@ -140,16 +150,18 @@ namespace DocxWindows
         [FieldOffset(0)] public int ndxPageCount;
         [FieldOffset(4)] public int nBitsPerPixel;
         /// <summary>
-        /// GCHandle of the document's DocxAbstractNumbering[], which the render pass reuses; 0 when
-        /// none.
+        /// GCHandle of the DocxAbstractNumbering[] that LfDxu_GetNumbering reuses when loading (a
+        /// page's m_closeLink); 0 when none.
         /// </summary>
         [FieldOffset(8)] public nint docxAbstractNumListPtr;
+        [FieldOffset(16)] public int nMaxPages;
         [FieldOffset(112)] public _PAGEINFOPAGE page;
     }
 
     /// <summary>
-    /// One page's record: its size in pixels and two GCHandles that the info pass hands the host
-    /// for the render pass (0 when unused); FreePageHandles frees both.
+    /// One page's record: its size in pixels and the two GCHandles that the info pass hands the
+    /// host for the render pass: m_pageLink holds the page's DocxPageElements, m_closeLink the
+    /// numbering state at the page's start (0 when the page has none). FreePageHandles frees both.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 192)]
     struct _PAGEINFOPAGE
