@@ -183,6 +183,20 @@ namespace Tests
         }
 
         [Fact]
+        public void Paging_WalksABodyContentControlChildByChild()
+        {
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            sample.Body.Add(SampleDocument.Xml("<w:sdt><w:sdtContent>" + Lines(40).OuterXml + Lines(27).OuterXml + "</w:sdtContent></w:sdt>"));
+            var pages = Pages(sample);
+
+            // 26 of its second paragraph's 27 lines fit below the first's 40; widow control
+            // takes one more over.
+            Assert.Equal((0, 1, 25, -1), At(pages[0].page.last));
+            Assert.Equal((0, 1, 26, -1), At(pages[1].page.first));
+        }
+
+        [Fact]
         public void Sections_SizeTheirPagesAndHeadersPushTheBodyDown()
         {
             var sample = new SampleDocument
