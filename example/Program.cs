@@ -28,7 +28,7 @@ unsafe class Program
         switch (Path.GetExtension(fileName).ToLowerInvariant())
         {
             case ".docx":
-                return RunDocx(fileName);
+                return RunDocx(fileName, page);
             case ".pptx":
                 return RunPptx(fileName, page, removePrinterPart);
             case ".xlsx":
@@ -157,7 +157,7 @@ unsafe class Program
         }
     }
 
-    static int RunDocx(string fileName)
+    static int RunDocx(string fileName, int page)
     {
         docx::Module1.HookAssemblyResolve(1);
         Console.WriteLine($"HookAssemblyResolve(1): {ProbeResolver()}");
@@ -182,6 +182,13 @@ unsafe class Program
                     docx::DocxWindows._PAGEINFOPAGE* record = &pageInfo->page;
                     for (int i = 0; i < pageInfo->ndxPageCount; i++, record++)
                         Console.WriteLine($"  page {i + 1}: width={record->m_width} height={record->m_height} page handle={(record->m_pageLink != 0 ? "set" : "none")} numbering handle={(record->m_closeLink != 0 ? "set" : "none")}");
+
+                    options.uPageNumber = (uint)page;
+                    _LOADDISPATCH loadDispatch = default;
+                    _BITMAPHANDLE bitmap = default;
+                    ret = docx::Module1.LoadFile(&loadDispatch, pszFileName, &options, pageInfo, &bitmap, 0);
+                    Console.WriteLine($"LoadFile page {page}: {ret} bitmap={bitmap.Width}x{bitmap.Height}x{bitmap.BitsPerPixel}");
+                    HostKernel.L_FreeBitmap(&bitmap);
                 }
                 docx::Module1.FreePageHandles(pageInfo);
                 Console.WriteLine("FreePageHandles: done");

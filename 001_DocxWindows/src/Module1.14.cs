@@ -452,9 +452,7 @@ internal partial class Module1
     /// <summary>
     /// Lays out a cell's content at its width less the margins: measured (render 0) or drawn at
     /// x, y. For that time the defaults carry the table style's paragraph and run properties and
-    /// its conditional formats for the cell (tx). tx clears the table's outer left and right
-    /// flags as it hands the inside borders to the cells; they are kept for the borders merged
-    /// afterwards (uc). Returns the content's height.
+    /// its conditional formats for the cell (tx). Returns the content's height.
     /// </summary>
     internal static unsafe double LfDxu_LayoutCell(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, int rowIndex, int cellIndex, OpenXmlElement content, DocxPrgShapes docxPrgShapes, double x, double y, int render)
     {
@@ -468,10 +466,7 @@ internal partial class Module1
         {
             sw(docxInfo, tableStyle, null, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault);
         }
-        bool haveLeft = docxTblPr.tableBorder.left.haveBorder, haveRight = docxTblPr.tableBorder.right.haveBorder;
         tx(docxInfo, docxTableHeight, docxTblPr, rowIndex, cellIndex);
-        docxTblPr.tableBorder.left.haveBorder = haveLeft;
-        docxTblPr.tableBorder.right.haveBorder = haveRight;
         double height = 0.0;
         DocxCellMargin margin = docxCellHeight.cellMargin;
         LfDxu_LayoutContent(docxInfo, content, docxPrgShapes, x, y, docxCellHeight.cellWidth - margin.left - margin.right, render, &height);

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Runtime.InteropServices;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocxWindows;
+using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {
@@ -68,6 +70,157 @@ internal partial class Module1
 
         mj(docxInfo);
         return ret;
+    }
+
+    /// <summary>
+    /// Renders page uPageNumber, which the info pass laid out into pPageInfo, into the output
+    /// bitmap at the page's size: its behind-text pictures, its header and footer, its part of
+    /// the body from where the info pass says it starts, with the numbering as it stood there,
+    /// and the page border. A zoom request in the options scales the resolution first. With
+    /// bUseDispathEngine set and an engine in the load dispatch, that engine is drawn into and
+    /// left to the host; otherwise an engine is made on the bitmap and destroyed afterwards.
+    /// Returns 1, -100 when the engine stopped drawing, or -9 when the page is not one of the
+    /// info pass's or the file cannot be read.
+    /// </summary>
+    internal static unsafe int LoadFile(_LOADDISPATCH* pDispatch, char* pszFileName, _DOCXOPTIONS* pLoadOptions, _PAGEINFO* pPageInfo, _BITMAPHANDLE* pOutBitmap, int bUseDispathEngine)
+    {
+        int pageNumber = (int)pLoadOptions->uPageNumber;
+        if (pageNumber < 1 || pageNumber > pPageInfo->ndxPageCount)
+        {
+            return -9;
+        }
+        DocxInfo docxInfo = new DocxInfo();
+        try
+        {
+            docxInfo.wordDoc = WordprocessingDocument.Open(new string(pszFileName), false);
+        }
+        catch (Exception)
+        {
+            return -9;
+        }
+
+        // The numbering the page starts with is a copy, so that the page can be drawn again.
+        _PAGEINFOPAGE* record = &pPageInfo->page + (pageNumber - 1);
+        GCHandle numbering = default(GCHandle);
+        if (record->m_closeLink != 0)
+        {
+            DocxAbstractNumbering[] startNumbering = (DocxAbstractNumbering[])GCHandle.FromIntPtr(record->m_closeLink).Target;
+            DocxAbstractNumbering[] docxAbstractNumList = new DocxAbstractNumbering[startNumbering.Length];
+            mo(startNumbering, docxAbstractNumList);
+            numbering = GCHandle.Alloc(docxAbstractNumList);
+        }
+        pPageInfo->docxAbstractNumListPtr = numbering.IsAllocated ? GCHandle.ToIntPtr(numbering) : 0;
+
+        int ret = -9;
+        try
+        {
+            DocxPageElements page = (DocxPageElements)GCHandle.FromIntPtr(record->m_pageLink).Target;
+            docxInfo.culture = new CultureInfo("en-US");
+            docxInfo.pageDPI = pLoadOptions->uXResolution;
+            docxInfo.pRasterizeDocOptions = pLoadOptions->pRasterizeDocOptions;
+            docxInfo.flags.isLoad = 1;
+            docxInfo.flags.isRender = 1;
+            ApplyPageZoom(docxInfo, pPageInfo, pageNumber);
+            LfDxu_ReadDocument(docxInfo, pPageInfo);
+
+            docxInfo.curPageNum = pageNumber;
+            docxInfo.totalPages = pPageInfo->ndxPageCount;
+            docxInfo.secFirstPageNumNumbering = page.sectPr.secFirstPageNumbering;
+            docxInfo.docxPageElements = new DocxPageElements[pageNumber];
+            docxInfo.docxPageElements[pageNumber - 1] = page;
+            lt(docxInfo, page.first.parent);
+            LfDxu_CalculateNewPagePositions(docxInfo);
+            DocxSectPr sectPr = docxInfo.curSectPr;
+
+            if (L_SizeBitmap(pOutBitmap, (int)(sectPr.pageWidth + 0.5), (int)(sectPr.pageHeight + 0.5), 0) < 0)
+            {
+                throw new InvalidDataException();
+            }
+            if (bUseDispathEngine != 0 && pDispatch != null && pDispatch->pEngine != null)
+            {
+                docxInfo.engineDispatch = pDispatch->pEngine;
+            }
+            else
+            {
+                ltdrw.Engine* engineDispatch = null;
+                if (L_Drw_FromBitmap(L_Drw_GetDefaultEngine(), &engineDispatch, pOutBitmap) < 0)
+                {
+                    throw new InvalidDataException();
+                }
+                docxInfo.engineDispatch = engineDispatch;
+                docxInfo.bDestroyengineDispatch = 1;
+            }
+            InitEngine(docxInfo.engineDispatch);
+
+            ret = LfDxu_DrawPage(docxInfo, page);
+        }
+        catch (Exception)
+        {
+            ret = -9;
+        }
+
+        mj(docxInfo);
+        pPageInfo->docxAbstractNumListPtr = 0;
+        if (numbering.IsAllocated)
+        {
+            numbering.Free();
+        }
+        return ret;
+    }
+
+    /// <summary>
+    /// Draws the page curPageNum, set up by LoadFile: the behind-text pictures the info pass
+    /// gathered into page (mp), each in the part it was found in, then the page's header and
+    /// footer, its part of the body and the page border (px). Returns 1, or -100 when drawing
+    /// was stopped.
+    /// </summary>
+    internal static unsafe int LfDxu_DrawPage(DocxInfo docxInfo, DocxPageElements page)
+    {
+        DocxSectPr sectPr = docxInfo.curSectPr;
+        DocxHeaderFooterRef headerRef = LfDxu_PageHeaderFooter(docxInfo, sectPr.headerRef);
+        DocxHeaderFooterRef footerRef = LfDxu_PageHeaderFooter(docxInfo, sectPr.footerRef);
+        int ret = 1;
+        for (int i = 0; i < page.nImageBehindDoc && ret != -100; i++)
+        {
+            DocxDrawing docxDrawing = page.imageBehindDoc[i];
+            string id = docxDrawing.bodyType == DocxBodyType.type_Header ? headerRef.id : docxDrawing.bodyType == DocxBodyType.type_Footer ? footerRef.id : null;
+            docxInfo.curPart = id != null ? docxInfo.docPart.GetPartById(id) : null;
+            ret = LfDxu_DrawDrawing(docxInfo, docxDrawing, docxDrawing.x, docxDrawing.y, null);
+        }
+        docxInfo.curPart = null;
+
+        double width = sectPr.pageWidth - sectPr.marginLeft - sectPr.marginRight;
+        if (ret != -100)
+        {
+            ret = LfDxu_LayoutHeaderFooter(docxInfo, headerRef, sectPr.marginLeft, sectPr.headerStartingPos, width, 1);
+        }
+        if (ret != -100)
+        {
+            ret = LfDxu_LayoutHeaderFooter(docxInfo, footerRef, sectPr.marginLeft, sectPr.footerStartingPos, width, 1);
+        }
+        if (ret != -100)
+        {
+            ret = LfDxu_LayoutBody(docxInfo, page);
+        }
+        if (ret != -100)
+        {
+            ret = px(docxInfo);
+        }
+        return ret;
+    }
+
+    /// <summary>
+    /// The header or footer of refs that the current page shows: the first page's on page 1 of
+    /// a section with a title page, the even pages' on even pages when the document has them,
+    /// else the default one (as BrabeRioRefreshSectionLogicalInfo and mp choose it).
+    /// </summary>
+    internal static DocxHeaderFooterRef LfDxu_PageHeaderFooter(DocxInfo docxInfo, DocxHeaderFooter refs)
+    {
+        if (docxInfo.curSectPr.titlePage && docxInfo.curPageNum == 1)
+        {
+            return refs.first;
+        }
+        return docxInfo.docxDocSettings.isEvenAndOddHeaders && docxInfo.curPageNum % 2 == 0 ? refs.even : refs.@default;
     }
 
     /// <summary>

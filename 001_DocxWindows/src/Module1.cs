@@ -1122,6 +1122,18 @@ static internal partial class Module1
 	static internal unsafe void L_FreeBitmap(_BITMAPHANDLE* p0) => HostKernel.L_FreeBitmap(p0);
 
 	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int L_SizeBitmap(_BITMAPHANDLE* p0, int desiredWidth, int desiredHeight, uint options) => HostKernel.L_SizeBitmap(p0, desiredWidth, desiredHeight, options);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal RasterDrawing.EngineType L_Drw_GetDefaultEngine() => RasterDrawing.DrawingEngine.L_Drw_GetDefaultEngine();
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe int L_Drw_FromBitmap(RasterDrawing.EngineType type, RasterDrawing.Engine** p1, _BITMAPHANDLE* p2) => RasterDrawing.DrawingEngine.L_Drw_FromBitmap(type, p1, p2);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
+	static internal unsafe void InitEngine(RasterDrawing.Engine* obj) => RasterDrawing.DrawingEngine.InitEngine(obj);
+
+	[System.Security.SuppressUnmanagedCodeSecurity]
 	static internal unsafe void EndEngine(RasterDrawing.Engine* obj) => RasterDrawing.DrawingEngine.EndEngine(obj);
 
 	[System.Security.SuppressUnmanagedCodeSecurity]

@@ -47,24 +47,19 @@ using DocxWindows;
 
                 // For inside vertical borders, the last cell gets a left border, the first cell a
                 // right border, and middle cells both. A single-cell row matches no branch and
-                // gets none. Clearing left/right haveBorder changes the shared docxTblPr, so the
-                // flags stay cleared for every later cell and row.
+                // gets none. The table's outer left and right borders stay for the merge (uc).
                 if (cell == cellsCount - 1 && cellsCount > 1)
                 {
                     tableInsideVerBorder.CopyTo(docxRowHeight.cells[cell].borders.left);
-                    docxTblPr.tableBorder.left.haveBorder = false;
                 }
                 else if (cell == 0 && cell != (cellsCount - 1))
                 {
                     tableInsideVerBorder.CopyTo(docxRowHeight.cells[0].borders.right);
-                    docxTblPr.tableBorder.right.haveBorder = false;
                 }
                 else if (cellsCount > 1)
                 {
                     tableInsideVerBorder.CopyTo(docxRowHeight.cells[cell].borders.left);
                     docxTblPr.tableBorder.insideVer.CopyTo(docxTableHeight.rows[row].cells[cell].borders.right);
-                    docxTblPr.tableBorder.right.haveBorder = false;
-                    docxTblPr.tableBorder.left.haveBorder = false;
                 }
             }
 
@@ -717,7 +712,8 @@ using DocxWindows;
                     lg(docxTblPr);
                 }
             }
-            c2LastCol = rowFirst;
+            // The repeated header rows above a continued table are merged too.
+            c2LastCol = docxTableHeight.hasTableHeader == 1 && docxInfo.flags.isLoad == 1 ? 0 : rowFirst;
             if (rowFirst < rowlast + 1)
             {
                 do

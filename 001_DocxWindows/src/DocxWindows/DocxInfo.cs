@@ -131,13 +131,15 @@ namespace DocxWindows
     }
 
     /// <summary>
-    /// The host's load options: the page to render (1-based) and the resolution in dots per inch.
+    /// The host's load options: the page to render (1-based), the resolution in dots per inch and
+    /// the host's request to fit the page into a size (none when null), which ApplyPageZoom reads.
     /// </summary>
-    struct _DOCXOPTIONS
+    unsafe struct _DOCXOPTIONS
     {
         public uint uPageNumber;
         public uint uXResolution;
         public uint uYResolution;
+        public _RASTERIZEDOCOPTIONS* pRasterizeDocOptions;
     }
 
     /// <summary>
