@@ -244,6 +244,199 @@ namespace Tests
             Assert.Equal((3, 0, 0, -1), At(pages[2].page.first));
         }
 
+        // Runs the info pass, then renders each of pages in turn as the host does and frees the
+        // handles: per page the bitmap's size and the engine's lines, or the error code.
+        string[] Render(string path, params uint[] pages) => Render(path, null, null, pages);
+
+        static string[] Render(string path, _RASTERIZEDOCOPTIONS* zoom, _LOADDISPATCH* dispatch, params uint[] pages)
+        {
+            var pageInfo = (D._PAGEINFO*)NativeMemory.AllocZeroed(112 + 192 * 16);
+            try
+            {
+                Assert.Equal(1, GetInformation(path, pageInfo, 16));
+                var drawn = new string[pages.Length];
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    var output = new StringWriter();
+                    RasterDrawing.DrawingEngine.Output = output;
+                    var options = new D._DOCXOPTIONS { uPageNumber = pages[i], uXResolution = 96, uYResolution = 96, pRasterizeDocOptions = zoom };
+                    _BITMAPHANDLE bitmap = default;
+                    int ret;
+                    fixed (char* pszFileName = path)
+                        ret = M.LoadFile(dispatch, pszFileName, &options, pageInfo, &bitmap, dispatch != null ? 1 : 0);
+                    drawn[i] = ret == 1 ? $"bitmap={bitmap.Width}x{bitmap.Height}\n{output}" : ret.ToString();
+                    HostKernel.L_FreeBitmap(&bitmap);
+                }
+                M.FreePageHandles(pageInfo);
+                return drawn;
+            }
+            finally
+            {
+                RasterDrawing.DrawingEngine.Output = null;
+                NativeMemory.Free(pageInfo);
+            }
+        }
+
+        // Each of parts is found in lines, after the one before it.
+        static void InOrder(string lines, params string[] parts)
+        {
+            int at = 0;
+            foreach (string part in parts)
+            {
+                int found = lines.IndexOf(part, at, StringComparison.Ordinal);
+                Assert.True(found >= 0, "not found in order: " + part);
+                at = found + part.Length;
+            }
+        }
+
+        [Fact]
+        public void LoadFile_DrawsEachPageOfTheReportWhereTheInfoPassPutIt()
+        {
+            string[] pages = Render(Save(SampleDocument.Report()), 1, 2, 3, 4, 5);
+
+            // The header with its page number, the footer, then the body: the bold heading, the
+            // bold and italic runs, the list's numbers, the bordered table and the picture.
+            InOrder(pages[0], "bitmap=794x1123", "L_Drw_FromBitmap", "AddDrawText \"Quarterly \" font=Calibri/-15/400 rect=(96,48,", "AddDrawText \"1\" ",
+                "AddDrawText \"Confidential\"", "AddDrawText \"Quarterly \" font=Calibri/-21/700 rect=(96,112,", "AddDrawText \"twelve \" font=Calibri/-15/700",
+                "AddDrawText \"as \" font=Calibri/-15/400/i", "AddDrawText \"1.\" font=Calibri/-15/400 rect=(120,169.33,", "AddDrawText \"North\" font=Calibri/-15/400 rect=(144,169.33,",
+                "AddDrawText \"3.\"", "AddDrawText \"Region\" font=Calibri/-15/400 rect=(96,246.33,", "AddDrawLine pen=(0xFF000000,w=1,solid) from=(96,246.33) to=(229,246.33)",
+                "AddDrawText \"9\"", "AddDrawImage bitmap=200x100x24 dst=(96,323,200,100)", "EndEngine", "L_Drw_Destroy");
+            // Page 2 opens below the page break's empty line; page 3 goes on with the word after
+            // page 2's last.
+            InOrder(pages[1], "AddDrawText \"2\" ", "AddDrawText \"Details\" font=Calibri/-17/700 rect=(96,137.67,", "AddDrawText \"this \" font=Calibri/-15/400 rect=(653,988,691,1003) color=0xFF000000 back=0xFFFFFFFF align=Left" + Environment.NewLine + "EndEngine");
+            InOrder(pages[2], "AddDrawText \"Confidential\"", "AddDrawText \"quarter \" font=Calibri/-15/400 rect=(96,96,", "AddDrawText \"section.\"");
+            // The Letter page, its footer at its own bottom.
+            InOrder(pages[3], "bitmap=816x1056", "AddDrawText \"4\" ", "AddDrawText \"Confidential\" font=Calibri/-15/400 rect=(363,982.33,", "AddDrawText \"Appendix\"");
+            Assert.Equal("-9", pages[4]);
+        }
+
+        [Fact]
+        public void LoadFile_FitsThePageToTheHostsSizeAndDrawsIntoTheHostsEngine()
+        {
+            string path = Save(new SampleDocument());
+            // Fitting the Letter page into 408 by 1056 pixels halves the resolution, once.
+            var zoom = new _RASTERIZEDOCOPTIONS { m_dwFlags = 1, m_width = 408, m_height = 1056 };
+            string[] pages = Render(path, &zoom, null, 1, 1);
+            InOrder(pages[0], "bitmap=408x528", "AddDrawText \"Hello, \" font=Times New Roman/-7/400 rect=(48,48,");
+            Assert.Equal((0u, "bitmap=816x1056"), (zoom.m_dwFlags, pages[1].Substring(0, 15)));
+
+            RasterDrawing.Engine* engine;
+            Assert.Equal(1, RasterDrawing.DrawingEngine.L_Drw_Create(RasterDrawing.EngineType.Raster, &engine));
+            var dispatch = new _LOADDISPATCH { pEngine = engine };
+            int id = engine->Id;
+            string lines = Render(path, null, &dispatch, 1)[0];
+            RasterDrawing.DrawingEngine.L_Drw_Destroy(engine);
+            InOrder(lines, "InitEngine engine=" + id, "AddDrawText \"Hello, \"", "EndEngine engine=" + id);
+            Assert.DoesNotContain("L_Drw_FromBitmap", lines);
+            Assert.DoesNotContain("L_Drw_Destroy", lines);
+        }
+
+        [Fact]
+        public void LoadFile_PlacesHeadersFootersBehindTextPicturesAndThePageBorder()
+        {
+            // A picture behind the text at x and y on the page, from the part it is in.
+            string Behind(int at) => "<w:r><w:drawing><wp:anchor behindDoc=\"1\" simplePos=\"0\" relativeHeight=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/>"
+                + "<wp:positionH relativeFrom=\"page\"><wp:posOffset>" + at + "</wp:posOffset></wp:positionH><wp:positionV relativeFrom=\"page\"><wp:posOffset>" + at + "</wp:posOffset></wp:positionV>"
+                + "<wp:extent cx=\"952500\" cy=\"476250\"/><wp:wrapNone/><wp:docPr id=\"2\" name=\"Mark\"/><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\">"
+                + "<pic:pic><pic:nvPicPr><pic:cNvPr id=\"0\" name=\"m.png\"/><pic:cNvPicPr/></pic:nvPicPr><pic:blipFill><a:blip r:embed=\"rIdImage\"/></pic:blipFill><pic:spPr/></pic:pic></a:graphicData></a:graphic></wp:anchor></w:drawing></w:r>";
+            string references = "<w:headerReference w:type=\"default\" r:id=\"rIdHeader\"/><w:headerReference w:type=\"first\" r:id=\"rIdFirst\"/><w:headerReference w:type=\"even\" r:id=\"rIdEven\"/><w:footerReference w:type=\"default\" r:id=\"rIdFooter\"/>";
+            var sample = new SampleDocument
+            {
+                Settings = "<w:evenAndOddHeaders/>",
+                Header = "<w:p><w:r><w:t>Default head</w:t></w:r></w:p>",
+                Footer = "<w:p><w:pPr><w:jc w:val=\"right\"/></w:pPr><w:r><w:t>Foot</w:t></w:r></w:p>",
+                Image = SampleDeck.Png(100, 50),
+                FinalSection = SampleDocument.Section(12240, 15840, references + "<w:pgBorders w:offsetFrom=\"page\"><w:top w:val=\"single\" w:sz=\"8\" w:space=\"24\" w:color=\"FF0000\"/></w:pgBorders><w:titlePg/>"),
+            };
+            sample.Body.Clear();
+            sample.Body.Add(SampleDocument.Xml("<w:p>" + Behind(1905000) + "<w:r><w:t>one</w:t><w:br w:type=\"page\"/><w:t>two</w:t><w:br w:type=\"page\"/><w:t>three</w:t></w:r></w:p>"));
+            string path = Save(sample);
+            using (WordprocessingDocument doc = WordprocessingDocument.Open(path, true))
+            {
+                HeaderPart first = doc.MainDocumentPart.AddNewPart<HeaderPart>("rIdFirst");
+                first.Header = new W.Header("<w:hdr " + SampleDocument.Ns + "><w:p>" + Behind(0) + "<w:r><w:t>First head</w:t></w:r></w:p></w:hdr>");
+                first.AddImagePart(ImagePartType.Png, "rIdImage").FeedData(new MemoryStream(SampleDeck.Png(30, 20)));
+                doc.MainDocumentPart.AddNewPart<HeaderPart>("rIdEven").Header = new W.Header("<w:hdr " + SampleDocument.Ns + "><w:p><w:r><w:t>Even head</w:t></w:r></w:p></w:hdr>");
+            }
+            string[] pages = Render(path, 1, 2, 3);
+
+            // The title page's header, its picture and the body's under everything; no footer,
+            // as the title page has none. The top border 24 points below the page's edge.
+            InOrder(pages[0], "AddDrawImage bitmap=30x20x24 dst=(0,0,100,50)", "AddDrawImage bitmap=100x50x24 dst=(200,200,100,50)",
+                "AddDrawText \"First \" font=Times New Roman/-13/400 rect=(96,48,", "AddDrawText \"one\"", "AddDrawLine pen=(0xFF0000FF,w=1,solid) from=(0,32) to=(816,32)");
+            Assert.DoesNotContain("Foot", pages[0]);
+            Assert.DoesNotContain("two", pages[0]);
+            // The even page's header, no pictures.
+            InOrder(pages[1], "AddDrawText \"Even \" font=Times New Roman/-13/400 rect=(96,48,", "AddDrawText \"two\"", "AddDrawLine");
+            Assert.DoesNotContain("AddDrawImage", pages[1]);
+            // The header half an inch from the top, the footer's bottom half an inch from the bottom.
+            InOrder(pages[2], "AddDrawText \"Default \" font=Times New Roman/-13/400 rect=(96,48,", "AddDrawText \"Foot\" font=Times New Roman/-13/400 rect=(694,995,720,1008)", "AddDrawText \"three\"");
+        }
+
+        [Fact]
+        public void LoadFile_AlignsLinesAsTheirParagraphsSay()
+        {
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            foreach (string jc in new[] { "right", "center" })
+                sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:jc w:val=\"" + jc + "\"/></w:pPr><w:r><w:t>" + jc + "</w:t></w:r></w:p>"));
+            // 22 words of 26 pixels on a justified line, then a last line.
+            sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:jc w:val=\"both\"/></w:pPr><w:r><w:t>" + string.Concat(Enumerable.Repeat("abc ", 22)) + "abcdefghijklmnop abc</w:t></w:r></w:p>"));
+            string page = Render(Save(sample), 1)[0];
+
+            // The text runs from x 96 to 720.
+            InOrder(page, "AddDrawText \"right\" font=Times New Roman/-13/400 rect=(688,", "AddDrawText \"center\" font=Times New Roman/-13/400 rect=(388.5,");
+            // The justified line's 52 free pixels and its trailing space go into its 21 inner
+            // spaces, so its last word ends at 720; the last line stays at the left.
+            InOrder(page, "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(96,", "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(124.76,",
+                "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(700,", "AddDrawText \"abcdefghijklmnop \" font=Times New Roman/-13/400 rect=(96,");
+        }
+
+        [Fact]
+        public void LoadFile_GoesOnWithTheNumberingWhereThePageStartsEachTimeItIsDrawn()
+        {
+            var sample = new SampleDocument
+            {
+                Numbering = "<w:abstractNum w:abstractNumId=\"0\"><w:lvl w:ilvl=\"0\"><w:start w:val=\"1\"/><w:numFmt w:val=\"decimal\"/><w:lvlText w:val=\"%1.\"/></w:lvl></w:abstractNum>"
+                    + "<w:num w:numId=\"1\"><w:abstractNumId w:val=\"0\"/></w:num>",
+            };
+            sample.Body.Clear();
+            // Three items fit below 63 lines; the fourth opens page 2.
+            sample.Body.Add(Lines(63));
+            for (int i = 0; i < 5; i++)
+                sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:numPr><w:ilvl w:val=\"0\"/><w:numId w:val=\"1\"/></w:numPr></w:pPr><w:r><w:t>item</w:t></w:r></w:p>"));
+            string[] pages = Render(Save(sample), 2, 2, 1);
+
+            InOrder(pages[0], "AddDrawText \"4.\" font=Times New Roman/-13/400 rect=(96,96,", "AddDrawText \"5.\"");
+            InOrder(pages[1], "AddDrawText \"4.\" font=Times New Roman/-13/400 rect=(96,96,", "AddDrawText \"5.\"");
+            InOrder(pages[2], "AddDrawText \"1.\"", "AddDrawText \"3.\"");
+            Assert.DoesNotContain("\"4.\"", pages[2]);
+        }
+
+        [Fact]
+        public void LoadFile_DrawsATablesOuterBordersOnEveryRowAndOnItsRepeatedHeader()
+        {
+            string border = "w:val=\"single\" w:sz=\"4\" w:color=\"000000\"";
+            string rows = string.Concat(Enumerable.Range(0, 8).Select(r => "<w:tr>" + (r == 0 ? "<w:trPr><w:tblHeader/></w:trPr>" : "")
+                + "<w:tc><w:p><w:r><w:t>A" + r + "</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>B" + r + "</w:t></w:r></w:p></w:tc></w:tr>"));
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            // Rows of 13 pixels: below 62 lines four fit, the others go to page 2 under the
+            // header row.
+            sample.Body.Add(Lines(62));
+            sample.Body.Add(SampleDocument.Xml("<w:tbl><w:tblPr><w:tblBorders><w:top " + border + "/><w:left " + border + "/><w:bottom " + border + "/><w:right " + border + "/><w:insideH " + border + "/><w:insideV " + border + "/></w:tblBorders></w:tblPr>"
+                + "<w:tblGrid><w:gridCol w:w=\"2000\"/><w:gridCol w:w=\"2000\"/></w:tblGrid>" + rows + "</w:tbl>"));
+            string[] pages = Render(Save(sample), 1, 2);
+
+            string Line(double x1, double y1, double x2, double y2) => $"AddDrawLine pen=(0xFF000000,w=1,solid) from=({x1},{y1}) to=({x2},{y2})";
+            // The top of the first row, and the sides down to the page's last row.
+            InOrder(pages[0], "AddDrawText \"A0\"", Line(96, 902, 229, 902), Line(96, 902, 96, 915), "AddDrawText \"B0\"", Line(229, 902, 362, 902), Line(362, 902, 362, 915),
+                "AddDrawText \"A3\"", Line(96, 941, 96, 954), "AddDrawText \"B3\"", Line(362, 941, 362, 954));
+            // The header row repeated with its top and sides, the last row with its bottom.
+            InOrder(pages[1], "AddDrawText \"A0\"", Line(96, 96, 229, 96), Line(96, 96, 96, 109), "AddDrawText \"B0\"", Line(229, 96, 362, 96), Line(362, 96, 362, 109),
+                "AddDrawText \"A4\"", "AddDrawText \"A7\"", Line(96, 161, 229, 161));
+        }
+
         [Fact]
         public void ReadMetadata_PutsEveryStoredPropertyInItsSlot()
         {

@@ -156,7 +156,8 @@ internal partial class Module1
     /// Places text of the current run. Measuring (flags.isRender 0), it breaks the text into
     /// pieces of a word and its following spaces, puts each on the last line record while it
     /// fits and starts a new record (ml) when it does not, and raises the line for a taller run.
-    /// Rendering, it draws each piece on the line record that holds it, at the x that lp gives.
+    /// Rendering, it draws each piece on the line record that holds it, at the x that lp gives,
+    /// its spaces widened on a justified line.
     /// Hidden text takes no room. docxPrgLinePr.nextIndex counts the paragraph's characters.
     /// </summary>
     internal static unsafe int LfDxu_AddText(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr, string text)
@@ -211,10 +212,22 @@ internal partial class Module1
                     line.lastCharIndex = lines.nextIndex + i - 1;
                     line.lineTotalSpaces = line.lineTotalSpaces + (i - wordEnd);
                     line.lastSpacesWidth = width - wordWidth;
+                    if (wordEnd > start)
+                    {
+                        line.lastNonSpaceindex = lines.nextIndex + wordEnd - 1;
+                    }
                 }
                 else
                 {
                     DocxPrgLinePr line = LfDxu_SeekLine(docxInfo, lines.nextIndex + start);
+                    // A justified line, but for its paragraph's last, spreads its free room over
+                    // the spaces between its words.
+                    double stretch = 0.0;
+                    int innerSpaces = line != null ? line.lineTotalSpaces - (line.lastCharIndex - line.lastNonSpaceindex) : 0;
+                    if (docxInfo.docxPrgPr.justification == JustificationValues.Both && innerSpaces > 0 && line.next != null && lines.nextIndex + i <= line.lastNonSpaceindex)
+                    {
+                        stretch = lm(pszText + start, i - start, (sbyte)' ') * (line.lineWidth - line.curPos + line.lastSpacesWidth) / innerSpaces;
+                    }
                     if (line != null && LfDxu_IsLineDrawn(docxInfo, line))
                     {
                         double x = lp(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, docxInfo.controls.xPos, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
@@ -223,7 +236,7 @@ internal partial class Module1
                         ret = AddDrawText(docxInfo.engineDispatch, pszText + start, i - start, &lf, x, y, x + width, y + metric.Height, docxRunPr.autoClr != 0 ? 0xFF000000 : docxRunPr.color, backColor, ltdrw.Alignment.Left);
                         ret = ret == -100 ? -100 : 1;
                     }
-                    lk(docxInfo, width);
+                    lk(docxInfo, width + stretch);
                 }
                 if (ret == -100)
                 {
@@ -368,8 +381,8 @@ internal partial class Module1
 
     /// <summary>
     /// Ends the current line at a break character. A page or column break also marks the
-    /// paragraph (flags.havePageBreak) and records after which line it falls
-    /// (lastPageBreakLine); the walk that pages the document acts on it.
+    /// paragraph (flags.havePageBreak) and the line it ends (pageBreak; lastPageBreakLine is the
+    /// last such line); the walk that pages the document acts on it.
     /// </summary>
     internal static int LfDxu_AddBreak(DocxInfo docxInfo, DocxRunPr docxRunPr, Break element)
     {
@@ -382,6 +395,7 @@ internal partial class Module1
             {
                 lines.flags.havePageBreak = true;
                 lines.lastPageBreakLine = line.lineNum;
+                line.pageBreak = 1;
             }
             lines.nextIndex = lines.nextIndex + 1;
             LfDxu_NewLine(docxInfo, docxRunPr, 0);

@@ -504,7 +504,6 @@ internal partial class Module1
         double before = lines.currPrgSpacingBefore;
         double after = lines.currPrgSpacingAfter;
         double y = controls.yPos - after - lines.prgHeight - before;
-        int breakLine = lines.flags.havePageBreak ? lines.lastPageBreakLine : 0;
         lines.flags.havePageBreak = false;
 
         DocxPrgLinePr start = first;
@@ -514,7 +513,7 @@ internal partial class Module1
             // what me measures.
             DocxPrgLinePr end = start;
             double height = start.lineHeight;
-            while (end.next != null && end.lineNum != breakLine)
+            while (end.next != null && end.pageBreak == 0)
             {
                 end = end.next;
                 height = end.lineHeight + height;

@@ -853,6 +853,10 @@ namespace DocxWindows
 		public double bordersHeight;
 		public int isWrappedLine;
 		public int inlineImageExceedsPage;
+		/// <summary>
+		/// Nonzero when a page or column break ends the line.
+		/// </summary>
+		public int pageBreak;
 	}
 	unsafe internal class DocxShape
 	{
