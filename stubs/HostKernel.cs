@@ -60,13 +60,12 @@ public struct _RASTERIZEDOCOPTIONS
 }
 
 /// <summary>
-/// The host's file I/O block for a filter; pUserData holds the filter's GCHandle.
+/// The host's file I/O block for a filter; the filter reads its GCHandle as the pointer-sized
+/// value at offset 8.
 /// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
 public struct _FILTERIOINFO
 {
-    public int uStructSize;
-    public int uFlags;
-    public nint pUserData;
 }
 
 /// <summary>Kinds of objects the host collects from a page; only passed through.</summary>
@@ -173,17 +172,15 @@ public static unsafe class HostKernel
     }
 
     /// <summary>
-    /// Opens a file as _wopen does: the low two flag bits choose read (0), write (1) or both (2);
-    /// the other flags and the permission mode are not used. Returns (L_HFILE__*)-1 when the file
-    /// cannot be opened.
+    /// Opens a file for reading, as _wopen does with the flags the filter passes (0); flags and the
+    /// permission mode are not read. Returns (L_HFILE__*)-1 when the file cannot be opened.
     /// </summary>
     public static L_HFILE__* L_RedirectedOpen(char* fileName, int flags, int mode)
     {
         FileStream stream;
         try
         {
-            FileAccess access = (flags & 3) == 0 ? FileAccess.Read : (flags & 3) == 1 ? FileAccess.Write : FileAccess.ReadWrite;
-            stream = new FileStream(new string(fileName), FileMode.Open, access, FileShare.ReadWrite);
+            stream = new FileStream(new string(fileName), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         }
         catch (Exception)
         {

@@ -46,27 +46,13 @@ namespace RasterDrawing
         public int Height;
         public int Ascent;
         public int Descent;
-        public int InternalLeading;
         public int ExternalLeading;
-        public int AveCharWidth;
     }
 
-    /// <summary>
-    /// A table's drawing properties, as the filter fills them: text direction, indent, the x and y
-    /// of the table's top left and the engine's own settings.
-    /// </summary>
-    [StructLayout(LayoutKind.Explicit, Size = 56)]
+    /// <summary>A table's drawing properties; the filter writes them as raw bytes at fixed offsets.</summary>
+    [StructLayout(LayoutKind.Sequential, Size = 56)]
     public struct TableProperties
     {
-        [FieldOffset(0)] public int TextDirection;
-        [FieldOffset(8)] public double Indent;
-        [FieldOffset(16)] public int Reserved1;
-        [FieldOffset(20)] public int Reserved2;
-        [FieldOffset(24)] public double X;
-        [FieldOffset(32)] public double Y;
-        [FieldOffset(40)] public int Setting1;
-        [FieldOffset(44)] public int Setting2;
-        [FieldOffset(48)] public double Reserved3;
     }
 
     /// <summary>The engine's row and cell drawing records; the filter only keeps pointers to them.</summary>
@@ -406,7 +392,7 @@ namespace RasterDrawing
 
         /// <summary>
         /// The same fixed metric: Height = h, Ascent = round(h * 0.8), Descent = h - Ascent, no
-        /// leading, AveCharWidth = round(h * 0.5).
+        /// leading.
         /// </summary>
         public static int GetDrawTextMetrics(Engine* engine, tagLOGFONTW* lf, FontMetrics* metrics)
         {
@@ -419,7 +405,6 @@ namespace RasterDrawing
             metrics->Height = h;
             metrics->Ascent = (int)Math.Round(h * 0.8);
             metrics->Descent = h - metrics->Ascent;
-            metrics->AveCharWidth = (int)Math.Round(h * 0.5);
             return 1;
         }
 

@@ -10,7 +10,6 @@ public struct _SYSTEMTIME
 {
     public ushort wYear;
     public ushort wMonth;
-    public ushort wDayOfWeek;
     public ushort wDay;
     public ushort wHour;
     public ushort wMinute;
@@ -88,27 +87,24 @@ public static unsafe class Win32
     /// <summary>
     /// Formats a date with a picture string in the locale's names: d and dd the day, ddd and dddd
     /// the day's name, M and MM the month, MMM and MMMM its name, y the year without its century
-    /// and leading zero, yy the same with it, yyyy the whole year, g the era; text in single quotes
-    /// ('' for a quote) and every other character are copied. A null picture takes the locale's
-    /// short date. Locale 0 and the user default (0x400) are the current culture. The day of the
-    /// week is worked out from the date and flags is not read. Returns the characters written with
-    /// the terminator, the count needed when size is 0, or 0 for a date that does not exist or a
-    /// buffer too small.
+    /// and leading zero, yy the same with it, yyyy the whole year; text in single quotes ('' for a
+    /// quote) and every other character are copied. The day of the week is worked out from the
+    /// date and flags is not read. Returns the characters written with the terminator, or 0 for a
+    /// date that does not exist or a buffer too small.
     /// </summary>
     public static int GetDateFormatW(uint locale, uint flags, _SYSTEMTIME* date, char* format, char* buffer, int size)
     {
-        CultureInfo culture = locale == 0 || locale == 0x400 ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo((int)locale);
-        DateTimeFormatInfo names = culture.DateTimeFormat;
+        DateTimeFormatInfo names = CultureInfo.GetCultureInfo((int)locale).DateTimeFormat;
         DateTime day;
         try
         {
-            day = date == null ? DateTime.Today : new DateTime(date->wYear, date->wMonth, date->wDay);
+            day = new DateTime(date->wYear, date->wMonth, date->wDay);
         }
         catch (ArgumentOutOfRangeException)
         {
             return 0;
         }
-        string picture = format == null ? names.ShortDatePattern : new string(format);
+        string picture = new string(format);
         StringBuilder text = new StringBuilder();
         for (int i = 0; i < picture.Length; i++)
         {
@@ -146,17 +142,10 @@ public static unsafe class Win32
                 case 'y':
                     text.Append(run == 1 ? (day.Year % 100).ToString() : run == 2 ? (day.Year % 100).ToString("00") : day.Year.ToString());
                     break;
-                case 'g':
-                    text.Append(names.GetEraName(names.Calendar.GetEra(day)));
-                    break;
                 default:
                     text.Append(c, run);
                     break;
             }
-        }
-        if (size == 0)
-        {
-            return text.Length + 1;
         }
         if (text.Length + 1 > size)
         {
