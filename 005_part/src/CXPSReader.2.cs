@@ -37,7 +37,8 @@ unsafe partial class CXPSReader
 
     /// <summary>
     /// The host's render call: hands page number (counted from 0) to the display list the host set in
-    /// mCDLHandler. The engine's module is loaded on the first call and freed by CloseFile or Dispose.
+    /// mCDLHandler. The engine's module is loaded by the first call that needs it (this one or
+    /// GetMetadata's) and freed by CloseFile or Dispose.
     /// </summary>
     public bool ReadPage(int number, ushort* result)
     {
