@@ -217,8 +217,7 @@ partial class Module1
 
     /// <summary>
     /// Sheet defaults from the workbook: the built-in number formats, the default cell format (the
-    /// first cellXfs entry), the Normal font (font 0) and the theme's major and minor fonts at the
-    /// same size, and a white background.
+    /// first cellXfs entry) and a white background.
     /// </summary>
     internal static void lb(XlsxReader Xlsx, MyWorksheet MySheet)
     {
@@ -226,30 +225,10 @@ partial class Module1
         MySheet.clBackColor = 0xFFFFFFFF;
 
         Stylesheet stylesheet = Xlsx.XlsxDoc.WorkbookPart.WorkbookStylesPart?.Stylesheet;
-        if (null == stylesheet)
-        {
-            return;
-        }
-
-        if (null != stylesheet.CellFormats)
+        if (null != stylesheet?.CellFormats)
         {
             MySheet.DefaultCellXf = stylesheet.CellFormats.GetFirstChild<CellFormat>();
         }
-
-        Font NormalFont = stylesheet.Fonts?.GetFirstChild<Font>();
-        if (null == NormalFont || null == NormalFont.FontSize || null == NormalFont.FontName)
-        {
-            return;
-        }
-
-        FillLogFont(Xlsx, NormalFont, MySheet.dPrintScale, MySheet.NormalFont);
-
-        var FontScheme = Xlsx.XlsxDoc.WorkbookPart.ThemePart?.Theme?.ThemeElements?.FontScheme;
-        Font ThemeFont = (Font)NormalFont.CloneNode(true);
-        ThemeFont.FontName.Val = FontScheme?.MajorFont?.LatinFont?.Typeface?.Value ?? NormalFont.FontName.Val.Value;
-        FillLogFont(Xlsx, ThemeFont, MySheet.dPrintScale, MySheet.MajorFont);
-        ThemeFont.FontName.Val = FontScheme?.MinorFont?.LatinFont?.Typeface?.Value ?? NormalFont.FontName.Val.Value;
-        FillLogFont(Xlsx, ThemeFont, MySheet.dPrintScale, MySheet.MinorFont);
     }
 
     /// <summary>
