@@ -116,30 +116,19 @@ partial class Module1
         Border TableBorder = FindTableStyleFormat(Xlsx, (Table)TableObject.Element, Part)?.GetFirstChild<Border>();
         BorderPropertiesType BorderProp = (0 == nSide) ? TableBorder?.TopBorder : (1 == nSide) ? TableBorder?.LeftBorder : (2 == nSide) ? (BorderPropertiesType)TableBorder?.RightBorder : TableBorder?.BottomBorder;
 
-        if (GetBorderPen(Xlsx, BorderProp, &uWidth, &nStyle) == 0)
+        if (x1 != x2 || y1 != y2)
         {
-            return 1;
+            return DrawBorderLine(Xlsx, engineDispatch, BorderProp, x1, y1, x2, y2);
         }
-        if (x1 == x2 && y1 == y2 && uWidth <= 1)
+        if (GetBorderPen(Xlsx, BorderProp, &uWidth, &nStyle) == 0 || uWidth <= 1)
         {
             return 1;
         }
 
         uint uColor = (null != BorderProp.Color) ? GetSpreadsheetColorValue(Xlsx, BorderProp.Color) : 0xFF000000 | GetSysColor(8);
-        Pen* pPen = SetDrawPen(engineDispatch, uColor, uWidth, nStyle, null);
-        Brush* pBrush = null;
-        int hr;
-        if (x1 == x2 && y1 == y2)
-        {
-            pBrush = SetDrawBrush(engineDispatch, uColor, 0, 0, null);
-            hr = AddDrawRectangle(engineDispatch, null, pBrush, x1 - uWidth / 2.0, y1 - uWidth / 2.0, x1 + uWidth / 2.0, y1 + uWidth / 2.0);
-            FreeDrawBrush(engineDispatch, pBrush, null);
-        }
-        else
-        {
-            hr = AddDrawLine(engineDispatch, pPen, x1, y1, x2, y2);
-        }
-        FreeDrawPen(engineDispatch, pPen, null);
+        Brush* pBrush = SetDrawBrush(engineDispatch, uColor, 0, 0, null);
+        int hr = AddDrawRectangle(engineDispatch, null, pBrush, x1 - uWidth / 2.0, y1 - uWidth / 2.0, x1 + uWidth / 2.0, y1 + uWidth / 2.0);
+        FreeDrawBrush(engineDispatch, pBrush, null);
         return hr;
     }
 
