@@ -26,8 +26,8 @@ static partial class Module1
                     {
                         TableCellLeftMargin margin = (TableCellLeftMargin)current;
                         // The left and right cell margins pass the width's raw text to
-                        // getTableMarginWidth. The other sides pass the parsed value to
-                        // getTableWidth.
+                        // TableWidthStringToPixels. The other sides pass the parsed value to
+                        // TableUnitWidthStringToPixels.
                         cellMargin.left = TableWidthStringToPixels(docxInfo, margin.Type, margin.Width.InnerText);
                     }
                     else if(current as TableCellRightMargin != null)
