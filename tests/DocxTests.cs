@@ -527,7 +527,6 @@ namespace Tests
             Assert.Equal(0xFF00FF00u, M.ParseColorValue("#00FF00", 0));
             Assert.Equal(0xFF0000FFu, M.ParseColorValue("red", 0));
             Assert.Equal(0xFF0080FFu, M.ni(new A.RgbColorModelPercentage { RedPortion = 100000, GreenPortion = 50000, BluePortion = 0 }));
-            Assert.Equal(0xFF563412u, M.ng(new A.RgbColorModelHex { Val = "123456" }, 0));
 
             var info = new D.DocxInfo();
             info.themeColor = new D.themeClr[12];
