@@ -532,29 +532,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// A footnote reference: measuring, the note's height is added to the paragraph's footnotes
-    /// (docxFootNotes, totalFootnotesHeight); its id is placed as a superscript mark.
+    /// A footnote reference: its id is placed as a superscript mark.
     /// </summary>
-    internal static unsafe int LfDxu_AddFootnote(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr, FootnoteReference footnoteReference)
+    internal static int LfDxu_AddFootnote(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr, FootnoteReference footnoteReference)
     {
         int id = footnoteReference.Id != null ? (int)footnoteReference.Id.Value : 0;
-        DocxPrgLinePrLinkList lines = docxInfo.docxPrgLinePr;
-        if (docxInfo.flags.isRender == 0 && docxInfo.docPart.FootnotesPart != null)
-        {
-            double height = 0.0;
-            LfDxu_GetFootNote(docxInfo, id, &height);
-            if (lines.docxFootNotes == null)
-            {
-                lines.docxFootNotes = new System.Collections.Generic.List<DocxFootnotePr>();
-            }
-            DocxFootnotePr footnote = new DocxFootnotePr();
-            footnote.Id = id;
-            footnote.height = height;
-            footnote.lineNum = lines.last != null ? lines.last.lineNum : 1;
-            lines.docxFootNotes.Add(footnote);
-            lines.footNoteCount++;
-            lines.totalFootnotesHeight = height + lines.totalFootnotesHeight;
-        }
         DocxRunPr markRunPr = new DocxRunPr();
         la(markRunPr, docxRunPr);
         markRunPr.VerticalPosition = VerticalPositionValues.Superscript;
