@@ -746,7 +746,6 @@ internal partial class Module1
             return -1;
         }
         stream.Write(new ReadOnlySpan<byte>(data, size));
-        redirect->nWritten += size;
         return size;
     }
 
@@ -762,9 +761,7 @@ internal partial class Module1
         {
             return -1;
         }
-        int count = stream.Read(new Span<byte>(buffer, size));
-        redirect->nRead += count;
-        return count;
+        return stream.Read(new Span<byte>(buffer, size));
     }
 
     /// <summary>

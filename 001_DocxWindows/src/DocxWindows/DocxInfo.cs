@@ -194,8 +194,8 @@ namespace DocxWindows
     /// <summary>
     /// A redirect of the host's file I/O through a file, in pointer-sized slots: the five
     /// callbacks the host calls with the block first, the GCHandle of the FileStream the data
-    /// goes through, the bytes written and read, two slots the host keeps, and bRedirect, nonzero
-    /// while a redirect is active.
+    /// goes through, four slots that CRedirectToFile_Init clears and nothing else uses, and
+    /// bRedirect, nonzero while a redirect is active.
     /// </summary>
     struct CRedirectToFile
     {
@@ -205,10 +205,10 @@ namespace DocxWindows
         public nint inputExitFn;
         public nint closeFn;
         public nint hFile;
-        public nint nWritten;
-        public nint nRead;
         public nint hostData1;
         public nint hostData2;
+        public nint hostData3;
+        public nint hostData4;
         public nint bRedirect;
     }
 
