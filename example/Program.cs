@@ -74,14 +74,7 @@ unsafe class Program
             pptx::PptxWindows._METADATA metadata = default;
             int metaRet = pptx::Module1.GetPPTXMetaData(&metadata, fileName);
             Console.WriteLine($"GetPPTXMetaData: {metaRet}");
-            Console.WriteLine($"  title: {new string(metadata.Title)}");
-            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
-            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
-            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
-            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
-            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
-            Console.WriteLine($"  created: {new string(metadata.Created)}");
-            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            PrintMetadata(&metadata);
             return 0;
         }
         finally
@@ -141,14 +134,7 @@ unsafe class Program
             xlsx::XlsxWindows._METADATA metadata = default;
             int metaRet = xlsx::Module1.ReadMetadata(&metadata, fileName);
             Console.WriteLine($"ReadMetadata: {metaRet}");
-            Console.WriteLine($"  title: {new string(metadata.Title)}");
-            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
-            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
-            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
-            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
-            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
-            Console.WriteLine($"  created: {new string(metadata.Created)}");
-            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            PrintMetadata(&metadata);
             return 0;
         }
         finally
@@ -201,14 +187,7 @@ unsafe class Program
             docx::DocxWindows._METADATA metadata = default;
             int metaRet = docx::Module1.ReadMetadata(&metadata, fileName);
             Console.WriteLine($"ReadMetadata: {metaRet}");
-            Console.WriteLine($"  title: {new string(metadata.Title)}");
-            Console.WriteLine($"  subject: {new string(metadata.Subject)}");
-            Console.WriteLine($"  creator: {new string(metadata.Creator)}");
-            Console.WriteLine($"  keywords: {new string(metadata.Keywords)}");
-            Console.WriteLine($"  revision: {new string(metadata.Revision)}");
-            Console.WriteLine($"  last modified by: {new string(metadata.LastModifiedBy)}");
-            Console.WriteLine($"  created: {new string(metadata.Created)}");
-            Console.WriteLine($"  modified: {new string(metadata.Modified)}");
+            PrintMetadata(&metadata);
             return 0;
         }
         finally
@@ -232,5 +211,17 @@ unsafe class Program
         {
             return "a probe is not resolved";
         }
+    }
+
+    /// <summary>
+    /// Every part fills the host's metadata block alike: a 4-byte field, then eight slots of 128
+    /// characters (title, subject, creator, keywords, revision, last modified by, created, modified).
+    /// </summary>
+    static void PrintMetadata(void* metadata)
+    {
+        string[] names = { "title", "subject", "creator", "keywords", "revision", "last modified by", "created", "modified" };
+        char* slot = (char*)((byte*)metadata + 4);
+        for (int i = 0; i < names.Length; i++)
+            Console.WriteLine($"  {names[i]}: {new string(slot + i * 128)}");
     }
 }
