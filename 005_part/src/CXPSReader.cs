@@ -292,6 +292,7 @@ unsafe partial class CXPSReader : IDisposable
         {
             if (m_mXPSDoc != null)
                 m_mXPSDoc.Close(); // if error occurs - release the package.
+            m_mXPSDoc = null; // so the next page read reopens the file
             ret = false;
             MakeErrorMessage(e.Message, result);
         }
@@ -339,6 +340,7 @@ unsafe partial class CXPSReader : IDisposable
         Point currentPoint = m_currentPoint;
         currentPoint.X = 0.0;
         currentPoint.Y = 0.0;
+        m_currentPoint = currentPoint;
         Color defaultColor = Color.FromRgb(128, 128, 128);
         m_currentBrushColor = defaultColor;
         m_currentOpacity = 1.0;
@@ -1090,7 +1092,8 @@ unsafe partial class CXPSReader : IDisposable
                     GlyphTypeface glyphTypeface = glyphs.ToGlyphRun().GlyphTypeface;
                     IDictionary<CultureInfo, string> temp = glyphTypeface.FamilyNames;
                     string fontFamilyName = null;
-                    temp.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName);
+                    if (!temp.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName))
+                        fontFamilyName = new List<string>(temp.Values)[0];
                     FontFamily ff = new FontFamily(glyphTypeface.FontUri, fontFamilyName);
 
                     FontStyle fontStyle = FontStyles.Normal;
@@ -1502,6 +1505,7 @@ unsafe partial class CXPSReader : IDisposable
 
             int currentPageNumber = 0;
             DocumentPage page;
+            FixedDocumentSequence fds = m_mFixedDocumentSequence;
             System.Collections.IEnumerator drcEnum = drc.GetEnumerator();
             while (drcEnum.MoveNext())
             {
@@ -1519,9 +1523,9 @@ unsafe partial class CXPSReader : IDisposable
                         {
                             LinkTarget lt = (LinkTarget) pEnum.Current;
                             string name = lt.Name;
-                            // Pages are fetched from the stored sequence, so
-                            // m_mFixedDocumentSequence must be set before this runs.
-                            page = m_mFixedDocumentSequence.DocumentPaginator.GetPage(currentPageNumber);
+                            // Pages are fetched from the stored sequence; in memory mode none is
+                            // stored, so from the document's own, as TryOpenFile gets it.
+                            page = (fds ??= m_mXPSDoc.GetFixedDocumentSequence()).DocumentPaginator.GetPage(currentPageNumber);
                             if (page != null)
                             {
                                 System.Windows.Documents.FixedPage fixedpage = (FixedPage)page.Visual;
