@@ -203,18 +203,24 @@ internal class Module1
         if (File.Exists(mergedDocument))
         {
             XpsDocument xpsDocument = new XpsDocument(mergedDocument, FileAccess.Read);
-            foreach (DocumentReference item in xpsDocument.GetFixedDocumentSequence().References)
+            try
             {
-                DocumentReference documentReference = new DocumentReference();
+                foreach (DocumentReference item in xpsDocument.GetFixedDocumentSequence().References)
+                {
+                    DocumentReference documentReference = new DocumentReference();
 
-                ((IUriContext)documentReference).BaseUri = ((IUriContext)item).BaseUri;
-                documentReference.Source = item.Source;
+                    ((IUriContext)documentReference).BaseUri = ((IUriContext)item).BaseUri;
+                    documentReference.Source = item.Source;
 
-                seqNew.References.Add(documentReference);
+                    seqNew.References.Add(documentReference);
+                }
             }
-            // Only references are copied, not page content, so the resolved parts are read from
-            // the original file later.
-            xpsDocument.Close();
+            finally
+            {
+                // Only references are copied, not page content, so the resolved parts are read from
+                // the original file later.
+                xpsDocument.Close();
+            }
         }
     }
 

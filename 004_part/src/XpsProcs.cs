@@ -120,9 +120,10 @@ internal unsafe partial class XpsInfo : XpsUtility
         // constructor throw before the package is opened.
         string m_pszFile2 = new Uri(m_pszFile).ToString();
         Package package = System.IO.Packaging.Package.Open(m_pszFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
-        XpsDocument doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
+        XpsDocument doc = null;
         try
         {
+            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
             FixedDocumentSequence sequence = doc.GetFixedDocumentSequence();
             if (sequence == null)
             {
@@ -166,7 +167,8 @@ internal unsafe partial class XpsInfo : XpsUtility
         }
         catch (Exception)
         {
-            doc.Close();
+            if (doc != null)
+                doc.Close();
             package.Close();
             return -9;
         }
@@ -186,9 +188,10 @@ internal unsafe partial class XpsLoad : XpsUtility
     {
         string m_pszFile2 = new Uri(m_pszFile).ToString();
         Package package = System.IO.Packaging.Package.Open(m_pszFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
-        XpsDocument doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
+        XpsDocument doc = null;
         try
         {
+            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
             int pageNumber = 0;
             FixedDocument fixedDocument = null;
             FixedPage fixedPage = null;
@@ -243,10 +246,11 @@ internal unsafe partial class XpsLoad : XpsUtility
         }
         finally
         {
-            doc.Close();
+            if (doc != null)
+                doc.Close();
             package.Close();
         }
-        // This also returns 1 when no page matches m_pageNumber and no file is written.
-        return 1;
+        // No page matches m_pageNumber, so no file is written.
+        return -9;
     }
 }
