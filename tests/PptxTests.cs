@@ -351,6 +351,59 @@ namespace Tests
         }
 
         [Fact]
+        public void Fills_TakeHslHexAndReferenceColoursRedLow()
+        {
+            string path = Deck();
+            EditSlide(path, 1, (doc, slide) =>
+            {
+                P.Shape[] shapes = slide.CommonSlideData.ShapeTree.Elements<P.Shape>().ToArray();
+                D.SolidFill solid = shapes[2].ShapeProperties.GetFirstChild<D.SolidFill>();
+                solid.RemoveAllChildren();
+                solid.Append(new D.HslColor { HueValue = 14400000, SatValue = 100000, LumValue = 50000 });
+                shapes[3].ShapeStyle.FillReference.RemoveAllChildren();
+                shapes[3].ShapeStyle.FillReference.Append(new D.RgbColorModelHex { Val = "00B050" });
+                slide.CommonSlideData.PrependChild(new P.Background(new P.BackgroundStyleReference(new D.RgbColorModelHex { Val = "FFC000" }) { Index = 1001 }));
+                // A pure red accent, darkened, keeps its hue.
+                doc.PresentationPart.ThemePart.Theme.ThemeElements.ColorScheme.Accent2Color.RgbColorModelHex.Val = "C00000";
+                solid = slide.CommonSlideData.ShapeTree.Elements<P.GroupShape>().First().Elements<P.Shape>().First().ShapeProperties.GetFirstChild<D.SolidFill>();
+                solid.RemoveAllChildren();
+                solid.Append(new D.SchemeColor(new D.LuminanceModulation { Val = 50000 }) { Val = D.SchemeColorValues.Accent2 });
+            });
+            string lines = Render(path, 2, out int ret);
+            Assert.Equal(1, ret);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFF00C0FF) rect=(0,0,960,720)", lines);
+            Assert.Contains("AddDrawRectangle pen=(0xFF000000,w=1,solid) brush=solid(0xFFFF0000) rect=(48,528,240,624)", lines);
+            Assert.Contains("AddDrawEllipse pen=(0xFFBD814F,w=1,solid) brush=solid(0xFF50B000) rect=(288,528,384,624)", lines);
+            Assert.Contains("AddDrawRectangle pen=null brush=solid(0xFF000060) rect=(576,528,672,576)", lines);
+        }
+
+        [Fact]
+        public void LoadFile_TakesTheMasterAndThemeOfTheSlidesLayout()
+        {
+            string path = Deck();
+            using (var doc = PresentationDocument.Open(path, true))
+            {
+                // Another master, listed first, on the presentation's theme; the slide's own master
+                // gets a theme of its own with a green accent 1.
+                PresentationPart pres = doc.PresentationPart;
+                SlideMasterPart own = pres.SlideMasterParts.First();
+                SlideMasterPart other = pres.AddNewPart<SlideMasterPart>();
+                other.AddPart(pres.ThemePart);
+                other.SlideMaster = (P.SlideMaster)own.SlideMaster.CloneNode(true);
+                other.SlideMaster.TextStyles.TitleStyle.Level1ParagraphProperties.GetFirstChild<D.DefaultRunProperties>().FontSize = 2000;
+                pres.Presentation.SlideMasterIdList.PrependChild(new P.SlideMasterId { Id = 2147483651, RelationshipId = pres.GetIdOfPart(other) });
+                D.Theme theme = (D.Theme)pres.ThemePart.Theme.CloneNode(true);
+                theme.ThemeElements.ColorScheme.Accent1Color.RgbColorModelHex.Val = "00B050";
+                own.DeletePart(own.ThemePart);
+                own.AddNewPart<ThemePart>().Theme = theme;
+            }
+            string lines = Render(path, 2, out int ret);
+            Assert.Equal(1, ret);
+            Assert.Contains("AddDrawText \"Results\" font=Calibri/-59/400 rect=(377,33.63,583,92.63)", lines);
+            Assert.Contains("AddDrawEllipse pen=(0xFF50B000,w=1,solid) brush=solid(0xFF50B000) rect=(288,528,384,624)", lines);
+        }
+
+        [Fact]
         public void Geometry_RotatesPresetsAndTracesCustomPaths()
         {
             string path = Deck();

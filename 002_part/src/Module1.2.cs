@@ -191,7 +191,7 @@ internal static uint GetColorFromPresetList(D.PresetColor PresetColor)
 /// </summary>
 internal static uint GetRGBFromSchemeColorName(PptxWindows.Pptx Pptx, D.SchemeColor SchemColor, D.SchemeColor StyleSchemeColor)
 {
-    D.ColorScheme ClrScheme = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.ColorScheme;
+    D.ColorScheme ClrScheme = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.ColorScheme;
     D.Color2Type Clr2Type;
 
     switch (GetActualSchemeColorValue(Pptx, SchemColor, StyleSchemeColor))
@@ -241,8 +241,8 @@ internal static unsafe uint GetModifiedColor(uint rgb, DocumentFormat.OpenXml.Op
             L = L * ((D.Shade)Modifier).Val.Value / 100000.0;
     }
     L = Math.Min(1, Math.Max(0, L));
-    // GetHSLFromAttributeValues divides each channel by 255.
-    return GetHSLFromAttributeValues(H * 255, S * 255, L * 255, 1);
+    // GetHSLFromAttributeValues takes the hue in 60000ths of a degree, the rest in thousandths.
+    return GetHSLFromAttributeValues(H * 21600000, S * 100000, L * 100000, 1);
 }
 
 /// <summary>

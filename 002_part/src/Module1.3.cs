@@ -307,7 +307,7 @@ internal static unsafe ltdrw.Pen* GetPenFromOutline(PptxWindows.Pptx Pptx, ltdrw
     else if (Style != null && Style.LineReference != null && Style.LineReference.Index != null && Style.LineReference.Index.Value > 0)
     {
         DrawFromSolidFilling(Pptx, Style.LineReference, null, &MyLineBrush);
-        D.Outline ThemeLine = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.LineStyleList.Elements<D.Outline>().ElementAtOrDefault((int)Style.LineReference.Index.Value - 1);
+        D.Outline ThemeLine = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.LineStyleList.Elements<D.Outline>().ElementAtOrDefault((int)Style.LineReference.Index.Value - 1);
         if (ThemeLine != null && ThemeLine.Width != null)
             lWidth = ThemeLine.Width.Value;
     }

@@ -318,7 +318,7 @@ internal static unsafe void ApplyRunProperties(PptxWindows.Pptx Pptx, PptxWindow
 /// </summary>
 internal static unsafe void SetFaceName(PptxWindows.Pptx Pptx, PptxWindows._MYRUNPROPERTIES* pRunProp, string FaceName)
 {
-    D.FontScheme Fonts = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FontScheme;
+    D.FontScheme Fonts = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FontScheme;
     if (FaceName == "+mj-lt")
         FaceName = Fonts.MajorFont.LatinFont.Typeface.Value;
     else if (FaceName == "+mn-lt")

@@ -228,9 +228,8 @@ internal static unsafe int LoadFile(_LOADDISPATCH* pDispatch, char* pszFileName,
         // throws and is reported as -9. This path also dereferences the option pointer without a
         // null check.
         _PptxObj.MyPptxSlide.PptxSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements[*&((int*)pLoadOptions)[6] - 1]).RelationshipId);
-        // Only the first slide master in the presentation is used, whichever master the slide's
-        // layout belongs to.
-        _PptxObj.MyPptxSlide.PptxSlideMasterPart = (DocumentFormat.OpenXml.Packaging.SlideMasterPart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideMasterId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideMasterIdList.FirstChild).RelationshipId);
+        // The slide master is the one the slide's layout belongs to.
+        _PptxObj.MyPptxSlide.PptxSlideMasterPart = _PptxObj.MyPptxSlide.PptxSlidePart.SlideLayoutPart.SlideMasterPart;
 
         long lOffset;				// Slide Offsets
 
@@ -1038,10 +1037,10 @@ internal static unsafe void GetBrushFromBGFillRef(PptxWindows.Pptx Pptx, Documen
 		}
 		else if (BgFillRef.Index.Value > 0 && BgFillRef.Index.Value < 1000)
 		{
-			if (Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
+			if (Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
 			{
 				DocumentFormat.OpenXml.OpenXmlElement element;
-				element = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
+				element = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
 				
 				// The counter is incremented before the comparison, so index 1 matches the first
 				// child.
@@ -1072,7 +1071,10 @@ internal static unsafe void GetBrushFromBGFillRef(PptxWindows.Pptx Pptx, Documen
 	else if (BgFillRef.PresetColor != null)
 		((int*)pMyPptxBrush)[2] = (int)GetColorFromPresetList(BgFillRef.PresetColor); // DWORD
 	else if (BgFillRef.RgbColorModelHex != null)
-		((int*)pMyPptxBrush)[2] = int.Parse((string)(BgFillRef.RgbColorModelHex.Val), System.Globalization.NumberStyles.AllowHexSpecifier);
+	{
+		uint colorTemp = (uint)(int.Parse((string)(BgFillRef.RgbColorModelHex.Val), System.Globalization.NumberStyles.AllowHexSpecifier));
+		((int*)pMyPptxBrush)[2] = (int)((((((byte)colorTemp | 0xFFFFFF00) << 8) | (byte)(colorTemp >> 8)) << 8) | (byte)(colorTemp >> 16));
+	}
 	else if (BgFillRef.RgbColorModelPercentage != null)
 		((int*)pMyPptxBrush)[2] = (int)GetRGBFromPercentage(BgFillRef.RgbColorModelPercentage); // DWORD
 	else if (BgFillRef.SchemeColor != null)
@@ -1096,9 +1098,9 @@ internal static unsafe void GetBrushFromFillRef(PptxWindows.Pptx Pptx, DocumentF
 		}
 		else if (FillRef.Index.Value > 0 && FillRef.Index.Value < 1000)
 		{
-			if (Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
+			if (Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
 			{
-				DocumentFormat.OpenXml.OpenXmlElement element = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
+				DocumentFormat.OpenXml.OpenXmlElement element = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
                 
                 uint i = 0;
                 while (null != element)
@@ -1127,7 +1129,10 @@ internal static unsafe void GetBrushFromFillRef(PptxWindows.Pptx Pptx, DocumentF
 	else if (FillRef.PresetColor != null)
 		((int*)pMyPptxBrush)[2] = (int)GetColorFromPresetList(FillRef.PresetColor); // DWORD
 	else if (FillRef.RgbColorModelHex != null)
-		((int*)pMyPptxBrush)[2] = int.Parse((string)(FillRef.RgbColorModelHex.Val), System.Globalization.NumberStyles.AllowHexSpecifier);
+	{
+		uint colorTemp = (uint)(int.Parse((string)(FillRef.RgbColorModelHex.Val), System.Globalization.NumberStyles.AllowHexSpecifier));
+		((int*)pMyPptxBrush)[2] = (int)((((((byte)colorTemp | 0xFFFFFF00) << 8) | (byte)(colorTemp >> 8)) << 8) | (byte)(colorTemp >> 16));
+	}
 	else if (FillRef.RgbColorModelPercentage != null)
 		((int*)pMyPptxBrush)[2] = (int)GetRGBFromPercentage(FillRef.RgbColorModelPercentage);
 	else if (FillRef.SchemeColor != null)
@@ -1210,9 +1215,9 @@ internal static unsafe int DrawShapeGradient(PptxWindows.Pptx Pptx, ltdrw.Engine
 		// so shapes with a fill of their own skip the theme lookup.
 		if (null != Style && Style.FillReference != null && ((int*)pMyShape)[8] != 0
 			&& Style.FillReference.Index.Value > 0 && Style.FillReference.Index.Value < 1000
-			&& Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
+			&& Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList != null)
 		{
-			DocumentFormat.OpenXml.OpenXmlElement element = Pptx.PptxDoc.PresentationPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
+			DocumentFormat.OpenXml.OpenXmlElement element = Pptx.MyPptxSlide.PptxSlideMasterPart.ThemePart.Theme.ThemeElements.FormatScheme.FillStyleList.GetFirstChild<DocumentFormat.OpenXml.OpenXmlElement>();
 
 			uint i = 0;
 			while (null != element)
@@ -1431,11 +1436,11 @@ internal static unsafe void DrawFromSolidFilling(PptxWindows.Pptx Pptx, Document
 
 internal static uint GetHSLFromAttributeValues(double H, double S, double L, double A)
 {
-	// All three channels are scaled by 255, not by the 0 to 21600000 and 0 to 100000 ranges the
-	// attributes are read from. Callers pass the raw attribute values.
-	H = H / 255;
-	S = S / 255;
-	L = L / 255;
+	// The raw attribute values are scaled to 0..1: hue from 60000ths of a degree (0 to 21600000),
+	// saturation and lightness from thousandths of a percent (0 to 100000).
+	H = H / 21600000;
+	S = S / 100000;
+	L = L / 100000;
 
 	double temp1, temp2;
 	double tempR = L;
@@ -1459,8 +1464,8 @@ internal static uint GetHSLFromAttributeValues(double H, double S, double L, dou
 
 		H = H * 6;
 
-		// The integer part of H*6 picks one of the six hue sectors. A value of 6 or more matches
-		// no case, so the grey value L is kept.
+		// The integer part of H*6 picks one of the six hue sectors. A value of 6, a full turn, is
+		// the first sector again; more matches no case, so the grey value L is kept.
 		horIndex = (int)H;
 
 		vsf = (temp2 - temp1) / temp2;
@@ -1471,6 +1476,7 @@ internal static uint GetHSLFromAttributeValues(double H, double S, double L, dou
 		switch ((int)horIndex)
 		{
 			case 0:
+			case 6:
 				tempR = temp2;
 				tempG = midVal1;
 				tempB = temp1;
