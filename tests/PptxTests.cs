@@ -309,11 +309,14 @@ namespace Tests
                 foreach (var para in new[] { paragraphs[0], paragraphs[2] })
                     para.PrependChild(new D.ParagraphProperties(new D.BulletFont { Typeface = "+mj-lt" }, new D.AutoNumberedBullet { Type = D.TextAutoNumberSchemeValues.RomanUpperCharacterPeriod }));
                 body.AppendChild(new D.Paragraph(new D.ParagraphProperties(new D.NoBullet()), new D.Run(new D.Text("Plain"))));
+                // The master's title style holds no second level.
+                slide.CommonSlideData.ShapeTree.Elements<P.Shape>().First().TextBody.Elements<D.Paragraph>().First().PrependChild(new D.ParagraphProperties { Level = 1 });
             });
             string lines = Render(path, 2, out int ret);
             Assert.Equal(1, ret);
             // Numbering goes on past the deeper level; level 2 keeps the master's dash at 28 points;
             // with no bullet the first line starts at the indent.
+            Assert.Contains("AddDrawText \"Results\" font=Calibri/-24/400", lines);
             Assert.Contains("AddDrawText \"I.\"", lines);
             Assert.Contains("AddDrawText \"\u2013\" font=Arial/-37/400", lines);
             Assert.Contains("AddDrawText \"Mostly abroad\" font=Calibri/-37/400", lines);

@@ -1940,8 +1940,8 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
                         
 			DocumentFormat.OpenXml.Drawing.DefaultRunProperties runProp;
 			// The master's default run properties are kept so shape and layout runs can inherit
-			// them. ParagProperties must be non-null when reached this way.
-			runProp = ParagProperties.GetFirstChild<DocumentFormat.OpenXml.Drawing.DefaultRunProperties>();	//Properties passed on from master slide text styles to Layout > to Shape
+			// them. A level the style does not hold gives none.
+			runProp = ParagProperties == null ? null : ParagProperties.GetFirstChild<DocumentFormat.OpenXml.Drawing.DefaultRunProperties>();	//Properties passed on from master slide text styles to Layout > to Shape
 			if (null != runProp)
 			{
 				MyParagProp.DefRunProp = runProp;
