@@ -71,7 +71,7 @@ internal static unsafe int PPTRemovePrinterPart(char* pszFileName)
 	System.IO.MemoryStream str = new System.IO.MemoryStream();
 	string InFileName = new string(pszFileName);
 
-	System.IO.FileStream fs = new System.IO.FileStream(InFileName, FileMode.Open); 
+	using System.IO.FileStream fs = new System.IO.FileStream(InFileName, FileMode.Open); 
     System.IO.BinaryReader reader = new System.IO.BinaryReader(fs); 
     reader.BaseStream.Position = 0;
     // ReadBytes takes an int, so files of 2 GB or more cannot be copied this way.
@@ -759,7 +759,7 @@ internal static double GetEllipseAngle(double xRadius, double yRadius, double dA
 
 		// The atan result lies in -90..90. Negative values are moved up by 90, and the quadrant
 		// offset below restores the sector.
-		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dTempAngle * 3.142857 / 180.0))) * (xRadius / yRadius)) * 180.0 / 3.142857));
+		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dTempAngle * System.Math.PI / 180.0))) * (xRadius / yRadius)) * 180.0 / System.Math.PI));
 		if (dRetAngle < 0)
 			dRetAngle += 90;
 
@@ -2394,7 +2394,9 @@ internal static System.Xml.Linq.XDocument getXDoc(DocumentFormat.OpenXml.Packagi
     System.Xml.Linq.XDocument xdoc = part.Annotation<System.Xml.Linq.XDocument>();
     if (xdoc != null)
         return xdoc;
-    xdoc = System.Xml.Linq.XDocument.Load(System.Xml.XmlReader.Create(new System.IO.StreamReader(part.GetStream())));
+    using (System.IO.StreamReader streamReader = new System.IO.StreamReader(part.GetStream()))
+    using (System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(streamReader))
+        xdoc = System.Xml.Linq.XDocument.Load(xmlReader);
     part.AddAnnotation(xdoc);
     return xdoc;
 }
