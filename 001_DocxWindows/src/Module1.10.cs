@@ -45,14 +45,14 @@ using DocumentFormat.OpenXml;
                         DocumentFormat.OpenXml.Wordprocessing.NoWrap cNoWarap = (DocumentFormat.OpenXml.Wordprocessing.NoWrap)element;
 
                         // 设置为禁止换行
-                        if (cNoWarap.Val is not null && cNoWarap.Val.Value.Equals(DocumentFormat.OpenXml.Wordprocessing.OnOffOnlyValues.On))
-                        {
-                            docxTblPr.cell.noWrap = false;
-                        }
-                        else
-                        // 不设置或设置为不禁止换行
+                        if (cNoWarap.Val is null || cNoWarap.Val.Value.Equals(DocumentFormat.OpenXml.Wordprocessing.OnOffOnlyValues.On))
                         {
                             docxTblPr.cell.noWrap = true;
+                        }
+                        else
+                        // 设置为不禁止换行
+                        {
+                            docxTblPr.cell.noWrap = false;
                         }
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellBorders)
@@ -66,13 +66,13 @@ using DocumentFormat.OpenXml;
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellFitText)
                     {
                         DocumentFormat.OpenXml.Wordprocessing.TableCellFitText cFitText = (DocumentFormat.OpenXml.Wordprocessing.TableCellFitText)element;
-                        if (cFitText.Val is not null && cFitText.Val.Value.Equals(DocumentFormat.OpenXml.Wordprocessing.OnOffOnlyValues.On))
+                        if (cFitText.Val is null || cFitText.Val.Value.Equals(DocumentFormat.OpenXml.Wordprocessing.OnOffOnlyValues.On))
                         {
-                            docxTblPr.cell.isFitText = false;
+                            docxTblPr.cell.isFitText = true;
                         }
                         else
                         {
-                            docxTblPr.cell.isFitText = true;
+                            docxTblPr.cell.isFitText = false;
                         }
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.TableCellMargin)

@@ -162,17 +162,15 @@ internal partial class Module1
         double nextPos;
         if (absPos < 0d)
         {
-            nextPos = absPos / defaultTab * defaultTab;
+            nextPos = (Math.Floor(absPos / defaultTab) + 1d) * defaultTab;
         }
         else
         {
-            // For example, with defaultTab 720, absPos 1000 gives ceil(1.39) * 720 = 1440, then
-            // 1441. An absPos of exactly 1440 also gives 1441. An absPos of 0 gives 720.
+            // For example, with defaultTab 720, absPos 1000 gives ceil(1.39) * 720 = 1440. An
+            // absPos of exactly 1440 gives 2160, and an absPos of 0 gives 720.
             nextPos = Math.Ceiling(absPos / defaultTab) * defaultTab;
-            if (nextPos > 0d)
-                nextPos = nextPos + 1d;
-            else
-                nextPos = defaultTab;
+            if (nextPos <= absPos)
+                nextPos = nextPos + defaultTab;
         }
 
         // This is the same indent override as for a defined stop, but here firstLine is compared

@@ -27,7 +27,7 @@ static internal partial class Module1
 		// Matching is case-sensitive, and unknown names fall back to Single.
 		if (str.Equals("single")) return BorderValues.Single;
 		else if (str.Equals("dashed")) return BorderValues.Dashed;
-		else if (str.Equals("dotted")) return BorderValues.Dashed;
+		else if (str.Equals("dotted")) return BorderValues.Dotted;
 		else if (str.Equals("dashDotStroked")) return BorderValues.DashDotStroked;
 		else return BorderValues.Single;
 	}
