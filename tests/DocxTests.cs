@@ -374,14 +374,31 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadFile_PlacesAbsoluteShapesInTheirFrames()
+        {
+            string Rect(string style) => "<w:r><w:pict><v:rect xmlns:v=\"urn:schemas-microsoft-com:vml\" style=\"position:absolute;width:48pt;height:24pt;" + style + "\"/></w:pict></w:r>";
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            sample.Body.Add(SampleDocument.Xml("<w:p>" + Rect("mso-position-vertical-relative:page;mso-top-percent:500")
+                + Rect("mso-position-horizontal:right;mso-position-horizontal-relative:page;mso-position-vertical-relative:margin")
+                + Rect("mso-position-horizontal:left;mso-position-horizontal-relative:page;mso-position-vertical-relative:margin") + "</w:p>"));
+            string page = Render(Save(sample), 1)[0];
+
+            // Half way down the page; against the page's right and left edges, not the margins.
+            InOrder(page, "rect=(96,528,160,560)", "rect=(752,96,816,128)", "rect=(0,96,64,128)");
+        }
+
+        [Fact]
         public void LoadFile_AlignsLinesAsTheirParagraphsSay()
         {
-            var sample = new SampleDocument();
+            var sample = new SampleDocument { Styles = "<w:style w:type=\"paragraph\" w:styleId=\"Tabbed\"><w:pPr><w:tabs><w:tab w:val=\"left\" w:pos=\"2880\"/></w:tabs></w:pPr></w:style>" };
             sample.Body.Clear();
             foreach (string jc in new[] { "right", "center" })
                 sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:jc w:val=\"" + jc + "\"/></w:pPr><w:r><w:t>" + jc + "</w:t></w:r></w:p>"));
             // 22 words of 26 pixels on a justified line, then a last line.
             sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:jc w:val=\"both\"/></w:pPr><w:r><w:t>" + string.Concat(Enumerable.Repeat("abc ", 22)) + "abcdefghijklmnop abc</w:t></w:r></w:p>"));
+            // The paragraph's own stop with a leader where its style has one.
+            sample.Body.Add(SampleDocument.Xml("<w:p><w:pPr><w:pStyle w:val=\"Tabbed\"/><w:tabs><w:tab w:val=\"left\" w:leader=\"dot\" w:pos=\"2880\"/></w:tabs></w:pPr><w:r><w:t>a</w:t><w:tab/><w:t>b</w:t></w:r></w:p>"));
             string page = Render(Save(sample), 1)[0];
 
             // The text runs from x 96 to 720.
@@ -390,6 +407,7 @@ namespace Tests
             // spaces, so its last word ends at 720; the last line stays at the left.
             InOrder(page, "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(96,", "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(124.76,",
                 "AddDrawText \"abc \" font=Times New Roman/-13/400 rect=(700,", "AddDrawText \"abcdefghijklmnop \" font=Times New Roman/-13/400 rect=(96,");
+            InOrder(page, "AddDrawText \"a\"", "AddDrawText \"...", "AddDrawText \"b\" font=Times New Roman/-13/400 rect=(288,");
         }
 
         [Fact]
@@ -435,6 +453,43 @@ namespace Tests
             // The header row repeated with its top and sides, the last row with its bottom.
             InOrder(pages[1], "AddDrawText \"A0\"", Line(96, 96, 229, 96), Line(96, 96, 96, 109), "AddDrawText \"B0\"", Line(229, 96, 362, 96), Line(362, 96, 362, 109),
                 "AddDrawText \"A4\"", "AddDrawText \"A7\"", Line(96, 161, 229, 161));
+        }
+
+        [Fact]
+        public void LoadFile_PlacesTableCellsByTheirMarginsAndAroundFloatingObjects()
+        {
+            // Two columns of 133 pixels with a left border; rows of 13 pixels.
+            string Table(string tblPr, int rows, string text, string tcPr = "") => "<w:tbl><w:tblPr>" + tblPr + "<w:tblBorders><w:left w:val=\"single\" w:sz=\"4\"/><w:insideV w:val=\"single\" w:sz=\"4\"/></w:tblBorders></w:tblPr>"
+                + "<w:tblGrid><w:gridCol w:w=\"2000\"/><w:gridCol w:w=\"2000\"/></w:tblGrid>"
+                + string.Concat(Enumerable.Range(0, rows).Select(r => "<w:tr><w:tc>" + tcPr + "<w:p><w:r><w:t>" + text + r + "</w:t></w:r></w:p></w:tc><w:tc><w:p/></w:tc></w:tr>")) + "</w:tbl>";
+            var sample = new SampleDocument();
+            sample.Body.Clear();
+            // A table floating an inch down the body, then one whose sixth row reaches it, then a
+            // cell with a one-inch left margin.
+            sample.Body.Add(SampleDocument.Xml(Table("<w:tblpPr w:tblpY=\"1440\"/>", 2, "F")));
+            sample.Body.Add(SampleDocument.Xml(Table("", 10, "R")));
+            sample.Body.Add(SampleDocument.Xml(Table("", 1, "M", "<w:tcPr><w:tcMar><w:left w:w=\"1440\" w:type=\"dxa\"/></w:tcMar></w:tcPr>")));
+            string page = Render(Save(sample), 1)[0];
+
+            // The floating table fills 192 to 218; the sixth row and those after it go below it.
+            InOrder(page, "AddDrawText \"F1\" font=Times New Roman/-13/400 rect=(96,205,", "AddDrawText \"R4\" font=Times New Roman/-13/400 rect=(96,174,",
+                "AddDrawText \"R5\" font=Times New Roman/-13/400 rect=(96,218,", "AddDrawText \"R6\" font=Times New Roman/-13/400 rect=(96,231,",
+                "AddDrawText \"R9\" font=Times New Roman/-13/400 rect=(96,270,", "AddDrawText \"M0\" font=Times New Roman/-13/400 rect=(192,283,");
+
+            // A square-wrapped picture at page x 600 leaves the columns of a table that ends at
+            // 362 as they are; one at 300 takes 31 pixels off each.
+            sample.Image = SampleDeck.Png(10, 10);
+            foreach (var (x, line) in new[] { (600, 229), (300, 198) })
+            {
+                sample.Body.Clear();
+                sample.Body.Add(SampleDocument.Xml("<w:p><w:r><w:drawing><wp:anchor behindDoc=\"0\" simplePos=\"0\" relativeHeight=\"0\" locked=\"0\" layoutInCell=\"1\" allowOverlap=\"1\"><wp:simplePos x=\"0\" y=\"0\"/>"
+                    + "<wp:positionH relativeFrom=\"page\"><wp:posOffset>" + x * 9525 + "</wp:posOffset></wp:positionH><wp:positionV relativeFrom=\"paragraph\"><wp:posOffset>0</wp:posOffset></wp:positionV>"
+                    + "<wp:extent cx=\"952500\" cy=\"952500\"/><wp:wrapSquare wrapText=\"bothSides\"/><wp:docPr id=\"2\" name=\"Mark\"/><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\">"
+                    + "<pic:pic><pic:nvPicPr><pic:cNvPr id=\"0\" name=\"m.png\"/><pic:cNvPicPr/></pic:nvPicPr><pic:blipFill><a:blip r:embed=\"rIdImage\"/></pic:blipFill><pic:spPr/></pic:pic></a:graphicData></a:graphic></wp:anchor></w:drawing></w:r><w:r><w:t>wrap</w:t></w:r></w:p>"));
+                sample.Body.Add(SampleDocument.Xml(Table("", 1, "S")));
+                page = Render(Save(sample), 1)[0];
+                InOrder(page, "AddDrawImage bitmap=10x10x24 dst=(" + x + ",96,100,100)", "AddDrawText \"S0\"", $"AddDrawLine pen=(0xFF000000,w=1,solid) from=({line},109) to=({line},122)");
+            }
         }
 
         [Fact]
@@ -552,11 +607,13 @@ namespace Tests
         {
             var sample = new SampleDocument
             {
+                Styles = "<w:style w:type=\"numbering\" w:styleId=\"Outline\"><w:pPr><w:numPr><w:numId w:val=\"3\"/></w:numPr></w:pPr></w:style>",
                 Numbering = "<w:abstractNum w:abstractNumId=\"0\"><w:multiLevelType w:val=\"multilevel\"/>"
                     + "<w:lvl w:ilvl=\"0\"><w:start w:val=\"1\"/><w:numFmt w:val=\"upperRoman\"/><w:lvlText w:val=\"%1.\"/><w:pPr><w:ind w:left=\"720\" w:hanging=\"360\"/></w:pPr></w:lvl>"
                     + "<w:lvl w:ilvl=\"1\"><w:start w:val=\"1\"/><w:numFmt w:val=\"lowerLetter\"/><w:lvlText w:val=\"%1.%2)\"/></w:lvl></w:abstractNum>"
                     + "<w:num w:numId=\"3\"><w:abstractNumId w:val=\"0\"/></w:num>"
-                    + "<w:num w:numId=\"4\"><w:abstractNumId w:val=\"0\"/><w:lvlOverride w:ilvl=\"0\"><w:startOverride w:val=\"7\"/></w:lvlOverride></w:num>",
+                    + "<w:num w:numId=\"4\"><w:abstractNumId w:val=\"0\"/><w:lvlOverride w:ilvl=\"0\"><w:startOverride w:val=\"7\"/></w:lvlOverride></w:num>"
+                    + "<w:abstractNum w:abstractNumId=\"5\"><w:numStyleLink w:val=\"Outline\"/></w:abstractNum><w:num w:numId=\"6\"><w:abstractNumId w:val=\"5\"/></w:num>",
             };
             using (WordprocessingDocument doc = WordprocessingDocument.Open(Save(sample), false))
             {
@@ -576,6 +633,9 @@ namespace Tests
                 Assert.Equal("III.a)", Label(3, 1));
                 // The second instance shares the counters but restarts its first level at 7.
                 Assert.Equal("VII.", Label(4, 0));
+                // An instance of a definition linked to the Outline numbering style goes on with
+                // the counters of the style's numbering.
+                Assert.Equal("VIII.", Label(6, 0));
                 Assert.Equal(0, M.LfDxu_GetNumberText(info, new D.DocxNum { numId = 9 }));
             }
             Assert.Equal("MMXXIV", M.LfDxg_Roman(2024, true));

@@ -26,7 +26,7 @@ internal partial class Module1
                 msoPositionRelative3 = pictStyle.positionHorRel;
                 if (msoPositionRelative3 != 0 && msoPositionRelative3 != MsoPositionRelative.msoRelativePositionCharacter)
                 {
-                    if (pictStyle.positionVer == MsoPositionRelative.msoRelativePositionPageArea)
+                    if (msoPositionRelative3 == MsoPositionRelative.msoRelativePositionPageArea)
                     {
                         num = docxInfo.curSectPr.pageWidth - pictStyle.width;
                     }
@@ -73,7 +73,7 @@ internal partial class Module1
                 msoPositionRelative = pictStyle.positionHorRel;
                 if (msoPositionRelative != 0 && msoPositionRelative != MsoPositionRelative.msoRelativePositionCharacter)
                 {
-                    if (pictStyle.positionVer == MsoPositionRelative.msoRelativePositionPageArea)
+                    if (msoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea)
                     {
                         num = 0.0;
                         // isTable set to 1 moves the picture to the left margin instead of the
@@ -631,7 +631,7 @@ internal partial class Module1
             else if (array2[0].Equals("mso-position-vertical"))
             {
                 // The vertical alignment is stored in positionVerRel and the vertical frame in
-                // positionVer. mt reads positionVer.
+                // positionVer.
                 if (array2[1] == "absolute")
                 {
                     pictStyle.positionVerRel = MsoPositionVertical.msoPositionAbsolute;

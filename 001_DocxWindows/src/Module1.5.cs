@@ -201,7 +201,7 @@ internal partial class Module1
                                                 // numbering points to. Both then share one set of
                                                 // counters.
                                                 docxAbstractNumList[j].levels = levels;
-                                                docxInfo.docxAbstractNumList[j].abstractNumId = j;
+                                                docxInfo.docxAbstractNumList[j].abstractNumId = list[j].AbstractNumberId.Value;
                                             }
                                         }
                                     }
@@ -505,7 +505,7 @@ internal partial class Module1
                     }
                     else if (lvlOverride != null && lvlOverride.Length != 0)
                     {
-                        DocxWindows.DocxLevelOverride levelOverride = i < lvlOverride.Length ? lvlOverride[i] : null;
+                        DocxWindows.DocxLevelOverride levelOverride = Array.Find(lvlOverride, o => o.lvlIndex == i);
                         if (levelOverride != null && levels[i].curNum == levelOverride.startOverride)
                         {
                             text = text.Replace(placeholder, curText);
@@ -654,8 +654,8 @@ internal partial class Module1
                         {
                             DocxWindows.DocxTab last2 = tabs2.last;
                             double num2 = docxTab.tabPos;
-                            // Positions above the last stop are appended, and positions below the
-                            // first are prepended. Both avoid a walk.
+                            // Positions above the last stop are appended, and positions not above
+                            // the first are prepended. Both avoid a walk.
                             if (num2 > last2.tabPos)
                             {
                                 last2.next = docxTab;
@@ -665,7 +665,7 @@ internal partial class Module1
                                 tabs2.last = last2.next;
                                 docxPrs.tabs.last.prev = prev;
                             }
-                            else if (num2 < first2.tabPos)
+                            else if (num2 <= first2.tabPos)
                             {
                                 DocxWindows.DocxTab next = first2;
                                 tabs2.first = docxTab;

@@ -594,17 +594,17 @@ internal partial class Module1
                         j++;
                     } while (j < count);
                 }
-                tableRight = docxTblPr.tableIndent + fWidth2;
+                tableRight = docxInfo.controls.xPrgPos + docxTblPr.tableIndent + fWidth2;
                 // Reads wrapSquareArray[i] before i is reused as the column counter below; moving
                 // this after that loop would index the wrong entry.
                 overlap = tableRight - docxInfo.wrapSquareArray[i].xPos;
                 columnCount = docxTblPr.gridColumnCount;
-                // Spreads the overlap evenly across the columns. With an indent of 20, three
-                // 100-wide columns and the wrap object at x 250, the right edge is 320, the
+                // Spreads the overlap evenly across the columns. With the text at x 0, an indent of
+                // 20, three 100-wide columns and the wrap object at x 250, the right edge is 320, the
                 // overlap is 70, and each column shrinks by about 23.33 to 76.67. With no grid
                 // columns this divides by zero and gives infinity or NaN, but the loop below then
-                // never runs.
-                columnShift = overlap / columnCount;
+                // never runs. An object right of that edge leaves the columns as they are.
+                columnShift = System.Math.Max(overlap, 0.0) / columnCount;
                 for (i = 0; i < docxTblPr.gridColumnCount; i++)
                 {
                     gridColumns = docxTblPr.gridColumn;

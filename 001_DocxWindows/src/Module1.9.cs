@@ -55,6 +55,11 @@ static partial class Module1
                         EndMargin margin = (EndMargin)current;
                         cellMargin.right = TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value) ;
                     }
+                    else if(current as LeftMargin != null)
+                    {
+                        LeftMargin margin = (LeftMargin)current;
+                        cellMargin.left =TableUnitWidthStringToPixels(docxInfo, margin.Type, margin.Width.Value) ;
+                    }
                     else if(current as RightMargin != null)
                     {
                         RightMargin margin = (RightMargin)current;
@@ -300,9 +305,9 @@ static partial class Module1
                 if((val & 0x0100) == 0x0100)
                     docxTblLook.lastColumn = true;
                 if((val & 0x0200) == 0x0200 )
-                    docxTblLook.noVBand = false;
+                    docxTblLook.noHBand = true;
                 if((val & 0x0400) == 0x0400)
-                    docxTblLook.noHBand = false;
+                    docxTblLook.noVBand = true;
             }
 
         }

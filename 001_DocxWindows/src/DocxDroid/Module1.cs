@@ -479,8 +479,8 @@ using DocxWindows;
                     tableOverLapped = docxInfo.tableOverLapped;
                     // Once the running bottom reaches the top of the floating table, this row is
                     // moved to sit just below it. x restarts at tableIndent (not tblpX), the
-                    // floating table's height is added to the total, and bOverLapped is cleared so
-                    // the jump happens only once per table.
+                    // rows after it follow on below it, the jump is added to the total, and
+                    // bOverLapped is cleared so the jump happens only once per table.
                     if (tableOverLapped.bOverLapped == 1 && prevPosY >= tableOverLapped.yPos)
                     {
                         leftPos = docxTblPr.tableIndent;
@@ -503,7 +503,8 @@ using DocxWindows;
                             while (c4 < docxRowHeight.cellsCount);
                         }
                         tableOverLapped = docxInfo.tableOverLapped;
-                        height = tableOverLapped.height + height;
+                        height = tableOverLapped.height + tableOverLapped.yPos + yCellPos_2 - prevPosY + height;
+                        prevPosY = tableOverLapped.height + tableOverLapped.yPos + yCellPos_2;
                         tableOverLapped.bOverLapped = 0;
                     }
 

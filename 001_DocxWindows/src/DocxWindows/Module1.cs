@@ -31,7 +31,7 @@ using DocxWindows;
       } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea) {
        *yPos = pictStyle.marginTop;
        if (pictStyle.bTopPercent == (int)enumBoolean.enumTrue) {
-        *yPos = docxInfo.curSectPr.pageHeight + pictStyle.topPercent;
+        *yPos = docxInfo.curSectPr.pageHeight * pictStyle.topPercent + pictStyle.marginTop;
        }
       } else {
        *yPos = docxInfo.curSectPr.marginTop + pictStyle.marginTop;
@@ -442,7 +442,7 @@ using DocxWindows;
        angle = 180.0 - ang;
        insertArea = 2;
       } else if (ang > 180.0 && ang < 270.0) {
-       angle = 270.0 - ang;
+       angle = ang - 180.0;
        insertArea = 3;
       } else if (ang >= 270.0 && ang < 360.0) {
        angle = 360.0 - ang;
