@@ -510,6 +510,7 @@ namespace Tests
                     ("IF(B3>B4,1,2)", 2), ("AND(B3<B4,B5=1.25)", 1), ("MEDIAN(B3,B4,B5)", 1234.5),
                     ("INT(B5)+MOD(7,3)", 2), ("MOD(-7,3)", 2), ("Rate*100", 25), ("D6", 1), ("C4-C3", 31.5),
                     ("DATEDIF(C3,C4,\"D\")", 31), ("DATEDIF(C3,C4,\"M\")", 1), ("COLUMN(D3)", 4), ("IFERROR(B3/0,-1)", -1),
+                    ("IF(B3>=1234.5,1,2)", 1), ("IF(B3-1234.5,1,2)", 2), ("IF(B3<B4,7)", 7), ("OR(B3>B4,B5<1,B3>1000)", 1), ("DATEDIF(44915,44936,\"M\")", 0),
                 })
                     Assert.Equal(expected, M.EvaluateFormula(reader, formula, 0, 0, ref res, b6));
 

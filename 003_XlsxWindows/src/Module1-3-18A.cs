@@ -652,7 +652,7 @@ internal partial class Module1
         string beforeComma = cond.Substring(3, nComma - 3);
         string afterComma = cond.Substring(nComma + 1, cond.Length - 2 - nComma);
 
-        if (EvaluateCondition(Xlsx, beforeComma, colOff, rowOff, nIndex) == 0 && EvaluateCondition(Xlsx, afterComma, colOff, rowOff, nIndex) == 0)
+        if (EvaluateCondition(Xlsx, beforeComma, colOff, rowOff, nIndex) == 0 && EvaluateCondition(Xlsx, SplitArguments(afterComma).Count > 1 ? "OR(" + afterComma + ")" : afterComma, colOff, rowOff, nIndex) == 0)
             return 0;
         return 1;
     }
@@ -682,6 +682,8 @@ internal partial class Module1
         int nComma = cond.IndexOf(">");
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 1, cond.Length - nComma - 1);
+        if (afterComma.StartsWith("="))
+            return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) >= kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
         return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) > kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
     }
 
@@ -690,6 +692,8 @@ internal partial class Module1
         int nComma = cond.IndexOf("<");
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 1, cond.Length - nComma - 1);
+        if (afterComma.StartsWith("="))
+            return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) <= kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
         return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) < kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
     }
 
@@ -734,7 +738,7 @@ internal partial class Module1
         return 0;
     }
 
-    return 1;
+    return kn(Xlsx, cond, colOff, rowOff, ref resLeft, nIndex) != 0.0 ? 1 : 0;
 }
 
     internal static string SelectIfBranch(XlsxWindows.XlsxReader Xlsx, string str, int colOff, int rowOff, int nIndex)
@@ -743,6 +747,8 @@ internal partial class Module1
     int semiColon = 0;
     int nComma2;
     int parity = 0;
+    if (str.IndexOf(",") == str.LastIndexOf(","))
+        str = str.Insert(str.Length - 1, ",FALSE");
     nComma = str.IndexOf(",");
     nComma2 = str.LastIndexOf(",");
     int i = str.Length - 2;
@@ -815,7 +821,7 @@ internal partial class Module1
     if (*nMonth == 1)
     {
         *nYear = *nYear - 1;
-        *nMonth = *nMonth + 12;
+        *nMonth = 12;
     }
     else
     {
