@@ -238,6 +238,7 @@ namespace Tests
             Assert.Equal("B. Editor", new string(metadata.LastModifiedBy));
             Assert.Equal(new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc).ToLocalTime().ToString(), new string(metadata.Created));
             Assert.Equal(new DateTime(2024, 2, 3, 4, 5, 6, DateTimeKind.Utc).ToLocalTime().ToString(), new string(metadata.Modified));
+            Assert.Equal(-9, M.ReadMetadata(&metadata, Path.Combine(dir, "missing.xlsx")));
         }
 
         [Fact]

@@ -467,7 +467,15 @@ partial class Module1
     {
         SpreadsheetDocument xlDoc;
         /* open document for read only */
-        if (null != (xlDoc = SpreadsheetDocument.Open(fileName, false)))
+        try
+        {
+            xlDoc = SpreadsheetDocument.Open(fileName, false);
+        }
+        catch (Exception)
+        {
+            return -9;
+        }
+        if (null != xlDoc)
         {
             var xlPackageProperties = xlDoc.PackageProperties;
             if (null != xlPackageProperties)
