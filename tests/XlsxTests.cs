@@ -9,6 +9,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 using A = DocumentFormat.OpenXml.Drawing;
+using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 using M = xlsx::Module1;
 using X = xlsx::XlsxWindows;
 
@@ -425,14 +426,50 @@ namespace Tests
             // The triangle over A11:B15 turned a quarter clockwise points right; flipped upside
             // down first, it points left.
             string path = Workbook();
-            Assert.Contains("AddDrawPolygon pen=(0xFF000000,w=1,solid) brush=solid(0xFF0000FF) fill=alternate points=(106,250.03) (5.96,305.97) (6.04,193.97)", Render(path, Options(3, 0), out int ret));
+            Assert.Contains("AddDrawPolygon pen=(0xFF000000,w=1,solid) brush=solid(0xFF0000FF) fill=alternate points=(106,250) (6,306) (6,194)", Render(path, Options(3, 0), out int ret));
             path = Workbook(doc =>
             {
                 var drawing = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId6")).DrawingsPart.WorksheetDrawing;
                 drawing.Descendants<A.Transform2D>().First().VerticalFlip = true;
                 drawing.Save();
             });
-            Assert.Contains("fill=alternate points=(6,249.97) (105.96,306.03) (106.04,194.03)", Render(path, Options(3, 0), out ret));
+            Assert.Contains("fill=alternate points=(6,250) (106,306) (106,194)", Render(path, Options(3, 0), out ret));
+
+            // The same red as a gradient's first stop, in HSL, as hatching, or from the style's
+            // references with a blue line.
+            const string red = "<a:solidFill><a:srgbClr val=\"FF0000\" /></a:solidFill>", black = "<a:solidFill><a:srgbClr val=\"000000\" /></a:solidFill>";
+            const string hsl = "<a:hslClr hue=\"0\" sat=\"100000\" lum=\"50000\"/>", solid = "pen=(0xFF000000,w=1,solid) brush=solid(0xFF0000FF)";
+            foreach (var (from, to, drawn) in new[]
+            {
+                (red, "<a:gradFill><a:gsLst><a:gs pos=\"0\"><a:srgbClr val=\"FF0000\"/></a:gs></a:gsLst></a:gradFill>", solid),
+                (red, "<a:solidFill>" + hsl + "</a:solidFill>", solid),
+                (red, "<a:pattFill prst=\"ltHorz\"><a:fgClr>" + hsl + "</a:fgClr><a:bgClr><a:srgbClr val=\"FFFFFF\"/></a:bgClr></a:pattFill>", "pen=(0xFF000000,w=1,solid) brush=hatch(0xFF0000FF,horizontal)"),
+                (red + "<a:ln w=\"12700\">" + black + "</a:ln></xdr:spPr>", "<a:ln w=\"12700\"/></xdr:spPr><xdr:style><a:lnRef idx=\"1\"><a:srgbClr val=\"0000FF\"/></a:lnRef>"
+                    + "<a:fillRef idx=\"1\"><a:srgbClr val=\"FF0000\"/></a:fillRef><a:effectRef idx=\"0\"/><a:fontRef idx=\"minor\"/></xdr:style>", "pen=(0xFFFF0000,w=1,solid) brush=solid(0xFF0000FF)"),
+            })
+            {
+                path = Workbook(doc => SetDrawingXml(doc, xml => xml.Replace(from, to)));
+                Assert.Contains("AddDrawPolygon " + drawn, Render(path, Options(3, 0), out ret));
+            }
+
+            // Anchored below row 32768, off the sheet's first letter page.
+            path = Workbook(doc =>
+            {
+                var drawing = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId6")).DrawingsPart.WorksheetDrawing;
+                var anchor = drawing.Elements<Xdr.TwoCellAnchor>().Last();
+                (anchor.FromMarker.RowId.Text, anchor.ToMarker.RowId.Text) = ("40000", "40005");
+                drawing.Save();
+            });
+            string lines = Render(path, Options(3, 1), out ret);
+            Assert.Equal(1, ret);
+            Assert.DoesNotContain("AddDrawPolygon", lines);
+        }
+
+        static void SetDrawingXml(SpreadsheetDocument doc, Func<string, string> edit)
+        {
+            DrawingsPart drawing = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId6")).DrawingsPart;
+            drawing.WorksheetDrawing = new Xdr.WorksheetDrawing(edit(drawing.WorksheetDrawing.OuterXml));
+            drawing.WorksheetDrawing.Save();
         }
 
         [Fact]
@@ -492,6 +529,8 @@ namespace Tests
                 Assert.Equal(0xFF7F7F7Fu, M.PresetColorToArgb(new A.PresetColor($"<a:prstClr {a} val=\"white\"><a:shade val=\"50000\"/></a:prstClr>")));
                 Assert.Equal(0xFF96542Fu, M.SchemeColorToArgb(reader, new A.SchemeColor($"<a:schemeClr {a} val=\"accent1\"><a:lumMod val=\"75000\"/></a:schemeClr>")));
                 Assert.Equal(0xFF6A5444u, M.SchemeColorToArgb(reader, new A.SchemeColor($"<a:schemeClr {a} val=\"tx2\"/>")));
+                Assert.Equal(0xFFC47244u, M.ColorTypeToArgb(reader, new A.Dark2Color($"<a:dk2 {a}><a:sysClr val=\"windowText\" lastClr=\"4472C4\"/></a:dk2>")));
+                Assert.Equal(0xFFFF0000u, M.ColorTypeToArgb(reader, new A.Dark2Color($"<a:dk2 {a}><a:hslClr hue=\"14400000\" sat=\"100000\" lum=\"50000\"/></a:dk2>")));
                 M.FreeSheetPages(reader.MySheets);
             }
         }

@@ -578,9 +578,9 @@ partial class Module1
         if (ClrType.HslColor != null)
         {
             return HslToArgb(
-                Int32Value.ToInt32(ClrType.HslColor.HueValue),
-                Int32Value.ToInt32(ClrType.HslColor.SatValue),
-                Int32Value.ToInt32(ClrType.HslColor.LumValue),
+                Int32Value.ToInt32(ClrType.HslColor.HueValue) / 21600000.0,
+                Int32Value.ToInt32(ClrType.HslColor.SatValue) / 100000.0,
+                Int32Value.ToInt32(ClrType.HslColor.LumValue) / 100000.0,
                 1.0);
         }
         else if (ClrType.PresetColor != null)

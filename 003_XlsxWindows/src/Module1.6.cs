@@ -18,12 +18,12 @@ partial class Module1
         var rcDimensions = *prcDimensions;
         L_MemorySet(&rcDimensions, 0, 32);
         double dLeftEdge, dTopEdge;
-        Int16 YRowShim, XColShim, YRowShim1, XColShim1;
+        Int32 YRowShim, XColShim, YRowShim1, XColShim1;
         //Convert 0-BASED indices passed in (e.g. cell A1 has indices (0,0) to 1 - BASED indices
-        YRowShim = (Int16)(Convert.ToInt16(TwoCell.FromMarker.RowId.Text, Xlsx.culture) + 1);
-        XColShim = (Int16)(Convert.ToInt16(TwoCell.FromMarker.ColumnId.Text, Xlsx.culture) + 1);
-        YRowShim1 = (Int16)(Convert.ToInt16(TwoCell.ToMarker.RowId.Text, Xlsx.culture) + 1);
-        XColShim1 = (Int16)(Convert.ToInt16(TwoCell.ToMarker.ColumnId.Text, Xlsx.culture) + 1);
+        YRowShim = Convert.ToInt32(TwoCell.FromMarker.RowId.Text, Xlsx.culture) + 1;
+        XColShim = Convert.ToInt32(TwoCell.FromMarker.ColumnId.Text, Xlsx.culture) + 1;
+        YRowShim1 = Convert.ToInt32(TwoCell.ToMarker.RowId.Text, Xlsx.culture) + 1;
+        XColShim1 = Convert.ToInt32(TwoCell.ToMarker.ColumnId.Text, Xlsx.culture) + 1;
         int iStoreInt;
         double iW;
         double iX, iY, iZ, iA, iB, iC, iD;
@@ -74,10 +74,10 @@ partial class Module1
         // rTop are set, so rRight and rBottom stay zero.
         var rcDimensions = *prcDimensions;
         L_MemorySet(&rcDimensions, 0, 32);
-        Int16 YRowShim, XColShim;
+        Int32 YRowShim, XColShim;
         //Convert 0-BASED indices passed in (e.g. cell A1 has indices (0,0) to 1 - BASED indices
-        YRowShim = (Int16)(Convert.ToInt16(OneCell.FromMarker.RowId.Text, Xlsx.culture) + 1);
-        XColShim = (Int16)(Convert.ToInt16(OneCell.FromMarker.ColumnId.Text, Xlsx.culture) + 1);
+        YRowShim = Convert.ToInt32(OneCell.FromMarker.RowId.Text, Xlsx.culture) + 1;
+        XColShim = Convert.ToInt32(OneCell.FromMarker.ColumnId.Text, Xlsx.culture) + 1;
         int iStoreInt;
         double iL, iW, iX, iY;
         // This uses the same EMU-to-pixel conversion as GetTwoCellAnchorRect, with rounding half
@@ -348,8 +348,8 @@ partial class Module1
     {
         pMyXlsxBrush->dwFillType = 0;
         if (SolidFilling.HslColor != null)
-            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)SolidFilling.HslColor.HueValue,
-                (Int32)SolidFilling.HslColor.SatValue, (Int32)SolidFilling.HslColor.LumValue, 1d);
+            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)SolidFilling.HslColor.HueValue / 21600000.0,
+                (Int32)SolidFilling.HslColor.SatValue / 100000.0, (Int32)SolidFilling.HslColor.LumValue / 100000.0, 1d);
         else if (SolidFilling.PresetColor != null)
             pMyXlsxBrush->dwColourOrHatchStyle = (Int32)PresetColorToArgb(SolidFilling.PresetColor);
         else if (SolidFilling.RgbColorModelHex != null)
@@ -388,15 +388,15 @@ partial class Module1
         // dwColourOrHatchStyle keeps whatever the caller put there.
         pMyXlsxBrush->dwFillType = 0;
         if (FillRef.HslColor != null)
-            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)FillRef.HslColor.HueValue,
-                (Int32)FillRef.HslColor.SatValue, (Int32)FillRef.HslColor.LumValue, 1d);
+            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)FillRef.HslColor.HueValue / 21600000.0,
+                (Int32)FillRef.HslColor.SatValue / 100000.0, (Int32)FillRef.HslColor.LumValue / 100000.0, 1d);
         else if (FillRef.PresetColor != null)
             pMyXlsxBrush->dwColourOrHatchStyle = (Int32)PresetColorToArgb(FillRef.PresetColor);
         else if (FillRef.RgbColorModelHex != null)
         {
-            // This hex value is stored as parsed, with no byte swap or alpha. A six-digit value
-            // leaves the top byte zero.
-            pMyXlsxBrush->dwColourOrHatchStyle = Int32.Parse(FillRef.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+            // The RRGGBB value becomes 0xFFBBGGRR, as for a solid fill.
+            UInt32 Colour = UInt32.Parse(FillRef.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+            pMyXlsxBrush->dwColourOrHatchStyle = (Int32)(0xFF000000 | (Colour & 0xFF) << 16 | (Colour & 0xFF00) | (Colour >> 16 & 0xFF));
         }
         else if (FillRef.RgbColorModelPercentage != null)
             pMyXlsxBrush->dwColourOrHatchStyle = (Int32)PercentageRgbToArgb(FillRef.RgbColorModelPercentage);
@@ -409,11 +409,14 @@ partial class Module1
     internal static UInt32 GetLineReferenceColor(XlsxReader Xlsx, DocumentFormat.OpenXml.Drawing.LineReference LineRef)
     {
         if (LineRef.HslColor != null)
-            return HslToArgb((int)LineRef.HslColor.HueValue, (int)LineRef.HslColor.SatValue, (int)LineRef.HslColor.LumValue, 1d);
+            return HslToArgb((int)LineRef.HslColor.HueValue / 21600000.0, (int)LineRef.HslColor.SatValue / 100000.0, (int)LineRef.HslColor.LumValue / 100000.0, 1d);
         else if (LineRef.PresetColor != null)
             return PresetColorToArgb(LineRef.PresetColor);
         else if (LineRef.RgbColorModelHex != null)
-            return UInt32.Parse(LineRef.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+        {
+            UInt32 Colour = UInt32.Parse(LineRef.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+            return 0xFF000000 | (Colour & 0xFF) << 16 | (Colour & 0xFF00) | (Colour >> 16 & 0xFF);
+        }
         else if (LineRef.RgbColorModelPercentage != null)
             return PercentageRgbToArgb(LineRef.RgbColorModelPercentage);
         else if (LineRef.SchemeColor != null)
@@ -433,14 +436,15 @@ partial class Module1
         {
             pMyXlsxBrush->dwFillType = 0;
             if (gradstop.HslColor != null)
-                pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)gradstop.HslColor.HueValue,
-                    (Int32)gradstop.HslColor.SatValue, (Int32)gradstop.HslColor.LumValue, 1d);
+                pMyXlsxBrush->dwColourOrHatchStyle = (Int32)HslToArgb((Int32)gradstop.HslColor.HueValue / 21600000.0,
+                    (Int32)gradstop.HslColor.SatValue / 100000.0, (Int32)gradstop.HslColor.LumValue / 100000.0, 1d);
             else if (gradstop.PresetColor != null)
                 pMyXlsxBrush->dwColourOrHatchStyle = (Int32)PresetColorToArgb(gradstop.PresetColor);
             else if (gradstop.RgbColorModelHex != null)
             {
-                // This is stored as parsed, in the same way as the fill-reference hex colour.
-                pMyXlsxBrush->dwColourOrHatchStyle = Int32.Parse(gradstop.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+                // This becomes 0xFFBBGGRR in the same way as the fill-reference hex colour.
+                UInt32 Colour = UInt32.Parse(gradstop.RgbColorModelHex.Val.InnerText, NumberStyles.AllowHexSpecifier);
+                pMyXlsxBrush->dwColourOrHatchStyle = (Int32)(0xFF000000 | (Colour & 0xFF) << 16 | (Colour & 0xFF00) | (Colour >> 16 & 0xFF));
             }
             else if (gradstop.RgbColorModelPercentage != null)
                 pMyXlsxBrush->dwColourOrHatchStyle = (Int32)PercentageRgbToArgb(gradstop.RgbColorModelPercentage);

@@ -224,12 +224,12 @@ internal partial class Module1
         {
             int HueVal, SatVal, LumVal;
 
-            // Raw attribute integers are passed straight through, while HslToArgb works on values
-            // from 0 to 1.
+            // The attributes are in 60000ths of a degree and 1000ths of a percent, while HslToArgb
+            // works on values from 0 to 1.
             HueVal = DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.HueValue);
             SatVal = DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.SatValue);
             LumVal = DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.LumValue);
-            return HslToArgb(HueVal, SatVal, LumVal, 1.0);
+            return HslToArgb(HueVal / 21600000.0, SatVal / 100000.0, LumVal / 100000.0, 1.0);
         }
         else if (Clr2Type.PresetColor != null)
         {
@@ -262,14 +262,14 @@ internal partial class Module1
             // LastColor is parsed twice. 0xFFFFFF00 | B shifted left ends with 0xFF in the top
             // byte, which gives the same 0xFFBBGGRR layout.
             Value = (uint)(int.Parse(Clr2Type.SystemColor.LastColor.InnerText, System.Globalization.NumberStyles.AllowHexSpecifier));
-            B = (byte)(Value >> 16);
+            B = (byte)(Value);
             Res1 = (0xFFFFFF00 | B) << 8;
 
             Value2 = (uint)(int.Parse(Clr2Type.SystemColor.LastColor.InnerText, System.Globalization.NumberStyles.AllowHexSpecifier));
             G = (byte)((UInt16)(Value2) >> 8);
             Res2 = (G | Res1) << 8;
 
-            Res3 = Res2 | (byte)(Value2);
+            Res3 = Res2 | (byte)(Value2 >> 16);
 
             return Res3;
         }
@@ -299,8 +299,7 @@ internal partial class Module1
         if (fRotation != 0)
         {
             
-            // 3.142857 is used for pi, so the angle is slightly off from an exact conversion.
-            dTh = (float)(fRotation * 3.142857 / 180);
+            dTh = (float)(fRotation * Math.PI / 180);
             dCosTh = Math.Cos(dTh);
             *Matrix = dCosTh * (*Matrix);
             
