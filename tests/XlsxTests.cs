@@ -177,6 +177,34 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadFile_WorksOutASharedFormulaFromTheFirstCellAndFillsEmptyCellsPastColumnZ()
+        {
+            // The long sheet's A1:A2 share A1's formula; the conditional fill also covers ZA3:ZA4.
+            string path = Workbook(doc =>
+            {
+                Worksheet data = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId2")).Worksheet;
+                Cell[] cells = data.Descendants<Cell>().ToArray();
+                cells[0].CellFormula = new CellFormula("B1*2") { FormulaType = CellFormulaValues.Shared, Reference = "A1:A2", SharedIndex = 0, CalculateCell = true };
+                cells[3].CellFormula = new CellFormula { FormulaType = CellFormulaValues.Shared, SharedIndex = 0, CalculateCell = true };
+                data.Save();
+                Worksheet summary = ((WorksheetPart)doc.WorkbookPart.GetPartById("rId1")).Worksheet;
+                summary.GetFirstChild<ConditionalFormatting>().SequenceOfReferences.InnerText = "B3:B4 ZA3:ZA4";
+                summary.Save();
+            });
+            string lines = Render(path, Options(2, 0), out int ret);
+            Assert.Contains("AddDrawText \"3\" font=Calibri/-15/400 rect=(2,5,54,20)", lines);
+            Assert.Contains("AddDrawText \"6\" font=Calibri/-15/400 rect=(2,25,54,40)", lines);
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                X.XlsxReader reader = Load(doc, 0);
+                int za4 = CellIndex(reader, "ZA4");
+                Assert.NotNull(M.GetCellFill(reader, (Cell)reader.MySheets[0].SortedCells[za4].Element, za4));
+                M.FreeSheetPages(reader.MySheets);
+            }
+        }
+
+        [Fact]
         public void LoadFile_DrawsFromTheFilterDataAsFromTheFileUntilItIsFreed()
         {
             string path = Workbook();

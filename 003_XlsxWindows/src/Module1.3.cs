@@ -475,21 +475,21 @@ internal partial class Module1
         // Si sobrepasamos Z, tenemos que poner combinar letras,
         // con lo que pasamos a la representacion de columnas AA, AB, AC, etc.
 
-        if (nCol >= 27 && nCol <= 676)
+        if (nCol >= 27 && nCol <= 702)
         {
-            int Un = (nCol / 26);
+            int Un = ((nCol - 1) / 26);
             string U = Convert.ToString(Convert.ToChar(Un + 64, ci), ci);
             string D = Convert.ToString(Convert.ToChar(nCol - Un * 26 + 64, ci), ci);
             columnName = U + D;
         }
 
-        if (nCol >= 677)
+        if (nCol >= 703)
         {
-            int Un = (nCol / 676);
+            int Un = ((nCol - 27) / 676);
             string U = Convert.ToString(Convert.ToChar(Un + 64, ci), ci);
             int uPosterior = (nCol - (Un * 676));
-            string D = Convert.ToString(Convert.ToChar(uPosterior / 26 + 64, ci), ci);
-            string T = Convert.ToString(Convert.ToChar(uPosterior % 26 + 64, ci), ci);
+            string D = Convert.ToString(Convert.ToChar((uPosterior - 1) / 26 + 64, ci), ci);
+            string T = Convert.ToString(Convert.ToChar((uPosterior - 1) % 26 + 65, ci), ci);
             columnName = U + D + T;
         }
 

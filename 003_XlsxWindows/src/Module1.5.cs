@@ -22,9 +22,8 @@ partial class Module1
         string strReference = null;
         MySheet = Xlsx.MySheets[Xlsx.nCurrWorksheet];
         // Scans backwards from this cell to find the master of the shared group. The master is the
-        // cell with the same SharedIndex that carries a non-empty formula text. The loop stops at
-        // i > 0, so the cell at index 0 is never inspected.
-        for (i = index; i > 0; i--)
+        // cell with the same SharedIndex that carries a non-empty formula text.
+        for (i = index; i >= 0; i--)
         {
             TempCell = MySheet.SortedCells[i].Element as Cell;            
             if ((null != (object)TempCell.CellFormula) &&
