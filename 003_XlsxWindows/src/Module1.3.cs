@@ -71,7 +71,7 @@ internal partial class Module1
                             {
                                 if (nMaxRow < (uint)TempRow.RowIndex)
                                 {
-                                    nMaxRow = (ushort)(uint)TempRow.RowIndex;
+                                    nMaxRow = (uint)TempRow.RowIndex;
                                 }
 
                                 nCol = AdObj.uCol;
@@ -82,7 +82,7 @@ internal partial class Module1
 
                                 if (nMinRow > (uint)TempRow.RowIndex)
                                 {
-                                    nMinRow = (ushort)(uint)TempRow.RowIndex;
+                                    nMinRow = (uint)TempRow.RowIndex;
                                 }
 
                                 nCol = AdObj.uCol;
@@ -309,6 +309,8 @@ internal partial class Module1
                     MyXlsxShape.CellBounds = MyCellBounds;
                     MyXlsxShape.CellBounds.RowFirst = uRowFirst;
                     MyXlsxShape.CellBounds.ColFirst = uColFirst;
+                    MyXlsxShape.CellBounds.RowLast = uRowLast;
+                    MyXlsxShape.CellBounds.ColLast = uColLast;
 
                     MySheet.SortedShapes.Add(MyXlsxShape);
 
@@ -734,7 +736,7 @@ internal partial class Module1
         //logfont.FamilyValue
         if(TempFont.FontFamilyNumbering != null)
         {
-            pLogFont->lfPitchAndFamily = (sbyte)(int)TempFont.FontFamilyNumbering.Val;
+            pLogFont->lfPitchAndFamily = (sbyte)((int)TempFont.FontFamilyNumbering.Val << 4);
         }
         else
         {

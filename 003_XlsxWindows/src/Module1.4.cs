@@ -235,9 +235,7 @@ internal partial class Module1
         {
             if (CellXf.Alignment != null)
             {
-                // A WrapText attribute that is present counts as wrapping even when its value is
-                // false.
-                return CellXf.Alignment.WrapText != null;
+                return CellXf.Alignment.WrapText != null && CellXf.Alignment.WrapText;
             }
             return false;
         }
