@@ -22,9 +22,8 @@ partial class Module1
         string strReference = null;
         MySheet = Xlsx.MySheets[Xlsx.nCurrWorksheet];
         // Scans backwards from this cell to find the master of the shared group. The master is the
-        // cell with the same SharedIndex that carries a non-empty formula text. The loop stops at
-        // i > 0, so the cell at index 0 is never inspected.
-        for (i = index; i > 0; i--)
+        // cell with the same SharedIndex that carries a non-empty formula text.
+        for (i = index; i >= 0; i--)
         {
             TempCell = MySheet.SortedCells[i].Element as Cell;            
             if ((null != (object)TempCell.CellFormula) &&
@@ -578,9 +577,9 @@ partial class Module1
         if (ClrType.HslColor != null)
         {
             return HslToArgb(
-                Int32Value.ToInt32(ClrType.HslColor.HueValue),
-                Int32Value.ToInt32(ClrType.HslColor.SatValue),
-                Int32Value.ToInt32(ClrType.HslColor.LumValue),
+                Int32Value.ToInt32(ClrType.HslColor.HueValue) / 21600000.0,
+                Int32Value.ToInt32(ClrType.HslColor.SatValue) / 100000.0,
+                Int32Value.ToInt32(ClrType.HslColor.LumValue) / 100000.0,
                 1.0);
         }
         else if (ClrType.PresetColor != null)
