@@ -1,4 +1,4 @@
-// Stand-in for the host's display-list engine, the module the XPS reader (005_part) loads and calls
+// Stand-in for the host's display-list engine, the module the XPS reader (XpsReader) loads and calls
 // through its CDLImport class. The engine is not rebuilt: every call it receives writes one line (its
 // name and arguments, text included) to DisplayListEngine.Output, the console unless a caller sets
 // another writer. LoadLibrary and FreeLibrary stand in for the kernel's loading of this module: only
