@@ -162,7 +162,7 @@ internal class Module1
         return 1;
     }
 
-    internal static int AddXpsFixedPage(FixedPage fixedPage, SerializerWriterCollator vxpsd)
+    internal static int AddXpsFixedPage(FixedPage fixedPage, SerializerWriterCollator collator)
     {
         try
         {
@@ -176,7 +176,7 @@ internal class Module1
             // The media size comes from the page, so each written page keeps its own dimensions.
             ptIn.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
 
-            vxpsd.Write(containerVisual, ptIn);
+            collator.Write(containerVisual, ptIn);
 
             return 1;
         }
@@ -236,8 +236,8 @@ internal class Module1
         XpsDocument xpsDocument = new XpsDocument(newDocument, FileAccess.ReadWrite);
         try
         {
-            SerializerWriterCollator vxpsd = XpsDocument.CreateXpsDocumentWriter(xpsDocument).CreateVisualsCollator();
-            vxpsd.BeginBatchWrite();
+            SerializerWriterCollator collator = XpsDocument.CreateXpsDocumentWriter(xpsDocument).CreateVisualsCollator();
+            collator.BeginBatchWrite();
             foreach (DocumentReference dr in doc.GetFixedDocumentSequence().References)
             {
                 foreach (PageContent pageContent in dr.GetDocument(false).Pages)
@@ -248,14 +248,14 @@ internal class Module1
                         FixedPage fixedPage = null;
                         int ret = GetXpsFixedPage(&fixedPage, pageContent);
                         if (ret == 1)
-                            ret = AddXpsFixedPage(fixedPage, vxpsd);
+                            ret = AddXpsFixedPage(fixedPage, collator);
                         if (ret != 1)
                             return ret;
                         written++;
                     }
                 }
             }
-            vxpsd.EndBatchWrite();
+            collator.EndBatchWrite();
         }
         finally
         {

@@ -118,12 +118,12 @@ internal unsafe partial class XpsInfo : XpsUtility
 
         // The URI form of the path becomes the package's base URI; a relative path makes the Uri
         // constructor throw before the package is opened.
-        string m_pszFile2 = new Uri(m_pszFile).ToString();
+        string fileUri = new Uri(m_pszFile).ToString();
         Package package = System.IO.Packaging.Package.Open(m_pszFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
         XpsDocument doc = null;
         try
         {
-            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
+            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, fileUri);
             FixedDocumentSequence sequence = doc.GetFixedDocumentSequence();
             if (sequence == null)
             {
@@ -186,12 +186,12 @@ internal unsafe partial class XpsLoad : XpsUtility
 
     protected override int DoWork()
     {
-        string m_pszFile2 = new Uri(m_pszFile).ToString();
+        string fileUri = new Uri(m_pszFile).ToString();
         Package package = System.IO.Packaging.Package.Open(m_pszFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.Read);
         XpsDocument doc = null;
         try
         {
-            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, m_pszFile2);
+            doc = new XpsDocument(package, System.IO.Packaging.CompressionOption.Normal, fileUri);
             int pageNumber = 0;
             FixedDocument fixedDocument = null;
             FixedPage fixedPage = null;
