@@ -56,17 +56,17 @@ internal class Module1
         FileStream fileStream = new FileStream(resFile, FileMode.Open, FileAccess.Read);
         try
         {
-            byte[] array = new byte[1024];
-            int num = 0;
+            byte[] buffer = new byte[1024];
+            int bytesRead = 0;
             while (true)
             {
-                num = fileStream.Read(array, 0, 1024);
+                bytesRead = fileStream.Read(buffer, 0, 1024);
                 // Read returns 0 at end of file, which ends the copy.
-                if (num <= 0)
+                if (bytesRead <= 0)
                 {
                     break;
                 }
-                stream.Write(array, 0, num);
+                stream.Write(buffer, 0, bytesRead);
             }
         }
         finally
