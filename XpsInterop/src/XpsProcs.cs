@@ -213,17 +213,15 @@ internal unsafe partial class XpsLoad : XpsUtility
                         // is empty. The rect starts at the origin.
                         fixedPage.Arrange(rect);
                         PixelFormat format = default(PixelFormat);
-                        double num = m_YResFactor;
-                        double num2 = m_XResFactor;
                         // The pixel size is the factor times the page size in 96-DPI units, and
                         // the DPI is the same factor times 96, so the output keeps the page's
                         // physical size. For example, a factor of 2 on an 816-unit-wide page gives
                         // 1632 pixels at 192 DPI.
                         RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(
-                                (int)(num2 * xOriginWidth),
-                                (int)(num * yOriginHeight),
-                                num2 * 96.0,
-                                num * 96.0,
+                                (int)(m_XResFactor * xOriginWidth),
+                                (int)(m_YResFactor * yOriginHeight),
+                                m_XResFactor * 96.0,
+                                m_YResFactor * 96.0,
                                 format);
                         renderTargetBitmap.Render(fixedPage);
                         BitmapEncoder bitmapEncoder = new PngBitmapEncoder();
