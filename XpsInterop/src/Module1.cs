@@ -172,11 +172,11 @@ internal class Module1
             // makes this throw and return -5.
             containerVisual.Children.Add(fixedPage);
 
-            PrintTicket ptIn = new PrintTicket();
+            PrintTicket printTicket = new PrintTicket();
             // The media size comes from the page, so each written page keeps its own dimensions.
-            ptIn.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
+            printTicket.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
 
-            collator.Write(containerVisual, ptIn);
+            collator.Write(containerVisual, printTicket);
 
             return 1;
         }
