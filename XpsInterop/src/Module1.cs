@@ -56,17 +56,17 @@ internal class Module1
         FileStream fileStream = new FileStream(resFile, FileMode.Open, FileAccess.Read);
         try
         {
-            byte[] array = new byte[1024];
-            int num = 0;
+            byte[] buffer = new byte[1024];
+            int bytesRead = 0;
             while (true)
             {
-                num = fileStream.Read(array, 0, 1024);
+                bytesRead = fileStream.Read(buffer, 0, 1024);
                 // Read returns 0 at end of file, which ends the copy.
-                if (num <= 0)
+                if (bytesRead <= 0)
                 {
                     break;
                 }
-                stream.Write(array, 0, num);
+                stream.Write(buffer, 0, bytesRead);
             }
         }
         finally
@@ -162,7 +162,7 @@ internal class Module1
         return 1;
     }
 
-    internal static int AddXpsFixedPage(FixedPage fixedPage, SerializerWriterCollator vxpsd)
+    internal static int AddXpsFixedPage(FixedPage fixedPage, SerializerWriterCollator collator)
     {
         try
         {
@@ -172,11 +172,11 @@ internal class Module1
             // makes this throw and return -5.
             containerVisual.Children.Add(fixedPage);
 
-            PrintTicket ptIn = new PrintTicket();
+            PrintTicket printTicket = new PrintTicket();
             // The media size comes from the page, so each written page keeps its own dimensions.
-            ptIn.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
+            printTicket.PageMediaSize = new PageMediaSize(fixedPage.Width, fixedPage.Height);
 
-            vxpsd.Write(containerVisual, ptIn);
+            collator.Write(containerVisual, printTicket);
 
             return 1;
         }
@@ -236,8 +236,8 @@ internal class Module1
         XpsDocument xpsDocument = new XpsDocument(newDocument, FileAccess.ReadWrite);
         try
         {
-            SerializerWriterCollator vxpsd = XpsDocument.CreateXpsDocumentWriter(xpsDocument).CreateVisualsCollator();
-            vxpsd.BeginBatchWrite();
+            SerializerWriterCollator collator = XpsDocument.CreateXpsDocumentWriter(xpsDocument).CreateVisualsCollator();
+            collator.BeginBatchWrite();
             foreach (DocumentReference dr in doc.GetFixedDocumentSequence().References)
             {
                 foreach (PageContent pageContent in dr.GetDocument(false).Pages)
@@ -248,14 +248,14 @@ internal class Module1
                         FixedPage fixedPage = null;
                         int ret = GetXpsFixedPage(&fixedPage, pageContent);
                         if (ret == 1)
-                            ret = AddXpsFixedPage(fixedPage, vxpsd);
+                            ret = AddXpsFixedPage(fixedPage, collator);
                         if (ret != 1)
                             return ret;
                         written++;
                     }
                 }
             }
-            vxpsd.EndBatchWrite();
+            collator.EndBatchWrite();
         }
         finally
         {
