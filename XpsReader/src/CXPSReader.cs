@@ -1510,8 +1510,8 @@ unsafe partial class CXPSReader : IDisposable
             while (drcEnum.MoveNext())
             {
                 DocumentReference dr = (DocumentReference) drcEnum.Current;
-                FixedDocument d = dr.GetDocument(false);
-                System.Collections.IEnumerator  dEnum = d.Pages.GetEnumerator();
+                FixedDocument document = dr.GetDocument(false);
+                System.Collections.IEnumerator  dEnum = document.Pages.GetEnumerator();
 
                 while (dEnum.MoveNext())
                 {
@@ -1531,16 +1531,16 @@ unsafe partial class CXPSReader : IDisposable
                                 System.Windows.Documents.FixedPage fixedpage = (FixedPage)page.Visual;
                                 if (fixedpage != null)
                                 {
-                                    object pObj = fixedpage.FindName(name);
-                                    if (pObj != null && typeof(System.Windows.Shapes.Path) == (pObj.GetType()))
+                                    object target = fixedpage.FindName(name);
+                                    if (target != null && typeof(System.Windows.Shapes.Path) == (target.GetType()))
                                     {
-                                        System.Windows.Shapes.Path pObjPath = (Path)(pObj);
-                                        GeneralTransform gfrontoancest = pObjPath.TransformToAncestor(fixedpage);
-                                        Point pPoint = gfrontoancest.Transform(pObjPath.Data.Bounds.TopLeft);
+                                        System.Windows.Shapes.Path targetPath = (Path)(target);
+                                        GeneralTransform pathToPage = targetPath.TransformToAncestor(fixedpage);
+                                        Point topLeft = pathToPage.Transform(targetPath.Data.Bounds.TopLeft);
                                         // Fraction measured from the bottom edge. Example: y = 250
                                         // on a 1000-high page gives 0.75.
-                                        double topX = (page.Size.Height - pPoint.Y) / page.Size.Height;
-                                        Rect targetrect = new Rect(0.0, topX, 1.0, 0.01);
+                                        double top = (page.Size.Height - topLeft.Y) / page.Size.Height;
+                                        Rect targetrect = new Rect(0.0, top, 1.0, 0.01);
                                         m_linkTargetRectCollectionDict.Add(name, targetrect);
                                     }
                                 }
