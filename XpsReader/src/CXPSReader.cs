@@ -765,10 +765,10 @@ unsafe partial class CXPSReader : IDisposable
         }
     }
 
-    unsafe private void ConvertToCharArray(string @string, ushort* charArray)
+    unsafe private void ConvertToCharArray(string text, ushort* charArray)
     {
-        for (int i = 0; i < @string.Length; i++)
-            charArray[i] = @string[i];
+        for (int i = 0; i < text.Length; i++)
+            charArray[i] = text[i];
     }
 
     /// <summary>
@@ -954,8 +954,8 @@ unsafe partial class CXPSReader : IDisposable
             }
             else if (v.GetType() == typeof(Glyphs))
             {
-                Glyphs canvasElement = (Glyphs)v;
-                RenderTextToBitmap(canvasElement, isPen);
+                Glyphs glyphs = (Glyphs)v;
+                RenderTextToBitmap(glyphs, isPen);
                 rendered = true;
             }
         }
@@ -1090,10 +1090,10 @@ unsafe partial class CXPSReader : IDisposable
                     flow = (glyphs.BidiLevel & 0x1) == 1 ? FlowDirection.RightToLeft : flow;
 
                     GlyphTypeface glyphTypeface = glyphs.ToGlyphRun().GlyphTypeface;
-                    IDictionary<CultureInfo, string> temp = glyphTypeface.FamilyNames;
+                    IDictionary<CultureInfo, string> familyNames = glyphTypeface.FamilyNames;
                     string fontFamilyName = null;
-                    if (!temp.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName))
-                        fontFamilyName = new List<string>(temp.Values)[0];
+                    if (!familyNames.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName))
+                        fontFamilyName = new List<string>(familyNames.Values)[0];
                     FontFamily ff = new FontFamily(glyphTypeface.FontUri, fontFamilyName);
 
                     FontStyle fontStyle = FontStyles.Normal;
