@@ -1179,9 +1179,9 @@ unsafe partial class CXPSReader : IDisposable
     unsafe private bool IsUniqueGlyphSet(GlyphRun run, string text, ref string fontNameToUse)
     {        
         int pos;
-        int tpos, i;
+        int glyphIndex, i;
                                 
-        bool isUniqueSet = true;
+        bool hasUnmatched = true;
         bool same = true;
         if (text == null)
             return true;
@@ -1235,9 +1235,9 @@ unsafe partial class CXPSReader : IDisposable
                 resultList[i] = -1;
 
             // Process
-            isUniqueSet = false;
+            hasUnmatched = false;
             pos = -1;
-            tpos = 0;
+            glyphIndex = 0;
             fontNameToUse = "";
             for (i = 0; i < text.Length; i++)
             {
@@ -1256,7 +1256,7 @@ unsafe partial class CXPSReader : IDisposable
                             pos = mUniqueFontList.IndexOf(fontMapResult);
                             if (fontMapResult.map.ContainsKey(text[i]))
                             {
-                                if ((fontMapResult.map.TryGetValue(text[i], out tpos)) && (tpos == glyphNumerals[i]))
+                                if ((fontMapResult.map.TryGetValue(text[i], out glyphIndex)) && (glyphIndex == glyphNumerals[i]))
                                     resultList[i] = pos;
                             }
                             else
@@ -1269,7 +1269,7 @@ unsafe partial class CXPSReader : IDisposable
                             break;
                     }
                     if (resultList[i] == -1)
-                        isUniqueSet |= true;
+                        hasUnmatched |= true;
                 }
             }
 
@@ -1282,7 +1282,7 @@ unsafe partial class CXPSReader : IDisposable
                     break;
                 }
             }
-            if (!isUniqueSet)
+            if (!hasUnmatched)
             {
 
                 if (same)
@@ -1306,7 +1306,7 @@ unsafe partial class CXPSReader : IDisposable
                         continue;
                     if (!toAdd.map.ContainsKey(text[i]))
                         toAdd.map.Add(text[i], (int)glyphNumerals[i]);
-                    else if( toAdd.map.TryGetValue(text[i], out tpos) && (tpos != glyphNumerals[i]) )
+                    else if( toAdd.map.TryGetValue(text[i], out glyphIndex) && (glyphIndex != glyphNumerals[i]) )
                     {
                         CUniqueGlyphFont  toAddEl = new CUniqueGlyphFont();
                         toAddEl.xpsFontName = fontName;
