@@ -1634,7 +1634,7 @@ unsafe partial class CXPSReader : IDisposable
         DocumentReferenceCollection drc;
         XpsDocument td;
         FixedDocumentSequence fds;
-        DocumentPaginator d = null;        
+        DocumentPaginator paginator = null;        
 
         bool ret = false;
         m_numPages = 0;
@@ -1660,7 +1660,7 @@ unsafe partial class CXPSReader : IDisposable
                         td = m_mXPSDoc;
 
                         if ((fds = td.GetFixedDocumentSequence()) != null)
-                            d = fds.DocumentPaginator;
+                            paginator = fds.DocumentPaginator;
                     }
                 }
                 else
@@ -1677,11 +1677,11 @@ unsafe partial class CXPSReader : IDisposable
                     }
                     FixedDocumentSequence fds2;
                     if ((fds2 = m_mFixedDocumentSequence) != null)
-                        d = fds2.DocumentPaginator;
+                        paginator = fds2.DocumentPaginator;
                 }
-                if (d != null)
+                if (paginator != null)
                 {
-                    m_numPages = d.PageCount;
+                    m_numPages = paginator.PageCount;
                     drc = null;
                     if (TempOptomizeForMemory)
                         drc = fds.References;
