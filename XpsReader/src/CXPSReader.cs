@@ -30,7 +30,7 @@ unsafe partial class CXPSReader : IDisposable
     private Dictionary<string, Rect> m_linkTargetRectCollectionDict;
     private readonly Stack<ElementType> m_elementType = new Stack<ElementType>();   
     bool m_isTiledImageFill;
-    ValueType m_pageSize;
+    Size m_pageSize;
 
     private readonly Stack<PathGeometry> m_clipStack = new Stack<PathGeometry>();
     int m_numPages;
@@ -325,7 +325,7 @@ unsafe partial class CXPSReader : IDisposable
 
     private bool mIsTiledImageFill { get { return m_isTiledImageFill; } set { m_isTiledImageFill = value; } }
 
-    private ValueType mPageSize { get { return m_pageSize; } set { m_pageSize = value; } }
+    private Size mPageSize { get { return m_pageSize; } set { m_pageSize = value; } }
  
     private double mCurrentOpacity { get { return m_currentOpacity; } set { m_currentOpacity = value; } }
 
@@ -604,8 +604,8 @@ unsafe partial class CXPSReader : IDisposable
             {
                 // The order matters, because matrix products do not commute. Swapping the operands
                 // would apply the parent transform before the child's.
-                ValueType newMatrix = Matrix.Multiply(t.Value, currentTransform.Value);
-                m_transform.Push(new MatrixTransform((Matrix)newMatrix));
+                Matrix newMatrix = Matrix.Multiply(t.Value, currentTransform.Value);
+                m_transform.Push(new MatrixTransform(newMatrix));
             }
         }
     }
@@ -1333,7 +1333,7 @@ unsafe partial class CXPSReader : IDisposable
         {
             for (int i = startIndex; i <= endIndex; i++)
             {
-                *glyphOffsets = (double)run.GlyphOffsets[i].X;
+                *glyphOffsets = run.GlyphOffsets[i].X;
                 glyphOffsets[1] = run.GlyphOffsets[i].Y;
 
                 if (!((*glyphOffsets == 0 && glyphOffsets[1] == 0)))
@@ -1586,7 +1586,7 @@ unsafe partial class CXPSReader : IDisposable
             m_sError += e.Message;
         } // invalid image 
 
-        return (BitmapSource)toReturn;
+        return toReturn;
     }
 
     /// <summary>
@@ -1646,7 +1646,7 @@ unsafe partial class CXPSReader : IDisposable
         try
         {
             m_mXPSDoc = new XpsDocument(fname, System.IO.FileAccess.Read);            
-            if( (XpsDocument)(m_mXPSDoc) != null )
+            if( m_mXPSDoc != null )
             {                
                 
 
