@@ -1608,8 +1608,7 @@ unsafe partial class CXPSReader : IDisposable
             if ((doc = new XpsDocument(m_hRepairFilename, System.IO.FileAccess.Read))!=null)
             {
                 m_mXPSDoc = doc;
-                XpsDocument mXPSDoc;
-                if ((mXPSDoc = m_mXPSDoc) != null)
+                if (m_mXPSDoc != null)
                 {
                     fds = doc.GetFixedDocumentSequence();
                     m_mFixedDocumentSequence = fds;
@@ -1632,7 +1631,6 @@ unsafe partial class CXPSReader : IDisposable
     unsafe private bool TryOpenFile(string fname, ushort* result)
     {        
         DocumentReferenceCollection drc;
-        XpsDocument td;
         FixedDocumentSequence fds;
         DocumentPaginator paginator = null;        
 
@@ -1654,12 +1652,9 @@ unsafe partial class CXPSReader : IDisposable
                 // stays null. In normal mode it is stored for later page reads and link lookups.
                 if (TempOptomizeForMemory)
                 {
-                    XpsDocument mXPSDoc;
-                    if ((mXPSDoc = m_mXPSDoc) != null)
+                    if (m_mXPSDoc != null)
                     {
-                        td = m_mXPSDoc;
-
-                        if ((fds = td.GetFixedDocumentSequence()) != null)
+                        if ((fds = m_mXPSDoc.GetFixedDocumentSequence()) != null)
                             paginator = fds.DocumentPaginator;
                     }
                 }
@@ -1686,11 +1681,7 @@ unsafe partial class CXPSReader : IDisposable
                     if (TempOptomizeForMemory)
                         drc = fds.References;
                     else
-                    {
-                        FixedDocumentSequence fds2;
-                        fds2 = m_mFixedDocumentSequence;
-                        drc = fds2.References;
-                    }
+                        drc = m_mFixedDocumentSequence.References;
                     // Pairwise check, quadratic in the number of references. Equal sources reject
                     // the whole file.
                     for (int i = 0; i < drc.Count; i++)
