@@ -706,7 +706,7 @@ unsafe partial class CXPSReader : IDisposable
         int colorIndex;
         int pixelX;
         int pixelY;
-        int ofs_X;
+        int srcRowOffset;
         byte sourceByte;
         byte mask = 0;
         // Any bitsPerPixel other than 1, 2, 4 or 8 leaves the mask at 0, so every pixel reads
@@ -735,13 +735,13 @@ unsafe partial class CXPSReader : IDisposable
         // Rows are byte-aligned. Example: width 5 at 4 bpp needs (20+7)/8 = 3 bytes, and the last
         // nibble is padding.
         int srcRowBytes = (bitsPerPixel * bitmapWidth + 7) / 8;
-        for (pixelY = 0, ofs_X = 0; pixelY < bitmapHeight; pixelY++, ofs_X += srcRowBytes)
+        for (pixelY = 0, srcRowOffset = 0; pixelY < bitmapHeight; pixelY++, srcRowOffset += srcRowBytes)
         {
             int xPos = 0;
             for (int byteNum = 0; byteNum < srcRowBytes; byteNum++)
             {
-                sourceByte = source[ofs_X + byteNum];
-                for (int byteInPtr = 0; byteInPtr < pixelsPerByte; byteInPtr++)
+                sourceByte = source[srcRowOffset + byteNum];
+                for (int pixelInByte = 0; pixelInByte < pixelsPerByte; pixelInByte++)
                 {
                     // Stops at the padding bits in the last byte of a row, so they are never
                     // looked up in the palette.
