@@ -1296,10 +1296,10 @@ unsafe partial class CXPSReader : IDisposable
                 CUniqueGlyphFont toAdd = new CUniqueGlyphFont();
                 toAdd.xpsFontName = fontName;
                 mUniqueFontList.Add(toAdd);
-                string newXpsName = fontName + mUniqueFontList.Count.ToString();
-                toAdd.cdlFontName = newXpsName;
+                string newCdlName = fontName + mUniqueFontList.Count.ToString();
+                toAdd.cdlFontName = newCdlName;
                 if (fontNameToUse.Length == 0)
-                    fontNameToUse = newXpsName;
+                    fontNameToUse = newCdlName;
                 for (i = 0; i < text.Length; i++)
                 {
                     if (resultList[i] != -1)
@@ -1311,8 +1311,8 @@ unsafe partial class CXPSReader : IDisposable
                         CUniqueGlyphFont  toAddEl = new CUniqueGlyphFont();
                         toAddEl.xpsFontName = fontName;
                         mUniqueFontList.Add(toAddEl);
-                        string tpName = fontName + mUniqueFontList.Count.ToString();
-                        toAddEl.cdlFontName = tpName;
+                        string toAddElName = fontName + mUniqueFontList.Count.ToString();
+                        toAddEl.cdlFontName = toAddElName;
                         toAddEl.map.Add(text[i], (int)glyphNumerals[i]);
                         same = false;
                     }
