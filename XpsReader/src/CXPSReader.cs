@@ -30,7 +30,7 @@ unsafe partial class CXPSReader : IDisposable
     private Dictionary<string, Rect> m_linkTargetRectCollectionDict;
     private readonly Stack<ElementType> m_elementType = new Stack<ElementType>();   
     bool m_isTiledImageFill;
-    ValueType m_pageSize;
+    Size m_pageSize;
 
     private readonly Stack<PathGeometry> m_clipStack = new Stack<PathGeometry>();
     int m_numPages;
@@ -325,7 +325,7 @@ unsafe partial class CXPSReader : IDisposable
 
     private bool mIsTiledImageFill { get { return m_isTiledImageFill; } set { m_isTiledImageFill = value; } }
 
-    private ValueType mPageSize { get { return m_pageSize; } set { m_pageSize = value; } }
+    private Size mPageSize { get { return m_pageSize; } set { m_pageSize = value; } }
  
     private double mCurrentOpacity { get { return m_currentOpacity; } set { m_currentOpacity = value; } }
 
@@ -604,8 +604,8 @@ unsafe partial class CXPSReader : IDisposable
             {
                 // The order matters, because matrix products do not commute. Swapping the operands
                 // would apply the parent transform before the child's.
-                ValueType newMatrix = Matrix.Multiply(t.Value, currentTransform.Value);
-                m_transform.Push(new MatrixTransform((Matrix)newMatrix));
+                Matrix newMatrix = Matrix.Multiply(t.Value, currentTransform.Value);
+                m_transform.Push(new MatrixTransform(newMatrix));
             }
         }
     }
@@ -706,7 +706,7 @@ unsafe partial class CXPSReader : IDisposable
         int colorIndex;
         int pixelX;
         int pixelY;
-        int ofs_X;
+        int srcRowOffset;
         byte sourceByte;
         byte mask = 0;
         // Any bitsPerPixel other than 1, 2, 4 or 8 leaves the mask at 0, so every pixel reads
@@ -735,13 +735,13 @@ unsafe partial class CXPSReader : IDisposable
         // Rows are byte-aligned. Example: width 5 at 4 bpp needs (20+7)/8 = 3 bytes, and the last
         // nibble is padding.
         int srcRowBytes = (bitsPerPixel * bitmapWidth + 7) / 8;
-        for (pixelY = 0, ofs_X = 0; pixelY < bitmapHeight; pixelY++, ofs_X += srcRowBytes)
+        for (pixelY = 0, srcRowOffset = 0; pixelY < bitmapHeight; pixelY++, srcRowOffset += srcRowBytes)
         {
             int xPos = 0;
             for (int byteNum = 0; byteNum < srcRowBytes; byteNum++)
             {
-                sourceByte = source[ofs_X + byteNum];
-                for (int byteInPtr = 0; byteInPtr < pixelsPerByte; byteInPtr++)
+                sourceByte = source[srcRowOffset + byteNum];
+                for (int pixelInByte = 0; pixelInByte < pixelsPerByte; pixelInByte++)
                 {
                     // Stops at the padding bits in the last byte of a row, so they are never
                     // looked up in the palette.
@@ -765,10 +765,10 @@ unsafe partial class CXPSReader : IDisposable
         }
     }
 
-    unsafe private void ConvertToCharArray(string @string, ushort* charArray)
+    unsafe private void ConvertToCharArray(string text, ushort* charArray)
     {
-        for (int i = 0; i < @string.Length; i++)
-            charArray[i] = @string[i];
+        for (int i = 0; i < text.Length; i++)
+            charArray[i] = text[i];
     }
 
     /// <summary>
@@ -954,8 +954,8 @@ unsafe partial class CXPSReader : IDisposable
             }
             else if (v.GetType() == typeof(Glyphs))
             {
-                Glyphs canvasElement = (Glyphs)v;
-                RenderTextToBitmap(canvasElement, isPen);
+                Glyphs glyphs = (Glyphs)v;
+                RenderTextToBitmap(glyphs, isPen);
                 rendered = true;
             }
         }
@@ -1090,10 +1090,10 @@ unsafe partial class CXPSReader : IDisposable
                     flow = (glyphs.BidiLevel & 0x1) == 1 ? FlowDirection.RightToLeft : flow;
 
                     GlyphTypeface glyphTypeface = glyphs.ToGlyphRun().GlyphTypeface;
-                    IDictionary<CultureInfo, string> temp = glyphTypeface.FamilyNames;
+                    IDictionary<CultureInfo, string> familyNames = glyphTypeface.FamilyNames;
                     string fontFamilyName = null;
-                    if (!temp.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName))
-                        fontFamilyName = new List<string>(temp.Values)[0];
+                    if (!familyNames.TryGetValue(CultureInfo.CurrentCulture, out fontFamilyName))
+                        fontFamilyName = new List<string>(familyNames.Values)[0];
                     FontFamily ff = new FontFamily(glyphTypeface.FontUri, fontFamilyName);
 
                     FontStyle fontStyle = FontStyles.Normal;
@@ -1179,9 +1179,9 @@ unsafe partial class CXPSReader : IDisposable
     unsafe private bool IsUniqueGlyphSet(GlyphRun run, string text, ref string fontNameToUse)
     {        
         int pos;
-        int tpos, i;
+        int glyphIndex, i;
                                 
-        bool isUniqueSet = true;
+        bool hasUnmatched = true;
         bool same = true;
         if (text == null)
             return true;
@@ -1235,9 +1235,9 @@ unsafe partial class CXPSReader : IDisposable
                 resultList[i] = -1;
 
             // Process
-            isUniqueSet = false;
+            hasUnmatched = false;
             pos = -1;
-            tpos = 0;
+            glyphIndex = 0;
             fontNameToUse = "";
             for (i = 0; i < text.Length; i++)
             {
@@ -1256,7 +1256,7 @@ unsafe partial class CXPSReader : IDisposable
                             pos = mUniqueFontList.IndexOf(fontMapResult);
                             if (fontMapResult.map.ContainsKey(text[i]))
                             {
-                                if ((fontMapResult.map.TryGetValue(text[i], out tpos)) && (tpos == glyphNumerals[i]))
+                                if ((fontMapResult.map.TryGetValue(text[i], out glyphIndex)) && (glyphIndex == glyphNumerals[i]))
                                     resultList[i] = pos;
                             }
                             else
@@ -1269,7 +1269,7 @@ unsafe partial class CXPSReader : IDisposable
                             break;
                     }
                     if (resultList[i] == -1)
-                        isUniqueSet |= true;
+                        hasUnmatched |= true;
                 }
             }
 
@@ -1282,7 +1282,7 @@ unsafe partial class CXPSReader : IDisposable
                     break;
                 }
             }
-            if (!isUniqueSet)
+            if (!hasUnmatched)
             {
 
                 if (same)
@@ -1296,23 +1296,23 @@ unsafe partial class CXPSReader : IDisposable
                 CUniqueGlyphFont toAdd = new CUniqueGlyphFont();
                 toAdd.xpsFontName = fontName;
                 mUniqueFontList.Add(toAdd);
-                string newXpsName = fontName + mUniqueFontList.Count.ToString();
-                toAdd.cdlFontName = newXpsName;
+                string newCdlName = fontName + mUniqueFontList.Count.ToString();
+                toAdd.cdlFontName = newCdlName;
                 if (fontNameToUse.Length == 0)
-                    fontNameToUse = newXpsName;
+                    fontNameToUse = newCdlName;
                 for (i = 0; i < text.Length; i++)
                 {
                     if (resultList[i] != -1)
                         continue;
                     if (!toAdd.map.ContainsKey(text[i]))
                         toAdd.map.Add(text[i], (int)glyphNumerals[i]);
-                    else if( toAdd.map.TryGetValue(text[i], out tpos) && (tpos != glyphNumerals[i]) )
+                    else if( toAdd.map.TryGetValue(text[i], out glyphIndex) && (glyphIndex != glyphNumerals[i]) )
                     {
                         CUniqueGlyphFont  toAddEl = new CUniqueGlyphFont();
                         toAddEl.xpsFontName = fontName;
                         mUniqueFontList.Add(toAddEl);
-                        string tpName = fontName + mUniqueFontList.Count.ToString();
-                        toAddEl.cdlFontName = tpName;
+                        string toAddElName = fontName + mUniqueFontList.Count.ToString();
+                        toAddEl.cdlFontName = toAddElName;
                         toAddEl.map.Add(text[i], (int)glyphNumerals[i]);
                         same = false;
                     }
@@ -1333,7 +1333,7 @@ unsafe partial class CXPSReader : IDisposable
         {
             for (int i = startIndex; i <= endIndex; i++)
             {
-                *glyphOffsets = (double)run.GlyphOffsets[i].X;
+                *glyphOffsets = run.GlyphOffsets[i].X;
                 glyphOffsets[1] = run.GlyphOffsets[i].Y;
 
                 if (!((*glyphOffsets == 0 && glyphOffsets[1] == 0)))
@@ -1510,8 +1510,8 @@ unsafe partial class CXPSReader : IDisposable
             while (drcEnum.MoveNext())
             {
                 DocumentReference dr = (DocumentReference) drcEnum.Current;
-                FixedDocument d = dr.GetDocument(false);
-                System.Collections.IEnumerator  dEnum = d.Pages.GetEnumerator();
+                FixedDocument document = dr.GetDocument(false);
+                System.Collections.IEnumerator  dEnum = document.Pages.GetEnumerator();
 
                 while (dEnum.MoveNext())
                 {
@@ -1531,16 +1531,16 @@ unsafe partial class CXPSReader : IDisposable
                                 System.Windows.Documents.FixedPage fixedpage = (FixedPage)page.Visual;
                                 if (fixedpage != null)
                                 {
-                                    object pObj = fixedpage.FindName(name);
-                                    if (pObj != null && typeof(System.Windows.Shapes.Path) == (pObj.GetType()))
+                                    object target = fixedpage.FindName(name);
+                                    if (target != null && typeof(System.Windows.Shapes.Path) == (target.GetType()))
                                     {
-                                        System.Windows.Shapes.Path pObjPath = (Path)(pObj);
-                                        GeneralTransform gfrontoancest = pObjPath.TransformToAncestor(fixedpage);
-                                        Point pPoint = gfrontoancest.Transform(pObjPath.Data.Bounds.TopLeft);
+                                        System.Windows.Shapes.Path targetPath = (Path)(target);
+                                        GeneralTransform pathToPage = targetPath.TransformToAncestor(fixedpage);
+                                        Point topLeft = pathToPage.Transform(targetPath.Data.Bounds.TopLeft);
                                         // Fraction measured from the bottom edge. Example: y = 250
                                         // on a 1000-high page gives 0.75.
-                                        double topX = (page.Size.Height - pPoint.Y) / page.Size.Height;
-                                        Rect targetrect = new Rect(0.0, topX, 1.0, 0.01);
+                                        double top = (page.Size.Height - topLeft.Y) / page.Size.Height;
+                                        Rect targetrect = new Rect(0.0, top, 1.0, 0.01);
                                         m_linkTargetRectCollectionDict.Add(name, targetrect);
                                     }
                                 }
@@ -1586,7 +1586,7 @@ unsafe partial class CXPSReader : IDisposable
             m_sError += e.Message;
         } // invalid image 
 
-        return (BitmapSource)toReturn;
+        return toReturn;
     }
 
     /// <summary>
@@ -1608,8 +1608,7 @@ unsafe partial class CXPSReader : IDisposable
             if ((doc = new XpsDocument(m_hRepairFilename, System.IO.FileAccess.Read))!=null)
             {
                 m_mXPSDoc = doc;
-                XpsDocument mXPSDoc;
-                if ((mXPSDoc = m_mXPSDoc) != null)
+                if (m_mXPSDoc != null)
                 {
                     fds = doc.GetFixedDocumentSequence();
                     m_mFixedDocumentSequence = fds;
@@ -1632,9 +1631,8 @@ unsafe partial class CXPSReader : IDisposable
     unsafe private bool TryOpenFile(string fname, ushort* result)
     {        
         DocumentReferenceCollection drc;
-        XpsDocument td;
         FixedDocumentSequence fds;
-        DocumentPaginator d = null;        
+        DocumentPaginator paginator = null;        
 
         bool ret = false;
         m_numPages = 0;
@@ -1646,7 +1644,7 @@ unsafe partial class CXPSReader : IDisposable
         try
         {
             m_mXPSDoc = new XpsDocument(fname, System.IO.FileAccess.Read);            
-            if( (XpsDocument)(m_mXPSDoc) != null )
+            if( m_mXPSDoc != null )
             {                
                 
 
@@ -1654,13 +1652,10 @@ unsafe partial class CXPSReader : IDisposable
                 // stays null. In normal mode it is stored for later page reads and link lookups.
                 if (TempOptomizeForMemory)
                 {
-                    XpsDocument mXPSDoc;
-                    if ((mXPSDoc = m_mXPSDoc) != null)
+                    if (m_mXPSDoc != null)
                     {
-                        td = m_mXPSDoc;
-
-                        if ((fds = td.GetFixedDocumentSequence()) != null)
-                            d = fds.DocumentPaginator;
+                        if ((fds = m_mXPSDoc.GetFixedDocumentSequence()) != null)
+                            paginator = fds.DocumentPaginator;
                     }
                 }
                 else
@@ -1677,20 +1672,16 @@ unsafe partial class CXPSReader : IDisposable
                     }
                     FixedDocumentSequence fds2;
                     if ((fds2 = m_mFixedDocumentSequence) != null)
-                        d = fds2.DocumentPaginator;
+                        paginator = fds2.DocumentPaginator;
                 }
-                if (d != null)
+                if (paginator != null)
                 {
-                    m_numPages = d.PageCount;
+                    m_numPages = paginator.PageCount;
                     drc = null;
                     if (TempOptomizeForMemory)
                         drc = fds.References;
                     else
-                    {
-                        FixedDocumentSequence fds2;
-                        fds2 = m_mFixedDocumentSequence;
-                        drc = fds2.References;
-                    }
+                        drc = m_mFixedDocumentSequence.References;
                     // Pairwise check, quadratic in the number of references. Equal sources reject
                     // the whole file.
                     for (int i = 0; i < drc.Count; i++)
