@@ -73,7 +73,7 @@ internal static P.PlaceholderShape GetPlaceholderShape(P.Shape Sp)
 /// the master's title, any other placeholder the master's body. It returns 1 when the master has
 /// that geometry.
 /// </summary>
-internal static unsafe int GetSizeFromPPT(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, PptxWindows.PptxManagedRect GrpSpDimensions, PptxWindows.PptxManagedRect GrpSpChDimensions, int bIsGroupShape)
+internal static unsafe int GetSizeFromMaster(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, PptxWindows.PptxManagedRect GrpSpDimensions, PptxWindows.PptxManagedRect GrpSpChDimensions, int bIsGroupShape)
 {
     PptxWindows.MyPlaceholder pMyPlaceholder = Pptx.MyPptxSlide.MasterPlaceholders.PhBody;
     if (Pptx.CurrentPlaceholder.Type != null && Pptx.CurrentPlaceholder.Type.Value == P.PlaceholderValues.Title)
@@ -121,7 +121,7 @@ internal static P.Shape GetLayoutShapeByIndex(PptxWindows.Pptx Pptx, P.Placehold
 /// The list style of the layout placeholder that shares the shape's index, when it has an entry
 /// for the current paragraph level; null otherwise, so the caller falls back to the general one.
 /// </summary>
-internal static D.ListStyle GetTitleListStyle(PptxWindows.Pptx Pptx, P.Shape PptxShape)
+internal static D.ListStyle GetLayoutListStyleByIndex(PptxWindows.Pptx Pptx, P.Shape PptxShape)
 {
     P.Shape LayoutShape = GetLayoutShapeByIndex(Pptx, PptxShape != null ? GetPlaceholderShape(PptxShape) : null);
     if (LayoutShape == null || LayoutShape.TextBody == null || LayoutShape.TextBody.ListStyle == null)
@@ -212,7 +212,7 @@ internal static uint GetRGBFromSchemeColorName(PptxWindows.Pptx Pptx, D.SchemeCo
         default: return Pptx.MyPptxSlide.clBackColor;
     }
 
-    uint rgb = GetRGBFromPreset(Pptx, Clr2Type);
+    uint rgb = GetRGBFromThemeColor(Pptx, Clr2Type);
     if (StyleSchemeColor != null && StyleSchemeColor != SchemColor)
         rgb = GetModifiedColor(rgb, StyleSchemeColor);
     return GetModifiedColor(rgb, SchemColor);

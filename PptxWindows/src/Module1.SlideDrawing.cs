@@ -340,7 +340,7 @@ internal static unsafe ltdrw.Pen* GetPenFromOutline(PptxWindows.Pptx Pptx, ltdrw
 internal static unsafe double GetAdjustValue(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, D.PresetGeometry PrstGeom, int nIndex, int nDefault)
 {
     D.ShapeGuide Guide = PrstGeom.AdjustValueList != null ? PrstGeom.AdjustValueList.Elements<D.ShapeGuide>().ElementAtOrDefault(nIndex) : null;
-    int nValue = Guide != null && Guide.Formula != null ? GetSize(Pptx, pMyShape, Guide.Formula.Value) : -1;
+    int nValue = Guide != null && Guide.Formula != null ? ParseFormulaValue(Pptx, pMyShape, Guide.Formula.Value) : -1;
     return (nValue >= 0 ? nValue : nDefault) / 100000.0;
 }
 

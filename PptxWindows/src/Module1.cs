@@ -479,8 +479,8 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			// GetSizeFromPPT returning 1 means the shape supplied its own size.
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			// GetSizeFromMaster returning 1 means the master supplied the size.
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -501,7 +501,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -546,7 +546,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.15;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.7;
@@ -620,7 +620,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
             ((double*)pMyShape)[7] = pMyPlaceholder.Width;
             ((double*)pMyShape)[8] = pMyPlaceholder.Height;
         }
-        else if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) != 1)
+        else if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) != 1)
         {
             ((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
             ((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -783,7 +783,7 @@ internal static double GetEllipseAngle(double xRadius, double yRadius, double dA
 /// This reads a "val N" guide formula and returns N. Any other formula gives -1. A "val" with no
 /// number after it throws.
 /// </summary>
-internal static unsafe int GetSize(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, string FormulaString)
+internal static unsafe int ParseFormulaValue(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, string FormulaString)
 {
 	string[] stringArray;
 	char[] charArray = new char[1];
@@ -1749,7 +1749,7 @@ internal static unsafe void ConvertRGBtoHSL(uint rgb, double* pH, double* pS, do
 	}
 }
 
-internal static uint GetRGBFromPreset(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.Color2Type Clr2Type)
+internal static uint GetRGBFromThemeColor(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.Color2Type Clr2Type)
 {
 	if (Clr2Type.HslColor != null)
 		return GetHSLFromAttributeValues(
@@ -1967,9 +1967,9 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
                 LayoutShape = Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape;
                 if (LayoutShape != null && LayoutShape.TextBody != null && Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape.TextBody.ListStyle != null)
 				{
-					// A body placeholder prefers the list style returned by GetTitleListStyle and
+					// A body placeholder prefers the list style returned by GetLayoutListStyleByIndex and
 					// falls back to the layout's body list style.
-					ListStyl = GetTitleListStyle(Pptx, PptxShape);
+					ListStyl = GetLayoutListStyleByIndex(Pptx, PptxShape);
 					if (ListStyl == null)
 					{
 						ListStyl = Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape.TextBody.ListStyle;
@@ -2082,7 +2082,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
                             LayoutShape = Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape;
                             if (LayoutShape != null && LayoutShape.TextBody != null && Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape.TextBody.ListStyle != null)
                             {
-                                ListStyl = GetTitleListStyle(Pptx, PptxShape);
+                                ListStyl = GetLayoutListStyleByIndex(Pptx, PptxShape);
                                 if (ListStyl == null)
                                 {
                                     ListStyl = Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape.TextBody.ListStyle;
