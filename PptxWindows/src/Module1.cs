@@ -675,7 +675,7 @@ internal static unsafe int ProcessPicture(DocumentFormat.OpenXml.Presentation.Pi
     bilevel = Pict.BlipFill.Blip.GetFirstChild<DocumentFormat.OpenXml.Drawing.BiLevel>();
 
     int nCont = 0, nBrig = 0;
-    int bHavaEffect = 0;
+    int bHasEffect = 0;
     if (lumEff != null)
     {
         if (lumEff.Brightness != null)
@@ -683,14 +683,14 @@ internal static unsafe int ProcessPicture(DocumentFormat.OpenXml.Presentation.Pi
             // Brightness and contrast go from -100000..100000 to -1000..1000. For example, 20000
             // gives 200.
             nBrig = ((DocumentFormat.OpenXml.Int32Value.ToInt32(lumEff.Brightness) + 100000) * 2000 / 200000 - 1000);
-            bHavaEffect = 1;
+            bHasEffect = 1;
         }
         if (lumEff.Contrast != null)
         {
             nCont = ((DocumentFormat.OpenXml.Int32Value.ToInt32(lumEff.Contrast) + 100000) * 2000 / 200000 - 1000);
-            bHavaEffect = 1;
+            bHasEffect = 1;
         }
-        if (bHavaEffect != 0)
+        if (bHasEffect != 0)
         {
             nRet = L_ContBrightIntBitmap(pBitmap, nCont, nBrig, 0, 0);
             if (nRet < 0)
@@ -806,8 +806,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 {
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	Style = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -843,7 +843,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 				{
 					// A style fill reference applies only when a preset geometry is present and is
 					// not an arc. Otherwise the brush gets colour -1 and slot 1 set to 0.
-					if (Style != null && Style.FillReference != null && CustGeom != null && CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
+					if (Style != null && Style.FillReference != null && PrstGeom != null && PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
 					{
 						GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 					}
@@ -867,8 +867,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	DocumentFormat.OpenXml.Presentation.ShapeProperties ShapeProperty = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeProperties>();
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	Style = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -910,7 +910,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 					}
 					else
 					{
-						if (Style != null && Style.FillReference != null && CustGeom != null && CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
+						if (Style != null && Style.FillReference != null && PrstGeom != null && PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
 						{
 							GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 						}
@@ -936,8 +936,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	DocumentFormat.OpenXml.Presentation.ShapeProperties ShapeProperty = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeProperties>();
 	Style = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -1004,7 +1004,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 							// Unlike the connector and group variants, a style fill applies here
 							// even with no preset geometry. Only arcs are excluded.
 							if (Style != null && Style.FillReference != null &&
-								(CustGeom == null || CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc))
+								(PrstGeom == null || PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc))
 							{
 								GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 								((int*)pMyPptxBrush)[4] = 1;
@@ -1949,7 +1949,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 		}
 	}
 					
-	int DoCopyLayout = 0;
+	int bUseMasterListStyle = 0;
 	DocumentFormat.OpenXml.Presentation.Shape LayoutShape;
 
 	if (Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
@@ -2062,12 +2062,12 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 			// If the layout list style has no entry for this level, the master placeholder's list
 			// style is consulted for it.
 			if(ParagProperties != null)
-				DoCopyLayout = 0;			
+				bUseMasterListStyle = 0;			
 			else
-				DoCopyLayout = 1;
+				bUseMasterListStyle = 1;
 
 			CopyParagraphProperties(MyParagProp, ParagProperties);							// copy placeholder list style from layout
-                if(DoCopyLayout == 1 && Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
+                if(bUseMasterListStyle == 1 && Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
                 {
                     switch (Pptx.CurrentPlaceholder.Type.Value)
                     {
