@@ -67,7 +67,6 @@ internal static unsafe int GetPPTFlg(char* pszFileName)
 /// </summary>
 internal static unsafe int PPTRemovePrinterPart(char* pszFileName)
 {
-    Exception exception = null;
 	System.IO.MemoryStream str = new System.IO.MemoryStream();
 	string InFileName = new string(pszFileName);
 
@@ -83,8 +82,7 @@ internal static unsafe int PPTRemovePrinterPart(char* pszFileName)
         // If the bytes are not a valid package, the method returns -9 and the file on disk is left
         // untouched.
         pkg = Package.Open(str, FileMode.Open, FileAccess.ReadWrite);
-	} catch (Exception ex) {
-        exception = ex;
+	} catch (Exception) {
         fs.Close();
         return -9;
 	}
@@ -168,7 +166,7 @@ internal static unsafe int GetInformation(_INFODISPATCH* pDispatch, char* pszFil
         *pnTotalPages = _PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements.Count;
 
         // Get dimensions
-        if (*&((int*)pLoadOptions)[0] != 0)
+        if (((int*)pLoadOptions)[0] != 0)
         {
             *pnWidth = (int)((_PptxObj.Options.uXResolution) * ((double*)pLoadOptions)[1] + 0.5);
             *pnHeight = (int)((_PptxObj.Options.uYResolution) * ((double*)pLoadOptions)[2] + 0.5);
@@ -227,7 +225,7 @@ internal static unsafe int LoadFile(_LOADDISPATCH* pDispatch, char* pszFileName,
         // The page number in option field 6 is 1-based. A value of 0 or one past the slide count
         // throws and is reported as -9. This path also dereferences the option pointer without a
         // null check.
-        _PptxObj.MyPptxSlide.PptxSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements[*&((int*)pLoadOptions)[6] - 1]).RelationshipId);
+        _PptxObj.MyPptxSlide.PptxSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements[((int*)pLoadOptions)[6] - 1]).RelationshipId);
         // The slide master is the one the slide's layout belongs to.
         _PptxObj.MyPptxSlide.PptxSlideMasterPart = _PptxObj.MyPptxSlide.PptxSlidePart.SlideLayoutPart.SlideMasterPart;
 
@@ -268,9 +266,9 @@ internal static unsafe void SetPassedOptions(PptxWindows.PptxOptions DestOptions
         // The block is read by index: int 0 is the enable flag, doubles 1 and 2 are the page width
         // and height, and ints 6 to 8 are the page number and resolutions. The struct layout must
         // keep these offsets.
-        DestOptions.bEnabled = *&((int*)pSrcOptions)[0];
-        DestOptions.dPageWidth = *&((double*)pSrcOptions)[1];
-        DestOptions.dPageHeight = *&((double*)pSrcOptions)[2];
+        DestOptions.bEnabled = ((int*)pSrcOptions)[0];
+        DestOptions.dPageWidth = ((double*)pSrcOptions)[1];
+        DestOptions.dPageHeight = ((double*)pSrcOptions)[2];
         DestOptions.uPageNumber = (uint)(((int*)pSrcOptions)[6]);
         DestOptions.uXResolution = (uint)(((int*)pSrcOptions)[7]);
         DestOptions.uYResolution = (uint)(((int*)pSrcOptions)[8]);
@@ -366,13 +364,13 @@ internal static unsafe void GetRect2DimensionsFromSpPr(PptxWindows.Pptx Pptx, Pp
 {
     long lOffset, lExtentY, lExtentX;	// Shape Offsets and Extents
 
-    lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.Y));
+    lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.Y);
     ((double*)rcDimensions)[1] = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;
-    lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.X));
+    lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.X);
     ((double*)rcDimensions)[0] = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;
-    lExtentX = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cx));			// EMU
+    lExtentX = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cx);			// EMU
     ((double*)rcDimensions)[2] = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels
-    lExtentY = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cy));			// EMU
+    lExtentY = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cy);			// EMU
     ((double*)rcDimensions)[3] = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 }
 
@@ -404,32 +402,32 @@ internal static int GetGroupSpDimensions(PptxWindows.Pptx Pptx, DocumentFormat.O
         {
             long lOffset, lExtentY, lExtentX;	// Shape Offsets and Extents
 
-            lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.Y));
+            lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.Y);
             GrpSpDimensions.Top = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;			// pixels;
-            lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.X));
+            lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.X);
             GrpSpDimensions.Left = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;			// pixels;
-            lExtentX = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cx));				// EMU	
+            lExtentX = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cx);				// EMU	
             GrpSpDimensions.Width = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels;
-            lExtentY = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cy));			// EMU
+            lExtentY = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cy);			// EMU
             GrpSpDimensions.Height = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 
             DocumentFormat.OpenXml.OpenXmlAttribute prop;
             // The child offset and extents are read as raw attributes and parsed with Convert. A
             // missing attribute throws from prop.Value.
             prop = GrpSpprops.TransformGroup.ChildOffset.GetAttribute("y", "");
-            lOffset = Convert.ToInt64(Convert.ToInt64(prop.Value));
+            lOffset = Convert.ToInt64(prop.Value);
             GrpSpChDimensions.Top = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildOffset.GetAttribute("x", "");
-            lOffset = Convert.ToInt64(Convert.ToInt64(prop.Value));
+            lOffset = Convert.ToInt64(prop.Value);
             GrpSpChDimensions.Left = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildExtents.GetAttribute("cx", "");
-            lExtentX = Convert.ToInt64(Convert.ToInt64(prop.Value));				// EMU
+            lExtentX = Convert.ToInt64(prop.Value);				// EMU
             GrpSpChDimensions.Width = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildExtents.GetAttribute("cy", "");
-            lExtentY = Convert.ToInt64(Convert.ToInt64(prop.Value));			// EMU
+            lExtentY = Convert.ToInt64(prop.Value);			// EMU
             GrpSpChDimensions.Height = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 
             return 1;
@@ -754,20 +752,17 @@ internal static double GetEllipseAngle(double xRadius, double yRadius, double dA
 		System.Math.Abs(dCompareAngle - 180) > 0.0001 &&
 		System.Math.Abs(dCompareAngle - 270) > 0.0001)
 	{
-		double dTempAngle;
-		dTempAngle = dCompareAngle;
-
 		// The atan result lies in -90..90. Negative values are moved up by 90, and the quadrant
 		// offset below restores the sector.
-		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dTempAngle * System.Math.PI / 180.0))) * (xRadius / yRadius)) * 180.0 / System.Math.PI));
+		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dCompareAngle * System.Math.PI / 180.0))) * (xRadius / yRadius)) * 180.0 / System.Math.PI));
 		if (dRetAngle < 0)
 			dRetAngle += 90;
 
-		if (dTempAngle > 270)
+		if (dCompareAngle > 270)
 			dRetAngle += 270;
-		else if (dTempAngle > 180)
+		else if (dCompareAngle > 180)
 			dRetAngle += 180;
-		else if (dTempAngle > 90)
+		else if (dCompareAngle > 90)
 			dRetAngle += 90;
 
 		dRetAngle += dOffset;
@@ -948,8 +943,6 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	GradFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.GradientFill>();
 	DocumentFormat.OpenXml.Drawing.GroupFill GroupFilling;
 	GroupFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.GroupFill>();
-	DocumentFormat.OpenXml.Drawing.Outline Line;
-	Line = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.Outline>();
 					
 	if (GroupFilling != null && grpSpPr != null)
 	{
@@ -1156,7 +1149,7 @@ internal static unsafe int GetSolidFillAlpha(DocumentFormat.OpenXml.OpenXmlEleme
 	SolidAlpha = element.GetFirstChild<DocumentFormat.OpenXml.Drawing.Alpha>();
 	if (SolidAlpha != null)
 	{
-        *(sbyte*)AlphaVal = (sbyte)((byte)(DocumentFormat.OpenXml.Int32Value.ToInt32(SolidAlpha.Val) / 100000.0 * 255.0));
+        *AlphaVal = (byte)(DocumentFormat.OpenXml.Int32Value.ToInt32(SolidAlpha.Val) / 100000.0 * 255.0);
 	}
 
     *((int*)rgb) = ((((redramy << 8) | Greenramy) << 8) | Blueramy);
@@ -1841,7 +1834,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 	ParagProperties = null;
 	ListStyl = null;
 	
-	if ((int)Pptx.bIsPlaceholder == 0)
+	if (Pptx.bIsPlaceholder == 0)
 	{
 		if (Preps.DefaultTextStyle != null)
 		{
@@ -2313,13 +2306,13 @@ internal static unsafe int GetLEADBaseElementType(DocumentFormat.OpenXml.OpenXml
 {
 	if ((Element as DocumentFormat.OpenXml.Presentation.Shape) != null)
 	{
-		*(int*)ElementType = 0;
+		*ElementType = PptxWindows._PPTX_ELEMENT_TYPE.PPTX_ELEMENT_SHAPE;
 		return 1;
 	}
 
 	if ((Element as DocumentFormat.OpenXml.Presentation.ConnectionShape) != null)
 	{
-		*(int*)ElementType = 1;
+		*ElementType = PptxWindows._PPTX_ELEMENT_TYPE.PPTX_ELEMENT_CONNECTOR;
 		return 1;
 	}
 	return 0;
@@ -2357,11 +2350,11 @@ internal static unsafe void rotatePoint(double cx, double cy, float angle, L_POI
 /// </summary>
 internal static unsafe void initializeIdentityMatrix(double* matrix)
 {
-	((double*)matrix)[0] = 1.000000;
-	((double*)matrix)[1] = matrix[2] = matrix[3] = 0.0;
-	((double*)matrix)[4] = 1.000000;
-	((double*)matrix)[5] = matrix[6] = matrix[7] = 0.0;
-	((double*)matrix)[8] = 1.000000;
+	matrix[0] = 1.000000;
+	matrix[1] = matrix[2] = matrix[3] = 0.0;
+	matrix[4] = 1.000000;
+	matrix[5] = matrix[6] = matrix[7] = 0.0;
+	matrix[8] = 1.000000;
 } 
 
 /// <summary>
