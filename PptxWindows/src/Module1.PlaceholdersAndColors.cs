@@ -241,8 +241,8 @@ internal static unsafe uint GetModifiedColor(uint rgb, DocumentFormat.OpenXml.Op
             L = L * ((D.Shade)Modifier).Val.Value / 100000.0;
     }
     L = Math.Min(1, Math.Max(0, L));
-    // GetHSLFromAttributeValues takes the hue in 60000ths of a degree, the rest in thousandths.
-    return GetHSLFromAttributeValues(H * 21600000, S * 100000, L * 100000, 1);
+    // GetRGBFromHSLValues takes the hue in 60000ths of a degree, the rest in thousandths.
+    return GetRGBFromHSLValues(H * 21600000, S * 100000, L * 100000, 1);
 }
 
 /// <summary>

@@ -1056,7 +1056,7 @@ internal static unsafe void GetBrushFromBGFillRef(PptxWindows.Pptx Pptx, Documen
 	}
 
 	if (BgFillRef.HslColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.HueValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.SatValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.LumValue),
@@ -1114,7 +1114,7 @@ internal static unsafe void GetBrushFromFillRef(PptxWindows.Pptx Pptx, DocumentF
 	}
 
 	if (FillRef.HslColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.HueValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.SatValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.LumValue),
@@ -1166,7 +1166,7 @@ internal static unsafe void DrawFromGradFilling(PptxWindows.Pptx Pptx, DocumentF
 	{
 		((int*)pMyPptxBrush)[1] = 0;
 		if (gradStop.HslColor != null)
-			((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+			((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.HueValue),
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.SatValue),
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.LumValue),
@@ -1314,7 +1314,7 @@ internal static unsafe void DrawFromPatFilling(PptxWindows.Pptx Pptx, DocumentFo
 internal static uint GetRGBFromColorType(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.ColorType ClrType)
 {
 	if (ClrType.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.LumValue),
@@ -1354,7 +1354,7 @@ internal static unsafe void DrawFromSolidFilling(PptxWindows.Pptx Pptx, Document
 	DocumentFormat.OpenXml.Drawing.HslColor HSLColor;
 	HSLColor = SolidFilling.GetFirstChild<DocumentFormat.OpenXml.Drawing.HslColor>();
 	if (HSLColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.LumValue),
@@ -1427,7 +1427,7 @@ internal static unsafe void DrawFromSolidFilling(PptxWindows.Pptx Pptx, Document
 	}
 }
 
-internal static uint GetHSLFromAttributeValues(double H, double S, double L, double A)
+internal static uint GetRGBFromHSLValues(double H, double S, double L, double A)
 {
 	// The raw attribute values are scaled to 0..1: hue from 60000ths of a degree (0 to 21600000),
 	// saturation and lightness from thousandths of a percent (0 to 100000).
@@ -1745,7 +1745,7 @@ internal static unsafe void ConvertRGBtoHSL(uint rgb, double* pH, double* pS, do
 internal static uint GetRGBFromThemeColor(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.Color2Type Clr2Type)
 {
 	if (Clr2Type.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.HueValue),
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.SatValue),
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.LumValue),
@@ -1792,7 +1792,7 @@ internal static uint GetRGBFromThemeColor(PptxWindows.Pptx Pptx, DocumentFormat.
 internal static uint GetRGBFromClrType(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.ColorType ClrType)
 {
 	if (ClrType.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.LumValue),
