@@ -67,7 +67,6 @@ internal static unsafe int GetPPTFlg(char* pszFileName)
 /// </summary>
 internal static unsafe int PPTRemovePrinterPart(char* pszFileName)
 {
-    Exception exception = null;
 	System.IO.MemoryStream str = new System.IO.MemoryStream();
 	string InFileName = new string(pszFileName);
 
@@ -83,8 +82,7 @@ internal static unsafe int PPTRemovePrinterPart(char* pszFileName)
         // If the bytes are not a valid package, the method returns -9 and the file on disk is left
         // untouched.
         pkg = Package.Open(str, FileMode.Open, FileAccess.ReadWrite);
-	} catch (Exception ex) {
-        exception = ex;
+	} catch (Exception) {
         fs.Close();
         return -9;
 	}
@@ -168,7 +166,7 @@ internal static unsafe int GetInformation(_INFODISPATCH* pDispatch, char* pszFil
         *pnTotalPages = _PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements.Count;
 
         // Get dimensions
-        if (*&((int*)pLoadOptions)[0] != 0)
+        if (((int*)pLoadOptions)[0] != 0)
         {
             *pnWidth = (int)((_PptxObj.Options.uXResolution) * ((double*)pLoadOptions)[1] + 0.5);
             *pnHeight = (int)((_PptxObj.Options.uYResolution) * ((double*)pLoadOptions)[2] + 0.5);
@@ -227,7 +225,7 @@ internal static unsafe int LoadFile(_LOADDISPATCH* pDispatch, char* pszFileName,
         // The page number in option field 6 is 1-based. A value of 0 or one past the slide count
         // throws and is reported as -9. This path also dereferences the option pointer without a
         // null check.
-        _PptxObj.MyPptxSlide.PptxSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements[*&((int*)pLoadOptions)[6] - 1]).RelationshipId);
+        _PptxObj.MyPptxSlide.PptxSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)_PptxObj.PptxDoc.PresentationPart.GetPartById(((DocumentFormat.OpenXml.Presentation.SlideId)_PptxObj.PptxDoc.PresentationPart.Presentation.SlideIdList.ChildElements[((int*)pLoadOptions)[6] - 1]).RelationshipId);
         // The slide master is the one the slide's layout belongs to.
         _PptxObj.MyPptxSlide.PptxSlideMasterPart = _PptxObj.MyPptxSlide.PptxSlidePart.SlideLayoutPart.SlideMasterPart;
 
@@ -268,9 +266,9 @@ internal static unsafe void SetPassedOptions(PptxWindows.PptxOptions DestOptions
         // The block is read by index: int 0 is the enable flag, doubles 1 and 2 are the page width
         // and height, and ints 6 to 8 are the page number and resolutions. The struct layout must
         // keep these offsets.
-        DestOptions.bEnabled = *&((int*)pSrcOptions)[0];
-        DestOptions.dPageWidth = *&((double*)pSrcOptions)[1];
-        DestOptions.dPageHeight = *&((double*)pSrcOptions)[2];
+        DestOptions.bEnabled = ((int*)pSrcOptions)[0];
+        DestOptions.dPageWidth = ((double*)pSrcOptions)[1];
+        DestOptions.dPageHeight = ((double*)pSrcOptions)[2];
         DestOptions.uPageNumber = (uint)(((int*)pSrcOptions)[6]);
         DestOptions.uXResolution = (uint)(((int*)pSrcOptions)[7]);
         DestOptions.uYResolution = (uint)(((int*)pSrcOptions)[8]);
@@ -366,13 +364,13 @@ internal static unsafe void GetRect2DimensionsFromSpPr(PptxWindows.Pptx Pptx, Pp
 {
     long lOffset, lExtentY, lExtentX;	// Shape Offsets and Extents
 
-    lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.Y));
+    lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.Y);
     ((double*)rcDimensions)[1] = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;
-    lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.X));
+    lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Offset.X);
     ((double*)rcDimensions)[0] = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;
-    lExtentX = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cx));			// EMU
+    lExtentX = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cx);			// EMU
     ((double*)rcDimensions)[2] = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels
-    lExtentY = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cy));			// EMU
+    lExtentY = DocumentFormat.OpenXml.Int64Value.ToInt64(SpProperties.Transform2D.Extents.Cy);			// EMU
     ((double*)rcDimensions)[3] = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 }
 
@@ -404,32 +402,32 @@ internal static int GetGroupSpDimensions(PptxWindows.Pptx Pptx, DocumentFormat.O
         {
             long lOffset, lExtentY, lExtentX;	// Shape Offsets and Extents
 
-            lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.Y));
+            lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.Y);
             GrpSpDimensions.Top = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;			// pixels;
-            lOffset = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.X));
+            lOffset = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Offset.X);
             GrpSpDimensions.Left = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;			// pixels;
-            lExtentX = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cx));				// EMU	
+            lExtentX = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cx);				// EMU	
             GrpSpDimensions.Width = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels;
-            lExtentY = Convert.ToInt64(DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cy));			// EMU
+            lExtentY = DocumentFormat.OpenXml.Int64Value.ToInt64(GrpSpprops.TransformGroup.Extents.Cy);			// EMU
             GrpSpDimensions.Height = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 
             DocumentFormat.OpenXml.OpenXmlAttribute prop;
             // The child offset and extents are read as raw attributes and parsed with Convert. A
             // missing attribute throws from prop.Value.
             prop = GrpSpprops.TransformGroup.ChildOffset.GetAttribute("y", "");
-            lOffset = Convert.ToInt64(Convert.ToInt64(prop.Value));
+            lOffset = Convert.ToInt64(prop.Value);
             GrpSpChDimensions.Top = ((int)Pptx.Options.uYResolution) * lOffset / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildOffset.GetAttribute("x", "");
-            lOffset = Convert.ToInt64(Convert.ToInt64(prop.Value));
+            lOffset = Convert.ToInt64(prop.Value);
             GrpSpChDimensions.Left = ((int)Pptx.Options.uXResolution) * lOffset / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildExtents.GetAttribute("cx", "");
-            lExtentX = Convert.ToInt64(Convert.ToInt64(prop.Value));				// EMU
+            lExtentX = Convert.ToInt64(prop.Value);				// EMU
             GrpSpChDimensions.Width = ((int)Pptx.Options.uXResolution) * lExtentX / 914400.0;			// pixels;
 
             prop = GrpSpprops.TransformGroup.ChildExtents.GetAttribute("cy", "");
-            lExtentY = Convert.ToInt64(Convert.ToInt64(prop.Value));			// EMU
+            lExtentY = Convert.ToInt64(prop.Value);			// EMU
             GrpSpChDimensions.Height = ((int)Pptx.Options.uYResolution) * lExtentY / 914400.0;			// pixels;
 
             return 1;
@@ -479,8 +477,8 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			// GetSizeFromPPT returning 1 means the shape supplied its own size.
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			// GetSizeFromMaster returning 1 means the master supplied the size.
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -501,7 +499,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -546,7 +544,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
 				((double*)pMyShape)[8] = pMyPlaceholder.Height;
 				return;
 			}
-			if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
+			if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) == 1)
 				return;
 			((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.15;
 			((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.7;
@@ -620,7 +618,7 @@ internal static unsafe void GetPlaceHolderAttributes(PptxWindows.Pptx Pptx, Pptx
             ((double*)pMyShape)[7] = pMyPlaceholder.Width;
             ((double*)pMyShape)[8] = pMyPlaceholder.Height;
         }
-        else if (GetSizeFromPPT(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) != 1)
+        else if (GetSizeFromMaster(Pptx, pMyShape, GrpSpDimensions, GrpSpChDimensions, bIsGroupShape) != 1)
         {
             ((double*)pMyShape)[5] = Pptx.MyPptxSlide.nWidth * 0.054;
             ((double*)pMyShape)[7] = Pptx.MyPptxSlide.nWidth * 0.892;
@@ -675,7 +673,7 @@ internal static unsafe int ProcessPicture(DocumentFormat.OpenXml.Presentation.Pi
     bilevel = Pict.BlipFill.Blip.GetFirstChild<DocumentFormat.OpenXml.Drawing.BiLevel>();
 
     int nCont = 0, nBrig = 0;
-    int bHavaEffect = 0;
+    int bHasEffect = 0;
     if (lumEff != null)
     {
         if (lumEff.Brightness != null)
@@ -683,14 +681,14 @@ internal static unsafe int ProcessPicture(DocumentFormat.OpenXml.Presentation.Pi
             // Brightness and contrast go from -100000..100000 to -1000..1000. For example, 20000
             // gives 200.
             nBrig = ((DocumentFormat.OpenXml.Int32Value.ToInt32(lumEff.Brightness) + 100000) * 2000 / 200000 - 1000);
-            bHavaEffect = 1;
+            bHasEffect = 1;
         }
         if (lumEff.Contrast != null)
         {
             nCont = ((DocumentFormat.OpenXml.Int32Value.ToInt32(lumEff.Contrast) + 100000) * 2000 / 200000 - 1000);
-            bHavaEffect = 1;
+            bHasEffect = 1;
         }
-        if (bHavaEffect != 0)
+        if (bHasEffect != 0)
         {
             nRet = L_ContBrightIntBitmap(pBitmap, nCont, nBrig, 0, 0);
             if (nRet < 0)
@@ -754,20 +752,17 @@ internal static double GetEllipseAngle(double xRadius, double yRadius, double dA
 		System.Math.Abs(dCompareAngle - 180) > 0.0001 &&
 		System.Math.Abs(dCompareAngle - 270) > 0.0001)
 	{
-		double dTempAngle;
-		dTempAngle = dCompareAngle;
-
 		// The atan result lies in -90..90. Negative values are moved up by 90, and the quadrant
 		// offset below restores the sector.
-		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dTempAngle * System.Math.PI / 180.0))) * (xRadius / yRadius)) * 180.0 / System.Math.PI));
+		dRetAngle = ((float)(System.Math.Atan(System.Math.Tan((double)((float)(dCompareAngle * System.Math.PI / 180.0))) * (xRadius / yRadius)) * 180.0 / System.Math.PI));
 		if (dRetAngle < 0)
 			dRetAngle += 90;
 
-		if (dTempAngle > 270)
+		if (dCompareAngle > 270)
 			dRetAngle += 270;
-		else if (dTempAngle > 180)
+		else if (dCompareAngle > 180)
 			dRetAngle += 180;
-		else if (dTempAngle > 90)
+		else if (dCompareAngle > 90)
 			dRetAngle += 90;
 
 		dRetAngle += dOffset;
@@ -783,7 +778,7 @@ internal static double GetEllipseAngle(double xRadius, double yRadius, double dA
 /// This reads a "val N" guide formula and returns N. Any other formula gives -1. A "val" with no
 /// number after it throws.
 /// </summary>
-internal static unsafe int GetSize(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, string FormulaString)
+internal static unsafe int ParseFormulaValue(PptxWindows.Pptx Pptx, PptxWindows._MYSHAPE* pMyShape, string FormulaString)
 {
 	string[] stringArray;
 	char[] charArray = new char[1];
@@ -806,8 +801,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 {
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	Style = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = grpSpPr.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -843,7 +838,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 				{
 					// A style fill reference applies only when a preset geometry is present and is
 					// not an arc. Otherwise the brush gets colour -1 and slot 1 set to 0.
-					if (Style != null && Style.FillReference != null && CustGeom != null && CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
+					if (Style != null && Style.FillReference != null && PrstGeom != null && PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
 					{
 						GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 					}
@@ -867,8 +862,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	DocumentFormat.OpenXml.Presentation.ShapeProperties ShapeProperty = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeProperties>();
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	Style = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -910,7 +905,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 					}
 					else
 					{
-						if (Style != null && Style.FillReference != null && CustGeom != null && CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
+						if (Style != null && Style.FillReference != null && PrstGeom != null && PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc)
 						{
 							GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 						}
@@ -936,8 +931,8 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	DocumentFormat.OpenXml.Presentation.ShapeStyle Style;
 	DocumentFormat.OpenXml.Presentation.ShapeProperties ShapeProperty = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeProperties>();
 	Style = Sp.GetFirstChild<DocumentFormat.OpenXml.Presentation.ShapeStyle>();
-	DocumentFormat.OpenXml.Drawing.PresetGeometry CustGeom;
-	CustGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
+	DocumentFormat.OpenXml.Drawing.PresetGeometry PrstGeom;
+	PrstGeom = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.PresetGeometry>();
 	DocumentFormat.OpenXml.Drawing.NoFill NoFilling;
 	NoFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.NoFill>();
 	DocumentFormat.OpenXml.Drawing.PatternFill PatFilling;
@@ -948,8 +943,6 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 	GradFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.GradientFill>();
 	DocumentFormat.OpenXml.Drawing.GroupFill GroupFilling;
 	GroupFilling = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.GroupFill>();
-	DocumentFormat.OpenXml.Drawing.Outline Line;
-	Line = ShapeProperty.GetFirstChild<DocumentFormat.OpenXml.Drawing.Outline>();
 					
 	if (GroupFilling != null && grpSpPr != null)
 	{
@@ -1004,7 +997,7 @@ internal static unsafe void GetBrushFromSpPr(PptxWindows.Pptx Pptx, DocumentForm
 							// Unlike the connector and group variants, a style fill applies here
 							// even with no preset geometry. Only arcs are excluded.
 							if (Style != null && Style.FillReference != null &&
-								(CustGeom == null || CustGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc))
+								(PrstGeom == null || PrstGeom.Preset.Value != DocumentFormat.OpenXml.Drawing.ShapeTypeValues.Arc))
 							{
 								GetBrushFromFillRef(Pptx, Style.FillReference, pMyPptxBrush);
 								((int*)pMyPptxBrush)[4] = 1;
@@ -1063,7 +1056,7 @@ internal static unsafe void GetBrushFromBGFillRef(PptxWindows.Pptx Pptx, Documen
 	}
 
 	if (BgFillRef.HslColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.HueValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.SatValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(BgFillRef.HslColor.LumValue),
@@ -1121,7 +1114,7 @@ internal static unsafe void GetBrushFromFillRef(PptxWindows.Pptx Pptx, DocumentF
 	}
 
 	if (FillRef.HslColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.HueValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.SatValue),
 						DocumentFormat.OpenXml.Int32Value.ToInt32(FillRef.HslColor.LumValue),
@@ -1156,7 +1149,7 @@ internal static unsafe int GetSolidFillAlpha(DocumentFormat.OpenXml.OpenXmlEleme
 	SolidAlpha = element.GetFirstChild<DocumentFormat.OpenXml.Drawing.Alpha>();
 	if (SolidAlpha != null)
 	{
-        *(sbyte*)AlphaVal = (sbyte)((byte)(DocumentFormat.OpenXml.Int32Value.ToInt32(SolidAlpha.Val) / 100000.0 * 255.0));
+        *AlphaVal = (byte)(DocumentFormat.OpenXml.Int32Value.ToInt32(SolidAlpha.Val) / 100000.0 * 255.0);
 	}
 
     *((int*)rgb) = ((((redramy << 8) | Greenramy) << 8) | Blueramy);
@@ -1173,7 +1166,7 @@ internal static unsafe void DrawFromGradFilling(PptxWindows.Pptx Pptx, DocumentF
 	{
 		((int*)pMyPptxBrush)[1] = 0;
 		if (gradStop.HslColor != null)
-			((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+			((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.HueValue),
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.SatValue),
 				DocumentFormat.OpenXml.Int32Value.ToInt32(gradStop.HslColor.LumValue),
@@ -1321,7 +1314,7 @@ internal static unsafe void DrawFromPatFilling(PptxWindows.Pptx Pptx, DocumentFo
 internal static uint GetRGBFromColorType(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.ColorType ClrType)
 {
 	if (ClrType.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.LumValue),
@@ -1361,7 +1354,7 @@ internal static unsafe void DrawFromSolidFilling(PptxWindows.Pptx Pptx, Document
 	DocumentFormat.OpenXml.Drawing.HslColor HSLColor;
 	HSLColor = SolidFilling.GetFirstChild<DocumentFormat.OpenXml.Drawing.HslColor>();
 	if (HSLColor != null)
-		((int*)pMyPptxBrush)[2] = (int)GetHSLFromAttributeValues(
+		((int*)pMyPptxBrush)[2] = (int)GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(HSLColor.LumValue),
@@ -1434,7 +1427,7 @@ internal static unsafe void DrawFromSolidFilling(PptxWindows.Pptx Pptx, Document
 	}
 }
 
-internal static uint GetHSLFromAttributeValues(double H, double S, double L, double A)
+internal static uint GetRGBFromHSLValues(double H, double S, double L, double A)
 {
 	// The raw attribute values are scaled to 0..1: hue from 60000ths of a degree (0 to 21600000),
 	// saturation and lightness from thousandths of a percent (0 to 100000).
@@ -1749,10 +1742,10 @@ internal static unsafe void ConvertRGBtoHSL(uint rgb, double* pH, double* pS, do
 	}
 }
 
-internal static uint GetRGBFromPreset(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.Color2Type Clr2Type)
+internal static uint GetRGBFromThemeColor(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.Color2Type Clr2Type)
 {
 	if (Clr2Type.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.HueValue),
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.SatValue),
 					DocumentFormat.OpenXml.Int32Value.ToInt32(Clr2Type.HslColor.LumValue),
@@ -1799,7 +1792,7 @@ internal static uint GetRGBFromPreset(PptxWindows.Pptx Pptx, DocumentFormat.Open
 internal static uint GetRGBFromClrType(PptxWindows.Pptx Pptx, DocumentFormat.OpenXml.Drawing.ColorType ClrType)
 {
 	if (ClrType.HslColor != null)
-		return GetHSLFromAttributeValues(
+		return GetRGBFromHSLValues(
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.HueValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.SatValue),
 			DocumentFormat.OpenXml.Int32Value.ToInt32(ClrType.HslColor.LumValue),
@@ -1841,7 +1834,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 	ParagProperties = null;
 	ListStyl = null;
 	
-	if ((int)Pptx.bIsPlaceholder == 0)
+	if (Pptx.bIsPlaceholder == 0)
 	{
 		if (Preps.DefaultTextStyle != null)
 		{
@@ -1949,7 +1942,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 		}
 	}
 					
-	int DoCopyLayout = 0;
+	int bUseMasterListStyle = 0;
 	DocumentFormat.OpenXml.Presentation.Shape LayoutShape;
 
 	if (Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
@@ -1967,9 +1960,9 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
                 LayoutShape = Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape;
                 if (LayoutShape != null && LayoutShape.TextBody != null && Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape.TextBody.ListStyle != null)
 				{
-					// A body placeholder prefers the list style returned by GetTitleListStyle and
+					// A body placeholder prefers the list style returned by GetLayoutListStyleByIndex and
 					// falls back to the layout's body list style.
-					ListStyl = GetTitleListStyle(Pptx, PptxShape);
+					ListStyl = GetLayoutListStyleByIndex(Pptx, PptxShape);
 					if (ListStyl == null)
 					{
 						ListStyl = Pptx.MyPptxSlide.Placeholders.PhBody.LayoutShape.TextBody.ListStyle;
@@ -2062,12 +2055,12 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
 			// If the layout list style has no entry for this level, the master placeholder's list
 			// style is consulted for it.
 			if(ParagProperties != null)
-				DoCopyLayout = 0;			
+				bUseMasterListStyle = 0;			
 			else
-				DoCopyLayout = 1;
+				bUseMasterListStyle = 1;
 
 			CopyParagraphProperties(MyParagProp, ParagProperties);							// copy placeholder list style from layout
-                if(DoCopyLayout == 1 && Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
+                if(bUseMasterListStyle == 1 && Pptx.bIsPlaceholder != 0 && Pptx.CurrentPlaceholder.Type != null)
                 {
                     switch (Pptx.CurrentPlaceholder.Type.Value)
                     {
@@ -2082,7 +2075,7 @@ internal static void SetParagraphProperty(PptxWindows.Pptx Pptx, DocumentFormat.
                             LayoutShape = Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape;
                             if (LayoutShape != null && LayoutShape.TextBody != null && Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape.TextBody.ListStyle != null)
                             {
-                                ListStyl = GetTitleListStyle(Pptx, PptxShape);
+                                ListStyl = GetLayoutListStyleByIndex(Pptx, PptxShape);
                                 if (ListStyl == null)
                                 {
                                     ListStyl = Pptx.MyPptxSlide.MasterPlaceholders.PhBody.LayoutShape.TextBody.ListStyle;
@@ -2313,13 +2306,13 @@ internal static unsafe int GetLEADBaseElementType(DocumentFormat.OpenXml.OpenXml
 {
 	if ((Element as DocumentFormat.OpenXml.Presentation.Shape) != null)
 	{
-		*(int*)ElementType = 0;
+		*ElementType = PptxWindows._PPTX_ELEMENT_TYPE.PPTX_ELEMENT_SHAPE;
 		return 1;
 	}
 
 	if ((Element as DocumentFormat.OpenXml.Presentation.ConnectionShape) != null)
 	{
-		*(int*)ElementType = 1;
+		*ElementType = PptxWindows._PPTX_ELEMENT_TYPE.PPTX_ELEMENT_CONNECTOR;
 		return 1;
 	}
 	return 0;
@@ -2357,11 +2350,11 @@ internal static unsafe void rotatePoint(double cx, double cy, float angle, L_POI
 /// </summary>
 internal static unsafe void initializeIdentityMatrix(double* matrix)
 {
-	((double*)matrix)[0] = 1.000000;
-	((double*)matrix)[1] = matrix[2] = matrix[3] = 0.0;
-	((double*)matrix)[4] = 1.000000;
-	((double*)matrix)[5] = matrix[6] = matrix[7] = 0.0;
-	((double*)matrix)[8] = 1.000000;
+	matrix[0] = 1.000000;
+	matrix[1] = matrix[2] = matrix[3] = 0.0;
+	matrix[4] = 1.000000;
+	matrix[5] = matrix[6] = matrix[7] = 0.0;
+	matrix[8] = 1.000000;
 } 
 
 /// <summary>
