@@ -443,7 +443,7 @@ internal partial class Module1
             else
             {
                 style = null;
-                DResult = kn(Xlsx, strRange, nColOff, nRowOff, ref style, nCellIndx);
+                DResult = EvaluateExpression(Xlsx, strRange, nColOff, nRowOff, ref style, nCellIndx);
                 if (style != "CellNotExist")
                 {
                     pDoubleArray = pArray + nNextAssign;
@@ -611,7 +611,7 @@ internal partial class Module1
         int nCloseBrace = strFormula.IndexOf(")");
         strFormula = strFormula.Substring(0, nCloseBrace + 1);
         
-        double dResult = kn(Xlsx, strFormula, colOff, rowOff, ref resStr, nIndex);
+        double dResult = EvaluateExpression(Xlsx, strFormula, colOff, rowOff, ref resStr, nIndex);
         
         str = str.Remove(nFormula, nCloseBrace + 1);
         str = str.Insert(nFormula, Convert.ToString(dResult, Xlsx.culture));
@@ -663,8 +663,8 @@ internal partial class Module1
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 2, cond.Length - 2 - nComma);
         
-        double dLeft = kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex);
-        double dRight = kn(Xlsx, afterComma, colOff, rowOff, ref resRight, nIndex);
+        double dLeft = EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex);
+        double dRight = EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resRight, nIndex);
 
         if ((resLeft != null && resLeft == "Error") || (resRight != null && resRight == "Error"))
             return 0;
@@ -683,8 +683,8 @@ internal partial class Module1
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 1, cond.Length - nComma - 1);
         if (afterComma.StartsWith("="))
-            return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) >= kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
-        return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) > kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
+            return EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) >= EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
+        return EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) > EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
     }
 
     if (cond.Contains("<"))
@@ -693,8 +693,8 @@ internal partial class Module1
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 1, cond.Length - nComma - 1);
         if (afterComma.StartsWith("="))
-            return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) <= kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
-        return kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) < kn(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
+            return EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) <= EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
+        return EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex) < EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resLeft, nIndex) ? 1 : 0;
     }
 
     if (cond.Contains("="))
@@ -703,8 +703,8 @@ internal partial class Module1
         string beforeComma = cond.Substring(0, nComma);
         string afterComma = cond.Substring(nComma + 1, cond.Length - nComma - 1);
 
-        double dLeft = kn(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex);
-        double dRight = kn(Xlsx, afterComma, colOff, rowOff, ref resRight, nIndex);
+        double dLeft = EvaluateExpression(Xlsx, beforeComma, colOff, rowOff, ref resLeft, nIndex);
+        double dRight = EvaluateExpression(Xlsx, afterComma, colOff, rowOff, ref resRight, nIndex);
 
         if ((resLeft != null && resLeft == "Error") || (resRight != null && resRight == "Error"))
             return 0;
@@ -738,7 +738,7 @@ internal partial class Module1
         return 0;
     }
 
-    return kn(Xlsx, cond, colOff, rowOff, ref resLeft, nIndex) != 0.0 ? 1 : 0;
+    return EvaluateExpression(Xlsx, cond, colOff, rowOff, ref resLeft, nIndex) != 0.0 ? 1 : 0;
 }
 
     internal static string SelectIfBranch(XlsxWindows.XlsxReader Xlsx, string str, int colOff, int rowOff, int nIndex)
@@ -892,7 +892,7 @@ internal partial class Module1
             }
             else
             {
-                result = kn(Xlsx, formulaText, colOff, rowOff, ref resStr, nIndex);
+                result = EvaluateExpression(Xlsx, formulaText, colOff, rowOff, ref resStr, nIndex);
             }
         }
 

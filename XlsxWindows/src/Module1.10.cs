@@ -173,7 +173,7 @@ partial class Module1
 
         if (1 == hr)
         {
-            hr = FirstFailingCheck(Xlsx, MySheet, engineDispatch);
+            hr = DrawTableOutlines(Xlsx, MySheet, engineDispatch);
         }
 
         for (i = 0; i < MySheet.SortedCells.Count && 1 == hr; i++)

@@ -144,8 +144,8 @@ partial class Module1
             nRemainingDays = ((pDateTime->_wYear % 4 != 0) ? 365 : 366);
         }
 
-        pDateTime->_bMonth = gm(pDateTime->_wYear, nRemainingDays);
-        pDateTime->_bDay = gn(pDateTime->_wYear, nRemainingDays);
+        pDateTime->_bMonth = GetMonthFromDayOfYear(pDateTime->_wYear, nRemainingDays);
+        pDateTime->_bDay = GetDayFromDayOfYear(pDateTime->_wYear, nRemainingDays);
 
         // The fractional day is turned into seconds. The tiny offset is subtracted first, before
         // the value is scaled. For example, 0.5 gives 43200 seconds, which is 12:00:00.
@@ -335,7 +335,7 @@ partial class Module1
         if (nNewCount > 1)
         {
             uint lNewSize = (uint)nNewCount * uStrucSize;
-            pItems = hq(pItems, lNewSize);
+            pItems = ResizeMemoryBlock(pItems, lNewSize);
         }
 
         if (null != pItems)
@@ -891,15 +891,15 @@ partial class Module1
             MySheet.bParseExtList = 1;
         }
 
-        lb(Xlsx, MySheet);
+        LoadSheetDefaults(Xlsx, MySheet);
 
         LoadMergedCells(Xlsx, MySheet);
 
         ComputeSheetBounds(Xlsx, MySheet);
 
-        jl(Xlsx, MySheet);
+        ComputeSheetSize(Xlsx, MySheet);
 
-        iu(Xlsx, nSheetNo, MySheet);
+        ComputeSheetPages(Xlsx, nSheetNo, MySheet);
 
         return 1;
     }

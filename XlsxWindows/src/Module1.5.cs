@@ -773,7 +773,7 @@ partial class Module1
 
     }
 
-    internal static unsafe int FirstFailingCheck(
+    internal static unsafe int DrawTableOutlines(
         XlsxWindows.XlsxReader Xlsx,
         XlsxWindows.MyWorksheet MySheet,
         RasterDrawing.Engine* engineDispatch        

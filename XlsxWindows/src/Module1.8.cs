@@ -98,7 +98,7 @@ partial class Module1
     }
 
     /// <summary>
-    /// Frees the page array that iu allocated for each loaded sheet.
+    /// Frees the page array that ComputeSheetPages allocated for each loaded sheet.
     /// </summary>
     internal static unsafe void FreeSheetPages(MyWorksheet[] MySheets)
     {
@@ -170,7 +170,7 @@ partial class Module1
     /// <summary>
     /// Resizes a block of the host's local memory; a null block is allocated anew.
     /// </summary>
-    internal static unsafe void* hq(void* pItems, uint uNewSize)
+    internal static unsafe void* ResizeMemoryBlock(void* pItems, uint uNewSize)
     {
         return L_LocalRealloc(pItems, uNewSize, 0, null);
     }
@@ -179,7 +179,7 @@ partial class Module1
     /// The month, 1 to 12, of a 1-based day of the year. Every fourth year is a leap year, as in
     /// ConvertToDateTime, so 1900 has a 29 February as spreadsheets count it.
     /// </summary>
-    internal static int gm(int nYear, int nDayOfYear)
+    internal static int GetMonthFromDayOfYear(int nYear, int nDayOfYear)
     {
         int nMonth = 1;
         while (nMonth < 12 && nDayOfYear > DaysInMonth(nYear, nMonth))
@@ -192,11 +192,11 @@ partial class Module1
     }
 
     /// <summary>
-    /// The day of the month of a 1-based day of the year; see gm.
+    /// The day of the month of a 1-based day of the year; see GetMonthFromDayOfYear.
     /// </summary>
-    internal static int gn(int nYear, int nDayOfYear)
+    internal static int GetDayFromDayOfYear(int nYear, int nDayOfYear)
     {
-        int nLastMonth = gm(nYear, nDayOfYear);
+        int nLastMonth = GetMonthFromDayOfYear(nYear, nDayOfYear);
         for (int nMonth = 1; nMonth < nLastMonth; nMonth++)
         {
             nDayOfYear -= DaysInMonth(nYear, nMonth);
@@ -219,7 +219,7 @@ partial class Module1
     /// Sheet defaults from the workbook: the built-in number formats, the default cell format (the
     /// first cellXfs entry) and a white background.
     /// </summary>
-    internal static void lb(XlsxReader Xlsx, MyWorksheet MySheet)
+    internal static void LoadSheetDefaults(XlsxReader Xlsx, MyWorksheet MySheet)
     {
         MySheet.DefaultCellFormats = CreateBuiltInCellFormats();
         MySheet.clBackColor = 0xFFFFFFFF;
@@ -235,7 +235,7 @@ partial class Module1
     /// The sheet's size in pixels: the columns and rows from the first to the last that hold
     /// cells, pictures or tables, from a top-left of 0,0.
     /// </summary>
-    internal static void jl(XlsxReader Xlsx, MyWorksheet MySheet)
+    internal static void ComputeSheetSize(XlsxReader Xlsx, MyWorksheet MySheet)
     {
         MyCellBounds Bounds = MySheet.MySheetBounds.TotalSheetBounds;
 
@@ -260,7 +260,7 @@ partial class Module1
     /// spreadsheet prints by default. The pages go to the sheet's page array (freed by
     /// FreeSheetPages): each holds its offset and the extent of the columns and rows on it.
     /// </summary>
-    internal static unsafe void iu(XlsxReader Xlsx, int nSheetNo, MyWorksheet MySheet)
+    internal static unsafe void ComputeSheetPages(XlsxReader Xlsx, int nSheetNo, MyWorksheet MySheet)
     {
         int nPageWidth, nPageHeight;
         MyCellBounds Bounds = MySheet.MySheetBounds.TotalSheetBounds;
@@ -280,7 +280,7 @@ partial class Module1
 
         _PAGEINFO PageInfo;
         int nNumPages = 0;
-        _PAGEINFO* pPages = (_PAGEINFO*)hq(null, (uint)sizeof(_PAGEINFO));
+        _PAGEINFO* pPages = (_PAGEINFO*)ResizeMemoryBlock(null, (uint)sizeof(_PAGEINFO));
         foreach (double[] Columns in SplitIntoBands(ColumnWidths, nPageWidth))
         {
             foreach (double[] Rows in SplitIntoBands(RowHeights, nPageHeight))
@@ -532,7 +532,7 @@ partial class Module1
     /// COLUMN, TODAY, NOW, DATEDIF, CONCATENATE, AND, OR, IF and IFERROR. Text it cannot read
     /// gives 0 with resStr "Error"; a division by zero throws, which IFERROR catches.
     /// </summary>
-    internal static unsafe double kn(XlsxReader Xlsx, string strFormula, int colOff, int rowOff, ref string resStr, int nIndex)
+    internal static unsafe double EvaluateExpression(XlsxReader Xlsx, string strFormula, int colOff, int rowOff, ref string resStr, int nIndex)
     {
         string str = strFormula.Trim();
         string strLeft = null, strRight = null;
@@ -551,7 +551,7 @@ partial class Module1
         // An expression wholly in brackets is its inside; text wholly in quotes is a literal.
         if ('(' == str[0] && FindClosingBracket(str, 0) == str.Length - 1)
         {
-            return kn(Xlsx, str.Substring(1, str.Length - 2), colOff, rowOff, ref resStr, nIndex);
+            return EvaluateExpression(Xlsx, str.Substring(1, str.Length - 2), colOff, rowOff, ref resStr, nIndex);
         }
 
         if ('"' == str[0] && str.IndexOf('"', 1) == str.Length - 1)
@@ -606,12 +606,12 @@ partial class Module1
                     }
 
                 case "INT":
-                    return Math.Floor(kn(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex));
+                    return Math.Floor(EvaluateExpression(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex));
 
                 case "MOD":
                     {
-                        double dNumber = kn(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex);
-                        double dDivisor = kn(Xlsx, Args[1], colOff, rowOff, ref strRight, nIndex);
+                        double dNumber = EvaluateExpression(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex);
+                        double dDivisor = EvaluateExpression(Xlsx, Args[1], colOff, rowOff, ref strRight, nIndex);
                         if (0 == dDivisor)
                         {
                             throw new DivideByZeroException();
@@ -632,7 +632,7 @@ partial class Module1
                     return EvaluateAddSubtractFormula(str);
 
                 case "DATEDIF":
-                    return EvaluateDateDif(kn(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex), kn(Xlsx, Args[1], colOff, rowOff, ref strRight, nIndex), Args[2].Trim().Trim('"').ToUpperInvariant());
+                    return EvaluateDateDif(EvaluateExpression(Xlsx, Args[0], colOff, rowOff, ref strLeft, nIndex), EvaluateExpression(Xlsx, Args[1], colOff, rowOff, ref strRight, nIndex), Args[2].Trim().Trim('"').ToUpperInvariant());
 
                 case "CONCATENATE":
                     {
@@ -640,7 +640,7 @@ partial class Module1
                         foreach (string strArg in Args)
                         {
                             string strPart = null;
-                            dValue = kn(Xlsx, strArg, colOff, rowOff, ref strPart, nIndex);
+                            dValue = EvaluateExpression(Xlsx, strArg, colOff, rowOff, ref strPart, nIndex);
                             strResult += (null == strPart) ? Convert.ToString(dValue, Xlsx.culture) : ("CellNotExist" == strPart) ? "" : strPart;
                         }
                         resStr = strResult;
@@ -679,8 +679,8 @@ partial class Module1
             }
             if (nOperator > 0)
             {
-                double dLeft = kn(Xlsx, str.Substring(0, nOperator), colOff, rowOff, ref strLeft, nIndex);
-                double dRight = kn(Xlsx, str.Substring(nOperator + 1), colOff, rowOff, ref strRight, nIndex);
+                double dLeft = EvaluateExpression(Xlsx, str.Substring(0, nOperator), colOff, rowOff, ref strLeft, nIndex);
+                double dRight = EvaluateExpression(Xlsx, str.Substring(nOperator + 1), colOff, rowOff, ref strRight, nIndex);
                 switch (str[nOperator])
                 {
                     case '+': return dLeft + dRight;
@@ -698,7 +698,7 @@ partial class Module1
 
         if ('-' == str[0] || '+' == str[0])
         {
-            dValue = kn(Xlsx, str.Substring(1), colOff, rowOff, ref resStr, nIndex);
+            dValue = EvaluateExpression(Xlsx, str.Substring(1), colOff, rowOff, ref resStr, nIndex);
             return ('-' == str[0]) ? -dValue : dValue;
         }
 
