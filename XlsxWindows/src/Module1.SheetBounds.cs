@@ -100,11 +100,11 @@ internal partial class Module1
                             {
                                 if (Xlsx.bDrawNoneSavedCells != 0)    //绘制样式定义过而没有保存的表格
                                 {
-                                    int ii = GetRowStyleIndex(MySheet, (int)AdObj.uRow, AdObj.uCol);
-                                    if ((IsUnstyledFormat(Xlsx, ii) == 0) && 
+                                    int nRowStyleIndex = GetRowStyleIndex(MySheet, (int)AdObj.uRow, AdObj.uCol);
+                                    if ((IsUnstyledFormat(Xlsx, nRowStyleIndex) == 0) && 
                                         (IsCellBlank(TempCell) != 0) && 
                                         (null != TempCell.StyleIndex) && 
-                                        ((int)(uint)TempCell.StyleIndex != ii))
+                                        ((int)(uint)TempCell.StyleIndex != nRowStyleIndex))
                                     {
                                         AdObj.bIsInvisible = 1;
                                         MySheet.SortedCells.Add(AdObj);
@@ -169,15 +169,15 @@ internal partial class Module1
                     }
                     else
                     {
-                        ushort nColIdx = GetRowFromReference(sItem);
-                        ushort nRowIdx = GetColumnFromReference(sItem);
-                        if (ContainsCell((int)nColIdx, (int)nRowIdx, MySheet.SortedCells) == 0)
+                        ushort nRowIdx = GetRowFromReference(sItem);
+                        ushort nColIdx = GetColumnFromReference(sItem);
+                        if (ContainsCell((int)nRowIdx, (int)nColIdx, MySheet.SortedCells) == 0)
                         {
-                            if (nMinRow > nColIdx) nMinRow = nColIdx;
-                            if (nMaxRow < nColIdx) nMaxRow = nColIdx;
-                            if (nMinCol > nRowIdx) nMinCol = nRowIdx;
-                            if (nMaxCol < nRowIdx) nMaxCol = nRowIdx;
-                            AppendEmptyCell(nColIdx, nRowIdx, MySheet.SortedCells);
+                            if (nMinRow > nRowIdx) nMinRow = nRowIdx;
+                            if (nMaxRow < nRowIdx) nMaxRow = nRowIdx;
+                            if (nMinCol > nColIdx) nMinCol = nColIdx;
+                            if (nMaxCol < nColIdx) nMaxCol = nColIdx;
+                            AppendEmptyCell(nRowIdx, nColIdx, MySheet.SortedCells);
                         }
                     }
                 }
@@ -479,61 +479,61 @@ internal partial class Module1
 
         if (nCol >= 27 && nCol <= 702)
         {
-            int Un = ((nCol - 1) / 26);
-            string U = Convert.ToString(Convert.ToChar(Un + 64, ci), ci);
-            string D = Convert.ToString(Convert.ToChar(nCol - Un * 26 + 64, ci), ci);
-            columnName = U + D;
+            int nFirst = ((nCol - 1) / 26);
+            string strFirst = Convert.ToString(Convert.ToChar(nFirst + 64, ci), ci);
+            string strSecond = Convert.ToString(Convert.ToChar(nCol - nFirst * 26 + 64, ci), ci);
+            columnName = strFirst + strSecond;
         }
 
         if (nCol >= 703)
         {
-            int Un = ((nCol - 27) / 676);
-            string U = Convert.ToString(Convert.ToChar(Un + 64, ci), ci);
-            int uPosterior = (nCol - (Un * 676));
-            string D = Convert.ToString(Convert.ToChar((uPosterior - 1) / 26 + 64, ci), ci);
-            string T = Convert.ToString(Convert.ToChar((uPosterior - 1) % 26 + 65, ci), ci);
-            columnName = U + D + T;
+            int nFirst = ((nCol - 27) / 676);
+            string strFirst = Convert.ToString(Convert.ToChar(nFirst + 64, ci), ci);
+            int nRest = (nCol - (nFirst * 676));
+            string strSecond = Convert.ToString(Convert.ToChar((nRest - 1) / 26 + 64, ci), ci);
+            string strThird = Convert.ToString(Convert.ToChar((nRest - 1) % 26 + 65, ci), ci);
+            columnName = strFirst + strSecond + strThird;
         }
 
-        String Fila = Convert.ToString(nRow, ci);
-        CellReference = columnName + Fila;
+        String strRow = Convert.ToString(nRow, ci);
+        CellReference = columnName + strRow;
     }
 
     internal static ushort GetRowFromReference(String CellReference)
     {
-        UInt32 uiTemp;
-        int K;
-        CultureInfo ci2 = new CultureInfo("en-US");
-        K = 0;
+        UInt32 uRow;
+        int nPos;
+        CultureInfo ci = new CultureInfo("en-US");
+        nPos = 0;
 
-        char E = CellReference[0];
+        char c = CellReference[0];
 
-        if (int.TryParse(Convert.ToString(E, ci2), out int R) == false)
+        if (int.TryParse(Convert.ToString(c, ci), out _) == false)
         {
             do
             {
-                K = K + 1;
-                E = CellReference[K];
+                nPos = nPos + 1;
+                c = CellReference[nPos];
 
-            } while (false == int.TryParse(Convert.ToString(E, ci2), out int R2));
+            } while (false == int.TryParse(Convert.ToString(c, ci), out _));
 
         }
-        uiTemp = Convert.ToUInt32(CellReference.Substring(K), ci2);
+        uRow = Convert.ToUInt32(CellReference.Substring(nPos), ci);
 
-        if (65535 < uiTemp)
+        if (65535 < uRow)
         {
-            uiTemp = 65535;
+            uRow = 65535;
         }
 
-        return Convert.ToUInt16(uiTemp, ci2);
+        return Convert.ToUInt16(uRow, ci);
     }
 
     internal static ushort GetColumnFromReference(String CellReference)
     {
-        sbyte E;
-        int J;
-        int K;
-        ushort L = 0;
+        sbyte c;
+        int nLetter;
+        int nPos;
+        ushort uColumn = 0;
         String ColumnName;
         ushort uColumnIndexTemp = 0;
 
@@ -541,52 +541,52 @@ internal partial class Module1
         {
             do
             {
-                int I = CellReference.IndexOf("$");
-                CellReference = CellReference.Remove(I, 1);
+                int nDollar = CellReference.IndexOf("$");
+                CellReference = CellReference.Remove(nDollar, 1);
             } while (CellReference.Contains("$"));
         }
 
-        K = 0;
-        E = (sbyte)CellReference[0];
-        if (false == Char.IsDigit((char)E))
+        nPos = 0;
+        c = (sbyte)CellReference[0];
+        if (false == Char.IsDigit((char)c))
         {
             do
             {
-                K = K + 1;
-                E = (sbyte)CellReference[K];
+                nPos = nPos + 1;
+                c = (sbyte)CellReference[nPos];
 
-            } while (false == Char.IsDigit((char)E));
+            } while (false == Char.IsDigit((char)c));
 
         }
-        ColumnName = CellReference.Substring(0, K);
+        ColumnName = CellReference.Substring(0, nPos);
 
-        L = 0;
+        uColumn = 0;
 
-        J = 0;
+        nLetter = 0;
         if (ColumnName.Length > 0)
         {
             do
             {
-                E = (sbyte)ColumnName[ColumnName.Length - J - 1];
-                if (((E >= 97) && (E <= 122)) ||
-                    ((E >= 65) && (E <= 90)))
+                c = (sbyte)ColumnName[ColumnName.Length - nLetter - 1];
+                if (((c >= 97) && (c <= 122)) ||
+                    ((c >= 65) && (c <= 90)))
                 {
-                    if (E >= 97)
+                    if (c >= 97)
                     {
-                        uColumnIndexTemp = (ushort)((ushort)E - 96);
+                        uColumnIndexTemp = (ushort)((ushort)c - 96);
                     }
                     else
                     {
-                        uColumnIndexTemp = (ushort)((ushort)E - 64);
+                        uColumnIndexTemp = (ushort)((ushort)c - 64);
                     }
                 }
 
-                L = (ushort)(((uint)(Math.Pow(26, J) * uColumnIndexTemp) & 65535u) + L);
-                J = J + 1;
-            } while (J < ColumnName.Length);
+                uColumn = (ushort)(((uint)(Math.Pow(26, nLetter) * uColumnIndexTemp) & 65535u) + uColumn);
+                nLetter = nLetter + 1;
+            } while (nLetter < ColumnName.Length);
         }
 
-        return L;
+        return uColumn;
     }
     internal static XlsxWindows.MyCellBounds ParseRangeToBounds(String ReferenceRange)
     {

@@ -13,14 +13,14 @@ partial class Module1
     /// Loads the Open XML SDK from the resource directory when the runtime cannot find it.
     /// Returning null lets other resolvers, or the default failure, proceed.
     /// </summary>
-    internal static unsafe Assembly ResolveOpenXmlAssembly(object __unnamed000, ResolveEventArgs args)
+    internal static unsafe Assembly ResolveOpenXmlAssembly(object sender, ResolveEventArgs args)
     {
         if (args.Name.StartsWith("DocumentFormat.OpenXml"))
         {
-            char* L_IntGetResourceDirectory_result = Module1.L_IntGetResourceDirectory(default);
-            if (null != L_IntGetResourceDirectory_result)
+            char* pszResourceDir = Module1.L_IntGetResourceDirectory(default);
+            if (null != pszResourceDir)
             {
-                return Assembly.LoadFrom(Path.Combine(new string(L_IntGetResourceDirectory_result), "DocumentFormat.OpenXml.dll"));
+                return Assembly.LoadFrom(Path.Combine(new string(pszResourceDir), "DocumentFormat.OpenXml.dll"));
             }
         }
 
@@ -153,19 +153,18 @@ partial class Module1
         nSec = (int)dSecRemainder;
         // Tenths are rounded to the nearest value. A result of 10 carries one second into the
         // seconds count.
-        int n10Paths = (int)((dSecRemainder - nSec) * 10 + .499999);
-        pDateTime->_n10ths = n10Paths;
-        if (n10Paths >= 10)
+        int n10ths = (int)((dSecRemainder - nSec) * 10 + .499999);
+        pDateTime->_n10ths = n10ths;
+        if (n10ths >= 10)
         {
-            pDateTime->_n10ths = n10Paths - 10;
+            pDateTime->_n10ths = n10ths - 10;
             nSec++;
         }
 
         pDateTime->_bSecond = nSec - (nSec / 60) * 60;
-        // This value is whole hours, since it divides by 3600, despite the variable name.
-        int nMinutes = nSec / (60 * 60);
-        pDateTime->_bHour = nMinutes;
-        pDateTime->_bMinute = (nSec - (nMinutes * 60 * 60)) / 60;
+        int nHours = nSec / (60 * 60);
+        pDateTime->_bHour = nHours;
+        pDateTime->_bMinute = (nSec - (nHours * 60 * 60)) / 60;
 
         return;
     }
@@ -300,7 +299,7 @@ partial class Module1
         int nSection;
         double dFromAngleRad;
         double dAngle;
-        double dWidth = pPieChart->_dOrigAngleStart;
+        double dStartAngle = pPieChart->_dOrigAngleStart;
 
         for (nSection = 0; nSection < pPieChart->_nSectionCount; nSection++)
         {
@@ -309,14 +308,14 @@ partial class Module1
 
             // The angles add up: each section starts where the previous one ended. For example,
             // start 0 with sweeps 90 and 90 gives angles 90 and 180.
-            dAngle = pSection->_sAngleRng_dSweep + dWidth;
+            dAngle = pSection->_sAngleRng_dSweep + dStartAngle;
             dFromAngleRad = dAngle * 3.14159265 / 180.0;
             var x = pPieChart->_dHeight * 0.5;
             double y = Math.Sin(dFromAngleRad) * x + (x + pPieChart->_dOriginY);
             double midX = pPieChart->_dWidth * 0.5;
             pSection->_dCx = Math.Cos(dFromAngleRad) * midX + (pPieChart->_dOriginX + midX);
             pSection->_dCy = y;
-            dWidth = dAngle;
+            dStartAngle = dAngle;
         }
 
         return;
@@ -571,8 +570,8 @@ partial class Module1
     /// </summary>
     internal static int LoadWorkbook(XlsxWindows.XlsxReader Xlsx)
     {
-        var packageParts = Xlsx.XlsxDoc.WorkbookPart.Workbook;
-        if (null != packageParts.DefinedNames)
+        var workbook = Xlsx.XlsxDoc.WorkbookPart.Workbook;
+        if (null != workbook.DefinedNames)
         {
             var definedNames = Xlsx.XlsxDoc.WorkbookPart.Workbook.GetFirstChild<DefinedNames>();
             DefinedName definedName = definedNames?.GetFirstChild<DefinedName>();
@@ -591,7 +590,7 @@ partial class Module1
             }
         }
 
-        if (null != packageParts.Sheets)
+        if (null != workbook.Sheets)
         {
             var sheets = Xlsx.XlsxDoc.WorkbookPart.Workbook.GetFirstChild<Sheets>();
             Sheet sheet = sheets?.GetFirstChild<Sheet>();
@@ -977,9 +976,9 @@ partial class Module1
     internal static int IsColumnHidden(XlsxWindows.XlsxReader Xlsx, XlsxWindows.MyWorksheet MySheet, uint uColIndex)
     {
         /* Get a reference to the sheet parts */
-        var sheetView = MySheet.WrkSheet.GetFirstChild<Columns>();
+        var columns = MySheet.WrkSheet.GetFirstChild<Columns>();
 
-        Column column = sheetView?.GetFirstChild<Column>();
+        Column column = columns?.GetFirstChild<Column>();
         if (null != column)
         {
             do
