@@ -25,23 +25,23 @@ partial class Module1
         YRowShim1 = Convert.ToInt32(TwoCell.ToMarker.RowId.Text, Xlsx.culture) + 1;
         XColShim1 = Convert.ToInt32(TwoCell.ToMarker.ColumnId.Text, Xlsx.culture) + 1;
         int iStoreInt;
-        double iW;
-        double iX, iY, iZ, iA, iB, iC, iD;
+        double dToRowOffset;
+        double dToRowEmu, dFromRowOffset, dFromRowEmu, dToColOffset, dFromColEmu, dToColEmu, dFromColOffset;
         // Offsets are in EMU, at 914400 per inch. Multiplying by the device resolution and
         // dividing by 914400 gives pixels, and +.5 rounds half up. For example, 457200 EMU at 96
         // dpi with print scale 1 gives 457200*96/914400 = 48.
-        iB = (uint)(Convert.ToInt32(TwoCell.FromMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution); //Convert EMU to pixels at #x resolution
+        dFromColEmu = (uint)(Convert.ToInt32(TwoCell.FromMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution); //Convert EMU to pixels at #x resolution
         // This is the left inset of the picture inside its From cell. It is added to rLeft only
         // after the column loop.
-        iD = (int)((MySheet.dPrintScale * iB) / 914400.0 + .5);
-        iC = (uint)(Convert.ToInt32(TwoCell.ToMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution);
+        dFromColOffset = (int)((MySheet.dPrintScale * dFromColEmu) / 914400.0 + .5);
+        dToColEmu = (uint)(Convert.ToInt32(TwoCell.ToMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution);
         // This is the right inset inside the To column. It is subtracted from that column's width
         // to find where the picture ends.
-        iA = (int)((MySheet.dPrintScale * iC) / 914400.0 + .5);
-        iZ = (uint)(Convert.ToInt32(TwoCell.FromMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
-        iY = (int)((MySheet.dPrintScale * iZ) / 914400.0 + .5);
-        iX = (uint)(Convert.ToInt32(TwoCell.ToMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
-        iW = (int)((MySheet.dPrintScale * iX) / 914400.0 + .5);
+        dToColOffset = (int)((MySheet.dPrintScale * dToColEmu) / 914400.0 + .5);
+        dFromRowEmu = (uint)(Convert.ToInt32(TwoCell.FromMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
+        dFromRowOffset = (int)((MySheet.dPrintScale * dFromRowEmu) / 914400.0 + .5);
+        dToRowEmu = (uint)(Convert.ToInt32(TwoCell.ToMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
+        dToRowOffset = (int)((MySheet.dPrintScale * dToRowEmu) / 914400.0 + .5);
         // rTop and rLeft sum the rows and columns from the first sheet row or column up to the
         // anchor cell, not including it. This places the anchor cell's corner relative to the
         // printed area.
@@ -49,7 +49,7 @@ partial class Module1
             rcDimensions.rTop += GetRowHeightPoints(Xlsx, MySheet, (uint)iStoreInt);
         for (iStoreInt = MySheet.MySheetBounds.TotalSheetBounds.ColFirst; iStoreInt < XColShim; iStoreInt++)
             rcDimensions.rLeft += GetColumnWidthPoints(Xlsx, MySheet, (uint)iStoreInt);
-        // These loops include both the From and To rows and columns. After lines 58 and 60,
+        // These loops include both the From and To rows and columns. After these loops,
         // rBottom and rRight therefore hold the picture's height and width, not edge coordinates.
         for (iStoreInt = YRowShim; iStoreInt <= YRowShim1; iStoreInt++)
             rcDimensions.rBottom += GetRowHeightPoints(Xlsx, MySheet, (uint)iStoreInt);
@@ -59,12 +59,12 @@ partial class Module1
         // offset. The From offset is removed because the picture starts that far into the From
         // row. For example, with rows of 20, From row 2 offset 10, and To row 4 offset 5: 60 - (20
         // + 10 - 5) = 35.
-        dTopEdge = GetRowHeightPoints(Xlsx, MySheet, (uint)YRowShim1) + iY - iW;
+        dTopEdge = GetRowHeightPoints(Xlsx, MySheet, (uint)YRowShim1) + dFromRowOffset - dToRowOffset;
         rcDimensions.rBottom -= dTopEdge;
-        dLeftEdge = GetColumnWidthPoints(Xlsx, MySheet, (uint)XColShim1) + iD - iA;
+        dLeftEdge = GetColumnWidthPoints(Xlsx, MySheet, (uint)XColShim1) + dFromColOffset - dToColOffset;
         rcDimensions.rRight -= dLeftEdge;
-        rcDimensions.rLeft += iD;
-        rcDimensions.rTop += iY;
+        rcDimensions.rLeft += dFromColOffset;
+        rcDimensions.rTop += dFromRowOffset;
         *prcDimensions = rcDimensions;
     }
 
@@ -79,21 +79,21 @@ partial class Module1
         YRowShim = Convert.ToInt32(OneCell.FromMarker.RowId.Text, Xlsx.culture) + 1;
         XColShim = Convert.ToInt32(OneCell.FromMarker.ColumnId.Text, Xlsx.culture) + 1;
         int iStoreInt;
-        double iL, iW, iX, iY;
+        double dFromColOffset, dFromRowOffset, dFromColEmu, dFromRowEmu;
         // This uses the same EMU-to-pixel conversion as GetTwoCellAnchorRect, with rounding half
         // up.
-        iX = (uint)(Convert.ToInt32(OneCell.FromMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution);
-        iL = (int)((MySheet.dPrintScale * iX) / 914400.0 + .5);
-        iY = (uint)(Convert.ToInt32(OneCell.FromMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
-        iW = (int)((MySheet.dPrintScale * iY) / 914400.0 + .5);
+        dFromColEmu = (uint)(Convert.ToInt32(OneCell.FromMarker.ColumnOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uXResolution);
+        dFromColOffset = (int)((MySheet.dPrintScale * dFromColEmu) / 914400.0 + .5);
+        dFromRowEmu = (uint)(Convert.ToInt32(OneCell.FromMarker.RowOffset.InnerText, Xlsx.culture) * (int)Xlsx.Options.uYResolution);
+        dFromRowOffset = (int)((MySheet.dPrintScale * dFromRowEmu) / 914400.0 + .5);
         for (iStoreInt = (int)MySheet.MySheetBounds.TotalSheetBounds.RowFirst; iStoreInt < YRowShim; iStoreInt++)
             rcDimensions.rTop += GetRowHeightPoints(Xlsx, MySheet, (uint)iStoreInt);
         for (iStoreInt = MySheet.MySheetBounds.TotalSheetBounds.ColFirst; iStoreInt < XColShim; iStoreInt++)
             rcDimensions.rLeft += GetColumnWidthPoints(Xlsx, MySheet, (uint)iStoreInt);
         // The anchor-cell offsets are added after the loops have summed the preceding rows and
         // columns.
-        rcDimensions.rLeft += iL;
-        rcDimensions.rTop += iW;
+        rcDimensions.rLeft += dFromColOffset;
+        rcDimensions.rTop += dFromRowOffset;
         *prcDimensions = rcDimensions;
     }
 

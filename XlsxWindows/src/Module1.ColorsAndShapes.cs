@@ -286,16 +286,16 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ApplyShapeRotation(_MYSHAPE* pMyShape, double* Matrix)
     {
-        double wOuterWidth, wOuterHeight;
-        double dSinTh, dCosTh, dTh, fAspectRatio;
+        double dCenterX, dCenterY;
+        double dSinTh, dCosTh, dTh, dOneMinusCos;
         float fRotation;
 
         SetIdentityMatrix(Matrix);
 
-        wOuterWidth = 0.5 * (*(double*)((sbyte*)pMyShape+48)) + *(double*)((sbyte*)pMyShape + 32);
-        wOuterHeight = 0.5 * (*(double*)((sbyte*)pMyShape + 56)) + *(double*)((sbyte*)pMyShape + 40);
+        dCenterX = 0.5 * pMyShape->dWidth + pMyShape->dOffsetX;
+        dCenterY = 0.5 * pMyShape->dHeight + pMyShape->dOffsetY;
 
-        fRotation = *(float*)((sbyte*)pMyShape + 132);
+        fRotation = pMyShape->fRotation;
         if (fRotation != 0)
         {
             
@@ -307,11 +307,11 @@ internal partial class Module1
             *(double*)((sbyte*)Matrix + 8) = *(double*)((sbyte*)Matrix + 8) - dSinTh;
             // These translation terms keep the centre fixed. With cos 0 = 1 and sin 0 = 0 they
             // cancel out, and the result is the identity matrix.
-            fAspectRatio = 1 - dCosTh;
-            *(double*)((sbyte*)Matrix + 16) = fAspectRatio * wOuterWidth + dSinTh * wOuterHeight + *(double*)((sbyte*)Matrix + 16);
+            dOneMinusCos = 1 - dCosTh;
+            *(double*)((sbyte*)Matrix + 16) = dOneMinusCos * dCenterX + dSinTh * dCenterY + *(double*)((sbyte*)Matrix + 16);
             *(double*)((sbyte*)Matrix + 24) = *(double*)((sbyte*)Matrix + 24) + dSinTh;
             *(double*)((sbyte*)Matrix + 32) = *(double*)((sbyte*)Matrix + 32) * dCosTh;
-            *(double*)((sbyte*)Matrix+40) = fAspectRatio * wOuterHeight - dSinTh * wOuterWidth + *(double*)((sbyte*)Matrix + 40);
+            *(double*)((sbyte*)Matrix+40) = dOneMinusCos * dCenterY - dSinTh * dCenterX + *(double*)((sbyte*)Matrix + 40);
         }
     }
 
@@ -322,23 +322,23 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ApplyShapeFlip(_MYSHAPE* pMyShape, double* Matrix)
     {
-        double hRes, wOuterWidth, wOuterHeight;
+        double hRes, dCenterX, dCenterY;
 
         SetIdentityMatrix(Matrix);
 
-        wOuterWidth = 0.5 * (*(double*)((sbyte*)pMyShape + 48)) + *(double*)((sbyte*)pMyShape + 32);
+        dCenterX = 0.5 * pMyShape->dWidth + pMyShape->dOffsetX;
 
-        if ((*(int*)((sbyte*)pMyShape + 140)) != 0)
+        if (pMyShape->bFlipV != 0)
         {
-            wOuterHeight = 0.5 * (*(double*)((sbyte*)pMyShape + 56)) + *(double*)((sbyte*)pMyShape + 40);
-            hRes = 2 * wOuterHeight;
+            dCenterY = 0.5 * pMyShape->dHeight + pMyShape->dOffsetY;
+            hRes = 2 * dCenterY;
             *(double*)((sbyte*)Matrix + 32) = (*(double*)((sbyte*)Matrix + 32)) * -1;
             *(double*)((sbyte*)Matrix + 40) = *(double*)((sbyte*)Matrix + 40) + hRes;
         }
-        if ((*(int*)((sbyte*)pMyShape + 136)) != 0)
+        if (pMyShape->bFlipH != 0)
         {
             *Matrix = *Matrix * -1;
-            *(double*)((sbyte*)Matrix + 16) = wOuterWidth * 2 + *(double*)((sbyte*)Matrix + 16);
+            *(double*)((sbyte*)Matrix + 16) = dCenterX * 2 + *(double*)((sbyte*)Matrix + 16);
         }
     }
 
