@@ -58,15 +58,15 @@ internal partial class Module1
                 int nPos = conditionRange.IndexOf(":");
                 string strStart = conditionRange.Substring(0, nPos);
                 string strEnd = conditionRange.Substring(nPos + 1, conditionRange.Length - nPos - 1);
-                ushort xStart = GetRowFromReference(strStart);
-                ushort yStart = GetColumnFromReference(strStart);
-                ushort xEnd = GetRowFromReference(strEnd);
-                ushort yEnd = GetColumnFromReference(strEnd);
+                ushort StartRow = GetRowFromReference(strStart);
+                ushort StartCol = GetColumnFromReference(strStart);
+                ushort EndRow = GetRowFromReference(strEnd);
+                ushort EndCol = GetColumnFromReference(strEnd);
 
-                if ((uint)TempRow < (uint)xStart || (uint)TempRow > (uint)xEnd || (uint)TempCol < (uint)yStart || (uint)TempCol > (uint)yEnd)
+                if ((uint)TempRow < (uint)StartRow || (uint)TempRow > (uint)EndRow || (uint)TempCol < (uint)StartCol || (uint)TempCol > (uint)EndCol)
                     continue;
 
-                sFormat = FindDifferentialFormat(Xlsx, CondFormat, TempCol - yStart, TempRow - xStart, nIndex);
+                sFormat = FindDifferentialFormat(Xlsx, CondFormat, TempCol - StartCol, TempRow - StartRow, nIndex);
                 if ((object)sFormat != null)
                 {
                     NumberingFormat newFormat = sFormat.GetFirstChild<NumberingFormat>();
@@ -128,15 +128,15 @@ internal partial class Module1
                 int nPos = conditionRange.IndexOf(":");
                 string strStart = conditionRange.Substring(0, nPos);
                 string strEnd = conditionRange.Substring(nPos + 1, conditionRange.Length - nPos - 1);
-                ushort xStart = GetRowFromReference(strStart);
-                ushort yStart = GetColumnFromReference(strStart);
-                ushort xEnd = GetRowFromReference(strEnd);
-                ushort yEnd = GetColumnFromReference(strEnd);
+                ushort StartRow = GetRowFromReference(strStart);
+                ushort StartCol = GetColumnFromReference(strStart);
+                ushort EndRow = GetRowFromReference(strEnd);
+                ushort EndCol = GetColumnFromReference(strEnd);
 
-                if ((uint)TempRow < (uint)xStart || (uint)TempRow > (uint)xEnd || (uint)TempCol < (uint)yStart || (uint)TempCol > (uint)yEnd)
+                if ((uint)TempRow < (uint)StartRow || (uint)TempRow > (uint)EndRow || (uint)TempCol < (uint)StartCol || (uint)TempCol > (uint)EndCol)
                     continue;
 
-                sFormat = FindDifferentialFormat(Xlsx, CondFormat, TempCol - yStart, TempRow - xStart, nIndex);
+                sFormat = FindDifferentialFormat(Xlsx, CondFormat, TempCol - StartCol, TempRow - StartRow, nIndex);
                 if ((object)sFormat != null)
                 {
                     return sFormat.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Fill>();
@@ -495,31 +495,31 @@ internal partial class Module1
 
     internal static unsafe void CollectValueList(XlsxWindows.XlsxReader Xlsx, string str, int nColOff, int nRowOff, double* pArray, int* nCount, int nCellIndx)
 {
-    int semiColon1;
-    int semiColon2;
+    int nComma;
+    int nValues;
     string RangeList = str.Substring(7, str.Length - 2 - 6);
     string strRange;
 
-    semiColon1 = RangeList.IndexOf(",");
-    if (semiColon1 > 0)
+    nComma = RangeList.IndexOf(",");
+    if (nComma > 0)
     {
         do
         {
-            strRange = RangeList.Substring(0, semiColon1);
-            RangeList = RangeList.Substring(semiColon1 + 1, RangeList.Length - semiColon1 - 1);
+            strRange = RangeList.Substring(0, nComma);
+            RangeList = RangeList.Substring(nComma + 1, RangeList.Length - nComma - 1);
 
             CollectRangeValues(Xlsx, strRange, nColOff, nRowOff, pArray, nCount, nCellIndx);
-            semiColon1 = RangeList.IndexOf(",");
+            nComma = RangeList.IndexOf(",");
         }
-        while (semiColon1 > 0);
+        while (nComma > 0);
     }
 
     CollectRangeValues(Xlsx, RangeList, nColOff, nRowOff, pArray, nCount, nCellIndx);
 
-    semiColon2 = *nCount;
-    if (semiColon2 > 2)
+    nValues = *nCount;
+    if (nValues > 2)
     {
-        QuickSortValues(pArray, 0, semiColon2);
+        QuickSortValues(pArray, 0, nValues);
     }
 }
 
@@ -744,9 +744,9 @@ internal partial class Module1
     internal static string SelectIfBranch(XlsxWindows.XlsxReader Xlsx, string str, int colOff, int rowOff, int nIndex)
 {
     int nComma;
-    int semiColon = 0;
+    int nDepth = 0;
     int nComma2;
-    int parity = 0;
+    int bCommaFound = 0;
     if (str.IndexOf(",") == str.LastIndexOf(","))
         str = str.Insert(str.Length - 1, ",FALSE");
     nComma = str.IndexOf(",");
@@ -757,21 +757,21 @@ internal partial class Module1
     {
         do
         {
-            if (str[i] == ',' && parity != 0 && semiColon == 0)
+            if (str[i] == ',' && bCommaFound != 0 && nDepth == 0)
                 break;
 
-            if (str[i] == ',' && semiColon == 0)
+            if (str[i] == ',' && nDepth == 0)
             {
                 nComma2 = i;
-                parity = 1;
+                bCommaFound = 1;
             }
             else if (str[i] == ')')
             {
-                semiColon = semiColon + 1;
+                nDepth = nDepth + 1;
             }
             else if (str[i] == '(')
             {
-                semiColon = semiColon - 1;
+                nDepth = nDepth - 1;
             }
             i = i - 1;
         }
@@ -831,38 +831,38 @@ internal partial class Module1
 
     internal static double EvaluateIfError(XlsxWindows.XlsxReader Xlsx, string str, int colOff, int rowOff, ref string resStr, int nIndex)
 {
-    int semiColon1;
-    int parity = 0;
-    int semiColon2;
-    semiColon1 = str.LastIndexOf(",");
-    semiColon2 = str.Length - 2;
+    int nComma;
+    int nDepth = 0;
+    int nPos;
+    nComma = str.LastIndexOf(",");
+    nPos = str.Length - 2;
 
-    if (semiColon2 > 0)
+    if (nPos > 0)
     {
         do
         {
-            if (str[semiColon2] == ',' && parity == 0)
+            if (str[nPos] == ',' && nDepth == 0)
             {
-                semiColon1 = semiColon2;
+                nComma = nPos;
                 break;
             }
 
-            if (str[semiColon2] == ')')
+            if (str[nPos] == ')')
             {
-                parity = parity + 1;
+                nDepth = nDepth + 1;
             }
-            else if (str[semiColon2] == '(')
+            else if (str[nPos] == '(')
             {
-                parity = parity - 1;
+                nDepth = nDepth - 1;
             }
 
-            semiColon2 = semiColon2 - 1;
+            nPos = nPos - 1;
         }
-        while (semiColon2 > 0);
+        while (nPos > 0);
     }
 
-    string strExp = str.Substring(8, semiColon1 - 8);
-    string strAltExp = str.Substring(semiColon1 + 1, str.Length - 2 - semiColon1);
+    string strExp = str.Substring(8, nComma - 8);
+    string strAltExp = str.Substring(nComma + 1, str.Length - 2 - nComma);
 
     double DResult;
     try
