@@ -118,9 +118,9 @@ internal partial class Module1
 
     internal static void ApplyMergedCellInfo(XlsxReader Xlsx, MyWorksheet MySheet, XlsxObject CellObject)
     {
-        for (int num = 0; num < MySheet.MyMergedCells.Count; num++)
+        for (int nMerge = 0; nMerge < MySheet.MyMergedCells.Count; nMerge++)
         {
-            MyMergedCell myMergedCell = MySheet.MyMergedCells[num];
+            MyMergedCell myMergedCell = MySheet.MyMergedCells[nMerge];
             MyCellBounds mergeCellsRef = myMergedCell.MergeCellsRef;
             if (CellObject.uRow < mergeCellsRef.RowFirst || CellObject.uRow > mergeCellsRef.RowLast)
             {
@@ -247,10 +247,10 @@ internal partial class Module1
         Cell cell = (Cell)MySheet.SortedCells[nIndex].Element;
         // A format found by the per-cell lookup wins. Custom numFmts come next, then the built-in
         // table, and "General" is the last resort.
-        string text = GetCellNumberFormatCode(Xlsx, MySheet, nIndex, cell);
-        if (text != null)
+        string strFormat = GetCellNumberFormatCode(Xlsx, MySheet, nIndex, cell);
+        if (strFormat != null)
         {
-            return text;
+            return strFormat;
         }
         Stylesheet stylesheet = Xlsx.XlsxDoc.WorkbookPart.WorkbookStylesPart.Stylesheet;
         CellFormat cellFormat = GetCellFormat(Xlsx, MySheet, cell);
@@ -271,11 +271,11 @@ internal partial class Module1
         }
         // Built-in ids are compared even when the custom lookup was skipped because
         // ApplyNumberFormat was false.
-        for (int num = 0; num < MySheet.DefaultCellFormats.Count; num++)
+        for (int i = 0; i < MySheet.DefaultCellFormats.Count; i++)
         {
-            if ((int)(uint)cellFormat.NumberFormatId == MySheet.DefaultCellFormats[num].FormatIndex)
+            if ((int)(uint)cellFormat.NumberFormatId == MySheet.DefaultCellFormats[i].FormatIndex)
             {
-                return MySheet.DefaultCellFormats[num].FormatString;
+                return MySheet.DefaultCellFormats[i].FormatString;
             }
         }
         return "General";
@@ -331,13 +331,13 @@ internal partial class Module1
         _PAGEINFO* ptr = myWorksheet.pPages + myWorksheet.nCurrPage;
         // The page origin is the negated horizontal and vertical offsets. For example, fHdr 100
         // and fWidth 500 give visible x from -100 to 400 inclusive.
-        int num = -ptr->fHdr;
-        int num2 = -ptr->fVer;
-        int num3 = pPoint->x;
-        if (num3 >= num && num3 <= num + ptr->fWidth)
+        int nLeft = -ptr->fHdr;
+        int nTop = -ptr->fVer;
+        int x = pPoint->x;
+        if (x >= nLeft && x <= nLeft + ptr->fWidth)
         {
             int y = pPoint->y;
-            if (y >= num2 && y <= ptr->fHeight + num2)
+            if (y >= nTop && y <= ptr->fHeight + nTop)
             {
                 return 1;
             }
@@ -355,11 +355,11 @@ internal partial class Module1
         }
         MyWorksheet myWorksheet = Xlsx.MySheets[Xlsx.nCurrWorksheet];
         _PAGEINFO* ptr = myWorksheet.pPages + myWorksheet.nCurrPage;
-        int num = -ptr->fHdr;
-        int num2 = -ptr->fVer;
+        int nLeft = -ptr->fHdr;
+        int nTop = -ptr->fVer;
         // Rectangles are tested for overlap with strict bounds. The point test after this catches
         // a corner lying exactly on an edge, because IsPointInPage uses inclusive bounds.
-        if (pTopLeft->x < ptr->fWidth + num && pBottomRight->x > num && pTopLeft->y < ptr->fHeight + num2 && pBottomRight->y > num2)
+        if (pTopLeft->x < ptr->fWidth + nLeft && pBottomRight->x > nLeft && pTopLeft->y < ptr->fHeight + nTop && pBottomRight->y > nTop)
         {
             return 1;
         }
@@ -372,18 +372,18 @@ internal partial class Module1
 
     internal static int IsInStripedTable(XlsxReader Xlsx, MyWorksheet MySheet, Cell currentCell)
     {
-        ushort num = GetRowFromReference(currentCell.CellReference);
-        ushort num2 = GetColumnFromReference(currentCell.CellReference);
+        ushort nRow = GetRowFromReference(currentCell.CellReference);
+        ushort nCol = GetColumnFromReference(currentCell.CellReference);
         if (MySheet.SortedTables.Count > 0)
         {
-            for (int num3 = 0; num3 < MySheet.SortedTables.Count; num3++)
+            for (int i = 0; i < MySheet.SortedTables.Count; i++)
             {
-                XlsxObject myXlsxObject = MySheet.SortedTables[num3];
+                XlsxObject myXlsxObject = MySheet.SortedTables[i];
                 Table table = (Table)myXlsxObject.Element;
                 if (table.TableStyleInfo != null && (table.TableStyleInfo.ShowColumnStripes || table.TableStyleInfo.ShowRowStripes))
                 {
                     MyCellBounds cellBounds = myXlsxObject.CellBounds;
-                    if (num >= cellBounds.RowFirst && num <= cellBounds.RowLast && num2 >= cellBounds.ColFirst && num2 <= cellBounds.ColLast)
+                    if (nRow >= cellBounds.RowFirst && nRow <= cellBounds.RowLast && nCol >= cellBounds.ColFirst && nCol <= cellBounds.ColLast)
                     {
                         return 1;
                     }
@@ -396,16 +396,16 @@ internal partial class Module1
     internal static int LooksLikeReference(string str)
     {
         int num = 0;
-        string text = "123456789";
-        string text2 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-        string text3 = "/*-+_<>=\"\"()";
+        string strDigits = "123456789";
+        string strLetters = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+        string strOperators = "/*-+_<>=\"\"()";
         // This counts as a reference when there is a '$', or when there is a letter plus a digit
         // 1-9 that is not in the first position. Any operator or parenthesis afterwards rules out
         // a plain reference. Zero is left out of the digit set, so "A0" alone does not match.
-        if (str.Contains("$") || (str.IndexOfAny(text2.ToCharArray()) >= 0 && str.IndexOfAny(text.ToCharArray()) > 0))
+        if (str.Contains("$") || (str.IndexOfAny(strLetters.ToCharArray()) >= 0 && str.IndexOfAny(strDigits.ToCharArray()) > 0))
         {
             int obj;
-            if (str.IndexOfAny(text3.ToCharArray()) != -1)
+            if (str.IndexOfAny(strOperators.ToCharArray()) != -1)
             {
                 obj = num;
             }
@@ -463,9 +463,9 @@ internal partial class Module1
             {
                 // IF and IFERROR count as complex only when at least two commas appear anywhere in
                 // the text. IFERROR(x,y) with a single comma stays simple.
-                int num = cellFormula.IndexOf(',');
-                int num2 = cellFormula.IndexOf(',', num + 1);
-                if (num != -1 && num2 != -1)
+                int nFirstComma = cellFormula.IndexOf(',');
+                int nSecondComma = cellFormula.IndexOf(',', nFirstComma + 1);
+                if (nFirstComma != -1 && nSecondComma != -1)
                 {
                     return 1;
                 }
@@ -503,11 +503,11 @@ internal partial class Module1
     internal static double EvaluateDefinedName(XlsxReader Xlsx, string definedNameVal, ref string resStr, int nIndex)
     {
         Cell cell = (Cell)Xlsx.MySheets[Xlsx.nCurrWorksheet].SortedCells[nIndex].Element;
-        ushort num = 0;
+        ushort sRow = 0;
         ushort sCol = 0;
         if (null != cell.CellReference)
         {
-            num = GetRowFromReference(cell.CellReference);
+            sRow = GetRowFromReference(cell.CellReference);
             sCol = GetColumnFromReference(cell.CellReference);
         }
         // A quoted sheet prefix such as 'Sheet'!A1 is cut at the first '!'. A name whose target is
@@ -520,7 +520,7 @@ internal partial class Module1
                 return 0.0;
             }
         }
-        return EvaluateFormula(Xlsx, definedNameVal, sCol, num, ref resStr, nIndex);
+        return EvaluateFormula(Xlsx, definedNameVal, sCol, sRow, ref resStr, nIndex);
     }
 
     internal static double EvaluateCellReference(XlsxReader Xlsx, string cellRef, int colOff, int rowOff, ref string resStr)
@@ -567,8 +567,8 @@ internal partial class Module1
             // A '$' at position 0 pins the column, so colOff is dropped. A '$' anywhere else is
             // taken to pin the row, so rowOff is dropped. Each pass removes one '$', so "$A$1"
             // clears both offsets before the loop ends.
-            int num3 = cellRef.IndexOf('$');
-            if (num3 == 0)
+            int nDollar = cellRef.IndexOf('$');
+            if (nDollar == 0)
             {
                 colOff = 0;
             }
@@ -576,50 +576,50 @@ internal partial class Module1
             {
                 rowOff = 0;
             }
-            cellRef = cellRef.Remove(num3, 1);
+            cellRef = cellRef.Remove(nDollar, 1);
         }
         MyWorksheet myWorksheet = Xlsx.MySheets[Xlsx.nCurrWorksheet];
         // Offsets are added as ushort, so a negative offset wraps around. For example, row 5 with
         // rowOff -1 gives 65540, which truncates to 4. An offset that takes a row below 1 wraps to
         // a large value, not to zero or below.
-        ushort num4 = (ushort)((uint)GetRowFromReference(cellRef) + (uint)(ushort)rowOff);
-        ushort num5 = (ushort)((uint)GetColumnFromReference(cellRef) + (uint)(ushort)colOff);
+        ushort uRow = (ushort)((uint)GetRowFromReference(cellRef) + (uint)(ushort)rowOff);
+        ushort uCol = (ushort)((uint)GetColumnFromReference(cellRef) + (uint)(ushort)colOff);
         // resStr is preset so that every early return of 0 leaves "CellNotExist" for the caller to
         // test. A found cell overwrites it.
         resStr = "CellNotExist";
-        if (num4 > 0 && num5 > 0)
+        if (uRow > 0 && uCol > 0)
         {
-            int num6 = 0;
+            int i = 0;
             if (0 < myWorksheet.SortedCells.Count)
             {
                 // SortedCells is searched front to back for an exact row and column match; the
                 // loop runs at most Count times and returns 0 when nothing matches, so the cost
                 // grows with the sheet's cell count.
-                while (num4 != myWorksheet.SortedCells[num6].uRow || num5 != myWorksheet.SortedCells[num6].uCol)
+                while (uRow != myWorksheet.SortedCells[i].uRow || uCol != myWorksheet.SortedCells[i].uCol)
                 {
-                    num6++;
-                    if (num6 >= myWorksheet.SortedCells.Count)
+                    i++;
+                    if (i >= myWorksheet.SortedCells.Count)
                     {
                         return 0.0;
                     }
                 }
-                Cell cell = (Cell)myWorksheet.SortedCells[num6].Element;
+                Cell cell = (Cell)myWorksheet.SortedCells[i].Element;
                 // A cell with a non-numeric data type returns 1.0 and passes its text through
                 // resStr. A formula result set earlier takes priority over the first stored
                 // string.
                 if (cell.DataType != null && cell.DataType != CellValues.Number)
                 {
-                    if (myWorksheet.SortedCells[num6].bFormulaValSet != 0)
+                    if (myWorksheet.SortedCells[i].bFormulaValSet != 0)
                     {
-                        resStr = myWorksheet.SortedCells[num6].strFormulaValue;
+                        resStr = myWorksheet.SortedCells[i].strFormulaValue;
                     }
-                    else if (myWorksheet.SortedCells[num6].CellText.Strings.Count > 0)
+                    else if (myWorksheet.SortedCells[i].CellText.Strings.Count > 0)
                     {
-                        resStr = string.Copy(myWorksheet.SortedCells[num6].CellText.Strings[0]);
+                        resStr = string.Copy(myWorksheet.SortedCells[i].CellText.Strings[0]);
                     }
                     return 1.0;
                 }
-                double dValue = GetCellDoubleValue(Xlsx, cell, num6, ref resStr, myWorksheet);
+                double dValue = GetCellDoubleValue(Xlsx, cell, i, ref resStr, myWorksheet);
                 // The string form uses the reader's culture, so the decimal separator follows that
                 // culture and not the thread's.
                 resStr = System.Convert.ToString(dValue, Xlsx.culture);
