@@ -443,12 +443,12 @@ partial class Module1
 
             // A requested page past the sheet count is clamped to the last sheet before the page
             // is mapped to a sheet.
-            if ((uint)(*(int*)((byte*)pLoadOptions + 24)) > (uint)nWorkSheetCount)
+            if (pLoadOptions->uPageNumber > (uint)nWorkSheetCount)
             {
-                *(int*)((byte*)pLoadOptions + 24) = nWorkSheetCount; // uPageNumber
+                pLoadOptions->uPageNumber = (uint)nWorkSheetCount;
             }
 
-            XlsX.nCurrWorksheet = GetSheetFromPage(XlsX, (int)(*((uint*)pLoadOptions + 6)/* uPageNumber */)) - 1;
+            XlsX.nCurrWorksheet = GetSheetFromPage(XlsX, (int)pLoadOptions->uPageNumber) - 1;
         }
         catch (Exception)
         {
@@ -482,37 +482,37 @@ partial class Module1
                 if (null != xlPackageProperties.Title)
                 {
                     int copyAmount = xlPackageProperties.Title.Length < 128 ? xlPackageProperties.Title.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 4), copyAmount, xlPackageProperties.Title);
+                    CopyWideString(pMetadata->Title, copyAmount, xlPackageProperties.Title);
                 }
 
                 if (null != xlPackageProperties.Subject)
                 {
                     int copyAmount = xlPackageProperties.Subject.Length < 128 ? xlPackageProperties.Subject.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 260), copyAmount, xlPackageProperties.Subject);
+                    CopyWideString(pMetadata->Subject, copyAmount, xlPackageProperties.Subject);
                 }
 
                 if (null != xlPackageProperties.Creator)
                 {
                     int copyAmount = xlPackageProperties.Creator.Length < 128 ? xlPackageProperties.Creator.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 516), copyAmount, xlPackageProperties.Creator);
+                    CopyWideString(pMetadata->Creator, copyAmount, xlPackageProperties.Creator);
                 }
 
                 if (null != xlPackageProperties.Keywords)
                 {
                     int copyAmount = xlPackageProperties.Keywords.Length < 128 ? xlPackageProperties.Keywords.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 772), copyAmount, xlPackageProperties.Keywords);
+                    CopyWideString(pMetadata->Keywords, copyAmount, xlPackageProperties.Keywords);
                 }
 
                 if (null != xlPackageProperties.Revision)
                 {
                     int copyAmount = xlPackageProperties.Revision.Length < 128 ? xlPackageProperties.Revision.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1028), copyAmount, xlPackageProperties.Revision);
+                    CopyWideString(pMetadata->Revision, copyAmount, xlPackageProperties.Revision);
                 }
 
                 if (null != xlPackageProperties.LastModifiedBy)
                 {
                     int copyAmount = xlPackageProperties.LastModifiedBy.Length < 128 ? xlPackageProperties.LastModifiedBy.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1284), copyAmount, xlPackageProperties.LastModifiedBy);
+                    CopyWideString(pMetadata->LastModifiedBy, copyAmount, xlPackageProperties.LastModifiedBy);
                 }
                 var x = xlPackageProperties.Created;
                 if (true == x.HasValue)
@@ -520,14 +520,14 @@ partial class Module1
                     // Dates are converted to local time and formatted with the current culture.
                     string copyFrom = xlPackageProperties.Created.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1540), copyAmount, copyFrom);
+                    CopyWideString(pMetadata->Created, copyAmount, copyFrom);
                 }
                 var y = xlPackageProperties.Modified;
                 if (true == y.HasValue)
                 {
                     string copyFrom = xlPackageProperties.Modified.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1796), copyAmount, copyFrom);
+                    CopyWideString(pMetadata->Modified, copyAmount, copyFrom);
                 }
             }
             xlDoc.Close();
@@ -546,13 +546,13 @@ partial class Module1
 
         if (null != pSrcOptions)
         {
-            DestOptions.dPageHeight = *((double*)((byte*)pSrcOptions + 16)); // dHeight;
-            DestOptions.dPageWidth = *(double*)((byte*)pSrcOptions + 8); // dWidth;
-            DestOptions.uFlags = (uint)*(int*)((byte*)pSrcOptions + 36); // uLoadFlags;
-            DestOptions.uPageNumber = (uint)*(int*)((byte*)pSrcOptions + 24); // uPageNumber;
-            DestOptions.uXResolution = (uint)*(int*)((byte*)pSrcOptions + 28); // uXResolution;
-            DestOptions.uYResolution = (uint)*(int*)((byte*)pSrcOptions + 32); // uYResolution;
-            DestOptions.uSizeMode = (RASTERIZEDOC_SIZEMODE)(*(int*)((byte*)pSrcOptions + 40));// uSizeMode;
+            DestOptions.dPageHeight = pSrcOptions->dHeight;
+            DestOptions.dPageWidth = pSrcOptions->dWidth;
+            DestOptions.uFlags = pSrcOptions->uLoadFlags;
+            DestOptions.uPageNumber = pSrcOptions->uPageNumber;
+            DestOptions.uXResolution = pSrcOptions->uXResolution;
+            DestOptions.uYResolution = pSrcOptions->uYResolution;
+            DestOptions.uSizeMode = pSrcOptions->uSizeMode;
         }
         else
         {

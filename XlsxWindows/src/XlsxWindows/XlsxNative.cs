@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace XlsxWindows
 {
     /// <summary>
-    /// The caller's option block, read by offset: 8 and 16 page width and height in inches, 24
+    /// The caller's option block, by offset: 8 and 16 page width and height in inches, 24
     /// page number, 28 and 32 resolutions, 36 load flags, 40 size mode. The int at 0 is not read.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
@@ -104,7 +104,7 @@ namespace XlsxWindows
     }
 
     /// <summary>
-    /// A shape's frame as the matrix helpers read it by offset: offset and size at 32 to 56,
+    /// A shape's frame as the matrix helpers read it, by offset: offset and size at 32 to 56,
     /// rotation in degrees at 132, horizontal and vertical flip flags at 136 and 140.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 144)]
