@@ -234,9 +234,6 @@ partial class Module1
 
     internal static unsafe void ConvertPatternFill(XlsxReader Xlsx, DocumentFormat.OpenXml.Spreadsheet.PatternFill PatFill, NativeBrush* pMyXlsxBrush)
     {
-        // This flag is always true. The check below therefore fires only when the foreground's
-        // Auto is explicitly true.
-        bool diffFonts = true;
         // With no pattern type, the fill is solid in the foreground colour, or the background
         // colour if there is no foreground. It has no fill if neither colour is present.
         if (PatFill.PatternType == null)
@@ -265,7 +262,7 @@ partial class Module1
             pMyXlsxBrush->dwColourOrHatchStyle = (Int32)GetSpreadsheetColorValue(Xlsx, foreColorType);
             if (foreColorType != null && backColorType != null)
             {
-                if (foreColorType.Auto != null && foreColorType.Auto.Value == diffFonts ||
+                if (foreColorType.Auto != null && foreColorType.Auto.Value ||
                     foreColorType.Indexed != null && backColorType.Indexed == null)
                     pMyXlsxBrush->dwColourOrHatchStyle = (Int32)GetSpreadsheetColorValue(Xlsx, backColorType);
                 // When neither colour is indexed and the background is not auto, the background

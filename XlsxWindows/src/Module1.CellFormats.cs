@@ -218,8 +218,7 @@ internal partial class Module1
 
     internal static uint GetIndentLevel(XlsxReader Xlsx, CellFormat CellXf)
     {
-        bool flag = true;
-        if (CellXf.ApplyAlignment != null && CellXf.ApplyAlignment == flag)
+        if (CellXf.ApplyAlignment != null && CellXf.ApplyAlignment)
         {
             // Indent and wrap are read only when ApplyAlignment is explicitly true. Otherwise they
             // give 0 and false.
@@ -230,8 +229,7 @@ internal partial class Module1
 
     internal static bool GetWrapText(XlsxReader Xlsx, CellFormat CellXf)
     {
-        bool flag = true;
-        if (CellXf.ApplyAlignment != null && CellXf.ApplyAlignment == flag)
+        if (CellXf.ApplyAlignment != null && CellXf.ApplyAlignment)
         {
             if (CellXf.Alignment != null)
             {
@@ -349,7 +347,7 @@ internal partial class Module1
     {
         // Outside flag mode 2, any non-zero size mode treats every rectangle as on the page, so
         // nothing is culled.
-        if (Xlsx.Options.uFlags != 2u && (int)Xlsx.Options.uSizeMode != 0)
+        if (Xlsx.Options.uFlags != 2u && Xlsx.Options.uSizeMode != RASTERIZEDOC_SIZEMODE.SIZEMODE_FIXED)
         {
             return 1;
         }

@@ -501,7 +501,7 @@ partial class Module1
         // 92 bytes is the size of LOGFONTW: 28 bytes of numeric fields plus 32 two-byte
         // characters. Zeroing the block first leaves every field not copied below as 0, and leaves
         // the face name zero-filled past the copied text.
-        L_MemorySet((void*)pLogFont, (int)0, (uint)92);
+        L_MemorySet(pLogFont, 0, 92);
         pLogFont->lfHeight = pMyLogFont.lfHeight;
         pLogFont->lfWidth = pMyLogFont.lfWidth;
         pLogFont->lfWeight = pMyLogFont.lfWeight;
@@ -510,12 +510,7 @@ partial class Module1
         pLogFont->lfStrikeOut = (sbyte)pMyLogFont.lfStrikeOut;
         pLogFont->lfUnderline = (sbyte)pMyLogFont.lfUnderline;
         pLogFont->lfPitchAndFamily = (sbyte)pMyLogFont.lfPitchAndFamily;
-        byte* pChar = (byte*)pLogFont;
-        // 28 is the byte offset of lfFaceName in LOGFONTW. The five 4-byte LONG fields come first,
-        // then eight 1-byte fields. The face name buffer holds 32 UTF-16 characters.
-        byte* pChar1 = pChar + 28;
-        char* pwszDest = (char*)pChar1;
-        Module1.CopyFontFaceName(pwszDest, 32, pMyLogFont.lfFaceName);
+        Module1.CopyFontFaceName(pLogFont->lfFaceName, 32, pMyLogFont.lfFaceName);
 
     }
 
@@ -669,7 +664,6 @@ partial class Module1
     internal static int GetRowStyleIndex(XlsxWindows.MyWorksheet MySheet, int rowIndex, int colIndex)
     {
         int nCellFormatIndex = -1;
-        bool bCustomFormat = true;
 
         // Walks the rows in document order to find the one with a matching RowIndex. A row style
         // counts only when its CustomFormat is true. Otherwise the style of the column whose
@@ -691,7 +685,7 @@ partial class Module1
             if ((null != (object)firstRow) &&
                 (null != (object)firstRow.StyleIndex) &&
                 (null != (object)firstRow.CustomFormat) &&
-                (bCustomFormat.Equals(firstRow.CustomFormat.Value))
+                (firstRow.CustomFormat.Value)
                 )
             {
                 nCellFormatIndex = (int)(UInt32)firstRow.StyleIndex;

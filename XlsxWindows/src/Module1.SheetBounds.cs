@@ -11,7 +11,6 @@ internal partial class Module1
         XlsxWindows.MyWorksheet MySheet
     )
     {
-        bool bTrue = true;
         uint nMinRow = 0, nMaxRow = 0;
         ushort nMinCol = 0, nMaxCol = 0;
         uint uDrawRowFirst = 0, uDrawRowLast = 0;
@@ -32,7 +31,7 @@ internal partial class Module1
                 do
                 {
                     if ((null != TempRow.Hidden) &&
-                       ((bool)TempRow.Hidden == bTrue) &&
+                       ((bool)TempRow.Hidden) &&
                        (Xlsx.bShowHidden == 0 ))
                     {
                         TempRow = (DocumentFormat.OpenXml.Spreadsheet.Row)TempRow.NextSibling();
@@ -644,7 +643,6 @@ internal partial class Module1
         uint uRowIndex
     )
     {
-        bool bTrue = true;
 
         DocumentFormat.OpenXml.Spreadsheet.Row TempRow = MySheet.WrkSheet.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.SheetData>().GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Row>();
 
@@ -654,7 +652,7 @@ internal partial class Module1
             {
                 double dRowHeight;
 
-                if ((null != TempRow.Hidden) && ((bool)TempRow.Hidden == bTrue) && (Xlsx.bShowHidden != 1))
+                if ((null != TempRow.Hidden) && ((bool)TempRow.Hidden) && (Xlsx.bShowHidden != 1))
                 {
                     dRowHeight = 0.0;
                 }

@@ -366,7 +366,6 @@ partial class Module1
             case 2:
                 /* Use the option size. */
                 *pnWidth = (int)(pOptions.uXResolution * pOptions.dPageWidth + .5);
-                pOptions = Xlsx.Options;
                 *pnHeight = (int)(pOptions.uYResolution * pOptions.dPageHeight + .5);
                 return;
 
@@ -514,16 +513,14 @@ partial class Module1
                     int copyAmount = xlPackageProperties.LastModifiedBy.Length < 128 ? xlPackageProperties.LastModifiedBy.Length : 128;
                     CopyWideString(pMetadata->LastModifiedBy, copyAmount, xlPackageProperties.LastModifiedBy);
                 }
-                var x = xlPackageProperties.Created;
-                if (true == x.HasValue)
+                if (xlPackageProperties.Created.HasValue)
                 {
                     // Dates are converted to local time and formatted with the current culture.
                     string copyFrom = xlPackageProperties.Created.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
                     CopyWideString(pMetadata->Created, copyAmount, copyFrom);
                 }
-                var y = xlPackageProperties.Modified;
-                if (true == y.HasValue)
+                if (xlPackageProperties.Modified.HasValue)
                 {
                     string copyFrom = xlPackageProperties.Modified.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
