@@ -523,10 +523,9 @@ partial class Module1
             // The unmanaged copy is freed right after use. It must not be referenced once
             // CopyWideText returns.
             IntPtr intPtr = Marshal.StringToHGlobalUni(StrSource);
-            char* pvSource = (char*)(void*)intPtr;
+            char* pvSource = (char*)intPtr;
             CopyWideText(pwszDest, (uint)nDstLen, pvSource);
-            IntPtr ptr = new IntPtr((void*)pvSource);
-            Marshal.FreeHGlobal(ptr);            
+            Marshal.FreeHGlobal(intPtr);
         }
     }
 
@@ -535,10 +534,9 @@ partial class Module1
         if (!string.IsNullOrEmpty(StrSource))
         {
             IntPtr intPtr = Marshal.StringToHGlobalUni(StrSource);
-            char* pvSource = (char*)(void*)intPtr;
+            char* pvSource = (char*)intPtr;
             CopyWideText(pszDest, (uint)nDstLen, pvSource);
-            IntPtr ptr = new IntPtr((void*)pvSource);
-            Marshal.FreeHGlobal(ptr);            
+            Marshal.FreeHGlobal(intPtr);
         }
     }
 
