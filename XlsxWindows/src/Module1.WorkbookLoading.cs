@@ -13,14 +13,14 @@ partial class Module1
     /// Loads the Open XML SDK from the resource directory when the runtime cannot find it.
     /// Returning null lets other resolvers, or the default failure, proceed.
     /// </summary>
-    internal static unsafe Assembly ResolveOpenXmlAssembly(object __unnamed000, ResolveEventArgs args)
+    internal static unsafe Assembly ResolveOpenXmlAssembly(object sender, ResolveEventArgs args)
     {
         if (args.Name.StartsWith("DocumentFormat.OpenXml"))
         {
-            char* L_IntGetResourceDirectory_result = Module1.L_IntGetResourceDirectory(default);
-            if (null != L_IntGetResourceDirectory_result)
+            char* pszResourceDir = Module1.L_IntGetResourceDirectory(default);
+            if (null != pszResourceDir)
             {
-                return Assembly.LoadFrom(Path.Combine(new string(L_IntGetResourceDirectory_result), "DocumentFormat.OpenXml.dll"));
+                return Assembly.LoadFrom(Path.Combine(new string(pszResourceDir), "DocumentFormat.OpenXml.dll"));
             }
         }
 
@@ -144,8 +144,8 @@ partial class Module1
             nRemainingDays = ((pDateTime->_wYear % 4 != 0) ? 365 : 366);
         }
 
-        pDateTime->_bMonth = gm(pDateTime->_wYear, nRemainingDays);
-        pDateTime->_bDay = gn(pDateTime->_wYear, nRemainingDays);
+        pDateTime->_bMonth = GetMonthFromDayOfYear(pDateTime->_wYear, nRemainingDays);
+        pDateTime->_bDay = GetDayFromDayOfYear(pDateTime->_wYear, nRemainingDays);
 
         // The fractional day is turned into seconds. The tiny offset is subtracted first, before
         // the value is scaled. For example, 0.5 gives 43200 seconds, which is 12:00:00.
@@ -153,19 +153,18 @@ partial class Module1
         nSec = (int)dSecRemainder;
         // Tenths are rounded to the nearest value. A result of 10 carries one second into the
         // seconds count.
-        int n10Paths = (int)((dSecRemainder - nSec) * 10 + .499999);
-        pDateTime->_n10ths = n10Paths;
-        if (n10Paths >= 10)
+        int n10ths = (int)((dSecRemainder - nSec) * 10 + .499999);
+        pDateTime->_n10ths = n10ths;
+        if (n10ths >= 10)
         {
-            pDateTime->_n10ths = n10Paths - 10;
+            pDateTime->_n10ths = n10ths - 10;
             nSec++;
         }
 
         pDateTime->_bSecond = nSec - (nSec / 60) * 60;
-        // This value is whole hours, since it divides by 3600, despite the variable name.
-        int nMinutes = nSec / (60 * 60);
-        pDateTime->_bHour = nMinutes;
-        pDateTime->_bMinute = (nSec - (nMinutes * 60 * 60)) / 60;
+        int nHours = nSec / (60 * 60);
+        pDateTime->_bHour = nHours;
+        pDateTime->_bMinute = (nSec - (nHours * 60 * 60)) / 60;
 
         return;
     }
@@ -300,7 +299,7 @@ partial class Module1
         int nSection;
         double dFromAngleRad;
         double dAngle;
-        double dWidth = pPieChart->_dOrigAngleStart;
+        double dStartAngle = pPieChart->_dOrigAngleStart;
 
         for (nSection = 0; nSection < pPieChart->_nSectionCount; nSection++)
         {
@@ -309,14 +308,14 @@ partial class Module1
 
             // The angles add up: each section starts where the previous one ended. For example,
             // start 0 with sweeps 90 and 90 gives angles 90 and 180.
-            dAngle = pSection->_sAngleRng_dSweep + dWidth;
+            dAngle = pSection->_sAngleRng_dSweep + dStartAngle;
             dFromAngleRad = dAngle * 3.14159265 / 180.0;
             var x = pPieChart->_dHeight * 0.5;
             double y = Math.Sin(dFromAngleRad) * x + (x + pPieChart->_dOriginY);
             double midX = pPieChart->_dWidth * 0.5;
             pSection->_dCx = Math.Cos(dFromAngleRad) * midX + (pPieChart->_dOriginX + midX);
             pSection->_dCy = y;
-            dWidth = dAngle;
+            dStartAngle = dAngle;
         }
 
         return;
@@ -335,7 +334,7 @@ partial class Module1
         if (nNewCount > 1)
         {
             uint lNewSize = (uint)nNewCount * uStrucSize;
-            pItems = hq(pItems, lNewSize);
+            pItems = ResizeMemoryBlock(pItems, lNewSize);
         }
 
         if (null != pItems)
@@ -367,7 +366,6 @@ partial class Module1
             case 2:
                 /* Use the option size. */
                 *pnWidth = (int)(pOptions.uXResolution * pOptions.dPageWidth + .5);
-                pOptions = Xlsx.Options;
                 *pnHeight = (int)(pOptions.uYResolution * pOptions.dPageHeight + .5);
                 return;
 
@@ -444,12 +442,12 @@ partial class Module1
 
             // A requested page past the sheet count is clamped to the last sheet before the page
             // is mapped to a sheet.
-            if ((uint)(*(int*)((byte*)pLoadOptions + 24)) > (uint)nWorkSheetCount)
+            if (pLoadOptions->uPageNumber > (uint)nWorkSheetCount)
             {
-                *(int*)((byte*)pLoadOptions + 24) = nWorkSheetCount; // uPageNumber
+                pLoadOptions->uPageNumber = (uint)nWorkSheetCount;
             }
 
-            XlsX.nCurrWorksheet = GetSheetFromPage(XlsX, (int)(*((uint*)pLoadOptions + 6)/* uPageNumber */)) - 1;
+            XlsX.nCurrWorksheet = GetSheetFromPage(XlsX, (int)pLoadOptions->uPageNumber) - 1;
         }
         catch (Exception)
         {
@@ -483,52 +481,50 @@ partial class Module1
                 if (null != xlPackageProperties.Title)
                 {
                     int copyAmount = xlPackageProperties.Title.Length < 128 ? xlPackageProperties.Title.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 4), copyAmount, xlPackageProperties.Title);
+                    CopyWideString(pMetadata->Title, copyAmount, xlPackageProperties.Title);
                 }
 
                 if (null != xlPackageProperties.Subject)
                 {
                     int copyAmount = xlPackageProperties.Subject.Length < 128 ? xlPackageProperties.Subject.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 260), copyAmount, xlPackageProperties.Subject);
+                    CopyWideString(pMetadata->Subject, copyAmount, xlPackageProperties.Subject);
                 }
 
                 if (null != xlPackageProperties.Creator)
                 {
                     int copyAmount = xlPackageProperties.Creator.Length < 128 ? xlPackageProperties.Creator.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 516), copyAmount, xlPackageProperties.Creator);
+                    CopyWideString(pMetadata->Creator, copyAmount, xlPackageProperties.Creator);
                 }
 
                 if (null != xlPackageProperties.Keywords)
                 {
                     int copyAmount = xlPackageProperties.Keywords.Length < 128 ? xlPackageProperties.Keywords.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 772), copyAmount, xlPackageProperties.Keywords);
+                    CopyWideString(pMetadata->Keywords, copyAmount, xlPackageProperties.Keywords);
                 }
 
                 if (null != xlPackageProperties.Revision)
                 {
                     int copyAmount = xlPackageProperties.Revision.Length < 128 ? xlPackageProperties.Revision.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1028), copyAmount, xlPackageProperties.Revision);
+                    CopyWideString(pMetadata->Revision, copyAmount, xlPackageProperties.Revision);
                 }
 
                 if (null != xlPackageProperties.LastModifiedBy)
                 {
                     int copyAmount = xlPackageProperties.LastModifiedBy.Length < 128 ? xlPackageProperties.LastModifiedBy.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1284), copyAmount, xlPackageProperties.LastModifiedBy);
+                    CopyWideString(pMetadata->LastModifiedBy, copyAmount, xlPackageProperties.LastModifiedBy);
                 }
-                var x = xlPackageProperties.Created;
-                if (true == x.HasValue)
+                if (xlPackageProperties.Created.HasValue)
                 {
                     // Dates are converted to local time and formatted with the current culture.
                     string copyFrom = xlPackageProperties.Created.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1540), copyAmount, copyFrom);
+                    CopyWideString(pMetadata->Created, copyAmount, copyFrom);
                 }
-                var y = xlPackageProperties.Modified;
-                if (true == y.HasValue)
+                if (xlPackageProperties.Modified.HasValue)
                 {
                     string copyFrom = xlPackageProperties.Modified.Value.ToLocalTime().ToString();
                     int copyAmount = copyFrom.Length < 128 ? copyFrom.Length : 128;
-                    CopyWideString((char*)((byte*)pMetadata + 1796), copyAmount, copyFrom);
+                    CopyWideString(pMetadata->Modified, copyAmount, copyFrom);
                 }
             }
             xlDoc.Close();
@@ -547,13 +543,13 @@ partial class Module1
 
         if (null != pSrcOptions)
         {
-            DestOptions.dPageHeight = *((double*)((byte*)pSrcOptions + 16)); // dHeight;
-            DestOptions.dPageWidth = *(double*)((byte*)pSrcOptions + 8); // dWidth;
-            DestOptions.uFlags = (uint)*(int*)((byte*)pSrcOptions + 36); // uLoadFlags;
-            DestOptions.uPageNumber = (uint)*(int*)((byte*)pSrcOptions + 24); // uPageNumber;
-            DestOptions.uXResolution = (uint)*(int*)((byte*)pSrcOptions + 28); // uXResolution;
-            DestOptions.uYResolution = (uint)*(int*)((byte*)pSrcOptions + 32); // uYResolution;
-            DestOptions.uSizeMode = (RASTERIZEDOC_SIZEMODE)(*(int*)((byte*)pSrcOptions + 40));// uSizeMode;
+            DestOptions.dPageHeight = pSrcOptions->dHeight;
+            DestOptions.dPageWidth = pSrcOptions->dWidth;
+            DestOptions.uFlags = pSrcOptions->uLoadFlags;
+            DestOptions.uPageNumber = pSrcOptions->uPageNumber;
+            DestOptions.uXResolution = pSrcOptions->uXResolution;
+            DestOptions.uYResolution = pSrcOptions->uYResolution;
+            DestOptions.uSizeMode = pSrcOptions->uSizeMode;
         }
         else
         {
@@ -571,8 +567,8 @@ partial class Module1
     /// </summary>
     internal static int LoadWorkbook(XlsxWindows.XlsxReader Xlsx)
     {
-        var packageParts = Xlsx.XlsxDoc.WorkbookPart.Workbook;
-        if (null != packageParts.DefinedNames)
+        var workbook = Xlsx.XlsxDoc.WorkbookPart.Workbook;
+        if (null != workbook.DefinedNames)
         {
             var definedNames = Xlsx.XlsxDoc.WorkbookPart.Workbook.GetFirstChild<DefinedNames>();
             DefinedName definedName = definedNames?.GetFirstChild<DefinedName>();
@@ -591,7 +587,7 @@ partial class Module1
             }
         }
 
-        if (null != packageParts.Sheets)
+        if (null != workbook.Sheets)
         {
             var sheets = Xlsx.XlsxDoc.WorkbookPart.Workbook.GetFirstChild<Sheets>();
             Sheet sheet = sheets?.GetFirstChild<Sheet>();
@@ -891,15 +887,15 @@ partial class Module1
             MySheet.bParseExtList = 1;
         }
 
-        lb(Xlsx, MySheet);
+        LoadSheetDefaults(Xlsx, MySheet);
 
         LoadMergedCells(Xlsx, MySheet);
 
         ComputeSheetBounds(Xlsx, MySheet);
 
-        jl(Xlsx, MySheet);
+        ComputeSheetSize(Xlsx, MySheet);
 
-        iu(Xlsx, nSheetNo, MySheet);
+        ComputeSheetPages(Xlsx, nSheetNo, MySheet);
 
         return 1;
     }
@@ -977,9 +973,9 @@ partial class Module1
     internal static int IsColumnHidden(XlsxWindows.XlsxReader Xlsx, XlsxWindows.MyWorksheet MySheet, uint uColIndex)
     {
         /* Get a reference to the sheet parts */
-        var sheetView = MySheet.WrkSheet.GetFirstChild<Columns>();
+        var columns = MySheet.WrkSheet.GetFirstChild<Columns>();
 
-        Column column = sheetView?.GetFirstChild<Column>();
+        Column column = columns?.GetFirstChild<Column>();
         if (null != column)
         {
             do
