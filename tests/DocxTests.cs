@@ -665,7 +665,7 @@ namespace Tests
 
                 var prgPr = new D.DocxPrgPr();
                 M.CopyParagraphProperties(prgPr, info.docxPrgPrDefault);
-                M.la(info.docxRunPr, info.docxRunPrDefault);
+                M.CopyRunProperties(info.docxRunPr, info.docxRunPrDefault);
                 var pPr = new W.ParagraphProperties(new W.ParagraphStyleId { Val = "Heading2" }, new W.SpacingBetweenLines { After = "120" });
                 M.LfDxu_SetPrgPr(info, pPr.FirstChild, prgPr, null, 0, 0);
 

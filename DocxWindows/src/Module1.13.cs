@@ -9,28 +9,28 @@ internal partial class Module1
     /// <summary>
     /// Measures a line record from the text metrics of its tallest run: ascent, descent, the text
     /// height and the run properties it starts with, then its height under the paragraph's
-    /// line-spacing rule (ly).
+    /// line-spacing rule (GetLineHeight).
     /// </summary>
-    internal static unsafe void lv(DocxInfo docxInfo, DocxPrgLinePr docxPrgLinePr, double textHeight, ltdrw.FontMetrics* textMetric, DocxRunPr docxRunPr)
+    internal static unsafe void MeasureLine(DocxInfo docxInfo, DocxPrgLinePr docxPrgLinePr, double textHeight, ltdrw.FontMetrics* textMetric, DocxRunPr docxRunPr)
     {
         docxPrgLinePr.textHeight = textHeight;
         docxPrgLinePr.lineAscent = textMetric->Ascent;
         docxPrgLinePr.lineDescent = textMetric->Descent;
         docxPrgLinePr.lineHeight = Math.Max(textHeight, textMetric->Height);
         docxPrgLinePr.lineDocxRunPr = new DocxRunPr();
-        la(docxPrgLinePr.lineDocxRunPr, docxRunPr);
-        docxPrgLinePr.lineHeight = ly(docxInfo, docxInfo.docxPrgPr, docxPrgLinePr);
+        CopyRunProperties(docxPrgLinePr.lineDocxRunPr, docxRunPr);
+        docxPrgLinePr.lineHeight = GetLineHeight(docxInfo, docxInfo.docxPrgPr, docxPrgLinePr);
     }
 
     /// <summary>
-    /// Same as lv with outline metrics, whose line height also holds the gap the font keeps
+    /// Same as MeasureLine with outline metrics, whose line height also holds the gap the font keeps
     /// between lines (ExternalLeading).
     /// </summary>
-    internal static unsafe void lw(DocxInfo docxInfo, DocxPrgLinePr docxPrgLinePr, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxRunPr docxRunPr)
+    internal static unsafe void MeasureOutlineLine(DocxInfo docxInfo, DocxPrgLinePr docxPrgLinePr, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxRunPr docxRunPr)
     {
         ltdrw.FontMetrics metric = *outLineTextMetric;
         metric.Height = metric.Ascent + metric.Descent + metric.ExternalLeading;
-        lv(docxInfo, docxPrgLinePr, textHeight, &metric, docxRunPr);
+        MeasureLine(docxInfo, docxPrgLinePr, textHeight, &metric, docxRunPr);
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ internal partial class Module1
     /// right-to-left paragraph mirrors the line. Example: a centred line 600 wide holding 400 puts
     /// xPos 0 at xPrgPos + 100.
     /// </summary>
-    internal static double lp(DocxInfo docxInfo, DocxPrgPr docxPrgPr, double lineWidth, double curPos, double width, double xPos, int addIndent, int rightToLeft)
+    internal static double GetXInLine(DocxInfo docxInfo, DocxPrgPr docxPrgPr, double lineWidth, double curPos, double width, double xPos, int addIndent, int rightToLeft)
     {
         double free = lineWidth - curPos;
         double offset = 0.0;
@@ -60,7 +60,7 @@ internal partial class Module1
         double left = docxInfo.controls.xPrgPos;
         if (addIndent != 0)
         {
-            left = ln(docxInfo, docxPrgPr) + left;
+            left = GetLineIndent(docxInfo, docxPrgPr) + left;
         }
         if (rightToLeft != 0)
         {
@@ -156,7 +156,7 @@ internal partial class Module1
     /// Places text of the current run. Measuring (flags.isRender 0), it breaks the text into
     /// pieces of a word and its following spaces, puts each on the last line record while it
     /// fits and starts a new record (ml) when it does not, and raises the line for a taller run.
-    /// Rendering, it draws each piece on the line record that holds it, at the x that lp gives,
+    /// Rendering, it draws each piece on the line record that holds it, at the x that GetXInLine gives,
     /// its spaces widened on a justified line.
     /// Hidden text takes no room. docxPrgLinePr.nextIndex counts the paragraph's characters.
     /// </summary>
@@ -206,7 +206,7 @@ internal partial class Module1
                     }
                     else if (metric.Height > line.textHeight)
                     {
-                        lw(docxInfo, line, metric.Height, &metric, docxRunPr);
+                        MeasureOutlineLine(docxInfo, line, metric.Height, &metric, docxRunPr);
                     }
                     line.curPos = width + line.curPos;
                     line.lastCharIndex = lines.nextIndex + i - 1;
@@ -226,17 +226,17 @@ internal partial class Module1
                     int innerSpaces = line != null ? line.lineTotalSpaces - (line.lastCharIndex - line.lastNonSpaceindex) : 0;
                     if (docxInfo.docxPrgPr.justification == JustificationValues.Both && innerSpaces > 0 && line.next != null && lines.nextIndex + i <= line.lastNonSpaceindex)
                     {
-                        stretch = lm(pszText + start, i - start, (sbyte)' ') * (line.lineWidth - line.curPos + line.lastSpacesWidth) / innerSpaces;
+                        stretch = CountChar(pszText + start, i - start, (sbyte)' ') * (line.lineWidth - line.curPos + line.lastSpacesWidth) / innerSpaces;
                     }
                     if (line != null && LfDxu_IsLineDrawn(docxInfo, line))
                     {
-                        double x = lp(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, docxInfo.controls.xPos, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
+                        double x = GetXInLine(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, docxInfo.controls.xPos, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
                         double y = docxInfo.controls.yStartPos + docxInfo.controls.yPos + line.lineHeight - line.lineDescent - metric.Ascent;
                         uint backColor = docxRunPr.shade ? docxRunPr.shadeColor : docxPrgShapes != null && docxPrgShapes.haveCellBackClr ? docxPrgShapes.cellBackClr : 0xFFFFFFFF;
                         ret = AddDrawText(docxInfo.engineDispatch, pszText + start, i - start, &lf, x, y, x + width, y + metric.Height, docxRunPr.autoClr != 0 ? 0xFF000000 : docxRunPr.color, backColor, ltdrw.Alignment.Left);
                         ret = ret == -100 ? -100 : 1;
                     }
-                    lk(docxInfo, width + stretch);
+                    AdvanceXPos(docxInfo, width + stretch);
                 }
                 if (ret == -100)
                 {
@@ -278,11 +278,11 @@ internal partial class Module1
             DocxPrgLinePr line = LfDxu_SeekLine(docxInfo, lines.nextIndex);
             if (line != null && LfDxu_IsLineDrawn(docxInfo, line))
             {
-                *x = lp(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, docxInfo.controls.xPos, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
+                *x = GetXInLine(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, docxInfo.controls.xPos, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
                 *y = docxInfo.controls.yStartPos + docxInfo.controls.yPos + line.lineHeight - line.lineDescent - height;
                 drawn = 1;
             }
-            lk(docxInfo, width);
+            AdvanceXPos(docxInfo, width);
         }
         lines.nextIndex = lines.nextIndex + 1;
         return drawn;
@@ -306,12 +306,12 @@ internal partial class Module1
         if (docxInfo.flags.isRender == 0)
         {
             DocxPrgLinePr line = lines.last ?? LfDxu_NewLine(docxInfo, docxRunPr, 0);
-            double indent = ln(docxInfo, docxPrgPr);
+            double indent = GetLineIndent(docxInfo, docxPrgPr);
             double tabPos = GetNextTabPos(docxInfo, indent, line.curPos, docxPrgPr, &leader) - indent;
             if (tabPos > line.lineWidth && line.curPos > 0.0)
             {
                 line = LfDxu_NewLine(docxInfo, docxRunPr, 0);
-                indent = ln(docxInfo, docxPrgPr);
+                indent = GetLineIndent(docxInfo, docxPrgPr);
                 tabPos = GetNextTabPos(docxInfo, indent, 0.0, docxPrgPr, &leader) - indent;
             }
             if (line.tabCount < line.tabCurrPos.Length)
@@ -329,7 +329,7 @@ internal partial class Module1
             DocxPrgLinePr line = LfDxu_SeekLine(docxInfo, lines.nextIndex);
             if (line != null)
             {
-                double indent = ln(docxInfo, docxPrgPr);
+                double indent = GetLineIndent(docxInfo, docxPrgPr);
                 double tabPos = GetNextTabPos(docxInfo, indent, docxInfo.controls.xPos, docxPrgPr, &leader) - indent;
                 if (LfDxu_IsLineDrawn(docxInfo, line))
                 {
@@ -367,7 +367,7 @@ internal partial class Module1
         }
         string text = new string(leader, count);
         double width = count * extent.cx;
-        double x = lp(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, tabPosition - width, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
+        double x = GetXInLine(docxInfo, docxInfo.docxPrgPr, line.lineWidth, line.curPos, width, tabPosition - width, 1, docxInfo.docxPrgPr.textDirection ? 1 : 0);
         double y = docxInfo.controls.yStartPos + docxInfo.controls.yPos + line.lineHeight - line.lineDescent - metric.Ascent;
         fixed (char* pszText = text)
         {
@@ -416,7 +416,7 @@ internal partial class Module1
     {
         DocxRunPr paragraphRunPr = new DocxRunPr();
         DocxFieldChar fieldChar = docxInfo.docxFieldChar;
-        la(paragraphRunPr, docxRunPr);
+        CopyRunProperties(paragraphRunPr, docxRunPr);
         int ret = 1;
         for (; element != null && ret != -100; element = element.NextSibling())
         {
@@ -489,7 +489,7 @@ internal partial class Module1
             else if (element is SymbolChar symbol)
             {
                 DocxRunPr symbolRunPr = new DocxRunPr();
-                la(symbolRunPr, docxRunPr);
+                CopyRunProperties(symbolRunPr, docxRunPr);
                 symbolRunPr.fontAscii = symbol.Font != null ? symbol.Font.Value : docxRunPr.fontAscii;
                 ret = LfDxu_AddText(docxInfo, docxPrgShapes, symbolRunPr, symbol.Char != null ? ((char)Convert.ToInt32(symbol.Char.Value, 16)).ToString() : "");
             }
@@ -510,7 +510,7 @@ internal partial class Module1
                 ret = LfDocx_Set_Att_Shape_Style_Paragraph(docxInfo, element.FirstChild, docxPrgShapes);
             }
         }
-        la(docxRunPr, paragraphRunPr);
+        CopyRunProperties(docxRunPr, paragraphRunPr);
         return ret == -100 ? -100 : 1;
     }
 
@@ -538,7 +538,7 @@ internal partial class Module1
     {
         int id = footnoteReference.Id != null ? (int)footnoteReference.Id.Value : 0;
         DocxRunPr markRunPr = new DocxRunPr();
-        la(markRunPr, docxRunPr);
+        CopyRunProperties(markRunPr, docxRunPr);
         markRunPr.VerticalPosition = VerticalPositionValues.Superscript;
         return LfDxu_AddText(docxInfo, docxPrgShapes, markRunPr, id.ToString());
     }

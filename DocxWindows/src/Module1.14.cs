@@ -7,7 +7,7 @@ using DocxWindows;
 internal partial class Module1
 {
     /// <summary>
-    /// Lays out the siblings of element from the childFirst-th (lu skips to it), childLast -
+    /// Lays out the siblings of element from the childFirst-th (SkipSiblings skips to it), childLast -
     /// childFirst of them, at the current position and logicalWidth wide: paragraphs and
     /// tables stack down from controls.yPos, runs and the other run content go onto the current
     /// paragraph's lines, content controls and hyperlinks are entered. With sdtContBlock each
@@ -18,7 +18,7 @@ internal partial class Module1
     internal static int LfDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxSdtContentBlock sdtContBlock, DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
     {
         int ret = 1;
-        element = lu(docxInfo, element, childFirst);
+        element = SkipSiblings(docxInfo, element, childFirst);
         for (int i = childFirst; i < childLast && element != null; i++, element = element.NextSibling())
         {
             double yPos = docxInfo.controls.yPos;
@@ -84,7 +84,7 @@ internal partial class Module1
         DocxPrgPr docxPrgPr = docxInfo.docxPrgPr;
         DocxControls controls = docxInfo.controls;
         CopyParagraphProperties(docxPrgPr, docxInfo.docxPrgPrDefault);
-        la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
+        CopyRunProperties(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
         DocxNum docxNum = new DocxNum();
         if (paragraph.ParagraphProperties != null)
         {
@@ -102,7 +102,7 @@ internal partial class Module1
 
         double spacingBefore = PointsToPixels(docxPrgPr.spacing.before, docxInfo.pageDPI);
         double spacingAfter = PointsToPixels(docxPrgPr.spacing.after, docxInfo.pageDPI);
-        lx(lines, lines, logicalWidth);
+        StartLineList(lines, lines, logicalWidth);
         lines.currPrgStyle = docxPrgPr.pStyle;
         lines.currPrgContextualSpacing = docxPrgPr.contextualSpacing;
         lines.isListParagraph = docxInfo.docxCurNum != null ? 1 : 0;
@@ -195,7 +195,7 @@ internal partial class Module1
         if (docxInfo.docxCurNum != null && docxNum.text != null)
         {
             DocxRunPr labelRunPr = new DocxRunPr();
-            la(labelRunPr, docxInfo.docxRunPr);
+            CopyRunProperties(labelRunPr, docxInfo.docxRunPr);
             if (docxNum.rPrElement != null)
             {
                 LfDocx_Set_Att_Style_Paragraph(docxInfo, docxNum.rPrElement, labelRunPr, 1);
@@ -272,7 +272,7 @@ internal partial class Module1
     internal static int LfDocx_Layout_Table(DocxInfo docxInfo, Table table, DocxPrgShapes docxPrgShapes, bool isParent, DocxTableHeight docxTableHeight, int rowFirst, int rowLast)
     {
         DocxTblPr docxTblPr = new DocxTblPr();
-        lf(docxTblPr);
+        InitTableProperties(docxTblPr);
         docxTableHeight.xTableStartPos = docxInfo.controls.xPrgPos;
         docxTableHeight.yTableStartPos = docxInfo.controls.yStartPos + docxInfo.controls.yPos;
         double top = docxInfo.controls.yPos;
@@ -436,7 +436,7 @@ internal partial class Module1
             DocxCellMargin margin = docxCellHeight.cellMargin;
             docxCellHeight.cellContentHeight = contentHeight + margin.top + margin.bottom;
             rowHeight = Math.Max(rowHeight, docxCellHeight.cellContentHeight);
-            lh(docxTblPr);
+            NextTableCell(docxTblPr);
         }
         if (object.Equals(row.height.rule, HeightRuleValues.Exact))
         {
@@ -460,7 +460,7 @@ internal partial class Module1
         DocxPrgPr docxPrgPrDefault = new DocxPrgPr();
         DocxRunPr docxRunPrDefault = new DocxRunPr();
         CopyParagraphProperties(docxPrgPrDefault, docxInfo.docxPrgPrDefault);
-        la(docxRunPrDefault, docxInfo.docxRunPrDefault);
+        CopyRunProperties(docxRunPrDefault, docxInfo.docxRunPrDefault);
         DocxStyle tableStyle = docxTblPr.tblSyleID != null ? st(docxInfo, docxTblPr.tblSyleID) : null;
         if (tableStyle != null)
         {
@@ -471,7 +471,7 @@ internal partial class Module1
         DocxCellMargin margin = docxCellHeight.cellMargin;
         LfDxu_LayoutContent(docxInfo, content, docxPrgShapes, x, y, docxCellHeight.cellWidth - margin.left - margin.right, render, &height);
         CopyParagraphProperties(docxInfo.docxPrgPrDefault, docxPrgPrDefault);
-        la(docxInfo.docxRunPrDefault, docxRunPrDefault);
+        CopyRunProperties(docxInfo.docxRunPrDefault, docxRunPrDefault);
         return height;
     }
 
@@ -503,7 +503,7 @@ internal partial class Module1
             for (int c = 0; c < docxRowHeight.cellsCount && c < cells.Count; c++)
             {
                 DocxCellHeight docxCellHeight = docxRowHeight.cells[c];
-                lh(docxTblPr);
+                NextTableCell(docxTblPr);
                 OpenXmlElement content = LfDxu_ReadCell(docxInfo, docxTblPr, cells[c]);
                 double x = controls.xPrgPos + docxCellHeight.xCellPos;
                 double y = controls.yStartPos + docxCellHeight.yCellPos;
@@ -521,7 +521,7 @@ internal partial class Module1
                     cellShapes.haveCellBackClr = true;
                     cellShapes.cellBackClr = docxTblPr.cell.shadingBackgroundColor;
                 }
-                double offset = ls(docxTblPr.cell.align, height - margin.top - margin.bottom, docxCellHeight.cellContentHeight - margin.top - margin.bottom);
+                double offset = GetCellVerticalOffset(docxTblPr.cell.align, height - margin.top - margin.bottom, docxCellHeight.cellContentHeight - margin.top - margin.bottom);
                 LfDxu_LayoutCell(docxInfo, docxTableHeight, docxTblPr, rowIndex, c, content, cellShapes, x + margin.left, y + margin.top + offset, 1);
                 cellShapes.haveCellBackClr = haveCellBackClr;
                 cellShapes.cellBackClr = cellBackClr;
@@ -670,7 +670,7 @@ internal partial class Module1
 
     /// <summary>
     /// Restarts the line state at position: x and y move there, the next line is a first line,
-    /// and the paragraph laid out before is not carried over to the next one (lx), so no
+    /// and the paragraph laid out before is not carried over to the next one (StartLineList), so no
     /// contextual spacing is taken against it. Returns 1.
     /// </summary>
     internal static int LfDxu_NewLineDataReset(DocxInfo docxInfo, DocxCurrentPosition position)

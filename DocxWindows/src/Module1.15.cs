@@ -561,7 +561,7 @@ internal partial class Module1
         for (int i = childFirst; i < childLast && element != null; i++, element = element.NextSibling())
         {
             DocxDrawing docxDrawing = new DocxDrawing();
-            li(docxDrawing);
+            ClearDrawing(docxDrawing);
             if (element is V.Arc)
             {
                 ret = ok(docxInfo, element, docxPrgShapes ?? new DocxPrgShapes(), docxDrawing, 0);

@@ -128,7 +128,7 @@ internal partial class Module1
             docxInfo.secFirstPageNumNumbering = page.sectPr.secFirstPageNumbering;
             docxInfo.docxPageElements = new DocxPageElements[pageNumber];
             docxInfo.docxPageElements[pageNumber - 1] = page;
-            lt(docxInfo, page.first.parent);
+            SeekBodyElement(docxInfo, page.first.parent);
             LfDxu_CalculateNewPagePositions(docxInfo);
             DocxSectPr sectPr = docxInfo.curSectPr;
 
@@ -348,7 +348,7 @@ internal partial class Module1
         }
 
         docxInfo.parentElementsCount = page.first.parent;
-        for (OpenXmlElement element = lt(docxInfo, page.first.parent); element != null && ret != -100; element = element.NextSibling())
+        for (OpenXmlElement element = SeekBodyElement(docxInfo, page.first.parent); element != null && ret != -100; element = element.NextSibling())
         {
             int parent = docxInfo.parentElementsCount;
             if (docxInfo.flags.isInfo == 0 && parent > page.last.parent)
@@ -489,7 +489,7 @@ internal partial class Module1
 
     /// <summary>
     /// Info pass: pages the paragraph just laid out, which ends at controls.yPos; its lines are
-    /// in docxPrgLinePr. Its lines stay on the page while they fit (me says how many, with its
+    /// in docxPrgLinePr. Its lines stay on the page while they fit (GetOverflowHeight says how many, with its
     /// widow control) and the others go to the next pages; a page or column break in it ends the
     /// page after its line. When none of its lines fits below other content, the paragraph moves
     /// whole to the next page; at the top of a page at least one line stays. controls.yPos ends
@@ -510,7 +510,7 @@ internal partial class Module1
         while (start != null)
         {
             // The piece from start to the line with the break, or to the paragraph's end, is
-            // what me measures.
+            // what GetOverflowHeight measures.
             DocxPrgLinePr end = start;
             double height = start.lineHeight;
             while (end.next != null && end.pageBreak == 0)
@@ -522,7 +522,7 @@ internal partial class Module1
             end.next = null;
             lines.first = start;
             lines.linesCount = end.lineNum - start.lineNum + 1;
-            double fit = height - me(docxInfo, y, before, next == null ? after : 0.0);
+            double fit = height - GetOverflowHeight(docxInfo, y, before, next == null ? after : 0.0);
             end.next = next;
 
             DocxPrgLinePr line = start;

@@ -8,7 +8,7 @@ internal partial class Module1
     /// Resets a run to the defaults used when no style applies. Bold, italic and the other fields
     /// not listed keep whatever values they had.
     /// </summary>
-    internal static void kz(DocxWindows.DocxRunPr docxRunPr)
+    internal static void InitRunProperties(DocxWindows.DocxRunPr docxRunPr)
     {
         docxRunPr.fontHint = (FontTypeHintValues)0;
         docxRunPr.highlight = (HighlightColorValues)16;
@@ -31,7 +31,7 @@ internal partial class Module1
     /// Copies run properties field by field, including the members of fitText and boxText. A field
     /// added to DocxRunPr needs its own line here, or it will not be copied.
     /// </summary>
-    internal static void la(DocxWindows.DocxRunPr docxRunPrDst, DocxWindows.DocxRunPr docxRunPrSrc)
+    internal static void CopyRunProperties(DocxWindows.DocxRunPr docxRunPrDst, DocxWindows.DocxRunPr docxRunPrSrc)
     {
         docxRunPrDst.bold = docxRunPrSrc.bold;
         docxRunPrDst.italic = docxRunPrSrc.italic;
@@ -80,7 +80,7 @@ internal partial class Module1
         docxRunPrDst.boxText.isShadow = docxRunPrSrc.boxText.isShadow;
     }
 
-    internal static void lb(DocxWindows.DocxTableBorderValues docxTblBrdValDst, DocxWindows.DocxTableBorderValues docxTblBrdValSrc)
+    internal static void CopyTableBorderValues(DocxWindows.DocxTableBorderValues docxTblBrdValDst, DocxWindows.DocxTableBorderValues docxTblBrdValSrc)
     {
         docxTblBrdValDst.color = docxTblBrdValSrc.color;
         docxTblBrdValDst.size = docxTblBrdValSrc.size;
@@ -93,37 +93,37 @@ internal partial class Module1
     /// Copies only the sides the source actually has, so the destination keeps its own values for
     /// sides the source leaves unset. haveBorders is copied unconditionally.
     /// </summary>
-    internal static void lc(DocxWindows.DocxTableBorder docxTblBrdDst, DocxWindows.DocxTableBorder docxTblBrdSrc)
+    internal static void CopyTableBorder(DocxWindows.DocxTableBorder docxTblBrdDst, DocxWindows.DocxTableBorder docxTblBrdSrc)
     {
         var one = true;
         docxTblBrdDst.haveBorders = docxTblBrdSrc.haveBorders;
         if (docxTblBrdSrc.top.haveBorder == one)
         {
-            lb(docxTblBrdDst.top, docxTblBrdSrc.top);
+            CopyTableBorderValues(docxTblBrdDst.top, docxTblBrdSrc.top);
         }
         if (docxTblBrdSrc.left.haveBorder == one)
         {
-            lb(docxTblBrdDst.left, docxTblBrdSrc.left);
+            CopyTableBorderValues(docxTblBrdDst.left, docxTblBrdSrc.left);
         }
         if (docxTblBrdSrc.right.haveBorder == one)
         {
-            lb(docxTblBrdDst.right, docxTblBrdSrc.right);
+            CopyTableBorderValues(docxTblBrdDst.right, docxTblBrdSrc.right);
         }
         if (docxTblBrdSrc.bottom.haveBorder == one)
         {
-            lb(docxTblBrdDst.bottom, docxTblBrdSrc.bottom);
+            CopyTableBorderValues(docxTblBrdDst.bottom, docxTblBrdSrc.bottom);
         }
         if (docxTblBrdSrc.insideHor.haveBorder == one)
         {
-            lb(docxTblBrdDst.insideHor, docxTblBrdSrc.insideHor);
+            CopyTableBorderValues(docxTblBrdDst.insideHor, docxTblBrdSrc.insideHor);
         }
         if (docxTblBrdSrc.insideVer.haveBorder == one)
         {
-            lb(docxTblBrdDst.insideVer, docxTblBrdSrc.insideVer);
+            CopyTableBorderValues(docxTblBrdDst.insideVer, docxTblBrdSrc.insideVer);
         }
     }
 
-    internal static void ld(DocxWindows.DocxTableBorderValues docxTblBrdVal)
+    internal static void ClearTableBorderValues(DocxWindows.DocxTableBorderValues docxTblBrdVal)
     {
         docxTblBrdVal.haveBorder = false;
         docxTblBrdVal.color = 0;
@@ -132,21 +132,21 @@ internal partial class Module1
         docxTblBrdVal.value = (BorderValues)0;
     }
 
-    internal static void le(DocxWindows.DocxTableBorder docxTblBrd)
+    internal static void ClearTableBorder(DocxWindows.DocxTableBorder docxTblBrd)
     {
         docxTblBrd.haveBorders = false;
-        ld(docxTblBrd.top);
-        ld(docxTblBrd.left);
-        ld(docxTblBrd.right);
-        ld(docxTblBrd.bottom);
-        ld(docxTblBrd.insideHor);
-        ld(docxTblBrd.insideVer);
+        ClearTableBorderValues(docxTblBrd.top);
+        ClearTableBorderValues(docxTblBrd.left);
+        ClearTableBorderValues(docxTblBrd.right);
+        ClearTableBorderValues(docxTblBrd.bottom);
+        ClearTableBorderValues(docxTblBrd.insideHor);
+        ClearTableBorderValues(docxTblBrd.insideVer);
     }
 
     /// <summary>
     /// The grid is allocated with room for 64 column widths.
     /// </summary>
-    internal static void lf(DocxWindows.DocxTblPr docxTblPr)
+    internal static void InitTableProperties(DocxWindows.DocxTblPr docxTblPr)
     {
         docxTblPr.tblSyleID = "noStyle";
         docxTblPr.gridColumn = new double[64];
@@ -157,11 +157,11 @@ internal partial class Module1
     /// <summary>
     /// Clears the per-table counters and the cell and row settings before a new table is read.
     /// </summary>
-    internal static void lg(DocxWindows.DocxTblPr docxTblPr)
+    internal static void ResetTableProperties(DocxWindows.DocxTblPr docxTblPr)
     {
         docxTblPr.gridColumnCount = 0;
         docxTblPr.cellCount = 0;
-        le(docxTblPr.cell.borders);
+        ClearTableBorder(docxTblPr.cell.borders);
         docxTblPr.row.align = (TableRowAlignmentValues)0;
         docxTblPr.cell.align = (TableVerticalAlignmentValues)0;
         docxTblPr.cell.width = 0;
@@ -173,7 +173,7 @@ internal partial class Module1
     /// Moves to the next cell. A gridSpan of 0 counts as one grid column, so for example index 2
     /// with span 3 becomes 5. Per-cell shading, width, alignment and borders are then reset.
     /// </summary>
-    internal static void lh(DocxWindows.DocxTblPr docxTblPr)
+    internal static void NextTableCell(DocxWindows.DocxTblPr docxTblPr)
     {
         docxTblPr.cell.haveShading = false;
         if (docxTblPr.cell.gridSpan == 0)
@@ -192,14 +192,14 @@ internal partial class Module1
         docxTblPr.cell.align = (TableVerticalAlignmentValues)0;
         docxTblPr.cell.width = 0;
         docxTblPr.row.align = (TableRowAlignmentValues)0;
-        le(docxTblPr.cell.borders);
+        ClearTableBorder(docxTblPr.cell.borders);
     }
 
     /// <summary>
     /// Clears all placement, size and crop values of a drawing, so the next picture starts
     /// uncropped and at position zero.
     /// </summary>
-    internal static void li(DocxWindows.DocxDrawing docxDrawing)
+    internal static void ClearDrawing(DocxWindows.DocxDrawing docxDrawing)
     {
         docxDrawing.anchorWrapText = (WrapTextValues)0;
         docxDrawing.distBottom = 0;
@@ -222,7 +222,7 @@ internal partial class Module1
         docxDrawing.srcRect.top = 0;
     }
 
-    internal static void lj(DocxWindows.DocxCellMargin docxcellMarginDes, DocxWindows.DocxCellMargin docxcellMarginSrc)
+    internal static void CopyCellMargin(DocxWindows.DocxCellMargin docxcellMarginDes, DocxWindows.DocxCellMargin docxcellMarginSrc)
     {
         docxcellMarginDes.top = docxcellMarginSrc.top;
         docxcellMarginDes.left = docxcellMarginSrc.left;
@@ -243,7 +243,7 @@ internal partial class Module1
     /// Advances the x position. A Roman numbering label moves by the numbering's firstWidth instead
     /// of the given width.
     /// </summary>
-    internal static void lk(DocxWindows.DocxInfo docxInfo, double width)
+    internal static void AdvanceXPos(DocxWindows.DocxInfo docxInfo, double width)
     {
         DocxWindows.DocxNum docxCurNum = docxInfo.docxCurNum;
         if (docxCurNum != null)
@@ -267,7 +267,7 @@ internal partial class Module1
     /// Counts matches in the first len characters. charToCount is an sbyte, so a negative value can
     /// never equal a char, and only values 0 to 127 can match. A len of 0 or less returns 0.
     /// </summary>
-    internal static unsafe int lm(char* pszText, int len, sbyte charToCount)
+    internal static unsafe int CountChar(char* pszText, int len, sbyte charToCount)
     {
         int counter;
         int index;
@@ -294,7 +294,7 @@ internal partial class Module1
     /// and indentType 1 adds the first-line indent. For example, left 720 with hanging 360 gives
     /// 360. Other lines use left alone.
     /// </summary>
-    internal static double ln(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr)
+    internal static double GetLineIndent(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr)
     {
         double left;
         DocxWindows.DocxPrIndentation indentation = docxPrgPr.indentation;
@@ -318,7 +318,7 @@ internal partial class Module1
     /// at index 0 whatever type that entry has, and returns currEle unchanged when currEle is 0 or
     /// less.
     /// </summary>
-    internal static int lq(DocxWindows.DocxParagraphBorderList paragraphBorderList, int currEle)
+    internal static int FindBorderGroupStart(DocxWindows.DocxParagraphBorderList paragraphBorderList, int currEle)
     {
         int counter = currEle;
         if (currEle > 0)
@@ -341,7 +341,7 @@ internal partial class Module1
     /// Builds the border rectangle for a paragraph. Returns 0 while a merged border group is still
     /// open, and returns 1 once rectDim is filled.
     /// </summary>
-    internal static int lr(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr, double xPos, double yPos, DocxWindows.DocxParagraphBorderList paragraphBorderList, DocxWindows.RectDimensions rectDim)
+    internal static int GetParagraphBorderRect(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr, double xPos, double yPos, DocxWindows.DocxParagraphBorderList paragraphBorderList, DocxWindows.RectDimensions rectDim)
     {
         DocxWindows.DocxPrgLinePrLinkList docxPrgLinePrLinkList;
         double positionX;
@@ -385,14 +385,14 @@ internal partial class Module1
             docxPrgLinePr = docxPrgLinePrLinkList.curr;
             if (docxPrgLinePr != null)
             {
-                prgHeight = ly(docxInfo, docxPrgPr, docxPrgLinePr);
+                prgHeight = GetLineHeight(docxInfo, docxPrgPr, docxPrgLinePr);
             }
             else
             {
                 specifiedPrgLinePr = docxPrgLinePrLinkList.first;
                 if (specifiedPrgLinePr != null)
                 {
-                    prgHeight = ly(docxInfo, docxPrgPr, specifiedPrgLinePr);
+                    prgHeight = GetLineHeight(docxInfo, docxPrgPr, specifiedPrgLinePr);
                 }
             }
         }
@@ -419,7 +419,7 @@ internal partial class Module1
                     // The group's box starts at the position of its type-1 entry. Its height is
                     // the sum of the stored heights from that entry up to, but not including, this
                     // one, plus this paragraph's height.
-                    currElement = lq(paragraphBorderList, intCounter);
+                    currElement = FindBorderGroupStart(paragraphBorderList, intCounter);
                     prgBdrsClone = paragraphBorderList.prgBdrs;
                     prgBdrIteration = prgBdrsClone[currElement];
                     positionX = prgBdrIteration.xPos;
@@ -467,7 +467,7 @@ internal partial class Module1
     /// it for value 2. For example, row 100 and content 60 give 20 or 40. The offset is negative
     /// when the content is taller than the row.
     /// </summary>
-    internal static double ls(TableVerticalAlignmentValues align, double rowHeight, double cellContentHeight)
+    internal static double GetCellVerticalOffset(TableVerticalAlignmentValues align, double rowHeight, double cellContentHeight)
     {
         double diff;
         switch (align)
@@ -491,7 +491,7 @@ internal partial class Module1
     /// found in skipped paragraphs, including paragraphs inside block content controls, so the
     /// section matches the returned element.
     /// </summary>
-    internal static OpenXmlElement lt(DocxWindows.DocxInfo docxInfo, int firstElement)
+    internal static OpenXmlElement SeekBodyElement(DocxWindows.DocxInfo docxInfo, int firstElement)
     {
         OpenXmlElement element;
         OpenXmlElement child;
@@ -595,7 +595,7 @@ internal partial class Module1
     /// properties only sets getNextSectPr and does not change curSectPr here. Returns null if the
     /// siblings run out.
     /// </summary>
-    internal static OpenXmlElement lu(DocxWindows.DocxInfo docxInfo, OpenXmlElement element, int firstElement)
+    internal static OpenXmlElement SkipSiblings(DocxWindows.DocxInfo docxInfo, OpenXmlElement element, int firstElement)
     {
         OpenXmlElement child;
         int counter;
@@ -638,7 +638,7 @@ internal partial class Module1
     /// contextual spacing become the "previous" values before the current fields are cleared, so
     /// passing the same list as both arguments still carries them over. A null source clears them.
     /// </summary>
-    internal static void lx(DocxWindows.DocxPrgLinePrLinkList docxPrgLinePrDes, DocxWindows.DocxPrgLinePrLinkList docxPrgLinePrSrc, double logicalWidth)
+    internal static void StartLineList(DocxWindows.DocxPrgLinePrLinkList docxPrgLinePrDes, DocxWindows.DocxPrgLinePrLinkList docxPrgLinePrSrc, double logicalWidth)
     {
         if (docxPrgLinePrSrc != null)
         {
@@ -676,7 +676,7 @@ internal partial class Module1
     /// height is added to the measured height. For example, line 360, text height 20 and measured
     /// height 24 give 30 - 20 + 24 = 34, with lineSpacing 10.
     /// </summary>
-    internal static double ly(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr, DocxWindows.DocxPrgLinePr docxPrgLinePr)
+    internal static double GetLineHeight(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPrgPr docxPrgPr, DocxWindows.DocxPrgLinePr docxPrgLinePr)
     {
         double lineHeight;
         double charHeight;
@@ -711,7 +711,7 @@ internal partial class Module1
         return lineHeight;
     }
 
-    internal static int lz(DocxWindows.DocxPrBorder boder1, DocxWindows.DocxPrBorder boder2)
+    internal static int SameBorder(DocxWindows.DocxPrBorder boder1, DocxWindows.DocxPrBorder boder2)
     {
         if (boder1.color == boder2.color && boder1.width == boder2.width && boder1.type == boder2.type)
         {
@@ -726,13 +726,13 @@ internal partial class Module1
     /// was already merged, and this entry becomes 3 (end). A run of four matching paragraphs
     /// therefore reads 1, 2, 2, 3. Always returns 1.
     /// </summary>
-    internal static int ma(DocxWindows.DocxPrgBdr[] prgBdrs, int count)
+    internal static int MergeParagraphBorders(DocxWindows.DocxPrgBdr[] prgBdrs, int count)
     {
         int prevBorder = count - 1;
-        if (lz(prgBdrs[prevBorder].bdr.bottom, prgBdrs[count].bdr.bottom) != 0
-            && lz(prgBdrs[prevBorder].bdr.right, prgBdrs[count].bdr.right) != 0
-            && lz(prgBdrs[prevBorder].bdr.left, prgBdrs[count].bdr.left) != 0
-            && lz(prgBdrs[prevBorder].bdr.top, prgBdrs[count].bdr.top) != 0)
+        if (SameBorder(prgBdrs[prevBorder].bdr.bottom, prgBdrs[count].bdr.bottom) != 0
+            && SameBorder(prgBdrs[prevBorder].bdr.right, prgBdrs[count].bdr.right) != 0
+            && SameBorder(prgBdrs[prevBorder].bdr.left, prgBdrs[count].bdr.left) != 0
+            && SameBorder(prgBdrs[prevBorder].bdr.top, prgBdrs[count].bdr.top) != 0)
         {
             DocxWindows.DocxPrgBdr docxPrgBdr = prgBdrs[prevBorder];
             if (docxPrgBdr.type == 0)
@@ -755,7 +755,7 @@ internal partial class Module1
     /// a negative array length makes the allocation throw. If the siblings run out early, the
     /// trailing entries stay null.
     /// </summary>
-    internal static int mb(DocxWindows.DocxInfo docxInfo, OpenXmlElement element, int firstElement, int lastElement, DocxWindows.DocxParagraphBorderList paragraphBorderList)
+    internal static int ReadParagraphBorders(DocxWindows.DocxInfo docxInfo, OpenXmlElement element, int firstElement, int lastElement, DocxWindows.DocxParagraphBorderList paragraphBorderList)
     {
         OpenXmlElement child;
         OpenXmlElement childChild;
@@ -790,7 +790,7 @@ internal partial class Module1
                                             LfDocx_Set_Att_Style_Paragraph_Border(docxInfo, childChild, paragraphBorderList.prgBdrs[intCount].bdr);
                                             if (intCount > 0)
                                             {
-                                                ma(paragraphBorderList.prgBdrs, intCount);
+                                                MergeParagraphBorders(paragraphBorderList.prgBdrs, intCount);
                                             }
                                             // Only the first ParagraphBorders in the first
                                             // ParagraphProperties is read. Reaching it ends both
@@ -828,7 +828,7 @@ internal partial class Module1
     /// Closes the last positional tab on the last line: its content runs from the tab start to the
     /// line's current position.
     /// </summary>
-    internal static void mc(DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr)
+    internal static void ClosePositionalTab(DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr)
     {
         DocxWindows.DocxPrgLinePr last;
         DocxWindows.DocxPositionalTab tabLast;
@@ -850,7 +850,7 @@ internal partial class Module1
     /// totals are 40 and 80 (these fit) and then 120 (1020, which does not), so the result is 120 -
     /// 80 = 40.
     /// </summary>
-    internal static double me(DocxWindows.DocxInfo docxInfo, double prevPosY, double spacingBeforePrg, double currSpacingAfterCalculation)
+    internal static double GetOverflowHeight(DocxWindows.DocxInfo docxInfo, double prevPosY, double spacingBeforePrg, double currSpacingAfterCalculation)
     {
         double height;
         DocxWindows.DocxPrgLinePr current;

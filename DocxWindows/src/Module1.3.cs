@@ -139,7 +139,7 @@ partial class Module1
                 // The new line starts at nextIndex + charIndex in the paragraph's characters.
                 docxPrgLinePr.last.firstCharIndex = ((int)((docxPrgLinePr.nextIndex + charIndex)));
             }
-            mc(docxInfo.docxPrgLinePr);
+            ClosePositionalTab(docxInfo.docxPrgLinePr);
         }
         {
             DocxWindows.DocxPrgLinePr docxPrgLinePr = ((DocxWindows.DocxPrgLinePr)((docxInfo.docxPrgLinePr.last)));
@@ -147,7 +147,7 @@ partial class Module1
             // been placed yet.
             docxPrgLinePr.currCharIndex = ((int)((docxPrgLinePr.firstCharIndex - 1)));
         }
-        lv(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, textMetric, docxRunPr);
+        MeasureLine(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, textMetric, docxRunPr);
         {
             DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
             docxPrgLinePr.linesCount = ((int)((docxPrgLinePr.linesCount + 1)));
@@ -205,7 +205,7 @@ partial class Module1
         docxInfo.docxPrgLinePr.last.curPos = ((double)(0));
     }
     /// <summary>
-    /// Same steps as mk, but measures with lw and the outline metrics. It also copies the
+    /// Same steps as mk, but measures with MeasureOutlineLine and the outline metrics. It also copies the
     /// paragraph's widow control setting into the list as 1 or 0.
     /// </summary>
     unsafe public static void ml(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
@@ -231,13 +231,13 @@ partial class Module1
                 DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
                 docxPrgLinePr.last.firstCharIndex = ((int)((docxPrgLinePr.nextIndex + charIndex)));
             }
-            mc(docxInfo.docxPrgLinePr);
+            ClosePositionalTab(docxInfo.docxPrgLinePr);
         }
         {
             DocxWindows.DocxPrgLinePr docxPrgLinePr = ((DocxWindows.DocxPrgLinePr)((docxInfo.docxPrgLinePr.last)));
             docxPrgLinePr.currCharIndex = ((int)((docxPrgLinePr.firstCharIndex - 1)));
         }
-        lw(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, outLineTextMetric, docxRunPr);
+        MeasureOutlineLine(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, outLineTextMetric, docxRunPr);
         {
             DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
             docxPrgLinePr.linesCount = ((int)((docxPrgLinePr.linesCount + 1)));

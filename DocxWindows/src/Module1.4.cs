@@ -516,7 +516,7 @@ internal partial class Module1
                 break;
             }
             DocxDrawing docxDrawing = new DocxDrawing();
-            li(docxDrawing);
+            ClearDrawing(docxDrawing);
             if (element is DocumentFormat.OpenXml.Drawing.Wordprocessing.Inline)
             {
                 result = ns(docxInfo, element, docxDrawing, docxPrgShapes);

@@ -673,7 +673,7 @@ internal partial class Module1
         // 取得绘制段落的坐标,宽度,高度
         DocxWindows.RectDimensions rc = new DocxWindows.RectDimensions();
 
-        ret = lr(docxInfo, docxPrgPr, xPos, yPos, paragraphBorderList, rc);
+        ret = GetParagraphBorderRect(docxInfo, docxPrgPr, xPos, yPos, paragraphBorderList, rc);
 
         // A non-1 result from measuring is passed back unchanged, and no side is drawn.
         if (ret != 1) return ret;

@@ -119,7 +119,7 @@ internal partial class Module1
         if (docxInfo.docxRunPrDefault == null)
         {
             var docxRunPr = docxInfo.docxRunPrDefault = new DocxRunPr();
-            kz(docxRunPr);
+            InitRunProperties(docxRunPr);
         }
         if (docxInfo.docxPrgPrDefaultNoStyle == null)
         {
@@ -129,7 +129,7 @@ internal partial class Module1
         if (docxInfo.docxRunPrDefaultNoStyle == null)
         {
             var docxRunPr = docxInfo.docxRunPrDefaultNoStyle = new DocxRunPr();
-            kz(docxRunPr);
+            InitRunProperties(docxRunPr);
         }
         if (b != null && b.Styles.DocDefaults != null)
         {
@@ -145,7 +145,7 @@ internal partial class Module1
             }
             // These values are recorded before default styles are applied, so they hold the
             // document-wide values that the checks below compare against. Without a DocDefaults
-            // element they keep whatever kz and InitParagraphProperties set.
+            // element they keep whatever InitRunProperties and InitParagraphProperties set.
             docxInfo.docxRunPrDefault.defaultFontSize = docxInfo.docxRunPrDefault.fontSize;
             docxInfo.docxPrgPrDefault.defaultJustification = docxInfo.docxPrgPrDefault.justification;
         }
@@ -153,7 +153,7 @@ internal partial class Module1
         // on. As a result, the NoStyle pair is handed the defaults as the document declares them,
         // without default styles.
         CopyParagraphProperties(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
-        la(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
+        CopyRunProperties(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
         h = docxInfo.docxStyles.first;
         if (h != null)
         {
@@ -289,11 +289,11 @@ internal partial class Module1
         *(double*)(drawTblPr + 8) = docxTblPr.tableIndent;
         *(int*)(drawTblPr + 16) = 0;
         *(int*)(drawTblPr + 20) = 0;
-        // Assigned before the lp call below, which receives docxInfo; keep this order.
+        // Assigned before the GetXInLine call below, which receives docxInfo; keep this order.
         docxInfo.controls.xPrgPos = docxTableHeight.xTableStartPos;
         var docxPrgPr = docxInfo.docxPrgPr;
         double tableWidth = docxTableHeight.tableWidth;
-        *(double*)(drawTblPr + 24) = lp(docxInfo, docxPrgPr, tableWidth, tableWidth, 0.0, 0.0, 1, docxPrgPr.textDirection ? 1 : 0);
+        *(double*)(drawTblPr + 24) = GetXInLine(docxInfo, docxPrgPr, tableWidth, tableWidth, 0.0, 0.0, 1, docxPrgPr.textDirection ? 1 : 0);
         *(double*)(drawTblPr + 32) = docxInfo.controls.yStartPos;
         *(int*)(drawTblPr + 40) = 3;
         *(int*)(drawTblPr + 44) = 5;

@@ -222,7 +222,7 @@ using DocxWindows;
 
         /// <summary>
         /// Merges table and cell borders for one cell and writes the result back into cellBorder
-        /// through lc. The order sets precedence for each side: inside borders are the base, outer
+        /// through CopyTableBorder. The order sets precedence for each side: inside borders are the base, outer
         /// table edges apply to edge rows and columns, and the cell's own borders come last.
         /// </summary>
         internal static void uc(DocxCellHeight cell, DocxTableBorder tableBorder, DocxTableBorder cellBorder)
@@ -230,53 +230,53 @@ using DocxWindows;
             DocxTableBorder cellBorderTable = new DocxTableBorder();
             if (tableBorder.haveBorders == true)
             {
-                lb(cellBorderTable.top, tableBorder.insideHor);
-                lb(cellBorderTable.left, tableBorder.insideVer);
-                lb(cellBorderTable.right, tableBorder.insideVer);
-                lb(cellBorderTable.bottom, tableBorder.insideHor);
+                CopyTableBorderValues(cellBorderTable.top, tableBorder.insideHor);
+                CopyTableBorderValues(cellBorderTable.left, tableBorder.insideVer);
+                CopyTableBorderValues(cellBorderTable.right, tableBorder.insideVer);
+                CopyTableBorderValues(cellBorderTable.bottom, tableBorder.insideHor);
 
                 if (cell.rowFlags.firstRow == true)
                 {
-                    lb(cellBorderTable.top, tableBorder.top);
+                    CopyTableBorderValues(cellBorderTable.top, tableBorder.top);
                 }
                 if (cell.rowFlags.lastRow == true)
                 {
-                    lb(cellBorderTable.bottom, tableBorder.bottom);
+                    CopyTableBorderValues(cellBorderTable.bottom, tableBorder.bottom);
                 }
                 if (cell.cellFlags.firstCol == true)
                 {
-                    lb(cellBorderTable.left, tableBorder.left);
+                    CopyTableBorderValues(cellBorderTable.left, tableBorder.left);
                 }
                 if (cell.cellFlags.lastCol == true)
                 {
-                    lb(cellBorderTable.right, tableBorder.right);
+                    CopyTableBorderValues(cellBorderTable.right, tableBorder.right);
                 }
             }
 
-            // The cell's own sides are read before lc overwrites cellBorder, so the merge always
+            // The cell's own sides are read before CopyTableBorder overwrites cellBorder, so the merge always
             // starts from the original cell values.
             DocxTableBorderValues cellBorderValue = cellBorder.top;
             if (cellBorderValue.haveBorder == true)
             {
-                lb(cellBorderTable.top, cellBorderValue);
+                CopyTableBorderValues(cellBorderTable.top, cellBorderValue);
             }
             cellBorderValue = cellBorder.left;
             if (cellBorderValue.haveBorder == true)
             {
-                lb(cellBorderTable.left, cellBorderValue);
+                CopyTableBorderValues(cellBorderTable.left, cellBorderValue);
             }
             cellBorderValue = cellBorder.right;
             if (cellBorderValue.haveBorder == true)
             {
-                lb(cellBorderTable.right, cellBorderValue);
+                CopyTableBorderValues(cellBorderTable.right, cellBorderValue);
             }
             cellBorderValue = cellBorder.bottom;
             if (cellBorderValue.haveBorder == true)
             {
-                lb(cellBorderTable.bottom, cellBorderValue);
+                CopyTableBorderValues(cellBorderTable.bottom, cellBorderValue);
             }
 
-            lc(cellBorder, cellBorderTable);
+            CopyTableBorder(cellBorder, cellBorderTable);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ using DocxWindows;
                 DocxTblPr docxTblPr1 = new DocxTblPr();
                 DocxTableHeight docxTableHeight1 = new DocxTableHeight();
 
-                lf(docxTblPr1);
+                InitTableProperties(docxTblPr1);
 
                 docxTableHeight1.getTableHeight = true;
 
@@ -362,7 +362,7 @@ using DocxWindows;
                 }
 
                 // повернення параметрів шрифтів, після рендерингу Table2
-                la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
+                CopyRunProperties(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
                 CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
             }
 
@@ -703,14 +703,14 @@ using DocxWindows;
             }
             flags = docxInfo.flags;
             // After loading or collecting objects, run and paragraph properties go back to the
-            // defaults. lg is called only outside loading.
+            // defaults. ResetTableProperties is called only outside loading.
             if (flags.isLoad != 0 || flags.getDocxObjects != 0)
             {
-                la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
+                CopyRunProperties(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
                 CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
                 if (docxInfo.flags.isLoad == 0)
                 {
-                    lg(docxTblPr);
+                    ResetTableProperties(docxTblPr);
                 }
             }
             // The repeated header rows above a continued table are merged too.

@@ -49,11 +49,11 @@ using DocxWindows;
        docxPrgLinePr = docxInfo.docxPrgLinePr.curr;
        if (docxPrgLinePr != null) {
         docxPrgPr = docxInfo.docxPrgPr;
-        *xPos = lp(docxInfo, docxPrgPr, docxPrgLinePr.lineWidth, docxPrgLinePr.curPos, pictStyle.width, docxInfo.controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0) + pictStyle.marginLeft;
+        *xPos = GetXInLine(docxInfo, docxPrgPr, docxPrgLinePr.lineWidth, docxPrgLinePr.curPos, pictStyle.width, docxInfo.controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0) + pictStyle.marginLeft;
        } else {
         docxPrgPr = docxInfo.docxPrgPr;
         controls = docxInfo.controls;
-        *xPos = lp(docxInfo, docxPrgPr, controls.pageLogicalWidth, 0, pictStyle.width, controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0) + pictStyle.marginLeft;
+        *xPos = GetXInLine(docxInfo, docxPrgPr, controls.pageLogicalWidth, 0, pictStyle.width, controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0) + pictStyle.marginLeft;
        }
       } else if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea) {
        *xPos = pictStyle.marginLeft;
@@ -77,11 +77,11 @@ using DocxWindows;
        docxPrgLinePr = docxInfo.docxPrgLinePr.curr;
        if (docxPrgLinePr != null) {
         docxPrgPr = docxInfo.docxPrgPr;
-        *xPos = lp(docxInfo, docxPrgPr, docxPrgLinePr.lineWidth, docxPrgLinePr.curPos, docxDrawing.width, docxInfo.controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0);
+        *xPos = GetXInLine(docxInfo, docxPrgPr, docxPrgLinePr.lineWidth, docxPrgLinePr.curPos, docxDrawing.width, docxInfo.controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0);
        } else {
         docxPrgPr = docxInfo.docxPrgPr;
         controls = docxInfo.controls;
-        *xPos = lp(docxInfo, docxPrgPr, controls.pageLogicalWidth, 0, docxDrawing.width, controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0);
+        *xPos = GetXInLine(docxInfo, docxPrgPr, controls.pageLogicalWidth, 0, docxDrawing.width, controls.xPos, 1, docxPrgPr.textDirection ? 1 : 0);
        }
       }
       controls = docxInfo.controls;
@@ -254,7 +254,7 @@ using DocxWindows;
         return curIndex;
        }
        if (docxPictStyle.position == MsoPosition.msoPositionRelative && docxInfo.flags.isRender != 0) {
-        lk(docxInfo, docxDrawing.width);
+        AdvanceXPos(docxInfo, docxDrawing.width);
        }
       }
      }
