@@ -581,7 +581,7 @@ namespace Tests
             Assert.Equal(0x12345678u, M.HexColorToUInt("auto", 0x12345678));
             Assert.Equal(0xFF00FF00u, M.ParseColorValue("#00FF00", 0));
             Assert.Equal(0xFF0000FFu, M.ParseColorValue("red", 0));
-            Assert.Equal(0xFF0080FFu, M.ni(new A.RgbColorModelPercentage { RedPortion = 100000, GreenPortion = 50000, BluePortion = 0 }));
+            Assert.Equal(0xFF0080FFu, M.GetRgbPercentageColor(new A.RgbColorModelPercentage { RedPortion = 100000, GreenPortion = 50000, BluePortion = 0 }));
 
             var info = new D.DocxInfo();
             info.themeColor = new D.themeClr[12];
@@ -589,8 +589,8 @@ namespace Tests
                 info.themeColor[i] = new D.themeClr();
             info.themeColor[0].clrName = "accent1";
             info.themeColor[0].clrValue = "4472C4";
-            Assert.Equal(0xFFC47244u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent1 }, 7));
-            Assert.Equal(7u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent6 }, 7));
+            Assert.Equal(0xFFC47244u, M.GetSchemeColor(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent1 }, 7));
+            Assert.Equal(7u, M.GetSchemeColor(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent6 }, 7));
 
             // A cell's text2 theme fill is the theme's second dark colour.
             using (var stream = new MemoryStream())

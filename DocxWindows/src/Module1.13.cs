@@ -143,7 +143,7 @@ internal partial class Module1
         LfDxu_GetLogFont(docxInfo, docxRunPr, &lf);
         GetDrawTextMetrics(docxInfo.engineDispatch, &lf, &metric);
         bool isFirst = docxInfo.docxPrgLinePr.last == null;
-        ml(docxInfo, isFirst, metric.Height, &metric, docxRunPr, charIndex);
+        AddOutlineLine(docxInfo, isFirst, metric.Height, &metric, docxRunPr, charIndex);
         if (!isFirst)
         {
             docxInfo.docxPrgLinePr.last.lastCharIndex = docxInfo.docxPrgLinePr.last.firstCharIndex - 1;
@@ -155,7 +155,7 @@ internal partial class Module1
     /// <summary>
     /// Places text of the current run. Measuring (flags.isRender 0), it breaks the text into
     /// pieces of a word and its following spaces, puts each on the last line record while it
-    /// fits and starts a new record (ml) when it does not, and raises the line for a taller run.
+    /// fits and starts a new record (AddOutlineLine) when it does not, and raises the line for a taller run.
     /// Rendering, it draws each piece on the line record that holds it, at the x that GetXInLine gives,
     /// its spaces widened on a justified line.
     /// Hidden text takes no room. docxPrgLinePr.nextIndex counts the paragraph's characters.
@@ -499,7 +499,7 @@ internal partial class Module1
             }
             else if (element is Drawing)
             {
-                ret = nz(docxInfo, element.FirstChild, docxPrgShapes, false, 0, element.ChildElements.Count);
+                ret = LayoutDrawing(docxInfo, element.FirstChild, docxPrgShapes, false, 0, element.ChildElements.Count);
             }
             else if (element is Picture)
             {

@@ -623,14 +623,14 @@ internal partial class Module1
 
     /// <summary>
     /// Closes the current page, when there is one, by gathering its behind-text drawings into its
-    /// record (mp), and makes sure docxPageElements has a record for every page up to the one
+    /// record (CollectImagesBehindText), and makes sure docxPageElements has a record for every page up to the one
     /// after it, so a page break can open the next page. Returns 1.
     /// </summary>
     internal static int LfDxu_AddInfoPageElements(DocxInfo docxInfo)
     {
         if (docxInfo.docxPageElements != null)
         {
-            mp(docxInfo);
+            CollectImagesBehindText(docxInfo);
         }
         int count = docxInfo.curPageNum + 1;
         DocxPageElements[] pageElements = docxInfo.docxPageElements;
@@ -656,7 +656,7 @@ internal partial class Module1
     /// <summary>
     /// Sets up the page that curPageNum has just moved to: the section's header and footer areas
     /// and body size for that page (BrabeRioRefreshSectionLogicalInfo), the body's top left, and
-    /// the per-page state (mq). Returns 1.
+    /// the per-page state (ResetPageState). Returns 1.
     /// </summary>
     internal static int LfDxu_CalculateNewPagePositions(DocxInfo docxInfo)
     {
@@ -664,7 +664,7 @@ internal partial class Module1
         docxInfo.controls.yStartPos = docxInfo.curSectPr.headerHeight;
         docxInfo.controls.xPrgPos = docxInfo.curSectPr.marginLeft;
         docxInfo.controls.yPos = 0.0;
-        mq(docxInfo);
+        ResetPageState(docxInfo);
         return 1;
     }
 
@@ -690,7 +690,7 @@ internal partial class Module1
     /// drawing lists. What the host still holds through GCHandles (numbering, page records) is not
     /// touched.
     /// </summary>
-    internal static void mi(DocxInfo docxInfo)
+    internal static void ReleaseDocumentState(DocxInfo docxInfo)
     {
         docxInfo.docxStyles.first = null;
         docxInfo.docxStyles.last = null;

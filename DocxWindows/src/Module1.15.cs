@@ -148,7 +148,7 @@ internal partial class Module1
             A.SolidFill fill = spPr.GetFirstChild<A.SolidFill>();
             if (fill != null)
             {
-                brush = SetDrawBrush(engine, nj(docxInfo, fill, 0xFFFFFFFFu), 0, 0, null);
+                brush = SetDrawBrush(engine, GetSolidFillColor(docxInfo, fill, 0xFFFFFFFFu), 0, 0, null);
             }
             A.Outline outline = spPr.GetFirstChild<A.Outline>();
             if (outline != null)
@@ -157,7 +157,7 @@ internal partial class Module1
                 A.SolidFill outlineFill = outline.GetFirstChild<A.SolidFill>();
                 if (outlineFill != null)
                 {
-                    lineColor = nj(docxInfo, outlineFill, 0xFF000000u);
+                    lineColor = GetSolidFillColor(docxInfo, outlineFill, 0xFF000000u);
                 }
                 if (outline.Width != null)
                 {
@@ -214,18 +214,18 @@ internal partial class Module1
     /// Lays out an inline drawing (wp:inline): its size and graphic, then the room it takes on
     /// the line, where it is drawn when rendering. Returns 1, or -100.
     /// </summary>
-    internal static unsafe int ns(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing, DocxPrgShapes docxPrgShapes)
+    internal static unsafe int LayoutInline(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing, DocxPrgShapes docxPrgShapes)
     {
         int ret = 1;
         for (OpenXmlElement child = element.FirstChild; child != null; child = child.NextSibling())
         {
             if (child is DW.Extent)
             {
-                na(docxInfo, child, docxDrawing);
+                ReadExtent(docxInfo, child, docxDrawing);
             }
             else if (child is A.Graphic)
             {
-                ret = np(docxInfo, child, docxDrawing);
+                ret = ReadGraphic(docxInfo, child, docxDrawing);
             }
         }
         docxDrawing.position = MsoPosition.msoPositionRelative;
@@ -241,11 +241,11 @@ internal partial class Module1
     /// Lays out an anchored drawing (wp:anchor). Its page position comes from the simple
     /// position, or from each direction's offset or alignment against its reference (page,
     /// margin, column or character; page, margin, paragraph or line). A behind-text drawing is
-    /// recorded for the page (nw) and drawn with the page's other behind-text images; a square
+    /// recorded for the page (AddImageBehindDoc) and drawn with the page's other behind-text images; a square
     /// wrap is recorded so that text and tables narrow beside it. The others are drawn when
     /// rendering. Returns 1, or -100.
     /// </summary>
-    internal static unsafe int ny(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing, DocxPrgShapes docxPrgShapes)
+    internal static unsafe int LayoutAnchor(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing, DocxPrgShapes docxPrgShapes)
     {
         DW.Anchor anchor = (DW.Anchor)element;
         DocxSectPr sectPr = docxInfo.curSectPr;
@@ -279,7 +279,7 @@ internal partial class Module1
             }
             else if (child is DW.Extent)
             {
-                na(docxInfo, child, docxDrawing);
+                ReadExtent(docxInfo, child, docxDrawing);
             }
             else if (child is DW.WrapSquare wrapSquare)
             {
@@ -292,7 +292,7 @@ internal partial class Module1
             }
             else if (child is A.Graphic)
             {
-                ret = np(docxInfo, child, docxDrawing);
+                ret = ReadGraphic(docxInfo, child, docxDrawing);
             }
         }
 
@@ -360,7 +360,7 @@ internal partial class Module1
 
         if (anchor.BehindDoc != null && anchor.BehindDoc.Value)
         {
-            nw(docxInfo, ref docxInfo.imageBehindDoc, docxInfo.nImageBehindDoc, docxDrawing);
+            AddImageBehindDoc(docxInfo, ref docxInfo.imageBehindDoc, docxInfo.nImageBehindDoc, docxDrawing);
             if (docxInfo.flags.isInfo != 0)
             {
                 docxInfo.nImageBehindDoc++;
@@ -398,7 +398,7 @@ internal partial class Module1
     /// id, crop (fractions of the image) and outline, or a Word shape, which is kept as the
     /// drawing's shape element. Returns 1.
     /// </summary>
-    internal static int no(DocxInfo docxInfo, OpenXmlElement item, DocxDrawing docxDrawing)
+    internal static int ReadGraphicData(DocxInfo docxInfo, OpenXmlElement item, DocxDrawing docxDrawing)
     {
         if (item is PIC.Picture picture)
         {
@@ -421,7 +421,7 @@ internal partial class Module1
             if (outlineFill != null)
             {
                 docxDrawing.bPicOutline = 1;
-                docxDrawing.lineColor = nj(docxInfo, outlineFill, 0xFF000000u);
+                docxDrawing.lineColor = GetSolidFillColor(docxInfo, outlineFill, 0xFF000000u);
                 docxDrawing.lineWidth = EmuToPixels(docxInfo.pageDPI, outline.Width != null ? outline.Width.Value : 9525);
             }
         }
@@ -437,21 +437,21 @@ internal partial class Module1
     /// An RGB colour given in hex, packed as HexColorToUInt packs it; baseColor when it has no
     /// value.
     /// </summary>
-    internal static uint ng(A.RgbColorModelHex rgbColor, uint baseColor)
+    internal static uint GetRgbHexColor(A.RgbColorModelHex rgbColor, uint baseColor)
     {
         return rgbColor.Val != null ? HexColorToUInt(rgbColor.Val.Value, baseColor) : baseColor;
     }
 
     /// <summary>
-    /// A scheme colour resolved through the theme (nc); baseColor when the theme does not have it.
+    /// A scheme colour resolved through the theme (GetThemeColorHex); baseColor when the theme does not have it.
     /// </summary>
-    internal static uint nh(DocxInfo docxInfo, A.SchemeColor schemeColor, uint baseColor)
+    internal static uint GetSchemeColor(DocxInfo docxInfo, A.SchemeColor schemeColor, uint baseColor)
     {
         if (docxInfo.themeColor == null || schemeColor.Val == null)
         {
             return baseColor;
         }
-        string value = nc(docxInfo, schemeColor.Val.InnerText);
+        string value = GetThemeColorHex(docxInfo, schemeColor.Val.InnerText);
         return value == " " ? baseColor : HexColorToUInt(value, baseColor);
     }
 
@@ -459,7 +459,7 @@ internal partial class Module1
     /// An RGB colour given as percentages (thousandths of a percent per channel), packed like
     /// HexColorToUInt: red in the low byte, opaque. 100000, 50000, 0 gives 0xFF0080FF.
     /// </summary>
-    internal static uint ni(A.RgbColorModelPercentage rgbColor)
+    internal static uint GetRgbPercentageColor(A.RgbColorModelPercentage rgbColor)
     {
         uint red = (uint)Math.Round(Math.Clamp(rgbColor.RedPortion != null ? rgbColor.RedPortion.Value : 0, 0, 100000) * 255 / 100000.0);
         uint green = (uint)Math.Round(Math.Clamp(rgbColor.GreenPortion != null ? rgbColor.GreenPortion.Value : 0, 0, 100000) * 255 / 100000.0);
@@ -469,16 +469,16 @@ internal partial class Module1
 
     /// <summary>
     /// Draws a VML arc in the box left, top, width, height (style units, from the paragraph's top
-    /// left) from adj1 to adj2 degrees clockwise from twelve o'clock, as Bézier segments (mw), in
+    /// left) from adj1 to adj2 degrees clockwise from twelve o'clock, as Bézier segments (ArcToBezier), in
     /// a black pen. Returns 1, or -100.
     /// </summary>
-    internal static unsafe int mx(DocxInfo docxInfo, double left, double top, double width, double height, int adj1, int adj2)
+    internal static unsafe int DrawVmlArc(DocxInfo docxInfo, double left, double top, double width, double height, int adj1, int adj2)
     {
         _VECTORPOINT center;
         center.X = docxInfo.controls.xPrgPos + left + width * 0.5;
         center.Y = docxInfo.controls.yStartPos + docxInfo.controls.yPos + top + height * 0.5;
         _DOCXARCPOINT* arc = stackalloc _DOCXARCPOINT[13];
-        int count = mw(&center, width * 0.5, height * 0.5, adj1 - 90.0, adj2 - adj1, arc);
+        int count = ArcToBezier(&center, width * 0.5, height * 0.5, adj1 - 90.0, adj2 - adj1, arc);
         L_POINTD* points = stackalloc L_POINTD[count];
         byte* types = stackalloc byte[count];
         for (int i = 0; i < count; i++)
@@ -583,7 +583,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Lays out one VML shape or group from its style (oa): inline (static or relative) it takes
+    /// Lays out one VML shape or group from its style (ParsePictureStyle): inline (static or relative) it takes
     /// room on the line, absolute it is placed by ob, and inside a group its box is mapped
     /// through the group (oh). When rendering it is drawn: its image, or its outline and fill
     /// (rectangle, rounded rectangle, oval or line), then its text box content. A group lays out
@@ -595,7 +595,7 @@ internal partial class Module1
         string style = LfDxu_VmlAttribute(element, "style");
         if (style != null)
         {
-            oa(docxInfo, docxPrgShapes, style, element, pictStyle, fGroup);
+            ParsePictureStyle(docxInfo, docxPrgShapes, style, element, pictStyle, fGroup);
         }
         if (!pictStyle.visibility)
         {

@@ -68,7 +68,7 @@ internal partial class Module1
         {
         }
 
-        mj(docxInfo);
+        CloseDocument(docxInfo);
         return ret;
     }
 
@@ -106,7 +106,7 @@ internal partial class Module1
         {
             DocxAbstractNumbering[] startNumbering = (DocxAbstractNumbering[])GCHandle.FromIntPtr(record->m_closeLink).Target;
             DocxAbstractNumbering[] docxAbstractNumList = new DocxAbstractNumbering[startNumbering.Length];
-            mo(startNumbering, docxAbstractNumList);
+            CopyNumbering(startNumbering, docxAbstractNumList);
             numbering = GCHandle.Alloc(docxAbstractNumList);
         }
         pPageInfo->docxAbstractNumListPtr = numbering.IsAllocated ? GCHandle.ToIntPtr(numbering) : 0;
@@ -159,7 +159,7 @@ internal partial class Module1
             ret = -9;
         }
 
-        mj(docxInfo);
+        CloseDocument(docxInfo);
         pPageInfo->docxAbstractNumListPtr = 0;
         if (numbering.IsAllocated)
         {
@@ -170,7 +170,7 @@ internal partial class Module1
 
     /// <summary>
     /// Draws the page curPageNum, set up by LoadFile: the behind-text pictures the info pass
-    /// gathered into page (mp), each in the part it was found in, then the page's header and
+    /// gathered into page (CollectImagesBehindText), each in the part it was found in, then the page's header and
     /// footer, its part of the body and the page border (px). Returns 1, or -100 when drawing
     /// was stopped.
     /// </summary>
@@ -212,7 +212,7 @@ internal partial class Module1
     /// <summary>
     /// The header or footer of refs that the current page shows: the first page's on page 1 of
     /// a section with a title page, the even pages' on even pages when the document has them,
-    /// else the default one (as BrabeRioRefreshSectionLogicalInfo and mp choose it).
+    /// else the default one (as BrabeRioRefreshSectionLogicalInfo and CollectImagesBehindText choose it).
     /// </summary>
     internal static DocxHeaderFooterRef LfDxu_PageHeaderFooter(DocxInfo docxInfo, DocxHeaderFooter refs)
     {
@@ -380,7 +380,7 @@ internal partial class Module1
             last.parent = docxInfo.parentElementsCount - 1;
             last.child = -1;
             last.prgLineNum = -1;
-            mp(docxInfo);
+            CollectImagesBehindText(docxInfo);
             docxInfo.totalPages = docxInfo.curPageNum;
         }
         return ret;
@@ -619,7 +619,7 @@ internal partial class Module1
         if (docxAbstractNumList != null && docxAbstractNumList.Length > 0)
         {
             page.docxAbstractNumList = new DocxAbstractNumbering[docxAbstractNumList.Length];
-            mo(docxAbstractNumList, page.docxAbstractNumList);
+            CopyNumbering(docxAbstractNumList, page.docxAbstractNumList);
             DocxNum docxNum = docxInfo.docxCurNum;
             if (isTable == 0 && docxNum != null && parent == docxInfo.parentElementsCount && child == docxInfo.childElementsCount)
             {

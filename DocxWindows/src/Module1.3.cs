@@ -8,7 +8,7 @@ partial class Module1
     /// siblings, and adds each block's height into sdtHeight. The result is passed back only
     /// through sdtBlockHeight; the return value is always 0.
     /// </summary>
-    public static double mg(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxSdtBlockHeight sdtBlockHeight, DocxWindows.DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
+    public static double MeasureSdtBlocks(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxSdtBlockHeight sdtBlockHeight, DocxWindows.DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
     {
         
         DocxWindows.DocxFlags docxFlags = docxInfo.flags;
@@ -87,9 +87,9 @@ partial class Module1
         docxInfo.flags.isRender = num5;
         return ((double)(0));
     }
-    unsafe public static void mj(DocxWindows.DocxInfo docxInfo)
+    unsafe public static void CloseDocument(DocxWindows.DocxInfo docxInfo)
     {
-        mi(docxInfo);
+        ReleaseDocumentState(docxInfo);
         {
             EndEngine((docxInfo.engineDispatch));
             ltdrw.Engine* p;
@@ -113,7 +113,7 @@ partial class Module1
     /// isFirst is set, a new list is started whose first and last are the same record, and the
     /// previous records are no longer linked from it.
     /// </summary>
-    unsafe public static void mk(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* textMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
+    unsafe public static void AddLine(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* textMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
     {
         int num4;
         if ((isFirst))
@@ -205,10 +205,10 @@ partial class Module1
         docxInfo.docxPrgLinePr.last.curPos = ((double)(0));
     }
     /// <summary>
-    /// Same steps as mk, but measures with MeasureOutlineLine and the outline metrics. It also copies the
+    /// Same steps as AddLine, but measures with MeasureOutlineLine and the outline metrics. It also copies the
     /// paragraph's widow control setting into the list as 1 or 0.
     /// </summary>
-    unsafe public static void ml(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
+    unsafe public static void AddOutlineLine(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
     {
         int num4;
         if ((isFirst))
@@ -288,10 +288,10 @@ partial class Module1
         docxInfo.docxPrgLinePr.windowControl = ((int)(((((bool)((docxInfo.docxPrgPr.windowControl))) ? ((int)(1)) : ((int)(0))))));
     }
     /// <summary>
-    /// Returns a * b / c with the product formed first, e.g. mm(12, 96, 72) = 16. In double
+    /// Returns a * b / c with the product formed first, e.g. MulDiv(12, 96, 72) = 16. In double
     /// arithmetic a zero c gives infinity or NaN rather than an exception.
     /// </summary>
-    public static double mm(double a, double b, double c)
+    public static double MulDiv(double a, double b, double c)
     {
         return ((a
                     * b / c));
@@ -301,7 +301,7 @@ partial class Module1
     /// slots, and every src entry must be non-null. Only the ids, bOverLoadUpdated, numStyleLink
     /// and each level's curNum and lvl are carried over.
     /// </summary>
-    public static void mo(DocxWindows.DocxAbstractNumbering[] src, DocxWindows.DocxAbstractNumbering[] dst)
+    public static void CopyNumbering(DocxWindows.DocxAbstractNumbering[] src, DocxWindows.DocxAbstractNumbering[] dst)
     {
         int num = ((int)(0));
         if ((num < src.Length))
@@ -349,7 +349,7 @@ partial class Module1
     /// footer and 3 body images give an array of 6, with the header at 0-1, the footer at 2 and the
     /// body at 3-5.
     /// </summary>
-    public static void mp(DocxWindows.DocxInfo docxInfo)
+    public static void CollectImagesBehindText(DocxWindows.DocxInfo docxInfo)
     {
         int num4 = ((int)(0));
         DocxWindows.DocxSectPr curSectPr;
@@ -589,7 +589,7 @@ partial class Module1
     /// Resets per-page layout state for the current page. It sets up empty column-parent markers
     /// and clears the wrap squares, the section height and the previous-list flag.
     /// </summary>
-    public static void mq(DocxWindows.DocxInfo docxInfo)
+    public static void ResetPageState(DocxWindows.DocxInfo docxInfo)
     {
         int num4, num, num2;
         DocxWindows.DocxSectPr docxSectPr;
@@ -676,7 +676,7 @@ partial class Module1
     /// Copies list state field by field. first, last and curr are shared, not duplicated, so both
     /// lists then reach the same line records. Fields not named here keep dest's values.
     /// </summary>
-    public static void mr(DocxWindows.DocxPrgLinePrLinkList dest, DocxWindows.DocxPrgLinePrLinkList src)
+    public static void CopyLineList(DocxWindows.DocxPrgLinePrLinkList dest, DocxWindows.DocxPrgLinePrLinkList src)
     {
         dest.bKeepLines = ((int)(src.bKeepLines));
         dest.bKeepLinesTemp = ((int)(src.bKeepLinesTemp));
@@ -711,7 +711,7 @@ partial class Module1
     /// Returns the top y of a floating picture from its vertical alignment and the reference it is
     /// relative to. Any alignment other than bottom, top or center returns 0.
     /// </summary>
-    public static double ms(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPictureStyle pictStyle)
+    public static double GetPictureTop(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPictureStyle pictStyle)
     {
         double num = ((double)(0));
         DocxWindows.MsoPositionVertical positionVerRel;

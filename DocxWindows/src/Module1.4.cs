@@ -12,7 +12,7 @@ internal partial class Module1
     /// horizontal alignment returns 0. A relative setting of 0 or character places the picture
     /// against the paragraph's xPrgPos offset by the left margin.
     /// </summary>
-    internal static double mt(DocxInfo docxInfo, DocxPictureStyle pictStyle)
+    internal static double GetPictureLeft(DocxInfo docxInfo, DocxPictureStyle pictStyle)
     {
         double num = 0d;
         DocxSectPr docxSectPr;
@@ -102,7 +102,7 @@ internal partial class Module1
     /// yRadius*sin t) lies on that direction, using tan t = tan(angle) * xRadius / yRadius. With
     /// radii 2 and 1, 45 gives about 63.43 and -45 gives about -63.43.
     /// </summary>
-    internal static double mv(double xRadius, double yRadius, double dAngle)
+    internal static double ToEllipseAngle(double xRadius, double yRadius, double dAngle)
     {
         double num = dAngle;
         double num2 = 0.0;
@@ -170,7 +170,7 @@ internal partial class Module1
     /// points. Returns the number of points written (1 + 3 per segment). Sweeps beyond 360 degrees
     /// are cut off after four segments.
     /// </summary>
-    internal unsafe static int mw(_VECTORPOINT* pCenter, double xRadius, double yRadius, double StartAngle,
+    internal unsafe static int ArcToBezier(_VECTORPOINT* pCenter, double xRadius, double yRadius, double StartAngle,
     double SweepAngle, _DOCXARCPOINT* pPoint)
     {
         double num;
@@ -187,12 +187,12 @@ internal partial class Module1
             num = StartAngle + SweepAngle;
             num2 = StartAngle;
         }
-        // On a true ellipse the angles are converted by mv so they land where a ray at that angle
+        // On a true ellipse the angles are converted by ToEllipseAngle so they land where a ray at that angle
         // meets the ellipse. A circle needs no conversion.
         if (xRadius != yRadius)
         {
-            num = mv(xRadius, yRadius, num);
-            num2 = mv(xRadius, yRadius, num2);
+            num = ToEllipseAngle(xRadius, yRadius, num);
+            num2 = ToEllipseAngle(xRadius, yRadius, num2);
         }
         double num3 = num * 0.0174532925;
         double num4 = xRadius * Math.Cos(num3) + pCenter->X;
@@ -265,7 +265,7 @@ internal partial class Module1
     /// hold at least 11 bytes. Only the check for a 1 followed by three zero bytes uses the size,
     /// and it requires more than 45 bytes.
     /// </summary>
-    internal unsafe static int my(byte* pImageData, int nImageDataSize)
+    internal unsafe static int GetImageFormat(byte* pImageData, int nImageDataSize)
     {
         byte b = *pImageData;
         if (b == 71 && *(pImageData + 1) == 73 && *(pImageData + 2) == 70 && *(pImageData + 3) == 56 && *(pImageData + 4) == 57 && *(pImageData + 5) == 97)
@@ -302,7 +302,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static void na(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing)
+    internal static void ReadExtent(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing)
     {
         Extent extent = (Extent)element;
         if (extent.Cx != null)
@@ -322,7 +322,7 @@ internal partial class Module1
     /// unknown name returns a single space, not null or an empty string, so callers must test for
     /// that.
     /// </summary>
-    internal static string nc(DocxInfo docxInfo, string sColor)
+    internal static string GetThemeColorHex(DocxInfo docxInfo, string sColor)
     {
         for (int i = 0; i < 12; i++)
         {
@@ -351,20 +351,20 @@ internal partial class Module1
     /// because unboxing any other type throws InvalidCastException. A system colour only sets the
     /// run colour as a side effect, and baseColor is returned unchanged.
     /// </summary>
-    internal static uint nj(DocxInfo docxInfo, SolidFill solidFill, ValueType baseColor)
+    internal static uint GetSolidFillColor(DocxInfo docxInfo, SolidFill solidFill, ValueType baseColor)
     {
         if (solidFill.RgbColorModelHex != null)
         {
-            return ng(solidFill.RgbColorModelHex, (uint)baseColor);
+            return GetRgbHexColor(solidFill.RgbColorModelHex, (uint)baseColor);
         }
         if (solidFill.SchemeColor != null)
         {
             SchemeColor schemeColor = solidFill.SchemeColor;
-            return nh(docxInfo, schemeColor, (uint)baseColor);
+            return GetSchemeColor(docxInfo, schemeColor, (uint)baseColor);
         }
         if (solidFill.RgbColorModelPercentage != null)
         {
-            return ni(solidFill.RgbColorModelPercentage);
+            return GetRgbPercentageColor(solidFill.RgbColorModelPercentage);
         }
         if (solidFill.SystemColor != null)
         {
@@ -374,7 +374,7 @@ internal partial class Module1
         return (uint)baseColor;
     }
 
-    internal static void nk(OpenXmlElement element, DocxDrawing shapeDraw)
+    internal static void ReadAdjustValue(OpenXmlElement element, DocxDrawing shapeDraw)
     {
         if (element != null)
         {
@@ -400,7 +400,7 @@ internal partial class Module1
         }
     }
 
-    internal static void nm(DocxToggle des, DocxToggle src)
+    internal static void CopyToggle(DocxToggle des, DocxToggle src)
     {
         des.bold.character = src.bold.character;
         des.boldCs.character = src.boldCs.character;
@@ -416,14 +416,14 @@ internal partial class Module1
         des.italicCs.table = src.italicCs.table;
     }
 
-    internal static int np(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing)
+    internal static int ReadGraphic(DocxInfo docxInfo, OpenXmlElement element, DocxDrawing docxDrawing)
     {
         Graphic graphic = (Graphic)element;
         if (graphic.GraphicData != null)
         {
             OpenXmlElement item = graphic.GraphicData.GetFirstChild<OpenXmlElement>();
-            int num = no(docxInfo, item, docxDrawing);
-            // Any result other than 1 from no is passed on; otherwise 1 is returned.
+            int num = ReadGraphicData(docxInfo, item, docxDrawing);
+            // Any result other than 1 from ReadGraphicData is passed on; otherwise 1 is returned.
             if (num != 1)
             {
                 return num;
@@ -437,7 +437,7 @@ internal partial class Module1
     /// nImageBehindDoc must equal the list's current length, because the new entry is addressed by
     /// it. At 0, a new list replaces whatever the caller passed. Always returns 1.
     /// </summary>
-    internal static int nw(DocxInfo docxInfo, ref List<DocxDrawing> imageBehindDoc, int nImageBehindDoc, DocxDrawing docxDrawing)
+    internal static int AddImageBehindDoc(DocxInfo docxInfo, ref List<DocxDrawing> imageBehindDoc, int nImageBehindDoc, DocxDrawing docxDrawing)
     {
         if (docxInfo.flags.isInfo != 0)
         {
@@ -472,10 +472,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same copy as nw, but without the isInfo check and without table or section data.
+    /// Same copy as AddImageBehindDoc, but without the isInfo check and without table or section data.
     /// inFrontImagesCount must equal the list's length.
     /// </summary>
-    internal static void nx(DocxInfo docxInfo, ref List<DocxDrawing> inFrontImages, int inFrontImagesCount, DocxDrawing docxDrawing)
+    internal static void AddInFrontImage(DocxInfo docxInfo, ref List<DocxDrawing> inFrontImages, int inFrontImagesCount, DocxDrawing docxDrawing)
     {
         if (inFrontImagesCount == 0)
         {
@@ -506,7 +506,7 @@ internal partial class Module1
     /// null. The result is that of the last Inline or Anchor handled. Other element kinds keep the
     /// previous result but are still counted in childElementsCount when isParent is set.
     /// </summary>
-    internal static int nz(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, bool isParent, int childFirst, int childLast)
+    internal static int LayoutDrawing(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, bool isParent, int childFirst, int childLast)
     {
         int result = 1;
         for (int i = childFirst; i < childLast; i++)
@@ -519,11 +519,11 @@ internal partial class Module1
             ClearDrawing(docxDrawing);
             if (element is DocumentFormat.OpenXml.Drawing.Wordprocessing.Inline)
             {
-                result = ns(docxInfo, element, docxDrawing, docxPrgShapes);
+                result = LayoutInline(docxInfo, element, docxDrawing, docxPrgShapes);
             }
             else if (element is DocumentFormat.OpenXml.Drawing.Wordprocessing.Anchor)
             {
-                result = ny(docxInfo, element, docxDrawing, docxPrgShapes);
+                result = LayoutAnchor(docxInfo, element, docxDrawing, docxPrgShapes);
             }
             if (isParent)
             {
@@ -539,7 +539,7 @@ internal partial class Module1
     /// case-sensitively. Unknown names or values leave the current setting. Entries apply in string
     /// order, so checks that read other fields see only what came earlier in the string.
     /// </summary>
-    internal static int oa(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, string styleValue, OpenXmlElement element, DocxPictureStyle pictStyle, int fGroup)
+    internal static int ParsePictureStyle(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, string styleValue, OpenXmlElement element, DocxPictureStyle pictStyle, int fGroup)
     {
         string[] array = SplitValue(styleValue, ";");
         for (int i = 0; i < array.Length; i++)

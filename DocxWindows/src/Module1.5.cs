@@ -813,7 +813,7 @@ internal partial class Module1
                         // Each new page keeps its own copy of the numbering state at the break.
                         // Rendering that page can then start its counters from there.
                         docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList = new DocxWindows.DocxAbstractNumbering[num2];
-                        mo(docxInfo.docxAbstractNumList, docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList);
+                        CopyNumbering(docxInfo.docxAbstractNumList, docxInfo.docxPageElements[docxInfo.curPageNum - 1].docxAbstractNumList);
                     }
                 }
 

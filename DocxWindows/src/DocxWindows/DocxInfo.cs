@@ -30,7 +30,7 @@ namespace DocxWindows
         public _RASTERIZEDOCOPTIONS* pRasterizeDocOptions;
         /// <summary>
         /// The engine drawn into. bDestroyengineDispatch is nonzero when this object created it, so
-        /// mj destroys it.
+        /// CloseDocument destroys it.
         /// </summary>
         public ltdrw.Engine* engineDispatch;
         public int bDestroyengineDispatch;

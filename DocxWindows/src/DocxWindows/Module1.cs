@@ -42,7 +42,7 @@ using DocxWindows;
       eMsoPositionVertical = pictStyle.positionVerRel;
       // Center, top and bottom alignment discard the offset computed above.
       if (eMsoPositionVertical == MsoPositionVertical.msoPositionCenter || eMsoPositionVertical == MsoPositionVertical.msoPositionBottom || eMsoPositionVertical == MsoPositionVertical.msoPositionTop) {
-       *yPos = ms(docxInfo, pictStyle);
+       *yPos = GetPictureTop(docxInfo, pictStyle);
       }
       eMsoPositionRelative = pictStyle.positionHorRel;
       if (eMsoPositionRelative == MsoPositionRelative.msoRelativePositionMargin) {
@@ -68,7 +68,7 @@ using DocxWindows;
       }
       eMsoPositionHorizontal = pictStyle.positionHor;
       if (eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionCenter || eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionRight || eMsoPositionHorizontal == MsoPositionHorizontal.msoPositionLeft) {
-       *xPos = mt(docxInfo, pictStyle);
+       *xPos = GetPictureLeft(docxInfo, pictStyle);
       }
      } else if (eMsoPosition == MsoPosition.msoPositionRelative) {
       // The x position is computed only when rendering or drawing shapes. Otherwise *xPos keeps
@@ -233,7 +233,7 @@ using DocxWindows;
      }
      DocxPictureStyle docxPictStyle = new DocxPictureStyle();
      if (arc.Style != null) {
-      oa(docxInfo, docxPrgShapes, arc.Style.Value, element, docxPictStyle, 0);
+      ParsePictureStyle(docxInfo, docxPrgShapes, arc.Style.Value, element, docxPictStyle, 0);
      }
      if (docxPictStyle.position == MsoPosition.msoPositionRelative) {
       docxDrawing.width = docxPictStyle.width;
@@ -248,7 +248,7 @@ using DocxWindows;
      }
      if (docxPictStyle.zIndex >= 0L && docxPrgShapes.drawShapes || docxPictStyle.position == MsoPosition.msoPositionRelative && docxInfo.flags.isRender != 0) {
       if (docxPrgShapes != null && !docxInfo.docxRunPr.vanish) {
-       int curIndex = mx(docxInfo, docxPictStyle.left, docxPictStyle.top, docxPictStyle.width, docxPictStyle.height, adj1, adj2);
+       int curIndex = DrawVmlArc(docxInfo, docxPictStyle.left, docxPictStyle.top, docxPictStyle.width, docxPictStyle.height, adj1, adj2);
        // Any result other than 1, including -100, is returned unchanged to the caller.
        if (curIndex != 1) {
         return curIndex;
@@ -280,7 +280,7 @@ using DocxWindows;
      string nextTextbox = null;
      if (textBox.Style != null) {
       DocxPictureStyle pictStyle1 = new DocxPictureStyle();
-      oa(docxInfo, docxPrgShapes, textBox.Style.Value, element, pictStyle1, 1);
+      ParsePictureStyle(docxInfo, docxPrgShapes, textBox.Style.Value, element, pictStyle1, 1);
       if (pictStyle1.nextTextbox != null) {
        nextTextbox = pictStyle1.nextTextbox;
       }
@@ -736,18 +736,18 @@ using DocxWindows;
      width = sectPr.pageWidth;
      height = sectPr.pageHeight;
      if (sectPr.pageBorders.pageSpace == (int)enumBoolean.enumTrue) {
-      x = mm(sectPr.pageBorders.left.space, docxInfo.pageDPI, 72.0);
-      y = mm(docxInfo.curSectPr.pageBorders.top.space, docxInfo.pageDPI, 72.0);
-      width -= mm(docxInfo.curSectPr.pageBorders.right.space, docxInfo.pageDPI, 72.0);
-      height -= mm(docxInfo.curSectPr.pageBorders.bottom.space, docxInfo.pageDPI, 72.0);
+      x = MulDiv(sectPr.pageBorders.left.space, docxInfo.pageDPI, 72.0);
+      y = MulDiv(docxInfo.curSectPr.pageBorders.top.space, docxInfo.pageDPI, 72.0);
+      width -= MulDiv(docxInfo.curSectPr.pageBorders.right.space, docxInfo.pageDPI, 72.0);
+      height -= MulDiv(docxInfo.curSectPr.pageBorders.bottom.space, docxInfo.pageDPI, 72.0);
      } else {
-      x = sectPr.marginLeft - mm(sectPr.pageBorders.left.space, docxInfo.pageDPI, 72.0);
+      x = sectPr.marginLeft - MulDiv(sectPr.pageBorders.left.space, docxInfo.pageDPI, 72.0);
       DocxSectPr sectPr1 = docxInfo.curSectPr;
-      y = sectPr1.marginTop - mm(sectPr1.pageBorders.top.space, docxInfo.pageDPI, 72.0);
+      y = sectPr1.marginTop - MulDiv(sectPr1.pageBorders.top.space, docxInfo.pageDPI, 72.0);
       DocxSectPr sectPr2 = docxInfo.curSectPr;
-      width -= sectPr2.marginRight - mm(sectPr2.pageBorders.right.space, docxInfo.pageDPI, 72.0);
+      width -= sectPr2.marginRight - MulDiv(sectPr2.pageBorders.right.space, docxInfo.pageDPI, 72.0);
       sectPr = docxInfo.curSectPr;
-      height -= sectPr.marginBottom - mm(sectPr.pageBorders.bottom.space, docxInfo.pageDPI, 72.0);
+      height -= sectPr.marginBottom - MulDiv(sectPr.pageBorders.bottom.space, docxInfo.pageDPI, 72.0);
      }
      if (docxInfo.curSectPr.pageBorders.top.haveBorder != 0 && LfDrawDmBorder(docxInfo.engineDispatch, docxInfo.curSectPr.pageBorders.top, x, y, width, y, docxInfo, BorderSide.BorderTop) == -100) { // Top
       return -100;
