@@ -194,15 +194,15 @@ internal partial class Module1
                 }
                 if (runFonts.AsciiTheme != null && haveTheme)
                 {
-                    docxRunPr.fontAscii = py(docxInfo, runFonts.AsciiTheme.Value, docxRunPr.fontAscii);
+                    docxRunPr.fontAscii = GetThemeFont(docxInfo, runFonts.AsciiTheme.Value, docxRunPr.fontAscii);
                 }
                 if (runFonts.HighAnsiTheme != null && haveTheme)
                 {
-                    docxRunPr.fontHighAnsi = py(docxInfo, runFonts.HighAnsiTheme.Value, docxRunPr.fontHighAnsi);
+                    docxRunPr.fontHighAnsi = GetThemeFont(docxInfo, runFonts.HighAnsiTheme.Value, docxRunPr.fontHighAnsi);
                 }
                 if (runFonts.ComplexScriptTheme != null && haveTheme)
                 {
-                    docxRunPr.fontCs = py(docxInfo, runFonts.ComplexScriptTheme.Value, docxRunPr.fontCs);
+                    docxRunPr.fontCs = GetThemeFont(docxInfo, runFonts.ComplexScriptTheme.Value, docxRunPr.fontCs);
                 }
                 if (runFonts.Hint != null)
                 {
@@ -734,7 +734,7 @@ internal partial class Module1
     /// docxInfo.docxShapeTypes: its id, coordinate size, adjust values, path, formulas, text box
     /// rectangle and text path.
     /// </summary>
-    internal static void pp(DocxInfo docxInfo, OpenXmlElement item)
+    internal static void ReadShapeType(DocxInfo docxInfo, OpenXmlElement item)
     {
         V.Shapetype shapetype = (V.Shapetype)item;
         DocxShapeType shapeType = new DocxShapeType();
@@ -780,7 +780,7 @@ internal partial class Module1
             if (child is V.Formulas)
             {
                 shapeType.formulas = true;
-                po(shapeType, child);
+                ReadFormulas(shapeType, child);
             }
             else if (child is V.Path path)
             {
@@ -792,7 +792,7 @@ internal partial class Module1
             else if (child is V.TextPath)
             {
                 shapeType.textPath = new DocxTextPath();
-                oe(docxInfo, child, shapeType.textPath);
+                ReadTextPath(docxInfo, child, shapeType.textPath);
             }
         }
     }

@@ -608,11 +608,11 @@ internal partial class Module1
     /// *contentHeight, else drawn while rendering. A text box that continues in another
     /// (nextTextbox) is recorded in docxInfo.docxTextBox when measured. Returns 1, or -100.
     /// </summary>
-    internal static unsafe int pe(DocxInfo docxInfo, OpenXmlElement nextElement, DocxPrgShapes docxPrgShapes, double shapeWidth, DocxPictureStyle pictStyle, string nextTextbox, double* contentHeight, int measure)
+    internal static unsafe int LayoutTextBox(DocxInfo docxInfo, OpenXmlElement nextElement, DocxPrgShapes docxPrgShapes, double shapeWidth, DocxPictureStyle pictStyle, string nextTextbox, double* contentHeight, int measure)
     {
         if (nextTextbox != null && measure != 0 && nextElement != null)
         {
-            pd(docxInfo, nextElement.Parent, nextTextbox);
+            AddTextBox(docxInfo, nextElement.Parent, nextTextbox);
         }
         int isTextBox = docxInfo.flags.isTextBox;
         docxInfo.flags.isTextBox = 1;

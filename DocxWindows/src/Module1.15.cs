@@ -205,7 +205,7 @@ internal partial class Module1
             boxStyle.left = x + insetX;
             boxStyle.top = y + insetY;
             double contentHeight = 0.0;
-            ret = pe(docxInfo, textBox.TextBoxContent.FirstChild, docxPrgShapes, docxDrawing.width - 2 * insetX, boxStyle, null, &contentHeight, 0);
+            ret = LayoutTextBox(docxInfo, textBox.TextBoxContent.FirstChild, docxPrgShapes, docxDrawing.width - 2 * insetX, boxStyle, null, &contentHeight, 0);
         }
         return ret == -100 ? -100 : 1;
     }
@@ -499,7 +499,7 @@ internal partial class Module1
     /// lineDrawn, pixelLineWidth) are read from the shape, and anything else is a number.
     /// x and y are the coordinate origin, width and height the coordinate size.
     /// </summary>
-    internal static int pi(DocxInfo docxInfo, string operand, double width, double height, double x, double y, DocxShapeProp shapeProp, double[] adjustArray, DocxFormulas[] formulas)
+    internal static int GetFormulaOperand(DocxInfo docxInfo, string operand, double width, double height, double x, double y, DocxShapeProp shapeProp, double[] adjustArray, DocxFormulas[] formulas)
     {
         if (operand.StartsWith("#"))
         {
@@ -552,7 +552,7 @@ internal partial class Module1
 
     /// <summary>
     /// Lays out the VML children of a w:pict (or of a v:group), childLast - childFirst of them
-    /// from element: arcs (ok), groups (their children mapped through the group's coordinates,
+    /// from element: arcs (LayoutVmlArc), groups (their children mapped through the group's coordinates,
     /// fGroup 1 with groupPrp) and shapes. Returns 1, or -100 when drawing was stopped.
     /// </summary>
     internal static unsafe int lf_pDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, bool isParent, int childFirst, int childLast, int fGroup, VmlGroupPrp groupPrp, DocxDrawing groupDrawing)
@@ -564,7 +564,7 @@ internal partial class Module1
             ClearDrawing(docxDrawing);
             if (element is V.Arc)
             {
-                ret = ok(docxInfo, element, docxPrgShapes ?? new DocxPrgShapes(), docxDrawing, 0);
+                ret = LayoutVmlArc(docxInfo, element, docxPrgShapes ?? new DocxPrgShapes(), docxDrawing, 0);
             }
             else if (element is V.Shape || element is V.Rectangle || element is V.RoundRectangle || element is V.Oval || element is V.Line || element is V.Group)
             {
@@ -584,8 +584,8 @@ internal partial class Module1
 
     /// <summary>
     /// Lays out one VML shape or group from its style (ParsePictureStyle): inline (static or relative) it takes
-    /// room on the line, absolute it is placed by ob, and inside a group its box is mapped
-    /// through the group (oh). When rendering it is drawn: its image, or its outline and fill
+    /// room on the line, absolute it is placed by GetPicturePosition, and inside a group its box is mapped
+    /// through the group (MapGroupPoint). When rendering it is drawn: its image, or its outline and fill
     /// (rectangle, rounded rectangle, oval or line), then its text box content. A group lays out
     /// its children in its own coordinates.
     /// </summary>
@@ -605,7 +605,7 @@ internal partial class Module1
         int drawn = docxInfo.flags.isRender;
         if (fGroup == 1 && groupPrp != null)
         {
-            oh(&x, &y, pictStyle.left, pictStyle.top, groupPrp);
+            MapGroupPoint(&x, &y, pictStyle.left, pictStyle.top, groupPrp);
             if (groupPrp.bCoordSize == 1 && groupPrp.CoordWidth != 0.0 && groupPrp.CoordHeight != 0.0)
             {
                 width = width / groupPrp.CoordWidth * groupPrp.width;
@@ -614,7 +614,7 @@ internal partial class Module1
         }
         else if (pictStyle.position == MsoPosition.msoPositionAbsolute)
         {
-            ob(docxInfo, pictStyle, docxPrgShapes ?? new DocxPrgShapes(), docxDrawing, &x, &y);
+            GetPicturePosition(docxInfo, pictStyle, docxPrgShapes ?? new DocxPrgShapes(), docxDrawing, &x, &y);
         }
         else
         {
@@ -667,8 +667,8 @@ internal partial class Module1
         else
         {
             // VML fills white and strokes black at 0.75pt unless told otherwise.
-            ltdrw.Brush* brush = filled == null || od(filled) == 1 ? SetDrawBrush(engine, fillColor != null ? ParseColorValue(fillColor, 0xFFFFFFFF) : 0xFFFFFFFF, 0, 0, null) : null;
-            ltdrw.Pen* pen = stroked == null || od(stroked) == 1 ? SetDrawPen(engine, strokeColor != null ? ParseColorValue(strokeColor, 0xFF000000) : 0xFF000000, (uint)Math.Max(Math.Round(strokeWeight != null ? MeasureToPixels(docxInfo, strokeWeight) : docxInfo.pageDPI / 96.0), 1.0), 0, null) : null;
+            ltdrw.Brush* brush = filled == null || ParseVmlBool(filled) == 1 ? SetDrawBrush(engine, fillColor != null ? ParseColorValue(fillColor, 0xFFFFFFFF) : 0xFFFFFFFF, 0, 0, null) : null;
+            ltdrw.Pen* pen = stroked == null || ParseVmlBool(stroked) == 1 ? SetDrawPen(engine, strokeColor != null ? ParseColorValue(strokeColor, 0xFF000000) : 0xFF000000, (uint)Math.Max(Math.Round(strokeWeight != null ? MeasureToPixels(docxInfo, strokeWeight) : docxInfo.pageDPI / 96.0), 1.0), 0, null) : null;
             if (element is V.Line)
             {
                 string from = LfDxu_VmlAttribute(element, "from") ?? "0,0";
@@ -710,7 +710,7 @@ internal partial class Module1
             boxStyle.left = x + insetX;
             boxStyle.top = y + insetY;
             double contentHeight = 0.0;
-            ret = pe(docxInfo, content.FirstChild, docxPrgShapes, width - 2 * insetX, boxStyle, pictStyle.nextTextbox, &contentHeight, 0);
+            ret = LayoutTextBox(docxInfo, content.FirstChild, docxPrgShapes, width - 2 * insetX, boxStyle, pictStyle.nextTextbox, &contentHeight, 0);
         }
         return ret == -100 ? -100 : 1;
     }

@@ -171,7 +171,7 @@ internal partial class Module1
     /// <summary>
     /// Draws the page curPageNum, set up by LoadFile: the behind-text pictures the info pass
     /// gathered into page (CollectImagesBehindText), each in the part it was found in, then the page's header and
-    /// footer, its part of the body and the page border (px). Returns 1, or -100 when drawing
+    /// footer, its part of the body and the page border (DrawPageBorder). Returns 1, or -100 when drawing
     /// was stopped.
     /// </summary>
     internal static unsafe int LfDxu_DrawPage(DocxInfo docxInfo, DocxPageElements page)
@@ -204,7 +204,7 @@ internal partial class Module1
         }
         if (ret != -100)
         {
-            ret = px(docxInfo);
+            ret = DrawPageBorder(docxInfo);
         }
         return ret;
     }
@@ -226,7 +226,7 @@ internal partial class Module1
     /// <summary>
     /// Reads what the pages are laid out with, for the info and the render pass: the settings,
     /// the styles and theme (ss), the font table, the numbering (LfDxu_GetNumbering, which
-    /// reuses the list pPageInfo holds when loading), the VML shape types (pq) and the sections:
+    /// reuses the list pPageInfo holds when loading), the VML shape types (ReadShapeTypes) and the sections:
     /// one for each paragraph that ends a section, then the body's own (US Letter when the body
     /// has none), each with the heights of its headers and footers. Returns 1.
     /// </summary>
@@ -238,7 +238,7 @@ internal partial class Module1
         ss(docxInfo);
         LfDxu_GetFontTable(docxInfo);
         LfDxu_GetNumbering(docxInfo, pPageInfo);
-        pq(docxInfo);
+        ReadShapeTypes(docxInfo);
 
         DocxHeaderFooter tempHeaderRef = new DocxHeaderFooter();
         DocxHeaderFooter tempFooterRef = new DocxHeaderFooter();

@@ -12,7 +12,7 @@ using DocxWindows;
     /// another reference is found first. An alignment value then replaces that base completely.
     /// Inline placement follows the current line.
     /// </summary>
-    internal static unsafe void ob(DocxInfo docxInfo, DocxPictureStyle pictStyle, DocxPrgShapes docxPrgShapes, DocxDrawing docxDrawing, double* xPos, double* yPos)
+    internal static unsafe void GetPicturePosition(DocxInfo docxInfo, DocxPictureStyle pictStyle, DocxPrgShapes docxPrgShapes, DocxDrawing docxDrawing, double* xPos, double* yPos)
     {
      DocxPrgPr docxPrgPr;
      DocxControls controls;
@@ -101,7 +101,7 @@ using DocxWindows;
     /// lower case, but values are case sensitive. Properties that are not listed are ignored, and
     /// the return value is always 1.
     /// </summary>
-    internal static int oc(DocxInfo docxInfo, string styleValue, DocxTextPathStyle textPathStyle)
+    internal static int ParseTextPathStyle(DocxInfo docxInfo, string styleValue, DocxTextPathStyle textPathStyle)
     {
      var parameters = SplitValue(styleValue, ";");
      for (int index = 0; index < parameters.Length; ++index) {
@@ -157,7 +157,7 @@ using DocxWindows;
     /// <summary>
     /// Only "t", "true", "True" and "1" count as true. Every other value gives 0, including "TRUE".
     /// </summary>
-    internal static int od(string value)
+    internal static int ParseVmlBool(string value)
     {
       if (!value.Equals("t") && !value.Equals("true") && !value.Equals("True") && value != "1") {
        return 0;
@@ -169,26 +169,26 @@ using DocxWindows;
     /// Copies only the attributes that are present, so absent ones keep the values already in
     /// textPath.
     /// </summary>
-    internal static int oe(DocxInfo docxInfo, OpenXmlElement element, DocxTextPath textPath)
+    internal static int ReadTextPath(DocxInfo docxInfo, OpenXmlElement element, DocxTextPath textPath)
     {
      var item = (V.TextPath)element;
      if (item.FitPath != null) {
-      textPath.fitPath = od(item.FitPath);
+      textPath.fitPath = ParseVmlBool(item.FitPath);
      }
      if (item.FitShape != null) {
-      textPath.fitShape = od(item.FitShape);
+      textPath.fitShape = ParseVmlBool(item.FitShape);
      }
      if (item.Id != null) {
       textPath.id = item.Id;
      }
      if (item.On != null) {
-      textPath.on = od(item.On);
+      textPath.on = ParseVmlBool(item.On);
      }
      if (item.String != null) {
       textPath.textPathString = item.String;
      }
      if (item.Style != null) {
-      oc(docxInfo, item.Style, textPath.textPathStyle);
+      ParseTextPathStyle(docxInfo, item.Style, textPath.textPathStyle);
      }
      return 1;
     }
@@ -198,7 +198,7 @@ using DocxWindows;
     /// 1000, group height 200 and group top 50 turn top=500 into 150. If a coordinate origin is set
     /// but no coordinate size, the outputs are left unchanged.
     /// </summary>
-    internal static unsafe void oh(double* xPos, double* yPos, double left, double top, DocxWindows.VmlGroupPrp groupPrp)
+    internal static unsafe void MapGroupPoint(double* xPos, double* yPos, double left, double top, DocxWindows.VmlGroupPrp groupPrp)
     {
      int wordId = groupPrp.bCoordOrigin;
      if (wordId == (int)enumBoolean.enumTrue && groupPrp.bCoordSize == (int)enumBoolean.enumTrue) {
@@ -220,7 +220,7 @@ using DocxWindows;
     /// <summary>
     /// Lays out a VML arc. When angles are missing, they default to 0 and 90.
     /// </summary>
-    internal static int ok(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, DocxDrawing docxDrawing, int drawBehindText)
+    internal static int LayoutVmlArc(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, DocxDrawing docxDrawing, int drawBehindText)
     {
      int adj1 = 0;
      int adj2 = 90;
@@ -266,7 +266,7 @@ using DocxWindows;
     /// *fitShapeToText is only ever set here, never cleared, so a caller's 1 also triggers
     /// measuring.
     /// </summary>
-    internal static unsafe int om(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, double* contentHeight, double shapeWidth, DocxPictureStyle pictStyle, int* fitShapeToText)
+    internal static unsafe int MeasureTextBox(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, double* contentHeight, double shapeWidth, DocxPictureStyle pictStyle, int* fitShapeToText)
     {
      bool fitShape = true;
      V.TextBox textBox = (V.TextBox)element;
@@ -301,7 +301,7 @@ using DocxWindows;
       // Measuring lays the content out, so the vertical cursor is saved and restored. Without
       // this, measuring would move the following text.
       double yPos = docxInfo.controls.yPos;
-      if (pe(docxInfo, nextElement, docxPrgShapes, shapeWidth, pictStyle, nextTextbox, contentHeight, 1) == -100) {
+      if (LayoutTextBox(docxInfo, nextElement, docxPrgShapes, shapeWidth, pictStyle, nextTextbox, contentHeight, 1) == -100) {
        return -100;
       }
       docxInfo.controls.yPos = yPos;
@@ -309,12 +309,12 @@ using DocxWindows;
      return 1;
     }
  
-    internal static bool ou(char[] path, int index)
+    internal static bool IsPathSeparator(char[] path, int index)
     {
      return index < path.Length && ", ".IndexOf(path[index]) != -1;
     }
  
-    internal static bool ov(char[] path, int index)
+    internal static bool IsPathCommand(char[] path, int index)
     {
      return index < path.Length && "mlcxetrvnawq".IndexOf(path[index]) != -1;
     }
@@ -323,7 +323,7 @@ using DocxWindows;
     /// Matches '%', 'i', 'p' and 'm'. 'c' and 'e' match only when 'm' follows, and the check never
     /// reads past the end of the array.
     /// </summary>
-    internal static bool ow(char[] path, int index)
+    internal static bool IsPathUnit(char[] path, int index)
     {
      if (index < path.Length) {
       foreach (char @char in "%cmipe".ToCharArray()) {
@@ -347,7 +347,7 @@ using DocxWindows;
     /// after the last character it used. A comma or space ends a value and is consumed. A command
     /// letter ends a value but is not consumed, so the caller can read it next.
     /// </summary>
-    internal static int oy(DocxInfo docxInfo, char[] path, int curIndex, int nParamerters, double[] paramerters, DocxWindows.DocxFormulas[] docxFormulas)
+    internal static int ReadPathParameters(DocxInfo docxInfo, char[] path, int curIndex, int nParamerters, double[] paramerters, DocxWindows.DocxFormulas[] docxFormulas)
     {
      int nCurIndex = curIndex;
      for (int inParIndex = 0; inParIndex < nParamerters; ++inParIndex) {
@@ -355,18 +355,18 @@ using DocxWindows;
       double cosSin = 0;
       string operationString=null;
       while (nCurIndex < path.Length) {
-       if (ou(path, nCurIndex)) {
+       if (IsPathSeparator(path, nCurIndex)) {
         ++nCurIndex;
         isNumber = 1;
         break;
        }
-       if (ov(path, nCurIndex)) {
+       if (IsPathCommand(path, nCurIndex)) {
         isNumber = 1;
         break;
        }
        // Two-character tokens are copied together, so their second character is never read as a
        // separator or command letter.
-       if (ow(path, nCurIndex)) {
+       if (IsPathUnit(path, nCurIndex)) {
         operationString += path[nCurIndex];
         char ch1 = path[++nCurIndex];
         operationString += ch1;
@@ -411,7 +411,7 @@ using DocxWindows;
     /// Appends to the tail of the text box list. When the list is empty, first and last point to
     /// the same new node.
     /// </summary>
-    internal static int pd(DocxInfo docxInfo, OpenXmlElement element, string nextTextbox)
+    internal static int AddTextBox(DocxInfo docxInfo, OpenXmlElement element, string nextTextbox)
     {
      if (docxInfo.docxTextBox.first == null) {
       DocxTextBox docxTextBox = new DocxTextBox();
@@ -433,7 +433,7 @@ using DocxWindows;
     /// minorAxes at 90 degrees. For example, 45 degrees with axes 100 and 50 gives radius 75 and
     /// offsets of about 53 on both axes.
     /// </summary>
-    internal static unsafe void pg(double ang, double x, double y, double majorAxes, double minorAxes, L_POINTD* centerPoint)
+    internal static unsafe void GetEllipsePoint(double ang, double x, double y, double majorAxes, double minorAxes, L_POINTD* centerPoint)
     {
      int insertArea = 1;
      double angle = ang;
@@ -482,12 +482,12 @@ using DocxWindows;
      }
     }
  
-    internal static int pj(int v, int p1, int p2)
+    internal static int VectorLength(int v, int p1, int p2)
     {
      return (int)Math.Sqrt(Math.Pow(v, 2) + Math.Pow(p1, 2) + Math.Pow(p2, 2));
     }
  
-    internal static int pk(int v, int p1, int p2)
+    internal static int EllipseFormula(int v, int p1, int p2)
     {
      // Without this guard, p1 of zero would divide by zero. Otherwise the result is p2 * sqrt(1 -
      // (v/p1)^2): v=3, p1=5, p2=10 gives 8.
@@ -497,20 +497,20 @@ using DocxWindows;
      return (int)(Math.Sqrt(1 - Math.Pow(v / (double)p1, 2)) * p2);
     }
  
-    internal static int pl(DocxInfo docxInfo, DocxShapeProp shapeProp, DocxShapeType shapeType, double width, double height, double x, double y)
+    internal static int EvaluateFormulas(DocxInfo docxInfo, DocxShapeProp shapeProp, DocxShapeType shapeType, double width, double height, double x, double y)
     {
      for (int i = 0; i < shapeType.formulasCount; ++i) {
       int v = 0;
       int p1 = 0;
       int p2 = 0;
       if (shapeType.formulasStruct[i].v != null) {
-       v = pi(docxInfo, shapeType.formulasStruct[i].v, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
+       v = GetFormulaOperand(docxInfo, shapeType.formulasStruct[i].v, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
       }
       if (shapeType.formulasStruct[i].p1 != null) {
-       p1 = pi(docxInfo, shapeType.formulasStruct[i].p1, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
+       p1 = GetFormulaOperand(docxInfo, shapeType.formulasStruct[i].p1, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
       }
       if (shapeType.formulasStruct[i].p2 != null) {
-       p2 = pi(docxInfo, shapeType.formulasStruct[i].p2, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
+       p2 = GetFormulaOperand(docxInfo, shapeType.formulasStruct[i].p2, width, height, x, y, shapeProp, shapeType.adjustArray, shapeType.formulasStruct);
       }
       DocxFormulas fomula = shapeType.formulasStruct[i];
       switch (fomula.operation) {
@@ -571,7 +571,7 @@ using DocxWindows;
        break;
       case (int)enumOperation.enumOperationMod:
        // Computes the length of the 3D vector: 3, 4, 0 gives 5.
-       shapeType.formulasStruct[i].formulaValue = pj(v, p1, p2);
+       shapeType.formulasStruct[i].formulaValue = VectorLength(v, p1, p2);
        break;
       case (int)enumOperation.enumOperationAtan2:
        // Angles are fixed point in 1/65536 degree. Atan2(1, 0) gives 90 degrees, stored as
@@ -600,7 +600,7 @@ using DocxWindows;
        fomula.formulaValue = (p1 - p2) * 65536 + v;
        break;
       case (int)enumOperation.enumOperationEllipse:
-       shapeType.formulasStruct[i].formulaValue = pk(v, p1, p2);
+       shapeType.formulasStruct[i].formulaValue = EllipseFormula(v, p1, p2);
        break;
       case (int)enumOperation.enumOperationTan:
        fomula.formulaValue = (int)(Math.Tan(p1 / 65536 * 0.017453292519943295) * v);
@@ -613,7 +613,7 @@ using DocxWindows;
      return 1;
     }
  
-    internal static int pn(string operationString)
+    internal static int ParseFormulaOperation(string operationString)
     {
      if (operationString.Equals("val")) {
       return (int)enumOperation.enumOperationVal;
@@ -673,7 +673,7 @@ using DocxWindows;
     /// Parses the shape type's formulas into a fixed table of 128 entries. Formulas beyond that are
     /// skipped. Missing operands stay null and later evaluate to 0.
     /// </summary>
-    internal static int po(DocxShapeType shapeType, OpenXmlElement element)
+    internal static int ReadFormulas(DocxShapeType shapeType, OpenXmlElement element)
     {
      OpenXmlElement firstElem = element.FirstChild;
      shapeType.formulasStruct = new DocxFormulas[128];
@@ -687,7 +687,7 @@ using DocxWindows;
       if (firstElem is V.Formula && shapeType.formulasCount < shapeType.formulasStruct.Length) {
        string[] formula = SplitValue(((V.Formula)firstElem).Equation.Value, " ");
        if (formula.Length >= 1) {
-        shapeType.formulasStruct[shapeType.formulasCount].operation = pn(formula[0]);
+        shapeType.formulasStruct[shapeType.formulasCount].operation = ParseFormulaOperation(formula[0]);
        }
        if (formula.Length >= 2) {
         shapeType.formulasStruct[shapeType.formulasCount].v = formula[1];
@@ -705,13 +705,13 @@ using DocxWindows;
      return 1;
     }
  
-    internal static void pq(DocxInfo docxInfo)
+    internal static void ReadShapeTypes(DocxInfo docxInfo)
     {
      IEnumerable<V.Shapetype> shapeTypes = docxInfo.docPart.Document.Body.Descendants<V.Shapetype>();
-     // The descendants are copied into a list first, so pp runs over a fixed set instead of a live
+     // The descendants are copied into a list first, so ReadShapeType runs over a fixed set instead of a live
      // query of the tree.
      foreach (OpenXmlElement item in new List<V.Shapetype>(shapeTypes)) {
-      pp(docxInfo, item);
+      ReadShapeType(docxInfo, item);
      }
     }
  
@@ -719,7 +719,7 @@ using DocxWindows;
     /// Comparer for sorting ints: returns a negative, zero or positive value as *a is below, equal
     /// to or above *b.
     /// </summary>
-    internal static unsafe int pv(void* a, void* b)
+    internal static unsafe int CompareInts(void* a, void* b)
     {
      return (*(int*)a - *(int*)b);
     }
@@ -729,7 +729,7 @@ using DocxWindows;
     /// With pageSpace, the border sits at its spacing from the page edge. Otherwise it sits that
     /// spacing outside the margins.
     /// </summary>
-    internal static unsafe int px(DocxInfo docxInfo)
+    internal static unsafe int DrawPageBorder(DocxInfo docxInfo)
     {
      double height, width, x, y;
      DocxSectPr sectPr = docxInfo.curSectPr;
@@ -768,7 +768,7 @@ using DocxWindows;
     /// Bidi and EastAsia theme fonts both resolve to the cs font. Ascii and HighAnsi resolve to
     /// latin. Values that are not listed return defFont.
     /// </summary>
-    internal static string py(DocxInfo docxInfo, W.ThemeFontValues themeFontValue, string defFont)
+    internal static string GetThemeFont(DocxInfo docxInfo, W.ThemeFontValues themeFontValue, string defFont)
     {
      switch (themeFontValue) {
      case W.ThemeFontValues.MajorBidi:
@@ -797,7 +797,7 @@ using DocxWindows;
     /// and braces are removed first, so the braced and bare forms give the same key. At least 32
     /// hex digits must remain and fontData must hold at least 32 bytes, or this throws.
     /// </summary>
-    internal static void pz(byte[] fontData, string guid)
+    internal static void UnscrambleFont(byte[] fontData, string guid)
     {
      guid = guid.Replace("-", "");
      guid = guid.Replace("}", "");
