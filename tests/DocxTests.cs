@@ -40,7 +40,7 @@ namespace Tests
         static D.DocxInfo Open(WordprocessingDocument doc)
         {
             var info = new D.DocxInfo { wordDoc = doc, docPart = doc.MainDocumentPart, culture = new CultureInfo("en-US"), pageDPI = 96 };
-            M.ss(info);
+            M.ReadStyles(info);
             D._PAGEINFO pageInfo = default;
             M.LfDxu_GetNumbering(info, &pageInfo);
             return info;
@@ -564,12 +564,12 @@ namespace Tests
             // with 1-inch margins, its one column as wide as the text.
             var a4 = new W.SectionProperties("<w:sectPr " + SampleDocument.Ns + "><w:pgSz w:w=\"11906\" w:h=\"16838\"/><w:pgMar w:top=\"720\" w:right=\"1440\" w:bottom=\"720\" w:left=\"2880\" w:header=\"360\" w:footer=\"360\" w:gutter=\"0\"/></w:sectPr>");
             var section = new D.DocxSectPr();
-            M.sh(info, a4, section, null);
+            M.ReadSectionProperties(info, a4, section, null);
             Assert.Equal((793.7, 1122.5), (Math.Round(section.pageWidth, 1), Math.Round(section.pageHeight, 1)));
             Assert.Equal((192.0, 48.0, 96.0, 24.0), (section.marginLeft, section.marginTop, section.marginRight, section.marginHeader));
             Assert.Equal(505, section.columns.col[0].width);
             var empty = new D.DocxSectPr();
-            M.sh(info, new W.SectionProperties(), empty, null);
+            M.ReadSectionProperties(info, new W.SectionProperties(), empty, null);
             Assert.Equal((816.0, 1056.0, 96.0, 624.0), (empty.pageWidth, empty.pageHeight, empty.marginLeft, empty.columns.col[0].width));
         }
 

@@ -6,7 +6,7 @@ using DocumentFormat.OpenXml;
         /// Copies each tcPr child, starting at element and walking its siblings, into
         /// docxTblPr.cell. A null element changes nothing. Always returns 1.
         /// </summary>
-        internal static int tt(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxTblPr docxTblPr)
+        internal static int ReadTableCellProperties(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxTblPr docxTblPr)
         {
 
             if (element is not null)
@@ -200,7 +200,7 @@ using DocumentFormat.OpenXml;
         /// Records how one cell of a row is divided across pages, updating the cell's and row's
         /// split parts and the caller's Y position through currYPos. Always returns 1.
         /// </summary>
-        internal static unsafe int tu(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxTableHeight docxTableHeight,
+        internal static unsafe int RecordCellSplit(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxTableHeight docxTableHeight,
             DocxWindows.DocxTblPr docxTblPr, int rowIndex, int cellIndex, double* currYPos, double cellHeight, double prgHeight, int cellChildCount
         )
         {
@@ -632,7 +632,7 @@ using DocumentFormat.OpenXml;
         /// Counts the cells among element and its following siblings, with a content-controlled
         /// cell (SdtCell) counting as one cell. A null element gives 0.
         /// </summary>
-        internal static int tw(DocumentFormat.OpenXml.OpenXmlElement element)
+        internal static int CountCells(DocumentFormat.OpenXml.OpenXmlElement element)
         {
             int cellChildCount = 0;
 

@@ -75,7 +75,7 @@ internal partial class Module1
 
     /// <summary>
     /// Walks element and every later sibling, passing over anything that is not a Run. Each run's
-    /// first child goes to ru with the shared docxInfo.docxRunPr. Only the last run's result is
+    /// first child goes to LayoutRun with the shared docxInfo.docxRunPr. Only the last run's result is
     /// returned, because earlier ones are overwritten. With no runs the result is 1.
     /// </summary>
     internal static int ProcessRuns(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes)
@@ -87,7 +87,7 @@ internal partial class Module1
             if (run != null)
             {
                 OpenXmlElement firstChild = run.GetFirstChild<OpenXmlElement>();
-                result = ru(docxInfo, firstChild, docxPrgShapes, docxInfo.docxRunPr);
+                result = LayoutRun(docxInfo, firstChild, docxPrgShapes, docxInfo.docxRunPr);
             }
         }
         return result;

@@ -11,7 +11,7 @@ internal partial class Module1
     /// <summary>
     /// Applies paragraph properties, starting at element and walking its siblings (the children of
     /// a pPr), onto docxPrgPr. With isStyle zero the properties are the paragraph's own: a pStyle
-    /// first lays down that style's chain (sx), and the style's run properties go into
+    /// first lays down that style's chain (ApplyParagraphStyle), and the style's run properties go into
     /// docxInfo.docxRunPr. docxNum, when given, receives the numbering reference. isBasedOnStyle
     /// is nonzero while a style that another one is based on is applied; its properties apply the
     /// same way. A pPr itself (as the document defaults hold it) is read through its children.
@@ -35,10 +35,10 @@ internal partial class Module1
                         docxPrgPr.prgStylesId[docxPrgPr.prgStylesCount] = docxPrgPr.pStyle;
                         docxPrgPr.prgStylesCount++;
                     }
-                    DocxStyle docxStyle = st(docxInfo, docxPrgPr.pStyle);
+                    DocxStyle docxStyle = FindStyle(docxInfo, docxPrgPr.pStyle);
                     if (docxStyle != null)
                     {
-                        sx(docxInfo, docxStyle, null, docxPrgPr, docxInfo.docxRunPr);
+                        ApplyParagraphStyle(docxInfo, docxStyle, null, docxPrgPr, docxInfo.docxRunPr);
                     }
                 }
             }
@@ -155,7 +155,7 @@ internal partial class Module1
     /// <summary>
     /// Applies run properties, starting at element and walking its siblings (the children of an
     /// rPr), onto docxRunPr. With isStyle zero an rStyle first lays down that character style's
-    /// chain (sy). Theme fonts resolve through the theme when one was read. An rPr itself (as
+    /// chain (ApplyCharacterStyle). Theme fonts resolve through the theme when one was read. An rPr itself (as
     /// the document defaults hold it) is read through its children. Always returns 1.
     /// </summary>
     internal static int LfDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxRunPr docxRunPr, int isStyle)
@@ -170,10 +170,10 @@ internal partial class Module1
             {
                 if (isStyle == 0 && runStyle.Val != null)
                 {
-                    DocxStyle docxStyle = st(docxInfo, runStyle.Val.Value);
+                    DocxStyle docxStyle = FindStyle(docxInfo, runStyle.Val.Value);
                     if (docxStyle != null)
                     {
-                        sy(docxInfo, docxStyle, null, docxRunPr);
+                        ApplyCharacterStyle(docxInfo, docxStyle, null, docxRunPr);
                     }
                 }
             }
@@ -387,7 +387,7 @@ internal partial class Module1
     /// <summary>
     /// Reads table properties, starting at element and walking its siblings (the children of a
     /// tblPr), into docxTblPr. With isStyle zero a tblStyle first lays down that table style's
-    /// table-level properties (sw). Always returns 1.
+    /// table-level properties (ApplyStyle). Always returns 1.
     /// </summary>
     internal static int getTableProperties(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr, int isStyle)
     {
@@ -398,10 +398,10 @@ internal partial class Module1
                 if (isStyle == 0 && tableStyle.Val != null)
                 {
                     docxTblPr.tblSyleID = tableStyle.Val.Value;
-                    DocxStyle docxStyle = st(docxInfo, docxTblPr.tblSyleID);
+                    DocxStyle docxStyle = FindStyle(docxInfo, docxTblPr.tblSyleID);
                     if (docxStyle != null)
                     {
-                        sw(docxInfo, docxStyle, docxTblPr, null, null);
+                        ApplyStyle(docxInfo, docxStyle, docxTblPr, null, null);
                     }
                 }
             }
@@ -491,7 +491,7 @@ internal partial class Module1
     /// Reads table row properties, starting at element and walking its siblings (the children of
     /// a trPr), into docxTblPr.row. A row height with no rule is a minimum. Always returns 1.
     /// </summary>
-    internal static int tr(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
+    internal static int ReadTableRowProperties(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
     {
         DocxTableRow row = docxTblPr.row;
         for (; element != null; element = element.NextSibling())
@@ -572,7 +572,7 @@ internal partial class Module1
     /// page flag, page numbering and the header and footer references with their parts. The
     /// header and footer heights stay 0 until the header and footer are measured.
     /// </summary>
-    internal static unsafe int sh(DocxInfo docxInfo, SectionProperties sectionProperties, DocxSectPr docxSectPr, DocxWindows._PAGEINFO* pPageInfo)
+    internal static unsafe int ReadSectionProperties(DocxInfo docxInfo, SectionProperties sectionProperties, DocxSectPr docxSectPr, DocxWindows._PAGEINFO* pPageInfo)
     {
         double dpi = docxInfo.pageDPI;
         OpenXmlElement columns = null;

@@ -291,7 +291,7 @@ internal partial class Module1
     /// <summary>
     /// Moves to the next tab position (GetNextTabPos, from the line's left indent) as one
     /// character. A tab past the line's end starts a new line. Rendering, the stop's leader is
-    /// drawn up to it (us).
+    /// drawn up to it (DrawTabLeader).
     /// </summary>
     internal static unsafe int LfDxu_AddTab(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr)
     {
@@ -333,7 +333,7 @@ internal partial class Module1
                 double tabPos = GetNextTabPos(docxInfo, indent, docxInfo.controls.xPos, docxPrgPr, &leader) - indent;
                 if (LfDxu_IsLineDrawn(docxInfo, line))
                 {
-                    us(docxInfo, docxPrgShapes, tabPos, leader);
+                    DrawTabLeader(docxInfo, docxPrgShapes, tabPos, leader);
                 }
                 docxInfo.controls.xPos = tabPos;
             }
@@ -347,7 +347,7 @@ internal partial class Module1
     /// tabPosition, in the run's font, on the current line. It draws only while rendering and
     /// returns the engine's -100 or 1.
     /// </summary>
-    internal static unsafe int vc(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, char leader, double tabPosition)
+    internal static unsafe int DrawLeaderChars(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, char leader, double tabPosition)
     {
         DocxPrgLinePr line = docxInfo.docxPrgLinePr.curr;
         if (docxInfo.flags.isRender == 0 || line == null)
@@ -412,7 +412,7 @@ internal partial class Module1
     /// DrawingML and VML objects. docxRunPr is the paragraph's, so it is restored at the end.
     /// Returns 1, or -100 when drawing was stopped.
     /// </summary>
-    internal static unsafe int ru(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr)
+    internal static unsafe int LayoutRun(DocxInfo docxInfo, OpenXmlElement element, DocxPrgShapes docxPrgShapes, DocxRunPr docxRunPr)
     {
         DocxRunPr paragraphRunPr = new DocxRunPr();
         DocxFieldChar fieldChar = docxInfo.docxFieldChar;

@@ -36,7 +36,7 @@ internal partial class Module1
             }
             else if (element is Run)
             {
-                ret = ru(docxInfo, element.FirstChild, docxPrgShapes, docxInfo.docxRunPr);
+                ret = LayoutRun(docxInfo, element.FirstChild, docxPrgShapes, docxInfo.docxRunPr);
             }
             else if (element is SimpleField simpleField && simpleField.Instruction != null && is_rt_field(simpleField.Instruction.Value, null))
             {
@@ -92,7 +92,7 @@ internal partial class Module1
         }
         if (docxNum.numId == 0 && docxPrgPr.pStyle != null)
         {
-            docxNum.numId = Math.Max(su(docxInfo, docxPrgPr.pStyle), 0);
+            docxNum.numId = Math.Max(GetStyleNumId(docxInfo, docxPrgPr.pStyle), 0);
         }
         docxInfo.docxCurNum = null;
         if (docxNum.numId > 0)
@@ -265,7 +265,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Lays out one table at controls.yPos into docxTableHeight: ud measures its rows (ub) and
+    /// Lays out one table at controls.yPos into docxTableHeight: LayoutTableRows measures its rows (MeasureTable) and
     /// places the cells of rows rowFirst..rowLast (-1: through the last), and when rendering
     /// those cells are drawn (LfDxu_DrawTable). controls.yPos ends below them.
     /// </summary>
@@ -278,7 +278,7 @@ internal partial class Module1
         double top = docxInfo.controls.yPos;
         int isTable = docxInfo.flags.isTable;
         docxInfo.flags.isTable = 1;
-        double height = ud(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, rowFirst, rowLast);
+        double height = LayoutTableRows(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, rowFirst, rowLast);
         int ret = 1;
         if (docxInfo.flags.isRender != 0)
         {
@@ -294,12 +294,12 @@ internal partial class Module1
     /// children: the table properties (its style, or the default table style) and grid, then for
     /// each row its properties, flags and cells. A cell takes the width of the grid columns it
     /// spans, the default then its own margins and borders, the table style's conditional formats
-    /// (tx), and is as high as its content measured at that width plus its margins; a row is as
+    /// (ApplyCellConditionalFormat), and is as high as its content measured at that width plus its margins; a row is as
     /// high as its tallest cell, or its exact height. Returns 1.
     /// </summary>
-    internal static int ub(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
+    internal static int MeasureTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
     {
-        int rowsCount = ua(element, childFirst, childLast);
+        int rowsCount = CountRows(element, childFirst, childLast);
         docxTableHeight.rowsCount = rowsCount;
         docxTableHeight.rows = new DocxRowHeight[rowsCount];
         int rowIndex = 0;
@@ -315,7 +315,7 @@ internal partial class Module1
             }
             else if (element is TableGrid)
             {
-                tj(docxInfo, element, docxTblPr);
+                ReadTableGrid(docxInfo, element, docxTblPr);
             }
             else if (element is TableRow tableRow)
             {
@@ -348,17 +348,17 @@ internal partial class Module1
 
     /// <summary>
     /// Reads a cell's properties into docxTblPr.cell: the table's default margins, then the
-    /// cell's tcPr (tt). Returns the first content element after the tcPr.
+    /// cell's tcPr (ReadTableCellProperties). Returns the first content element after the tcPr.
     /// </summary>
     internal static OpenXmlElement LfDxu_ReadCell(DocxInfo docxInfo, DocxTblPr docxTblPr, TableCell tableCell)
     {
         docxTblPr.defCellMargin.CopyTo(docxTblPr.cell.cellMargin);
-        ti(docxTblPr.cell.cnfStyle, new DocxConditionalFormatStyle());
+        CopyConditionalFormatStyle(docxTblPr.cell.cnfStyle, new DocxConditionalFormatStyle());
         docxTblPr.cell.bVerMerge = false;
         OpenXmlElement content = tableCell.FirstChild;
         if (content is TableCellProperties)
         {
-            tt(docxInfo, content.FirstChild, docxTblPr);
+            ReadTableCellProperties(docxInfo, content.FirstChild, docxTblPr);
             content = content.NextSibling();
         }
         return content;
@@ -380,10 +380,10 @@ internal partial class Module1
         row.isCantSplit = false;
         row.bTableHeader = 0;
         row.gridBefore = 0.0;
-        ti(row.cnfStyle, new DocxConditionalFormatStyle());
+        CopyConditionalFormatStyle(row.cnfStyle, new DocxConditionalFormatStyle());
         if (tableRow.TableRowProperties != null)
         {
-            tr(docxInfo, tableRow.TableRowProperties.FirstChild, docxTblPr);
+            ReadTableRowProperties(docxInfo, tableRow.TableRowProperties.FirstChild, docxTblPr);
         }
         docxRowHeight.bCannotSplit = row.isCantSplit ? 1 : 0;
         docxRowHeight.gridBefore = row.gridBefore;
@@ -452,7 +452,7 @@ internal partial class Module1
     /// <summary>
     /// Lays out a cell's content at its width less the margins: measured (render 0) or drawn at
     /// x, y. For that time the defaults carry the table style's paragraph and run properties and
-    /// its conditional formats for the cell (tx). Returns the content's height.
+    /// its conditional formats for the cell (ApplyCellConditionalFormat). Returns the content's height.
     /// </summary>
     internal static unsafe double LfDxu_LayoutCell(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, int rowIndex, int cellIndex, OpenXmlElement content, DocxPrgShapes docxPrgShapes, double x, double y, int render)
     {
@@ -461,12 +461,12 @@ internal partial class Module1
         DocxRunPr docxRunPrDefault = new DocxRunPr();
         CopyParagraphProperties(docxPrgPrDefault, docxInfo.docxPrgPrDefault);
         CopyRunProperties(docxRunPrDefault, docxInfo.docxRunPrDefault);
-        DocxStyle tableStyle = docxTblPr.tblSyleID != null ? st(docxInfo, docxTblPr.tblSyleID) : null;
+        DocxStyle tableStyle = docxTblPr.tblSyleID != null ? FindStyle(docxInfo, docxTblPr.tblSyleID) : null;
         if (tableStyle != null)
         {
-            sw(docxInfo, tableStyle, null, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault);
+            ApplyStyle(docxInfo, tableStyle, null, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault);
         }
-        tx(docxInfo, docxTableHeight, docxTblPr, rowIndex, cellIndex);
+        ApplyCellConditionalFormat(docxInfo, docxTableHeight, docxTblPr, rowIndex, cellIndex);
         double height = 0.0;
         DocxCellMargin margin = docxCellHeight.cellMargin;
         LfDxu_LayoutContent(docxInfo, content, docxPrgShapes, x, y, docxCellHeight.cellWidth - margin.left - margin.right, render, &height);
@@ -477,9 +477,9 @@ internal partial class Module1
 
     /// <summary>
     /// Draws the rows rowFirst..rowLast (-1: through the last) of a measured table, and the
-    /// header rows that ud repeats above a continued table: for each cell its shading, its
+    /// header rows that LayoutTableRows repeats above a continued table: for each cell its shading, its
     /// content at the top left inside its margins (moved down by its vertical alignment) and its
-    /// merged borders (uc). Returns 1, or -100 when drawing was stopped.
+    /// merged borders (MergeCellBorders). Returns 1, or -100 when drawing was stopped.
     /// </summary>
     internal static int LfDxu_DrawTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, Table table, DocxPrgShapes docxPrgShapes, int rowFirst, int rowLast)
     {

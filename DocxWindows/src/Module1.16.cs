@@ -225,7 +225,7 @@ internal partial class Module1
 
     /// <summary>
     /// Reads what the pages are laid out with, for the info and the render pass: the settings,
-    /// the styles and theme (ss), the font table, the numbering (LfDxu_GetNumbering, which
+    /// the styles and theme (ReadStyles), the font table, the numbering (LfDxu_GetNumbering, which
     /// reuses the list pPageInfo holds when loading), the VML shape types (ReadShapeTypes) and the sections:
     /// one for each paragraph that ends a section, then the body's own (US Letter when the body
     /// has none), each with the heights of its headers and footers. Returns 1.
@@ -235,7 +235,7 @@ internal partial class Module1
         docxInfo.docPart = docxInfo.wordDoc.MainDocumentPart;
         Body body = docxInfo.docPart.Document.Body;
         LfDxu_GetSettings(docxInfo);
-        ss(docxInfo);
+        ReadStyles(docxInfo);
         LfDxu_GetFontTable(docxInfo);
         LfDxu_GetNumbering(docxInfo, pPageInfo);
         ReadShapeTypes(docxInfo);

@@ -173,7 +173,7 @@ internal partial class Module1
                         {
                             if (!(docxInfo.docxAbstractNumList[j].numStyleLink == null))
                             {
-                                int abstractNumId = su(docxInfo, docxInfo.docxAbstractNumList[j].numStyleLink);
+                                int abstractNumId = GetStyleNumId(docxInfo, docxInfo.docxAbstractNumList[j].numStyleLink);
                                 using (List<NumberingInstance>.Enumerator enumerator3 = new List<NumberingInstance>(docxInfo.numPart.Numbering.Descendants<NumberingInstance>()).GetEnumerator())
                                 {
                                     while (enumerator3.MoveNext())

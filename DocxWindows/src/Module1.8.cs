@@ -6,7 +6,7 @@ using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {
-    internal static int ss(DocxInfo docxInfo)
+    internal static int ReadStyles(DocxInfo docxInfo)
     {
         bool xt = true;
         OpenXmlElement? a;
@@ -31,7 +31,7 @@ internal partial class Module1
                     // is passed to InitParagraphProperties.
                     s++;
                     c = (Style)l;
-                    // Styles are appended in document order and duplicates are kept; st returns
+                    // Styles are appended in document order and duplicates are kept; FindStyle returns
                     // the first one with a matching id.
                     if (docxInfo.docxStyles.first == null)
                     {
@@ -81,7 +81,7 @@ internal partial class Module1
                         }
                         else if (a is StyleParagraphProperties)
                         {
-                            // Only the first child is kept. su walks from it with NextSibling, so
+                            // Only the first child is kept. GetStyleNumId walks from it with NextSibling, so
                             // this stands for the whole property list.
                             docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)a).FirstChild;
                         }
@@ -222,7 +222,7 @@ internal partial class Module1
     /// Linear search from the head of the list. It returns null when no id matches, despite the
     /// non-nullable return type, so callers must test the result.
     /// </summary>
-    internal static DocxStyle st(DocxInfo docxInfo, string styleId)
+    internal static DocxStyle FindStyle(DocxInfo docxInfo, string styleId)
     {
         DocxStyle? docxStyle = docxInfo.docxStyles.first;
         if (docxStyle != null)
@@ -243,14 +243,14 @@ internal partial class Module1
     /// Returns -1 when no id is given, when the style is not found, or when its paragraph
     /// properties carry no numbering id. Otherwise it returns the first numId found.
     /// </summary>
-    internal static int su(DocxInfo docxInfo, string? numStyleLink)
+    internal static int GetStyleNumId(DocxInfo docxInfo, string? numStyleLink)
     {
         if (numStyleLink == null)
         {
             return -1;
         }
         OpenXmlElement? drawPrElement, drawRowPrElement;
-        DocxStyle? docxStyle = st(docxInfo, numStyleLink);
+        DocxStyle? docxStyle = FindStyle(docxInfo, numStyleLink);
         if (docxStyle != null)
         {
             drawPrElement = docxStyle.pPrElement;
@@ -280,7 +280,7 @@ internal partial class Module1
         return -1;
     }
 
-    internal static unsafe void tf(DocxInfo docxInfo, ltdrw.TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
+    internal static unsafe void SetDrawTableProperties(DocxInfo docxInfo, ltdrw.TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
     {
         // The block behind pDrawTblPr is written as raw bytes at fixed offsets up to byte 56, so
         // it must be at least 56 bytes long and laid out to match these offsets, whatever the
@@ -301,7 +301,7 @@ internal partial class Module1
         *(double*)(drawTblPr + 48) = 0.0;
     }
 
-    internal static DocxTableStylePropertites sv(DocxInfo docxInfo, OpenXmlElement tblStylePrElement, int useLocal, DocxPrgPr docxPrgPr, DocxRunPr docxRunPr, DocxTblPr docxTblPr)
+    internal static DocxTableStylePropertites ReadTableStyleProperties(DocxInfo docxInfo, OpenXmlElement tblStylePrElement, int useLocal, DocxPrgPr docxPrgPr, DocxRunPr docxRunPr, DocxTblPr docxTblPr)
     {
         TableStyleProperties? tableStyleProperties;
         OpenXmlElement? tblStyleCondFormTblCellProp, styleParProp, tblStyleCondFormTableRowProp, condFormTableProp, runBaseStyleProp;
@@ -331,11 +331,11 @@ internal partial class Module1
             {
                 // Row and cell properties land in the table-level target too; there is no separate
                 // row or cell object here.
-                tr(docxInfo, tblStyleCondFormTableRowProp, docxTableStylePropertites.tblPr);
+                ReadTableRowProperties(docxInfo, tblStyleCondFormTableRowProp, docxTableStylePropertites.tblPr);
             }
             else
             {
-                tr(docxInfo, tblStyleCondFormTableRowProp, docxTblPr);
+                ReadTableRowProperties(docxInfo, tblStyleCondFormTableRowProp, docxTblPr);
             }
         }
         if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
@@ -343,11 +343,11 @@ internal partial class Module1
             tblStyleCondFormTblCellProp = tableStyleProperties.TableStyleConditionalFormattingTableCellProperties.FirstChild;
             if (useLocal != 0)
             {
-                tt(docxInfo, tblStyleCondFormTblCellProp, docxTableStylePropertites.tblPr);
+                ReadTableCellProperties(docxInfo, tblStyleCondFormTblCellProp, docxTableStylePropertites.tblPr);
             }
             else
             {
-                tt(docxInfo, tblStyleCondFormTblCellProp, docxTblPr);
+                ReadTableCellProperties(docxInfo, tblStyleCondFormTblCellProp, docxTblPr);
             }
         }
         if (tableStyleProperties.StyleParagraphProperties != null)
@@ -381,17 +381,17 @@ internal partial class Module1
     /// Applies a style's chain to whichever targets are non-null; a null target skips that
     /// category.
     /// </summary>
-    internal static int sw(DocxInfo docxInfo, DocxStyle docxStyle, DocxTblPr? docxTblPr, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    internal static int ApplyStyle(DocxInfo docxInfo, DocxStyle docxStyle, DocxTblPr? docxTblPr, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
     {
         DocxStyle? docxStyle2;
         // The base style is resolved first, so its values are laid down and this style's own
         // values then override them. Bases of another style type are skipped.
         if (docxStyle.basedOn != null)
         {
-            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle2 != null && Equals(docxStyle.styleType, docxStyle2.styleType))
             {
-                sw(docxInfo, docxStyle2, docxTblPr, docxPrgPr, docxRunPr);
+                ApplyStyle(docxInfo, docxStyle2, docxTblPr, docxPrgPr, docxRunPr);
             }
         }
         DocxTableStylePropertitesList? docxTableStylePropertitesList;
@@ -404,12 +404,12 @@ internal partial class Module1
         trPrElement = docxStyle.trPrElement;
         if (trPrElement != null && docxTblPr != null)
         {
-            tr(docxInfo, trPrElement, docxTblPr);
+            ReadTableRowProperties(docxInfo, trPrElement, docxTblPr);
         }
         tcPrElement = docxStyle.tcPrElement;
         if (tcPrElement != null && docxTblPr != null)
         {
-            tt(docxInfo, tcPrElement, docxTblPr);
+            ReadTableCellProperties(docxInfo, tcPrElement, docxTblPr);
         }
         pPrElement = docxStyle.pPrElement;
         if (pPrElement != null && docxPrgPr != null)
@@ -431,7 +431,7 @@ internal partial class Module1
         return 1;
     }
 
-    internal static int sx(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    internal static int ApplyParagraphStyle(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
     {
         DocxStyle? docxStyle2, docxStyle3;
         OpenXmlElement? rPrElement, pPrElement;
@@ -440,7 +440,7 @@ internal partial class Module1
         bool isBasedOnStyle = docxStyle.isBasedOnStyle;
         if (docxStyle.basedOn != null)
         {
-            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle2 != null)
             {
                 // The base is flagged even when its type differs and it is not applied. LfDxu_SetPrgPr
@@ -448,21 +448,21 @@ internal partial class Module1
                 docxStyle2.isBasedOnStyle = true;
                 if (Equals(docxStyle.styleType, docxStyle2.styleType))
                 {
-                    sx(docxInfo, docxStyle2, null, docxPrgPr, docxRunPr);
+                    ApplyParagraphStyle(docxInfo, docxStyle2, null, docxPrgPr, docxRunPr);
                 }
                 docxStyle2.isBasedOnStyle = false;
             }
         }
-        // Skips the link back to the style we came from, so sx and sy don't bounce between a
+        // Skips the link back to the style we came from, so ApplyParagraphStyle and ApplyCharacterStyle don't bounce between a
         // linked pair forever.
         if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
         {
-            docxStyle3 = st(docxInfo, docxStyle.link);
+            docxStyle3 = FindStyle(docxInfo, docxStyle.link);
             if (docxStyle3 != null && Equals(StyleValues.Character, docxStyle3.styleType))
             {
                 // Only the run properties of the linked character style are applied, and they go
                 // in before this style's own, so this style's run values win.
-                sy(docxInfo, docxStyle3, docxStyle.styleId, docxRunPr);
+                ApplyCharacterStyle(docxInfo, docxStyle3, docxStyle.styleId, docxRunPr);
             }
         }
         pPrElement = docxStyle.pPrElement;
@@ -479,28 +479,28 @@ internal partial class Module1
         return 1;
     }
 
-    internal static int sy(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxRunPr? docxRunPr)
+    internal static int ApplyCharacterStyle(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxRunPr? docxRunPr)
     {
         DocxStyle docxStyle2;
         DocxStyle docxStyle3;
         OpenXmlElement rPrElement;
         if (docxStyle.basedOn != null)
         {
-            docxStyle3 = st(docxInfo, docxStyle.basedOn);
+            docxStyle3 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle3 != null && Equals(docxStyle.styleType, docxStyle3.styleType))
             {
-                sy(docxInfo, docxStyle3, null, docxRunPr);
+                ApplyCharacterStyle(docxInfo, docxStyle3, null, docxRunPr);
             }
         }
         if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
         {
-            docxStyle2 = st(docxInfo, docxStyle.link);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.link);
             if (docxStyle2 != null && Equals(StyleValues.Paragraph, docxStyle2.styleType))
             {
                 // The linked paragraph style gets a null paragraph target, so only its run
-                // properties are applied. Passing this style's id stops sx from linking straight
+                // properties are applied. Passing this style's id stops ApplyParagraphStyle from linking straight
                 // back.
-                sx(docxInfo, docxStyle2, docxStyle.styleId, null, docxRunPr);
+                ApplyParagraphStyle(docxInfo, docxStyle2, docxStyle.styleId, null, docxRunPr);
             }
         }
         rPrElement = docxStyle.rPrElement;
@@ -511,11 +511,11 @@ internal partial class Module1
         return 1;
     }
 
-    internal static void tg(ltdrw.RowProperties DrawRowPr, DocxTableRow docxRowPr)
+    internal static void SetDrawRowProperties(ltdrw.RowProperties DrawRowPr, DocxTableRow docxRowPr)
     {
     }
 
-    internal static void ti(DocxConditionalFormatStyle dstCnfStyle, DocxConditionalFormatStyle srcCnfStyle)
+    internal static void CopyConditionalFormatStyle(DocxConditionalFormatStyle dstCnfStyle, DocxConditionalFormatStyle srcCnfStyle)
     {
         dstCnfStyle.band1Horz = srcCnfStyle.band1Horz;
         dstCnfStyle.band1Vert = srcCnfStyle.band1Vert;
@@ -531,7 +531,7 @@ internal partial class Module1
         dstCnfStyle.swCell = srcCnfStyle.swCell;
     }
 
-    internal static int tj(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
+    internal static int ReadTableGrid(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
     {
         int i;
         OpenXmlElement? gridColumnElement;

@@ -171,7 +171,7 @@ static internal partial class Module1
 			// Only the text before the first space is used.
 			char[] chArray1 = new char[1];
 			chArray1[0] = ' ';
-			result = uf(colorValue.Split(chArray1)[0]);
+			result = GetNamedColor(colorValue.Split(chArray1)[0]);
 		}
 		return result;
 	}

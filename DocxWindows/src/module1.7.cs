@@ -334,7 +334,7 @@ internal partial class Module1 {
                                     // The ids are saved before last moves on. This way
                                     // tempHeaderRef and tempFooterRef hold the previous section's
                                     // references for the copy below and for the comparison after
-                                    // sh.
+                                    // ReadSectionProperties.
                                     tempHeaderRef.@default.id = docxInfo.sectPrList.last.headerRef.@default.id;
                                     tempHeaderRef.even.id = docxInfo.sectPrList.last.headerRef.even.id;
                                     tempHeaderRef.first.id = docxInfo.sectPrList.last.headerRef.first.id;
@@ -373,8 +373,8 @@ internal partial class Module1 {
                                 // document order.
                                 sectPrList.last.secId = sectPrList.sectCount;
                                 SectionProperties sectionProperties = (SectionProperties)propertyChild;
-                                sh(docxInfo, sectionProperties, docxInfo.sectPrList.last, pPageInfo);
-                                // This runs after sh, so bSamePrevFooter is set when the default
+                                ReadSectionProperties(docxInfo, sectionProperties, docxInfo.sectPrList.last, pPageInfo);
+                                // This runs after ReadSectionProperties, so bSamePrevFooter is set when the default
                                 // footer id still equals the value held in tempFooterRef. For the
                                 // first section, tempFooterRef holds whatever the caller passed
                                 // in.

@@ -9,7 +9,7 @@ using DocxWindows;
         /// Applies inside borders and conditional table-style formatting to one cell. It returns 1
         /// on every path.
         /// </summary>
-        internal static int tx(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, int row, int cell)
+        internal static int ApplyCellConditionalFormat(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, int row, int cell)
         {
             DocxRowHeight docxRowHeight = default(DocxRowHeight);
 
@@ -47,7 +47,7 @@ using DocxWindows;
 
                 // For inside vertical borders, the last cell gets a left border, the first cell a
                 // right border, and middle cells both. A single-cell row matches no branch and
-                // gets none. The table's outer left and right borders stay for the merge (uc).
+                // gets none. The table's outer left and right borders stay for the merge (MergeCellBorders).
                 if (cell == cellsCount - 1 && cellsCount > 1)
                 {
                     tableInsideVerBorder.CopyTo(docxRowHeight.cells[cell].borders.left);
@@ -68,14 +68,14 @@ using DocxWindows;
             {
                 // The conditional formats are applied in a fixed order: vertical bands, horizontal
                 // bands, first/last column, first/last row, corner cells. Reordering changes which
-                // properties sv applies last. Banding also needs the tableLook band switch on and
+                // properties ReadTableStyleProperties applies last. Banding also needs the tableLook band switch on and
                 // the matching cnfStyle flag.
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.band1Ver == true)
                 {
                     OpenXmlElement element = tblStylePr.band1Vert;
                     if (element != null && docxTblPr.tableLook.noVBand == false && docxTblPr.cell.cnfStyle.band1Vert == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.band2Ver == true)
@@ -83,7 +83,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.band2Vert;
                     if (element != null && docxTblPr.tableLook.noVBand == false && docxTblPr.cell.cnfStyle.band2Vert == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
 
@@ -92,7 +92,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.band1Horz;
                     if (element != null && docxTblPr.tableLook.noHBand == false && docxTblPr.row.cnfStyle.band1Horz == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].rowFlags.band2Hor == true)
@@ -100,7 +100,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.band2Horz;
                     if (element != null && docxTblPr.tableLook.noHBand == false && docxTblPr.row.cnfStyle.band2Horz == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
 
@@ -109,7 +109,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.firstCol;
                     if (element != null && docxTblPr.tableLook.firstColumn == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.lastCol == true)
@@ -117,7 +117,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.lastCol;
                     if (element != null && docxTblPr.tableLook.lastColumn == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
 
@@ -126,7 +126,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.firstRow;
                     if (element != null && docxTblPr.tableLook.firstRow == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].rowFlags.lastRow == true)
@@ -134,7 +134,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.lastRow;
                     if (element != null && docxTblPr.tableLook.lastRow == true)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
 
@@ -145,7 +145,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.neCell;
                     if (element != null)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.nwCell == true)
@@ -153,7 +153,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.nwCell;
                     if (element != null)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.seCell == true)
@@ -161,7 +161,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.seCell;
                     if (element != null)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
                 if (docxTableHeight.rows[row].cells[cell].cellFlags.swCell == true)
@@ -169,7 +169,7 @@ using DocxWindows;
                     OpenXmlElement element = docxTblPr.tblStylePr.swCell;
                     if (element != null)
                     {
-                        sv(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
+                        ReadTableStyleProperties(docxInfo, element, 0, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault, docxTblPr);
                     }
                 }
             }
@@ -181,7 +181,7 @@ using DocxWindows;
         /// Linear search of the style list using an ordinal, case-sensitive comparison. It returns
         /// the first match, or null when no style has this id.
         /// </summary>
-        internal static DocxStyle ty(DocxInfo docxInfo, string styleId)
+        internal static DocxStyle LookupStyle(DocxInfo docxInfo, string styleId)
         {
             for (DocxStyle docxStyle = docxInfo.docxStyles.first; docxStyle != null; docxStyle = docxStyle.next)
             {
@@ -199,7 +199,7 @@ using DocxWindows;
         /// elements. The count is 0 when childFirst &gt;= childLast, and it stops early at the end
         /// of the siblings.
         /// </summary>
-        internal static int ua(OpenXmlElement element, int childFirst, int childLast)
+        internal static int CountRows(OpenXmlElement element, int childFirst, int childLast)
         {
             int count = 0;
 
@@ -225,7 +225,7 @@ using DocxWindows;
         /// through CopyTableBorder. The order sets precedence for each side: inside borders are the base, outer
         /// table edges apply to edge rows and columns, and the cell's own borders come last.
         /// </summary>
-        internal static void uc(DocxCellHeight cell, DocxTableBorder tableBorder, DocxTableBorder cellBorder)
+        internal static void MergeCellBorders(DocxCellHeight cell, DocxTableBorder tableBorder, DocxTableBorder cellBorder)
         {
             DocxTableBorder cellBorderTable = new DocxTableBorder();
             if (tableBorder.haveBorders == true)
@@ -284,7 +284,7 @@ using DocxWindows;
         /// floating-table placement and merged borders. getTableHeight is true only for the
         /// duration of this call.
         /// </summary>
-        internal static double ud(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, double prevPosY, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
+        internal static double LayoutTableRows(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, double prevPosY, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
         {
             DocxRowHeight docxRowHeight = default(DocxRowHeight);
 
@@ -319,7 +319,7 @@ using DocxWindows;
             docxTableHeight.getTableHeight = true;
 
             DocxFlags docxFlags = docxInfo.flags;
-            // The caller's isRender is kept and written back after the ub passes. It is zero while
+            // The caller's isRender is kept and written back after the MeasureTable passes. It is zero while
             // they measure.
             int isRender = docxFlags.isRender;
             docxFlags.isRender = 0;
@@ -338,7 +338,7 @@ using DocxWindows;
                 docxTableHeight1.getTableHeight = true;
 
                 //Підрахунок максмальної ширини колонок
-                ub(docxInfo, docxTableHeight1, docxTblPr1, element, isParent, childFirst, childLast, rowFirst, rowlast);
+                MeasureTable(docxInfo, docxTableHeight1, docxTblPr1, element, isParent, childFirst, childLast, rowFirst, rowlast);
 
                 int rowsCount_2 = docxTableHeight1.rowsCount;
                 for (r1 = 0; r1 < rowsCount_2; r1++)
@@ -366,7 +366,7 @@ using DocxWindows;
                 CopyParagraphProperties(docxInfo.docxPrgPr, docxInfo.docxPrgPrDefault);
             }
 
-            ub(docxInfo, docxTableHeight, docxTblPr, element, isParent, childFirst, childLast, rowFirst, rowlast);
+            MeasureTable(docxInfo, docxTableHeight, docxTblPr, element, isParent, childFirst, childLast, rowFirst, rowlast);
 
             docxInfo.flags.isRender = isRender;
 
@@ -726,7 +726,7 @@ using DocxWindows;
                         do
                         {
                             docxCellHeight = docxRowHeight.cells[cellsCount_3];
-                            uc(docxCellHeight, docxTblPr.tableBorder, docxCellHeight.borders); // заповнення певного об'єкта комірки docxCellHeight
+                            MergeCellBorders(docxCellHeight, docxTblPr.tableBorder, docxCellHeight.borders); // заповнення певного об'єкта комірки docxCellHeight
 
                             cellsCount_3 = cellsCount_3 + 1;
                             docxRowHeight = docxTableHeight.rows[c2LastCol];
@@ -755,7 +755,7 @@ using DocxWindows;
         /// match; any other name, including "BLACK", falls through to opaque black. A null name
         /// throws.
         /// </summary>
-        internal static uint uf(string colorValue)
+        internal static uint GetNamedColor(string colorValue)
         {
             if (!(colorValue.Equals("Black") || colorValue.Equals("black")))
             {
@@ -835,30 +835,30 @@ using DocxWindows;
         /// and it is never reset here. Leaders not listed draw nothing. The return value is always
         /// 1.
         /// </summary>
-        internal static int us(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, double tabPosition, TabStopLeaderCharValues tabLeader)
+        internal static int DrawTabLeader(DocxInfo docxInfo, DocxPrgShapes docxPrgShapes, double tabPosition, TabStopLeaderCharValues tabLeader)
         {
             if (tabLeader != TabStopLeaderCharValues.Dot)
             {
                 if (tabLeader == TabStopLeaderCharValues.Hyphen)
                 {
                     docxInfo.flags.drawTabSpecialChar = 1;
-                    vc(docxInfo, docxPrgShapes, '-', tabPosition);
+                    DrawLeaderChars(docxInfo, docxPrgShapes, '-', tabPosition);
                 }
                 else if (tabLeader == TabStopLeaderCharValues.Underscore)
                 {
                     docxInfo.flags.drawTabSpecialChar = 1;
-                    vc(docxInfo, docxPrgShapes, '_', tabPosition);
+                    DrawLeaderChars(docxInfo, docxPrgShapes, '_', tabPosition);
                 }
                 else if (tabLeader == TabStopLeaderCharValues.None && docxInfo.docxRunPr.underline != UnderlineValues.None)
                 {
                     docxInfo.flags.drawTabSpecialChar = 1;
-                    vc(docxInfo, docxPrgShapes, '_', tabPosition);
+                    DrawLeaderChars(docxInfo, docxPrgShapes, '_', tabPosition);
                 }
             }
             else
             {
                 docxInfo.flags.drawTabSpecialChar = 1;
-                vc(docxInfo, docxPrgShapes, '.', tabPosition);
+                DrawLeaderChars(docxInfo, docxPrgShapes, '.', tabPosition);
             }
 
             return 1;
