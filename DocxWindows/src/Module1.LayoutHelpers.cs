@@ -10,10 +10,10 @@ internal partial class Module1
     /// </summary>
     internal static void InitRunProperties(DocxWindows.DocxRunPr docxRunPr)
     {
-        docxRunPr.fontHint = (FontTypeHintValues)0;
-        docxRunPr.highlight = (HighlightColorValues)16;
-        docxRunPr.underline = (UnderlineValues)17;
-        docxRunPr.VerticalPosition = (VerticalPositionValues)0;
+        docxRunPr.fontHint = FontTypeHintValues.Default;
+        docxRunPr.highlight = HighlightColorValues.None;
+        docxRunPr.underline = UnderlineValues.None;
+        docxRunPr.VerticalPosition = VerticalPositionValues.Baseline;
         docxRunPr.fontAscii = "Times New Roman";
         docxRunPr.fontCs = "Times New Roman";
         docxRunPr.fontSize = 20;
@@ -129,7 +129,7 @@ internal partial class Module1
         docxTblBrdVal.color = 0;
         docxTblBrdVal.size = 0;
         docxTblBrdVal.space = 0;
-        docxTblBrdVal.value = (BorderValues)0;
+        docxTblBrdVal.value = BorderValues.Nil;
     }
 
     internal static void ClearTableBorder(DocxWindows.DocxTableBorder docxTblBrd)
@@ -162,8 +162,8 @@ internal partial class Module1
         docxTblPr.gridColumnCount = 0;
         docxTblPr.cellCount = 0;
         ClearTableBorder(docxTblPr.cell.borders);
-        docxTblPr.row.align = (TableRowAlignmentValues)0;
-        docxTblPr.cell.align = (TableVerticalAlignmentValues)0;
+        docxTblPr.row.align = TableRowAlignmentValues.Left;
+        docxTblPr.cell.align = TableVerticalAlignmentValues.Top;
         docxTblPr.cell.width = 0;
         docxTblPr.cell.gridSpan = 0;
         docxTblPr.cell.gridSpanIndex = 0;
@@ -189,9 +189,9 @@ internal partial class Module1
         docxTblPr.cell.shadingPatternColor = 4278190080;
         docxTblPr.cell.haveShadingText = false;
         docxTblPr.cell.shadingTextColor = 4278190080;
-        docxTblPr.cell.align = (TableVerticalAlignmentValues)0;
+        docxTblPr.cell.align = TableVerticalAlignmentValues.Top;
         docxTblPr.cell.width = 0;
-        docxTblPr.row.align = (TableRowAlignmentValues)0;
+        docxTblPr.row.align = TableRowAlignmentValues.Left;
         ClearTableBorder(docxTblPr.cell.borders);
     }
 
@@ -201,15 +201,15 @@ internal partial class Module1
     /// </summary>
     internal static void ClearDrawing(DocxWindows.DocxDrawing docxDrawing)
     {
-        docxDrawing.anchorWrapText = (WrapTextValues)0;
+        docxDrawing.anchorWrapText = WrapTextValues.BothSides;
         docxDrawing.distBottom = 0;
         docxDrawing.distLeft = 0;
         docxDrawing.distRight = 0;
         docxDrawing.distTop = 0;
         docxDrawing.height = 0;
         docxDrawing.width = 0;
-        docxDrawing.hPosType = (HorizontalRelativePositionValues)0;
-        docxDrawing.vPosType = (VerticalRelativePositionValues)0;
+        docxDrawing.hPosType = HorizontalRelativePositionValues.Margin;
+        docxDrawing.vPosType = VerticalRelativePositionValues.Margin;
         docxDrawing.picId = null;
         docxDrawing.x = 0;
         docxDrawing.xSimple = 0;
@@ -324,7 +324,7 @@ internal partial class Module1
         if (currEle > 0)
         {
             DocxWindows.DocxPrgBdr[] prgBdrs = paragraphBorderList.prgBdrs;
-            while (prgBdrs[counter].type != (DocxWindows.DocxParagraphBorderType)1)
+            while (prgBdrs[counter].type != DocxWindows.DocxParagraphBorderType.start)
             {
                 counter = counter - 1;
                 if (counter <= 0)
@@ -379,7 +379,7 @@ internal partial class Module1
         prgHeight = docxInfo.docxPrgLinePr.prgHeight;
         // For any line rule other than 0, the height is recomputed from the current line, or from
         // the first line when there is no current one.
-        if (!object.Equals(docxPrgPr.spacing.lineRule, (LineSpacingRuleValues)0))
+        if (!object.Equals(docxPrgPr.spacing.lineRule, LineSpacingRuleValues.Auto))
         {
             docxPrgLinePrLinkList = docxInfo.docxPrgLinePr;
             docxPrgLinePr = docxPrgLinePrLinkList.curr;
@@ -414,7 +414,7 @@ internal partial class Module1
                 // Each entry's stored height also includes half of the paragraph's spacing after,
                 // so the gap between merged paragraphs stays inside the shared box.
                 docxPrgBdr.bdrHeight = PointsToPixels(docxInfo.docxPrgPr.spacing.after / 2, docxInfo.pageDPI) + docxPrgBdr.bdrHeight;
-                if (paragraphBorderList.prgBdrs[intCounter].type == (DocxWindows.DocxParagraphBorderType)3)
+                if (paragraphBorderList.prgBdrs[intCounter].type == DocxWindows.DocxParagraphBorderType.end)
                 {
                     // The group's box starts at the position of its type-1 entry. Its height is
                     // the sum of the stored heights from that entry up to, but not including, this
@@ -472,10 +472,10 @@ internal partial class Module1
         double diff;
         switch (align)
         {
-            case (TableVerticalAlignmentValues)1:
+            case TableVerticalAlignmentValues.Center:
                 diff = (rowHeight - cellContentHeight) * 0.5;
                 break;
-            case (TableVerticalAlignmentValues)2:
+            case TableVerticalAlignmentValues.Bottom:
                 diff = rowHeight - cellContentHeight;
                 break;
             default:
@@ -683,7 +683,7 @@ internal partial class Module1
         int line;
         double minHeight;
         lineHeight = docxPrgLinePr.lineHeight;
-        if (object.Equals(docxPrgPr.spacing.lineRule, (LineSpacingRuleValues)0))
+        if (object.Equals(docxPrgPr.spacing.lineRule, LineSpacingRuleValues.Auto))
         {
             line = docxPrgPr.spacing.line;
             if (line != 0)
@@ -699,7 +699,7 @@ internal partial class Module1
             // 1 always replaces the measured height, and any other rule only raises it to this
             // minimum.
             minHeight = PointsToPixels(docxPrgPr.spacing.line / 10 / 2, docxInfo.pageDPI);
-            if (object.Equals(docxPrgPr.spacing.lineRule, (LineSpacingRuleValues)1))
+            if (object.Equals(docxPrgPr.spacing.lineRule, LineSpacingRuleValues.Exact))
             {
                 lineHeight = minHeight;
             }
@@ -737,13 +737,13 @@ internal partial class Module1
             DocxWindows.DocxPrgBdr docxPrgBdr = prgBdrs[prevBorder];
             if (docxPrgBdr.type == 0)
             {
-                docxPrgBdr.type = (DocxWindows.DocxParagraphBorderType)1;
-                prgBdrs[count].type = (DocxWindows.DocxParagraphBorderType)3;
+                docxPrgBdr.type = DocxWindows.DocxParagraphBorderType.start;
+                prgBdrs[count].type = DocxWindows.DocxParagraphBorderType.end;
             }
             else
             {
-                docxPrgBdr.type = (DocxWindows.DocxParagraphBorderType)2;
-                prgBdrs[count].type = (DocxWindows.DocxParagraphBorderType)3;
+                docxPrgBdr.type = DocxWindows.DocxParagraphBorderType.middle;
+                prgBdrs[count].type = DocxWindows.DocxParagraphBorderType.end;
             }
         }
         return 1;

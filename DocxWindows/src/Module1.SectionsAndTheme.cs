@@ -252,7 +252,7 @@ internal partial class Module1 {
             }
             sectPr.headerStartingPos = sectPr.marginHeader;
             double footerLimit;
-            // The footer height was raised to the bottom margin at 224, so it can exceed the
+            // The footer height was raised to the bottom margin above, so it can exceed the
             // footer's own extent. The limit is the footer distance plus the chosen footer height,
             // so a footer shorter than the bottom margin starts at that limit instead of at the
             // margin. Example: page 1100, footer distance 48, footer 30, bottom margin 96 gives a
@@ -369,7 +369,7 @@ internal partial class Module1 {
                                 docxInfo.sectPrList.last.secFirstPageNumbering = 1;
                                 docxInfo.sectPrList.last.secFirstPage = 1;
                                 sectPrList = docxInfo.sectPrList;
-                                // secId takes the count before the increment at 328, so ids follow
+                                // secId takes the count before the increment below, so ids follow
                                 // document order.
                                 sectPrList.last.secId = sectPrList.sectCount;
                                 SectionProperties sectionProperties = (SectionProperties)propertyChild;
