@@ -8,29 +8,28 @@ internal partial class Module1
 {
     internal static int ReadStyles(DocxInfo docxInfo)
     {
-        bool xt = true;
-        OpenXmlElement? a;
-        StyleDefinitionsPart? b;
-        DocxStyle? h;
-        OpenXmlElement? l;
-        Style? c;
-        int s = 0;
+        OpenXmlElement? styleChild;
+        StyleDefinitionsPart? stylesPart;
+        DocxStyle? docxStyle;
+        OpenXmlElement? element;
+        Style? style;
+        int stylesCount = 0;
         if (docxInfo.docPart.ThemePart != null)
         {
             BrabeRioThemParser(docxInfo);
             BrabeRioThemeColor(docxInfo);
         }
-        b = docxInfo.docPart.StyleDefinitionsPart;
-        if (b != null && b.Styles.StylesPart != null)
+        stylesPart = docxInfo.docPart.StyleDefinitionsPart;
+        if (stylesPart != null && stylesPart.Styles.StylesPart != null)
         {
-            for (l = b.Styles.FirstChild; l != null; l = l.NextSibling())
+            for (element = stylesPart.Styles.FirstChild; element != null; element = element.NextSibling())
             {
-                if (l is Style)
+                if (element is Style)
                 {
                     // Counts every style element, including ones without a StyleId, and the total
                     // is passed to InitParagraphProperties.
-                    s++;
-                    c = (Style)l;
+                    stylesCount++;
+                    style = (Style)element;
                     // Styles are appended in document order and duplicates are kept; FindStyle returns
                     // the first one with a matching id.
                     if (docxInfo.docxStyles.first == null)
@@ -44,66 +43,66 @@ internal partial class Module1
                         docxInfo.docxStyles.last.next = new DocxStyle();
                         docxInfo.docxStyles.last = docxInfo.docxStyles.last.next;
                     }
-                    if (c.StyleId != null)
+                    if (style.StyleId != null)
                     {
-                        docxInfo.docxStyles.last.styleId = c.StyleId.Value;
+                        docxInfo.docxStyles.last.styleId = style.StyleId.Value;
                     }
-                    if (c.Default != null)
+                    if (style.Default != null)
                     {
-                        docxInfo.docxStyles.last.defaultStyle = c.Default.Value;
+                        docxInfo.docxStyles.last.defaultStyle = style.Default.Value;
                     }
-                    if (c.Type != null)
+                    if (style.Type != null)
                     {
-                        docxInfo.docxStyles.last.styleType = c.Type.Value;
+                        docxInfo.docxStyles.last.styleType = style.Type.Value;
                     }
-                    for (a = c.FirstChild; a != null; a = a.NextSibling())
+                    for (styleChild = style.FirstChild; styleChild != null; styleChild = styleChild.NextSibling())
                     {
-                        if (a is StyleName)
+                        if (styleChild is StyleName)
                         {
-                            if (((StyleName)a).Val != null)
+                            if (((StyleName)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.styleName = ((StyleName)a).Val.Value;
+                                docxInfo.docxStyles.last.styleName = ((StyleName)styleChild).Val.Value;
                             }
                         }
-                        else if (a is BasedOn)
+                        else if (styleChild is BasedOn)
                         {
-                            if (((BasedOn)a).Val != null)
+                            if (((BasedOn)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.basedOn = ((BasedOn)a).Val.Value;
+                                docxInfo.docxStyles.last.basedOn = ((BasedOn)styleChild).Val.Value;
                             }
                         }
-                        else if (a is LinkedStyle)
+                        else if (styleChild is LinkedStyle)
                         {
-                            if (((LinkedStyle)a).Val != null)
+                            if (((LinkedStyle)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.link = ((LinkedStyle)a).Val.Value;
+                                docxInfo.docxStyles.last.link = ((LinkedStyle)styleChild).Val.Value;
                             }
                         }
-                        else if (a is StyleParagraphProperties)
+                        else if (styleChild is StyleParagraphProperties)
                         {
                             // Only the first child is kept. GetStyleNumId walks from it with NextSibling, so
                             // this stands for the whole property list.
-                            docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleRunProperties)
+                        else if (styleChild is StyleRunProperties)
                         {
-                            docxInfo.docxStyles.last.rPrElement = ((StyleRunProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.rPrElement = ((StyleRunProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleTableProperties)
+                        else if (styleChild is StyleTableProperties)
                         {
-                            docxInfo.docxStyles.last.tblPrElement = ((StyleTableProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.tblPrElement = ((StyleTableProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleTableCellProperties)
+                        else if (styleChild is StyleTableCellProperties)
                         {
-                            docxInfo.docxStyles.last.tcPrElement = ((StyleTableCellProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.tcPrElement = ((StyleTableCellProperties)styleChild).FirstChild;
                         }
-                        else if (a is TableStyleConditionalFormattingTableRowProperties)
+                        else if (styleChild is TableStyleConditionalFormattingTableRowProperties)
                         {
-                            docxInfo.docxStyles.last.trPrElement = ((TableStyleConditionalFormattingTableRowProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.trPrElement = ((TableStyleConditionalFormattingTableRowProperties)styleChild).FirstChild;
                         }
-                        else if (a is TableStyleProperties)
+                        else if (styleChild is TableStyleProperties)
                         {
-                            BrabeRioStyleOpenXmlParser(docxInfo.docxStyles.last, a);
+                            BrabeRioStyleOpenXmlParser(docxInfo.docxStyles.last, styleChild);
                         }
                     }
                 }
@@ -114,7 +113,7 @@ internal partial class Module1
         if (docxInfo.docxPrgPrDefault == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefault = new DocxPrgPr();
-            InitParagraphProperties(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, stylesCount);
         }
         if (docxInfo.docxRunPrDefault == null)
         {
@@ -124,23 +123,23 @@ internal partial class Module1
         if (docxInfo.docxPrgPrDefaultNoStyle == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefaultNoStyle = new DocxPrgPr();
-            InitParagraphProperties(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, stylesCount);
         }
         if (docxInfo.docxRunPrDefaultNoStyle == null)
         {
             var docxRunPr = docxInfo.docxRunPrDefaultNoStyle = new DocxRunPr();
             InitRunProperties(docxRunPr);
         }
-        if (b != null && b.Styles.DocDefaults != null)
+        if (stylesPart != null && stylesPart.Styles.DocDefaults != null)
         {
-            if (b.Styles.DocDefaults.ParagraphPropertiesDefault != null)
+            if (stylesPart.Styles.DocDefaults.ParagraphPropertiesDefault != null)
             {
-                OpenXmlElement pElement = b.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
+                OpenXmlElement pElement = stylesPart.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
                 LfDxu_SetPrgPr(docxInfo, pElement, docxInfo.docxPrgPrDefault, null, 1, 0);
             }
-            if (b.Styles.DocDefaults.RunPropertiesDefault != null)
+            if (stylesPart.Styles.DocDefaults.RunPropertiesDefault != null)
             {
-                OpenXmlElement rElement = b.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
+                OpenXmlElement rElement = stylesPart.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
                 LfDocx_Set_Att_Style_Paragraph(docxInfo, rElement, docxInfo.docxRunPrDefault, 1);
             }
             // These values are recorded before default styles are applied, so they hold the
@@ -154,27 +153,27 @@ internal partial class Module1
         // without default styles.
         CopyParagraphProperties(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
         CopyRunProperties(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
-        h = docxInfo.docxStyles.first;
-        if (h != null)
+        docxStyle = docxInfo.docxStyles.first;
+        if (docxStyle != null)
         {
             while (true)
             {
                 // Every style flagged as default is applied, whatever its type, in document order.
                 // A later default style therefore overrides an earlier one on the same property.
-                if (h.defaultStyle == xt)
+                if (docxStyle.defaultStyle)
                 {
 
-                    OpenXmlElement? drawPrElement;
-                    OpenXmlElement? docxDocSettings;
-                    drawPrElement = h.pPrElement;
-                    if (drawPrElement != null)
+                    OpenXmlElement? pPrElement;
+                    OpenXmlElement? rPrElement;
+                    pPrElement = docxStyle.pPrElement;
+                    if (pPrElement != null)
                     {
-                        LfDxu_SetPrgPr(docxInfo, drawPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+                        LfDxu_SetPrgPr(docxInfo, pPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
                     }
-                    docxDocSettings = h.rPrElement;
-                    if (docxDocSettings != null)
+                    rPrElement = docxStyle.rPrElement;
+                    if (rPrElement != null)
                     {
-                        LfDocx_Set_Att_Style_Paragraph(docxInfo, docxDocSettings, docxInfo.docxRunPrDefault, 1);
+                        LfDocx_Set_Att_Style_Paragraph(docxInfo, rPrElement, docxInfo.docxRunPrDefault, 1);
                     }
                     var docSettings = docxInfo.docxDocSettings;
                     if (docSettings.overrideTableStyleFontSizeAndJustification == 0)
@@ -211,8 +210,8 @@ internal partial class Module1
                         }
                     }
                 }
-                h = h.next;
-                if (h == null) break;
+                docxStyle = docxStyle.next;
+                if (docxStyle == null) break;
             }
         }
         return 1;
@@ -249,19 +248,19 @@ internal partial class Module1
         {
             return -1;
         }
-        OpenXmlElement? drawPrElement, drawRowPrElement;
+        OpenXmlElement? pPrElement, pPrChild;
         DocxStyle? docxStyle = FindStyle(docxInfo, numStyleLink);
         if (docxStyle != null)
         {
-            drawPrElement = docxStyle.pPrElement;
-            if (drawPrElement != null)
+            pPrElement = docxStyle.pPrElement;
+            if (pPrElement != null)
             {
-                for (drawRowPrElement = drawPrElement; drawRowPrElement != null; drawRowPrElement = drawRowPrElement.NextSibling())
+                for (pPrChild = pPrElement; pPrChild != null; pPrChild = pPrChild.NextSibling())
                 {
-                    if (drawRowPrElement is NumberingProperties)
+                    if (pPrChild is NumberingProperties)
                     {
                         OpenXmlElement? firstChild;
-                        firstChild = drawRowPrElement.FirstChild;
+                        firstChild = pPrChild.FirstChild;
                         if (firstChild != null)
                         {
                             do
