@@ -95,29 +95,28 @@ internal partial class Module1
     /// </summary>
     internal static void CopyTableBorder(DocxWindows.DocxTableBorder docxTblBrdDst, DocxWindows.DocxTableBorder docxTblBrdSrc)
     {
-        var one = true;
         docxTblBrdDst.haveBorders = docxTblBrdSrc.haveBorders;
-        if (docxTblBrdSrc.top.haveBorder == one)
+        if (docxTblBrdSrc.top.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.top, docxTblBrdSrc.top);
         }
-        if (docxTblBrdSrc.left.haveBorder == one)
+        if (docxTblBrdSrc.left.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.left, docxTblBrdSrc.left);
         }
-        if (docxTblBrdSrc.right.haveBorder == one)
+        if (docxTblBrdSrc.right.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.right, docxTblBrdSrc.right);
         }
-        if (docxTblBrdSrc.bottom.haveBorder == one)
+        if (docxTblBrdSrc.bottom.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.bottom, docxTblBrdSrc.bottom);
         }
-        if (docxTblBrdSrc.insideHor.haveBorder == one)
+        if (docxTblBrdSrc.insideHor.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.insideHor, docxTblBrdSrc.insideHor);
         }
-        if (docxTblBrdSrc.insideVer.haveBorder == one)
+        if (docxTblBrdSrc.insideVer.haveBorder)
         {
             CopyTableBorderValues(docxTblBrdDst.insideVer, docxTblBrdSrc.insideVer);
         }

@@ -205,10 +205,9 @@ using DocumentFormat.OpenXml;
         )
         {
 
-            bool tableLineHeei = true;
             // Nothing is measured unless getTableHeight is set; in that case the method returns 1
             // with no state changed.
-            if (docxTableHeight.getTableHeight == tableLineHeei)
+            if (docxTableHeight.getTableHeight)
             {
                 double targetNumber;
                 double real_currYPos;

@@ -200,11 +200,11 @@ using DocxWindows;
     /// </summary>
     internal static unsafe void MapGroupPoint(double* xPos, double* yPos, double left, double top, DocxWindows.VmlGroupPrp groupPrp)
     {
-     int wordId = groupPrp.bCoordOrigin;
-     if (wordId == (int)enumBoolean.enumTrue && groupPrp.bCoordSize == (int)enumBoolean.enumTrue) {
+     int hasOrigin = groupPrp.bCoordOrigin;
+     if (hasOrigin == (int)enumBoolean.enumTrue && groupPrp.bCoordSize == (int)enumBoolean.enumTrue) {
       *yPos = (top - groupPrp.CoordY) / groupPrp.CoordHeight * groupPrp.height + groupPrp.top;
       *xPos = (left - groupPrp.CoordX) / groupPrp.CoordWidth * groupPrp.width + groupPrp.left;
-     } else if (wordId == (int)enumBoolean.enumFalse) {
+     } else if (hasOrigin == (int)enumBoolean.enumFalse) {
       // Without an origin, the coordinate space starts at 0. A zero offset lands on the group's
       // own corner.
       if (((top != 0.0) || (left != 0.0)) && groupPrp.bCoordSize == (int)enumBoolean.enumTrue) {
@@ -248,10 +248,10 @@ using DocxWindows;
      }
      if (docxPictStyle.zIndex >= 0L && docxPrgShapes.drawShapes || docxPictStyle.position == MsoPosition.msoPositionRelative && docxInfo.flags.isRender != 0) {
       if (docxPrgShapes != null && !docxInfo.docxRunPr.vanish) {
-       int curIndex = DrawVmlArc(docxInfo, docxPictStyle.left, docxPictStyle.top, docxPictStyle.width, docxPictStyle.height, adj1, adj2);
+       int ret = DrawVmlArc(docxInfo, docxPictStyle.left, docxPictStyle.top, docxPictStyle.width, docxPictStyle.height, adj1, adj2);
        // Any result other than 1, including -100, is returned unchanged to the caller.
-       if (curIndex != 1) {
-        return curIndex;
+       if (ret != 1) {
+        return ret;
        }
        if (docxPictStyle.position == MsoPosition.msoPositionRelative && docxInfo.flags.isRender != 0) {
         AdvanceXPos(docxInfo, docxDrawing.width);
@@ -352,7 +352,7 @@ using DocxWindows;
      int nCurIndex = curIndex;
      for (int inParIndex = 0; inParIndex < nParamerters; ++inParIndex) {
       int isNumber = 0;
-      double cosSin = 0;
+      double isFormulaRef = 0;
       string operationString=null;
       while (nCurIndex < path.Length) {
        if (IsPathSeparator(path, nCurIndex)) {
@@ -374,10 +374,10 @@ using DocxWindows;
         isNumber = 1;
        } else if (path[nCurIndex] == '@') {
         // '@' is accepted only as the first character of a value. A second '@' ends the value.
-        if (cosSin == 0 && (operationString == null || (operationString != null && operationString.Equals("")))) {
+        if (isFormulaRef == 0 && (operationString == null || (operationString != null && operationString.Equals("")))) {
          operationString += path[nCurIndex];
          ++nCurIndex;
-         cosSin = 1;
+         isFormulaRef = 1;
          isNumber = 1;
         } else {
          break;
