@@ -713,7 +713,7 @@ partial class Module1
     /// </summary>
     public static double GetPictureTop(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPictureStyle pictStyle)
     {
-        double num = ((double)(0));
+        double y = 0;
         DocxWindows.MsoPositionVertical positionVerRel;
         {
             positionVerRel = ((DocxWindows.MsoPositionVertical)(pictStyle.positionVerRel));
@@ -733,7 +733,7 @@ partial class Module1
                 {
                     // The picture's bottom sits on the current position, so its top is yStartPos +
                     // yPos - height.
-                    num = ((double)(controls.yPos - pictStyle.height + controls.yStartPos));
+                    y = controls.yPos - pictStyle.height + controls.yStartPos;
                 }
             }
             else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
@@ -741,7 +741,7 @@ partial class Module1
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
                     // The bottom edge is the page height, e.g. 1056 - 100 = 956.
-                    num = ((double)(curSectPr.pageHeight - pictStyle.height));
+                    y = curSectPr.pageHeight - pictStyle.height;
                 }
             }
             else
@@ -749,7 +749,7 @@ partial class Module1
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
                     // Every other reference puts the bottom on the footer's starting position.
-                    num = ((double)(curSectPr.footerStartingPos - pictStyle.height));
+                    y = curSectPr.footerStartingPos - pictStyle.height;
                 }
             }
         }
@@ -766,13 +766,13 @@ partial class Module1
                     controls = ((DocxWindows.DocxControls)(docxInfo.controls));
                 }
                 {
-                    num = ((double)(controls.yStartPos + controls.yPos));
+                    y = controls.yStartPos + controls.yPos;
                 }
             }
             else if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea))
             {
                 // The top of the page is 0, with no yStartPos offset.
-                num = ((double)(0));
+                y = 0;
             }
             else
             {
@@ -783,7 +783,7 @@ partial class Module1
                     }
                     {
                         // Other references place the top at yStartPos alone.
-                        num = ((double)(controls.yStartPos));
+                        y = controls.yStartPos;
                     }
                 }
             }
@@ -802,7 +802,7 @@ partial class Module1
                 }
                 {
                     // Half the picture's height lies above the current position.
-                    num = ((double)(controls.yPos - (pictStyle.height * 0.5) + controls.yStartPos));
+                    y = controls.yPos - (pictStyle.height * 0.5) + controls.yStartPos;
                 }
             }
             else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
@@ -815,7 +815,7 @@ partial class Module1
                 {
                     // Centres on the logical page height plus the yStartPos offset, e.g. 1000 *
                     // 0.5 - 50 + 20 = 490.
-                    num = ((double)((((controls.pageLogicalHeight * 0.5)
+                    y = ((double)((((controls.pageLogicalHeight * 0.5)
                                         - tHeight)
                                         + controls.yStartPos)));
                     // In a footer the full page height is used with no offset, e.g. 1056 * 0.5 -
@@ -823,7 +823,7 @@ partial class Module1
                     if ((docxInfo.bodyType == DocxWindows.DocxBodyType.type_Footer))
                     {
                         DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
-                        num = ((double)(((curSectPr.pageHeight * 0.5)
+                        y = ((double)(((curSectPr.pageHeight * 0.5)
                                             - tHeight)));
                     }
                 }
@@ -843,7 +843,7 @@ partial class Module1
                         controls = ((DocxWindows.DocxControls)(docxInfo.controls));
                     }
                     {
-                        num = ((double)(((controls.pageLogicalHeight * 0.5)
+                        y = ((double)(((controls.pageLogicalHeight * 0.5)
                                             - (pictStyle.height * 0.5)) 
                                             + controls.yStartPos));
                     }
@@ -851,11 +851,11 @@ partial class Module1
                 else
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
-                    num = ((double)(((curSectPr.pageHeight * 0.5)
+                    y = ((double)(((curSectPr.pageHeight * 0.5)
                                         - (pictStyle.height * 0.5))));
                 }
             }
         }
-        return num;
+        return y;
     }
 }

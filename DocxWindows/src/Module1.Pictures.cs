@@ -14,7 +14,7 @@ internal partial class Module1
     /// </summary>
     internal static double GetPictureLeft(DocxInfo docxInfo, DocxPictureStyle pictStyle)
     {
-        double num = 0d;
+        double x = 0d;
         DocxSectPr docxSectPr;
         MsoPositionRelative msoPositionRelative;
         DocxBodyType bodyType;
@@ -28,18 +28,18 @@ internal partial class Module1
                 {
                     if (msoPositionRelative3 == MsoPositionRelative.msoRelativePositionPageArea)
                     {
-                        num = docxInfo.curSectPr.pageWidth - pictStyle.width;
+                        x = docxInfo.curSectPr.pageWidth - pictStyle.width;
                     }
                     else
                     {
                         docxSectPr = docxInfo.curSectPr;
-                        num = docxSectPr.pageWidth - (docxSectPr.marginRight + pictStyle.width);
+                        x = docxSectPr.pageWidth - (docxSectPr.marginRight + pictStyle.width);
                     }
                 }
                 else
                 {
                     // The picture's right edge sits at the paragraph's x position.
-                    num = docxInfo.controls.xPrgPos - pictStyle.width + docxInfo.curSectPr.marginLeft;
+                    x = docxInfo.controls.xPrgPos - pictStyle.width + docxInfo.curSectPr.marginLeft;
                 }
                 break;
             case MsoPositionHorizontal.msoPositionCenter:
@@ -49,7 +49,7 @@ internal partial class Module1
                     if (msoPositionRelative2 == MsoPositionRelative.msoRelativePositionPageArea)
                     {
                         // For example, page width 816 and picture width 200 give 308.
-                        num = docxInfo.curSectPr.pageWidth * 0.5 - pictStyle.width * 0.5;
+                        x = docxInfo.curSectPr.pageWidth * 0.5 - pictStyle.width * 0.5;
                         break;
                     }
                     bodyType = docxInfo.bodyType;
@@ -57,16 +57,16 @@ internal partial class Module1
                     // width plus margin.
                     if (bodyType != DocxBodyType.type_Header && bodyType != DocxBodyType.type_Footer)
                     {
-                        num = docxInfo.controls.pageLogicalWidth * 0.5 - pictStyle.width * 0.5 + docxInfo.curSectPr.marginLeft;
+                        x = docxInfo.controls.pageLogicalWidth * 0.5 - pictStyle.width * 0.5 + docxInfo.curSectPr.marginLeft;
                     }
                     else
                     {
-                        num = docxInfo.curSectPr.pageWidth * 0.5 - pictStyle.width * 0.5;
+                        x = docxInfo.curSectPr.pageWidth * 0.5 - pictStyle.width * 0.5;
                     }
                 }
                 else
                 {
-                    num = docxInfo.controls.xPrgPos - pictStyle.width * 0.5 + docxInfo.curSectPr.marginLeft;
+                    x = docxInfo.controls.xPrgPos - pictStyle.width * 0.5 + docxInfo.curSectPr.marginLeft;
                 }
                 break;
             case MsoPositionHorizontal.msoPositionLeft:
@@ -75,26 +75,26 @@ internal partial class Module1
                 {
                     if (msoPositionRelative == MsoPositionRelative.msoRelativePositionPageArea)
                     {
-                        num = 0.0;
+                        x = 0.0;
                         // isTable set to 1 moves the picture to the left margin instead of the
                         // page edge.
                         if (docxInfo.flags.isTable == 1)
                         {
-                            num = docxInfo.curSectPr.marginLeft;
+                            x = docxInfo.curSectPr.marginLeft;
                         }
                     }
                     else
                     {
-                        num = docxInfo.curSectPr.marginLeft;
+                        x = docxInfo.curSectPr.marginLeft;
                     }
                 }
                 else
                 {
-                    num = docxInfo.curSectPr.marginLeft + docxInfo.controls.xPrgPos;
+                    x = docxInfo.curSectPr.marginLeft + docxInfo.controls.xPrgPos;
                 }
                 break;
         }
-        return num;
+        return x;
     }
 
     /// <summary>

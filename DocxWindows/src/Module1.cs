@@ -33,33 +33,33 @@ static internal partial class Module1
 	}
 	static internal int HexToInt(string text)
 	{
-		char[] chArray = text.ToCharArray();
-		int num2 = 0;
-		int power = chArray.Length - 1;
-		int num4 = 0;
-		while (num4 < chArray.Length)
+		char[] chars = text.ToCharArray();
+		int result = 0;
+		int power = chars.Length - 1;
+		int index = 0;
+		while (index < chars.Length)
 		{
-			char ch = chArray[num4];
-			byte num = (byte)0;
+			char ch = chars[index];
+			byte digit = (byte)0;
 			if (((ch >= '0') && (ch <= ':')))
 			{
-				num = (byte)(ch - 48);
+				digit = (byte)(ch - 48);
 			}
 			else if (((ch >= 'A') && (ch <= 'F')))
 			{
-				num = (byte)((ch - 65) + 10);
+				digit = (byte)((ch - 65) + 10);
 			}
 			else if (((ch >= 'a') && (ch <= 'f')))
 			{
-				num = (byte)((ch - 97) + 10);
+				digit = (byte)((ch - 97) + 10);
 			}
 			// Each position keeps its weight even when the character is not a hex digit. Example:
 			// "1F" gives 1*16 + 15 = 31.
-			num2 = (int)(Math.Pow((double)16.0, (double)power) * num) + num2;
-			num4++;
+			result = (int)(Math.Pow((double)16.0, (double)power) * digit) + result;
+			index++;
 			power--;
 		}
-		return num2;
+		return result;
 	}
 	static internal bool IsHexDigit(char c)
 	{
@@ -95,18 +95,18 @@ static internal partial class Module1
 	static internal byte[] HexStringToBytes(string hexString)
 	{
 		string text = "";
-		int num2 = hexString.Length - 1;
-		int num1 = 0;
-		while (num1 <= num2)
+		int lastIndex = hexString.Length - 1;
+		int index = 0;
+		while (index <= lastIndex)
 		{
-			char c = hexString[num1];
+			char c = hexString[index];
 			// Characters that are not hex digits, such as separators, are skipped rather than
 			// rejected.
 			if (IsHexDigit(c))
 			{
 				text = text + c;
 			}
-			num1++;
+			index++;
 		}
 		// An odd trailing digit is dropped. Example: "12-3" filters to "123", is cut to "12", and
 		// gives {0x12}. Input with no hex digits gives an empty array.
@@ -116,17 +116,17 @@ static internal partial class Module1
 		}
 		int length = text.Length / 2;
 		byte[] buffer = new byte[length];
-		int num4 = 0;
-		int num3 = 0;
-		while (num3 <= (length - 1))
+		int charIndex = 0;
+		int byteIndex = 0;
+		while (byteIndex <= (length - 1))
 		{
-			char[] chArray1 = new char[2];
-			chArray1[0] = text[num4];
-			chArray1[1] = text[num4 + 1];
-			byte b = byte.Parse(new string(chArray1), System.Globalization.NumberStyles.HexNumber);
-			buffer[num3] = b;
-			num4 += 2;
-			num3++;
+			char[] digits = new char[2];
+			digits[0] = text[charIndex];
+			digits[1] = text[charIndex + 1];
+			byte b = byte.Parse(new string(digits), System.Globalization.NumberStyles.HexNumber);
+			buffer[byteIndex] = b;
+			charIndex += 2;
+			byteIndex++;
 		}
 		return buffer;
 	}
