@@ -40,7 +40,7 @@ namespace Tests
         static D.DocxInfo Open(WordprocessingDocument doc)
         {
             var info = new D.DocxInfo { wordDoc = doc, docPart = doc.MainDocumentPart, culture = new CultureInfo("en-US"), pageDPI = 96 };
-            M.ss(info);
+            M.ReadStyles(info);
             D._PAGEINFO pageInfo = default;
             M.LfDxu_GetNumbering(info, &pageInfo);
             return info;
@@ -564,12 +564,12 @@ namespace Tests
             // with 1-inch margins, its one column as wide as the text.
             var a4 = new W.SectionProperties("<w:sectPr " + SampleDocument.Ns + "><w:pgSz w:w=\"11906\" w:h=\"16838\"/><w:pgMar w:top=\"720\" w:right=\"1440\" w:bottom=\"720\" w:left=\"2880\" w:header=\"360\" w:footer=\"360\" w:gutter=\"0\"/></w:sectPr>");
             var section = new D.DocxSectPr();
-            M.sh(info, a4, section, null);
+            M.ReadSectionProperties(info, a4, section, null);
             Assert.Equal((793.7, 1122.5), (Math.Round(section.pageWidth, 1), Math.Round(section.pageHeight, 1)));
             Assert.Equal((192.0, 48.0, 96.0, 24.0), (section.marginLeft, section.marginTop, section.marginRight, section.marginHeader));
             Assert.Equal(505, section.columns.col[0].width);
             var empty = new D.DocxSectPr();
-            M.sh(info, new W.SectionProperties(), empty, null);
+            M.ReadSectionProperties(info, new W.SectionProperties(), empty, null);
             Assert.Equal((816.0, 1056.0, 96.0, 624.0), (empty.pageWidth, empty.pageHeight, empty.marginLeft, empty.columns.col[0].width));
         }
 
@@ -581,7 +581,7 @@ namespace Tests
             Assert.Equal(0x12345678u, M.HexColorToUInt("auto", 0x12345678));
             Assert.Equal(0xFF00FF00u, M.ParseColorValue("#00FF00", 0));
             Assert.Equal(0xFF0000FFu, M.ParseColorValue("red", 0));
-            Assert.Equal(0xFF0080FFu, M.ni(new A.RgbColorModelPercentage { RedPortion = 100000, GreenPortion = 50000, BluePortion = 0 }));
+            Assert.Equal(0xFF0080FFu, M.GetRgbPercentageColor(new A.RgbColorModelPercentage { RedPortion = 100000, GreenPortion = 50000, BluePortion = 0 }));
 
             var info = new D.DocxInfo();
             info.themeColor = new D.themeClr[12];
@@ -589,8 +589,8 @@ namespace Tests
                 info.themeColor[i] = new D.themeClr();
             info.themeColor[0].clrName = "accent1";
             info.themeColor[0].clrValue = "4472C4";
-            Assert.Equal(0xFFC47244u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent1 }, 7));
-            Assert.Equal(7u, M.nh(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent6 }, 7));
+            Assert.Equal(0xFFC47244u, M.GetSchemeColor(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent1 }, 7));
+            Assert.Equal(7u, M.GetSchemeColor(info, new A.SchemeColor { Val = A.SchemeColorValues.Accent6 }, 7));
 
             // A cell's text2 theme fill is the theme's second dark colour.
             using (var stream = new MemoryStream())
@@ -665,7 +665,7 @@ namespace Tests
 
                 var prgPr = new D.DocxPrgPr();
                 M.CopyParagraphProperties(prgPr, info.docxPrgPrDefault);
-                M.la(info.docxRunPr, info.docxRunPrDefault);
+                M.CopyRunProperties(info.docxRunPr, info.docxRunPrDefault);
                 var pPr = new W.ParagraphProperties(new W.ParagraphStyleId { Val = "Heading2" }, new W.SpacingBetweenLines { After = "120" });
                 M.LfDxu_SetPrgPr(info, pPr.FirstChild, prgPr, null, 0, 0);
 

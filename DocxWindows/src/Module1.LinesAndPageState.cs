@@ -8,7 +8,7 @@ partial class Module1
     /// siblings, and adds each block's height into sdtHeight. The result is passed back only
     /// through sdtBlockHeight; the return value is always 0.
     /// </summary>
-    public static double mg(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxSdtBlockHeight sdtBlockHeight, DocxWindows.DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
+    public static double MeasureSdtBlocks(DocxWindows.DocxInfo docxInfo, DocumentFormat.OpenXml.OpenXmlElement element, DocxWindows.DocxSdtBlockHeight sdtBlockHeight, DocxWindows.DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
     {
         
         DocxWindows.DocxFlags docxFlags = docxInfo.flags;
@@ -87,9 +87,9 @@ partial class Module1
         docxInfo.flags.isRender = num5;
         return ((double)(0));
     }
-    unsafe public static void mj(DocxWindows.DocxInfo docxInfo)
+    unsafe public static void CloseDocument(DocxWindows.DocxInfo docxInfo)
     {
-        mi(docxInfo);
+        ReleaseDocumentState(docxInfo);
         {
             EndEngine((docxInfo.engineDispatch));
             ltdrw.Engine* p;
@@ -113,7 +113,7 @@ partial class Module1
     /// isFirst is set, a new list is started whose first and last are the same record, and the
     /// previous records are no longer linked from it.
     /// </summary>
-    unsafe public static void mk(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* textMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
+    unsafe public static void AddLine(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* textMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
     {
         int num4;
         if ((isFirst))
@@ -139,7 +139,7 @@ partial class Module1
                 // The new line starts at nextIndex + charIndex in the paragraph's characters.
                 docxPrgLinePr.last.firstCharIndex = ((int)((docxPrgLinePr.nextIndex + charIndex)));
             }
-            mc(docxInfo.docxPrgLinePr);
+            ClosePositionalTab(docxInfo.docxPrgLinePr);
         }
         {
             DocxWindows.DocxPrgLinePr docxPrgLinePr = ((DocxWindows.DocxPrgLinePr)((docxInfo.docxPrgLinePr.last)));
@@ -147,7 +147,7 @@ partial class Module1
             // been placed yet.
             docxPrgLinePr.currCharIndex = ((int)((docxPrgLinePr.firstCharIndex - 1)));
         }
-        lv(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, textMetric, docxRunPr);
+        MeasureLine(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, textMetric, docxRunPr);
         {
             DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
             docxPrgLinePr.linesCount = ((int)((docxPrgLinePr.linesCount + 1)));
@@ -205,10 +205,10 @@ partial class Module1
         docxInfo.docxPrgLinePr.last.curPos = ((double)(0));
     }
     /// <summary>
-    /// Same steps as mk, but measures with lw and the outline metrics. It also copies the
+    /// Same steps as AddLine, but measures with MeasureOutlineLine and the outline metrics. It also copies the
     /// paragraph's widow control setting into the list as 1 or 0.
     /// </summary>
-    unsafe public static void ml(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
+    unsafe public static void AddOutlineLine(DocxWindows.DocxInfo docxInfo, bool isFirst, double textHeight, ltdrw.FontMetrics* outLineTextMetric, DocxWindows.DocxRunPr docxRunPr, int charIndex)
     {
         int num4;
         if ((isFirst))
@@ -231,13 +231,13 @@ partial class Module1
                 DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
                 docxPrgLinePr.last.firstCharIndex = ((int)((docxPrgLinePr.nextIndex + charIndex)));
             }
-            mc(docxInfo.docxPrgLinePr);
+            ClosePositionalTab(docxInfo.docxPrgLinePr);
         }
         {
             DocxWindows.DocxPrgLinePr docxPrgLinePr = ((DocxWindows.DocxPrgLinePr)((docxInfo.docxPrgLinePr.last)));
             docxPrgLinePr.currCharIndex = ((int)((docxPrgLinePr.firstCharIndex - 1)));
         }
-        lw(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, outLineTextMetric, docxRunPr);
+        MeasureOutlineLine(docxInfo, docxInfo.docxPrgLinePr.last, textHeight, outLineTextMetric, docxRunPr);
         {
             DocxWindows.DocxPrgLinePrLinkList docxPrgLinePr = ((DocxWindows.DocxPrgLinePrLinkList)((docxInfo.docxPrgLinePr)));
             docxPrgLinePr.linesCount = ((int)((docxPrgLinePr.linesCount + 1)));
@@ -288,10 +288,10 @@ partial class Module1
         docxInfo.docxPrgLinePr.windowControl = ((int)(((((bool)((docxInfo.docxPrgPr.windowControl))) ? ((int)(1)) : ((int)(0))))));
     }
     /// <summary>
-    /// Returns a * b / c with the product formed first, e.g. mm(12, 96, 72) = 16. In double
+    /// Returns a * b / c with the product formed first, e.g. MulDiv(12, 96, 72) = 16. In double
     /// arithmetic a zero c gives infinity or NaN rather than an exception.
     /// </summary>
-    public static double mm(double a, double b, double c)
+    public static double MulDiv(double a, double b, double c)
     {
         return ((a
                     * b / c));
@@ -301,7 +301,7 @@ partial class Module1
     /// slots, and every src entry must be non-null. Only the ids, bOverLoadUpdated, numStyleLink
     /// and each level's curNum and lvl are carried over.
     /// </summary>
-    public static void mo(DocxWindows.DocxAbstractNumbering[] src, DocxWindows.DocxAbstractNumbering[] dst)
+    public static void CopyNumbering(DocxWindows.DocxAbstractNumbering[] src, DocxWindows.DocxAbstractNumbering[] dst)
     {
         int num = ((int)(0));
         if ((num < src.Length))
@@ -349,7 +349,7 @@ partial class Module1
     /// footer and 3 body images give an array of 6, with the header at 0-1, the footer at 2 and the
     /// body at 3-5.
     /// </summary>
-    public static void mp(DocxWindows.DocxInfo docxInfo)
+    public static void CollectImagesBehindText(DocxWindows.DocxInfo docxInfo)
     {
         int num4 = ((int)(0));
         DocxWindows.DocxSectPr curSectPr;
@@ -589,7 +589,7 @@ partial class Module1
     /// Resets per-page layout state for the current page. It sets up empty column-parent markers
     /// and clears the wrap squares, the section height and the previous-list flag.
     /// </summary>
-    public static void mq(DocxWindows.DocxInfo docxInfo)
+    public static void ResetPageState(DocxWindows.DocxInfo docxInfo)
     {
         int num4, num, num2;
         DocxWindows.DocxSectPr docxSectPr;
@@ -676,7 +676,7 @@ partial class Module1
     /// Copies list state field by field. first, last and curr are shared, not duplicated, so both
     /// lists then reach the same line records. Fields not named here keep dest's values.
     /// </summary>
-    public static void mr(DocxWindows.DocxPrgLinePrLinkList dest, DocxWindows.DocxPrgLinePrLinkList src)
+    public static void CopyLineList(DocxWindows.DocxPrgLinePrLinkList dest, DocxWindows.DocxPrgLinePrLinkList src)
     {
         dest.bKeepLines = ((int)(src.bKeepLines));
         dest.bKeepLinesTemp = ((int)(src.bKeepLinesTemp));
@@ -711,9 +711,9 @@ partial class Module1
     /// Returns the top y of a floating picture from its vertical alignment and the reference it is
     /// relative to. Any alignment other than bottom, top or center returns 0.
     /// </summary>
-    public static double ms(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPictureStyle pictStyle)
+    public static double GetPictureTop(DocxWindows.DocxInfo docxInfo, DocxWindows.DocxPictureStyle pictStyle)
     {
-        double num = ((double)(0));
+        double y = 0;
         DocxWindows.MsoPositionVertical positionVerRel;
         {
             positionVerRel = ((DocxWindows.MsoPositionVertical)(pictStyle.positionVerRel));
@@ -733,7 +733,7 @@ partial class Module1
                 {
                     // The picture's bottom sits on the current position, so its top is yStartPos +
                     // yPos - height.
-                    num = ((double)(controls.yPos - pictStyle.height + controls.yStartPos));
+                    y = controls.yPos - pictStyle.height + controls.yStartPos;
                 }
             }
             else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
@@ -741,7 +741,7 @@ partial class Module1
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
                     // The bottom edge is the page height, e.g. 1056 - 100 = 956.
-                    num = ((double)(curSectPr.pageHeight - pictStyle.height));
+                    y = curSectPr.pageHeight - pictStyle.height;
                 }
             }
             else
@@ -749,7 +749,7 @@ partial class Module1
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
                     // Every other reference puts the bottom on the footer's starting position.
-                    num = ((double)(curSectPr.footerStartingPos - pictStyle.height));
+                    y = curSectPr.footerStartingPos - pictStyle.height;
                 }
             }
         }
@@ -766,13 +766,13 @@ partial class Module1
                     controls = ((DocxWindows.DocxControls)(docxInfo.controls));
                 }
                 {
-                    num = ((double)(controls.yStartPos + controls.yPos));
+                    y = controls.yStartPos + controls.yPos;
                 }
             }
             else if ((positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea))
             {
                 // The top of the page is 0, with no yStartPos offset.
-                num = ((double)(0));
+                y = 0;
             }
             else
             {
@@ -783,7 +783,7 @@ partial class Module1
                     }
                     {
                         // Other references place the top at yStartPos alone.
-                        num = ((double)(controls.yStartPos));
+                        y = controls.yStartPos;
                     }
                 }
             }
@@ -802,7 +802,7 @@ partial class Module1
                 }
                 {
                     // Half the picture's height lies above the current position.
-                    num = ((double)(controls.yPos - (pictStyle.height * 0.5) + controls.yStartPos));
+                    y = controls.yPos - (pictStyle.height * 0.5) + controls.yStartPos;
                 }
             }
             else if (positionVer == DocxWindows.MsoPositionRelative.msoRelativePositionPageArea)
@@ -815,7 +815,7 @@ partial class Module1
                 {
                     // Centres on the logical page height plus the yStartPos offset, e.g. 1000 *
                     // 0.5 - 50 + 20 = 490.
-                    num = ((double)((((controls.pageLogicalHeight * 0.5)
+                    y = ((double)((((controls.pageLogicalHeight * 0.5)
                                         - tHeight)
                                         + controls.yStartPos)));
                     // In a footer the full page height is used with no offset, e.g. 1056 * 0.5 -
@@ -823,7 +823,7 @@ partial class Module1
                     if ((docxInfo.bodyType == DocxWindows.DocxBodyType.type_Footer))
                     {
                         DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
-                        num = ((double)(((curSectPr.pageHeight * 0.5)
+                        y = ((double)(((curSectPr.pageHeight * 0.5)
                                             - tHeight)));
                     }
                 }
@@ -843,7 +843,7 @@ partial class Module1
                         controls = ((DocxWindows.DocxControls)(docxInfo.controls));
                     }
                     {
-                        num = ((double)(((controls.pageLogicalHeight * 0.5)
+                        y = ((double)(((controls.pageLogicalHeight * 0.5)
                                             - (pictStyle.height * 0.5)) 
                                             + controls.yStartPos));
                     }
@@ -851,11 +851,11 @@ partial class Module1
                 else
                 {
                     DocxWindows.DocxSectPr curSectPr = ((DocxWindows.DocxSectPr)((docxInfo.curSectPr)));
-                    num = ((double)(((curSectPr.pageHeight * 0.5)
+                    y = ((double)(((curSectPr.pageHeight * 0.5)
                                         - (pictStyle.height * 0.5))));
                 }
             }
         }
-        return num;
+        return y;
     }
 }

@@ -252,7 +252,7 @@ internal partial class Module1 {
             }
             sectPr.headerStartingPos = sectPr.marginHeader;
             double footerLimit;
-            // The footer height was raised to the bottom margin at 224, so it can exceed the
+            // The footer height was raised to the bottom margin above, so it can exceed the
             // footer's own extent. The limit is the footer distance plus the chosen footer height,
             // so a footer shorter than the bottom margin starts at that limit instead of at the
             // margin. Example: page 1100, footer distance 48, footer 30, bottom margin 96 gives a
@@ -334,7 +334,7 @@ internal partial class Module1 {
                                     // The ids are saved before last moves on. This way
                                     // tempHeaderRef and tempFooterRef hold the previous section's
                                     // references for the copy below and for the comparison after
-                                    // sh.
+                                    // ReadSectionProperties.
                                     tempHeaderRef.@default.id = docxInfo.sectPrList.last.headerRef.@default.id;
                                     tempHeaderRef.even.id = docxInfo.sectPrList.last.headerRef.even.id;
                                     tempHeaderRef.first.id = docxInfo.sectPrList.last.headerRef.first.id;
@@ -369,12 +369,12 @@ internal partial class Module1 {
                                 docxInfo.sectPrList.last.secFirstPageNumbering = 1;
                                 docxInfo.sectPrList.last.secFirstPage = 1;
                                 sectPrList = docxInfo.sectPrList;
-                                // secId takes the count before the increment at 328, so ids follow
+                                // secId takes the count before the increment below, so ids follow
                                 // document order.
                                 sectPrList.last.secId = sectPrList.sectCount;
                                 SectionProperties sectionProperties = (SectionProperties)propertyChild;
-                                sh(docxInfo, sectionProperties, docxInfo.sectPrList.last, pPageInfo);
-                                // This runs after sh, so bSamePrevFooter is set when the default
+                                ReadSectionProperties(docxInfo, sectionProperties, docxInfo.sectPrList.last, pPageInfo);
+                                // This runs after ReadSectionProperties, so bSamePrevFooter is set when the default
                                 // footer id still equals the value held in tempFooterRef. For the
                                 // first section, tempFooterRef holds whatever the caller passed
                                 // in.

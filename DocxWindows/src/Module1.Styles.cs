@@ -6,32 +6,31 @@ using ltdrw = RasterDrawing;
 
 internal partial class Module1
 {
-    internal static int ss(DocxInfo docxInfo)
+    internal static int ReadStyles(DocxInfo docxInfo)
     {
-        bool xt = true;
-        OpenXmlElement? a;
-        StyleDefinitionsPart? b;
-        DocxStyle? h;
-        OpenXmlElement? l;
-        Style? c;
-        int s = 0;
+        OpenXmlElement? styleChild;
+        StyleDefinitionsPart? stylesPart;
+        DocxStyle? docxStyle;
+        OpenXmlElement? element;
+        Style? style;
+        int stylesCount = 0;
         if (docxInfo.docPart.ThemePart != null)
         {
             BrabeRioThemParser(docxInfo);
             BrabeRioThemeColor(docxInfo);
         }
-        b = docxInfo.docPart.StyleDefinitionsPart;
-        if (b != null && b.Styles.StylesPart != null)
+        stylesPart = docxInfo.docPart.StyleDefinitionsPart;
+        if (stylesPart != null && stylesPart.Styles.StylesPart != null)
         {
-            for (l = b.Styles.FirstChild; l != null; l = l.NextSibling())
+            for (element = stylesPart.Styles.FirstChild; element != null; element = element.NextSibling())
             {
-                if (l is Style)
+                if (element is Style)
                 {
                     // Counts every style element, including ones without a StyleId, and the total
                     // is passed to InitParagraphProperties.
-                    s++;
-                    c = (Style)l;
-                    // Styles are appended in document order and duplicates are kept; st returns
+                    stylesCount++;
+                    style = (Style)element;
+                    // Styles are appended in document order and duplicates are kept; FindStyle returns
                     // the first one with a matching id.
                     if (docxInfo.docxStyles.first == null)
                     {
@@ -44,66 +43,66 @@ internal partial class Module1
                         docxInfo.docxStyles.last.next = new DocxStyle();
                         docxInfo.docxStyles.last = docxInfo.docxStyles.last.next;
                     }
-                    if (c.StyleId != null)
+                    if (style.StyleId != null)
                     {
-                        docxInfo.docxStyles.last.styleId = c.StyleId.Value;
+                        docxInfo.docxStyles.last.styleId = style.StyleId.Value;
                     }
-                    if (c.Default != null)
+                    if (style.Default != null)
                     {
-                        docxInfo.docxStyles.last.defaultStyle = c.Default.Value;
+                        docxInfo.docxStyles.last.defaultStyle = style.Default.Value;
                     }
-                    if (c.Type != null)
+                    if (style.Type != null)
                     {
-                        docxInfo.docxStyles.last.styleType = c.Type.Value;
+                        docxInfo.docxStyles.last.styleType = style.Type.Value;
                     }
-                    for (a = c.FirstChild; a != null; a = a.NextSibling())
+                    for (styleChild = style.FirstChild; styleChild != null; styleChild = styleChild.NextSibling())
                     {
-                        if (a is StyleName)
+                        if (styleChild is StyleName)
                         {
-                            if (((StyleName)a).Val != null)
+                            if (((StyleName)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.styleName = ((StyleName)a).Val.Value;
+                                docxInfo.docxStyles.last.styleName = ((StyleName)styleChild).Val.Value;
                             }
                         }
-                        else if (a is BasedOn)
+                        else if (styleChild is BasedOn)
                         {
-                            if (((BasedOn)a).Val != null)
+                            if (((BasedOn)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.basedOn = ((BasedOn)a).Val.Value;
+                                docxInfo.docxStyles.last.basedOn = ((BasedOn)styleChild).Val.Value;
                             }
                         }
-                        else if (a is LinkedStyle)
+                        else if (styleChild is LinkedStyle)
                         {
-                            if (((LinkedStyle)a).Val != null)
+                            if (((LinkedStyle)styleChild).Val != null)
                             {
-                                docxInfo.docxStyles.last.link = ((LinkedStyle)a).Val.Value;
+                                docxInfo.docxStyles.last.link = ((LinkedStyle)styleChild).Val.Value;
                             }
                         }
-                        else if (a is StyleParagraphProperties)
+                        else if (styleChild is StyleParagraphProperties)
                         {
-                            // Only the first child is kept. su walks from it with NextSibling, so
+                            // Only the first child is kept. GetStyleNumId walks from it with NextSibling, so
                             // this stands for the whole property list.
-                            docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.pPrElement = ((StyleParagraphProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleRunProperties)
+                        else if (styleChild is StyleRunProperties)
                         {
-                            docxInfo.docxStyles.last.rPrElement = ((StyleRunProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.rPrElement = ((StyleRunProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleTableProperties)
+                        else if (styleChild is StyleTableProperties)
                         {
-                            docxInfo.docxStyles.last.tblPrElement = ((StyleTableProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.tblPrElement = ((StyleTableProperties)styleChild).FirstChild;
                         }
-                        else if (a is StyleTableCellProperties)
+                        else if (styleChild is StyleTableCellProperties)
                         {
-                            docxInfo.docxStyles.last.tcPrElement = ((StyleTableCellProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.tcPrElement = ((StyleTableCellProperties)styleChild).FirstChild;
                         }
-                        else if (a is TableStyleConditionalFormattingTableRowProperties)
+                        else if (styleChild is TableStyleConditionalFormattingTableRowProperties)
                         {
-                            docxInfo.docxStyles.last.trPrElement = ((TableStyleConditionalFormattingTableRowProperties)a).FirstChild;
+                            docxInfo.docxStyles.last.trPrElement = ((TableStyleConditionalFormattingTableRowProperties)styleChild).FirstChild;
                         }
-                        else if (a is TableStyleProperties)
+                        else if (styleChild is TableStyleProperties)
                         {
-                            BrabeRioStyleOpenXmlParser(docxInfo.docxStyles.last, a);
+                            BrabeRioStyleOpenXmlParser(docxInfo.docxStyles.last, styleChild);
                         }
                     }
                 }
@@ -114,38 +113,38 @@ internal partial class Module1
         if (docxInfo.docxPrgPrDefault == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefault = new DocxPrgPr();
-            InitParagraphProperties(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, stylesCount);
         }
         if (docxInfo.docxRunPrDefault == null)
         {
             var docxRunPr = docxInfo.docxRunPrDefault = new DocxRunPr();
-            kz(docxRunPr);
+            InitRunProperties(docxRunPr);
         }
         if (docxInfo.docxPrgPrDefaultNoStyle == null)
         {
             var docxPrgPr = docxInfo.docxPrgPrDefaultNoStyle = new DocxPrgPr();
-            InitParagraphProperties(docxPrgPr, s);
+            InitParagraphProperties(docxPrgPr, stylesCount);
         }
         if (docxInfo.docxRunPrDefaultNoStyle == null)
         {
             var docxRunPr = docxInfo.docxRunPrDefaultNoStyle = new DocxRunPr();
-            kz(docxRunPr);
+            InitRunProperties(docxRunPr);
         }
-        if (b != null && b.Styles.DocDefaults != null)
+        if (stylesPart != null && stylesPart.Styles.DocDefaults != null)
         {
-            if (b.Styles.DocDefaults.ParagraphPropertiesDefault != null)
+            if (stylesPart.Styles.DocDefaults.ParagraphPropertiesDefault != null)
             {
-                OpenXmlElement pElement = b.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
+                OpenXmlElement pElement = stylesPart.Styles.DocDefaults.ParagraphPropertiesDefault.FirstChild;
                 LfDxu_SetPrgPr(docxInfo, pElement, docxInfo.docxPrgPrDefault, null, 1, 0);
             }
-            if (b.Styles.DocDefaults.RunPropertiesDefault != null)
+            if (stylesPart.Styles.DocDefaults.RunPropertiesDefault != null)
             {
-                OpenXmlElement rElement = b.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
+                OpenXmlElement rElement = stylesPart.Styles.DocDefaults.RunPropertiesDefault.FirstChild;
                 LfDocx_Set_Att_Style_Paragraph(docxInfo, rElement, docxInfo.docxRunPrDefault, 1);
             }
             // These values are recorded before default styles are applied, so they hold the
             // document-wide values that the checks below compare against. Without a DocDefaults
-            // element they keep whatever kz and InitParagraphProperties set.
+            // element they keep whatever InitRunProperties and InitParagraphProperties set.
             docxInfo.docxRunPrDefault.defaultFontSize = docxInfo.docxRunPrDefault.fontSize;
             docxInfo.docxPrgPrDefault.defaultJustification = docxInfo.docxPrgPrDefault.justification;
         }
@@ -153,28 +152,28 @@ internal partial class Module1
         // on. As a result, the NoStyle pair is handed the defaults as the document declares them,
         // without default styles.
         CopyParagraphProperties(docxInfo.docxPrgPrDefaultNoStyle, docxInfo.docxPrgPrDefault);
-        la(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
-        h = docxInfo.docxStyles.first;
-        if (h != null)
+        CopyRunProperties(docxInfo.docxRunPrDefaultNoStyle, docxInfo.docxRunPrDefault);
+        docxStyle = docxInfo.docxStyles.first;
+        if (docxStyle != null)
         {
             while (true)
             {
                 // Every style flagged as default is applied, whatever its type, in document order.
                 // A later default style therefore overrides an earlier one on the same property.
-                if (h.defaultStyle == xt)
+                if (docxStyle.defaultStyle)
                 {
 
-                    OpenXmlElement? drawPrElement;
-                    OpenXmlElement? docxDocSettings;
-                    drawPrElement = h.pPrElement;
-                    if (drawPrElement != null)
+                    OpenXmlElement? pPrElement;
+                    OpenXmlElement? rPrElement;
+                    pPrElement = docxStyle.pPrElement;
+                    if (pPrElement != null)
                     {
-                        LfDxu_SetPrgPr(docxInfo, drawPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
+                        LfDxu_SetPrgPr(docxInfo, pPrElement, docxInfo.docxPrgPrDefault, null, 1, 0);
                     }
-                    docxDocSettings = h.rPrElement;
-                    if (docxDocSettings != null)
+                    rPrElement = docxStyle.rPrElement;
+                    if (rPrElement != null)
                     {
-                        LfDocx_Set_Att_Style_Paragraph(docxInfo, docxDocSettings, docxInfo.docxRunPrDefault, 1);
+                        LfDocx_Set_Att_Style_Paragraph(docxInfo, rPrElement, docxInfo.docxRunPrDefault, 1);
                     }
                     var docSettings = docxInfo.docxDocSettings;
                     if (docSettings.overrideTableStyleFontSizeAndJustification == 0)
@@ -211,8 +210,8 @@ internal partial class Module1
                         }
                     }
                 }
-                h = h.next;
-                if (h == null) break;
+                docxStyle = docxStyle.next;
+                if (docxStyle == null) break;
             }
         }
         return 1;
@@ -222,7 +221,7 @@ internal partial class Module1
     /// Linear search from the head of the list. It returns null when no id matches, despite the
     /// non-nullable return type, so callers must test the result.
     /// </summary>
-    internal static DocxStyle st(DocxInfo docxInfo, string styleId)
+    internal static DocxStyle FindStyle(DocxInfo docxInfo, string styleId)
     {
         DocxStyle? docxStyle = docxInfo.docxStyles.first;
         if (docxStyle != null)
@@ -243,25 +242,25 @@ internal partial class Module1
     /// Returns -1 when no id is given, when the style is not found, or when its paragraph
     /// properties carry no numbering id. Otherwise it returns the first numId found.
     /// </summary>
-    internal static int su(DocxInfo docxInfo, string? numStyleLink)
+    internal static int GetStyleNumId(DocxInfo docxInfo, string? numStyleLink)
     {
         if (numStyleLink == null)
         {
             return -1;
         }
-        OpenXmlElement? drawPrElement, drawRowPrElement;
-        DocxStyle? docxStyle = st(docxInfo, numStyleLink);
+        OpenXmlElement? pPrElement, pPrChild;
+        DocxStyle? docxStyle = FindStyle(docxInfo, numStyleLink);
         if (docxStyle != null)
         {
-            drawPrElement = docxStyle.pPrElement;
-            if (drawPrElement != null)
+            pPrElement = docxStyle.pPrElement;
+            if (pPrElement != null)
             {
-                for (drawRowPrElement = drawPrElement; drawRowPrElement != null; drawRowPrElement = drawRowPrElement.NextSibling())
+                for (pPrChild = pPrElement; pPrChild != null; pPrChild = pPrChild.NextSibling())
                 {
-                    if (drawRowPrElement is NumberingProperties)
+                    if (pPrChild is NumberingProperties)
                     {
                         OpenXmlElement? firstChild;
-                        firstChild = drawRowPrElement.FirstChild;
+                        firstChild = pPrChild.FirstChild;
                         if (firstChild != null)
                         {
                             do
@@ -280,7 +279,7 @@ internal partial class Module1
         return -1;
     }
 
-    internal static unsafe void tf(DocxInfo docxInfo, ltdrw.TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
+    internal static unsafe void SetDrawTableProperties(DocxInfo docxInfo, ltdrw.TableProperties* pDrawTblPr, DocxTblPr docxTblPr, DocxTableHeight docxTableHeight)
     {
         // The block behind pDrawTblPr is written as raw bytes at fixed offsets up to byte 56, so
         // it must be at least 56 bytes long and laid out to match these offsets, whatever the
@@ -289,11 +288,11 @@ internal partial class Module1
         *(double*)(drawTblPr + 8) = docxTblPr.tableIndent;
         *(int*)(drawTblPr + 16) = 0;
         *(int*)(drawTblPr + 20) = 0;
-        // Assigned before the lp call below, which receives docxInfo; keep this order.
+        // Assigned before the GetXInLine call below, which receives docxInfo; keep this order.
         docxInfo.controls.xPrgPos = docxTableHeight.xTableStartPos;
         var docxPrgPr = docxInfo.docxPrgPr;
         double tableWidth = docxTableHeight.tableWidth;
-        *(double*)(drawTblPr + 24) = lp(docxInfo, docxPrgPr, tableWidth, tableWidth, 0.0, 0.0, 1, docxPrgPr.textDirection ? 1 : 0);
+        *(double*)(drawTblPr + 24) = GetXInLine(docxInfo, docxPrgPr, tableWidth, tableWidth, 0.0, 0.0, 1, docxPrgPr.textDirection ? 1 : 0);
         *(double*)(drawTblPr + 32) = docxInfo.controls.yStartPos;
         *(int*)(drawTblPr + 40) = 3;
         *(int*)(drawTblPr + 44) = 5;
@@ -301,7 +300,7 @@ internal partial class Module1
         *(double*)(drawTblPr + 48) = 0.0;
     }
 
-    internal static DocxTableStylePropertites sv(DocxInfo docxInfo, OpenXmlElement tblStylePrElement, int useLocal, DocxPrgPr docxPrgPr, DocxRunPr docxRunPr, DocxTblPr docxTblPr)
+    internal static DocxTableStylePropertites ReadTableStyleProperties(DocxInfo docxInfo, OpenXmlElement tblStylePrElement, int useLocal, DocxPrgPr docxPrgPr, DocxRunPr docxRunPr, DocxTblPr docxTblPr)
     {
         TableStyleProperties? tableStyleProperties;
         OpenXmlElement? tblStyleCondFormTblCellProp, styleParProp, tblStyleCondFormTableRowProp, condFormTableProp, runBaseStyleProp;
@@ -331,11 +330,11 @@ internal partial class Module1
             {
                 // Row and cell properties land in the table-level target too; there is no separate
                 // row or cell object here.
-                tr(docxInfo, tblStyleCondFormTableRowProp, docxTableStylePropertites.tblPr);
+                ReadTableRowProperties(docxInfo, tblStyleCondFormTableRowProp, docxTableStylePropertites.tblPr);
             }
             else
             {
-                tr(docxInfo, tblStyleCondFormTableRowProp, docxTblPr);
+                ReadTableRowProperties(docxInfo, tblStyleCondFormTableRowProp, docxTblPr);
             }
         }
         if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
@@ -343,11 +342,11 @@ internal partial class Module1
             tblStyleCondFormTblCellProp = tableStyleProperties.TableStyleConditionalFormattingTableCellProperties.FirstChild;
             if (useLocal != 0)
             {
-                tt(docxInfo, tblStyleCondFormTblCellProp, docxTableStylePropertites.tblPr);
+                ReadTableCellProperties(docxInfo, tblStyleCondFormTblCellProp, docxTableStylePropertites.tblPr);
             }
             else
             {
-                tt(docxInfo, tblStyleCondFormTblCellProp, docxTblPr);
+                ReadTableCellProperties(docxInfo, tblStyleCondFormTblCellProp, docxTblPr);
             }
         }
         if (tableStyleProperties.StyleParagraphProperties != null)
@@ -381,17 +380,17 @@ internal partial class Module1
     /// Applies a style's chain to whichever targets are non-null; a null target skips that
     /// category.
     /// </summary>
-    internal static int sw(DocxInfo docxInfo, DocxStyle docxStyle, DocxTblPr? docxTblPr, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    internal static int ApplyStyle(DocxInfo docxInfo, DocxStyle docxStyle, DocxTblPr? docxTblPr, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
     {
         DocxStyle? docxStyle2;
         // The base style is resolved first, so its values are laid down and this style's own
         // values then override them. Bases of another style type are skipped.
         if (docxStyle.basedOn != null)
         {
-            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle2 != null && Equals(docxStyle.styleType, docxStyle2.styleType))
             {
-                sw(docxInfo, docxStyle2, docxTblPr, docxPrgPr, docxRunPr);
+                ApplyStyle(docxInfo, docxStyle2, docxTblPr, docxPrgPr, docxRunPr);
             }
         }
         DocxTableStylePropertitesList? docxTableStylePropertitesList;
@@ -404,12 +403,12 @@ internal partial class Module1
         trPrElement = docxStyle.trPrElement;
         if (trPrElement != null && docxTblPr != null)
         {
-            tr(docxInfo, trPrElement, docxTblPr);
+            ReadTableRowProperties(docxInfo, trPrElement, docxTblPr);
         }
         tcPrElement = docxStyle.tcPrElement;
         if (tcPrElement != null && docxTblPr != null)
         {
-            tt(docxInfo, tcPrElement, docxTblPr);
+            ReadTableCellProperties(docxInfo, tcPrElement, docxTblPr);
         }
         pPrElement = docxStyle.pPrElement;
         if (pPrElement != null && docxPrgPr != null)
@@ -431,7 +430,7 @@ internal partial class Module1
         return 1;
     }
 
-    internal static int sx(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
+    internal static int ApplyParagraphStyle(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxPrgPr? docxPrgPr, DocxRunPr? docxRunPr)
     {
         DocxStyle? docxStyle2, docxStyle3;
         OpenXmlElement? rPrElement, pPrElement;
@@ -440,7 +439,7 @@ internal partial class Module1
         bool isBasedOnStyle = docxStyle.isBasedOnStyle;
         if (docxStyle.basedOn != null)
         {
-            docxStyle2 = st(docxInfo, docxStyle.basedOn);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle2 != null)
             {
                 // The base is flagged even when its type differs and it is not applied. LfDxu_SetPrgPr
@@ -448,21 +447,21 @@ internal partial class Module1
                 docxStyle2.isBasedOnStyle = true;
                 if (Equals(docxStyle.styleType, docxStyle2.styleType))
                 {
-                    sx(docxInfo, docxStyle2, null, docxPrgPr, docxRunPr);
+                    ApplyParagraphStyle(docxInfo, docxStyle2, null, docxPrgPr, docxRunPr);
                 }
                 docxStyle2.isBasedOnStyle = false;
             }
         }
-        // Skips the link back to the style we came from, so sx and sy don't bounce between a
+        // Skips the link back to the style we came from, so ApplyParagraphStyle and ApplyCharacterStyle don't bounce between a
         // linked pair forever.
         if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
         {
-            docxStyle3 = st(docxInfo, docxStyle.link);
+            docxStyle3 = FindStyle(docxInfo, docxStyle.link);
             if (docxStyle3 != null && Equals(StyleValues.Character, docxStyle3.styleType))
             {
                 // Only the run properties of the linked character style are applied, and they go
                 // in before this style's own, so this style's run values win.
-                sy(docxInfo, docxStyle3, docxStyle.styleId, docxRunPr);
+                ApplyCharacterStyle(docxInfo, docxStyle3, docxStyle.styleId, docxRunPr);
             }
         }
         pPrElement = docxStyle.pPrElement;
@@ -479,28 +478,28 @@ internal partial class Module1
         return 1;
     }
 
-    internal static int sy(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxRunPr? docxRunPr)
+    internal static int ApplyCharacterStyle(DocxInfo docxInfo, DocxStyle docxStyle, string? linkedStyle, DocxRunPr? docxRunPr)
     {
         DocxStyle docxStyle2;
         DocxStyle docxStyle3;
         OpenXmlElement rPrElement;
         if (docxStyle.basedOn != null)
         {
-            docxStyle3 = st(docxInfo, docxStyle.basedOn);
+            docxStyle3 = FindStyle(docxInfo, docxStyle.basedOn);
             if (docxStyle3 != null && Equals(docxStyle.styleType, docxStyle3.styleType))
             {
-                sy(docxInfo, docxStyle3, null, docxRunPr);
+                ApplyCharacterStyle(docxInfo, docxStyle3, null, docxRunPr);
             }
         }
         if (docxStyle.link != null && !docxStyle.link.Equals(linkedStyle))
         {
-            docxStyle2 = st(docxInfo, docxStyle.link);
+            docxStyle2 = FindStyle(docxInfo, docxStyle.link);
             if (docxStyle2 != null && Equals(StyleValues.Paragraph, docxStyle2.styleType))
             {
                 // The linked paragraph style gets a null paragraph target, so only its run
-                // properties are applied. Passing this style's id stops sx from linking straight
+                // properties are applied. Passing this style's id stops ApplyParagraphStyle from linking straight
                 // back.
-                sx(docxInfo, docxStyle2, docxStyle.styleId, null, docxRunPr);
+                ApplyParagraphStyle(docxInfo, docxStyle2, docxStyle.styleId, null, docxRunPr);
             }
         }
         rPrElement = docxStyle.rPrElement;
@@ -511,11 +510,11 @@ internal partial class Module1
         return 1;
     }
 
-    internal static void tg(ltdrw.RowProperties DrawRowPr, DocxTableRow docxRowPr)
+    internal static void SetDrawRowProperties(ltdrw.RowProperties DrawRowPr, DocxTableRow docxRowPr)
     {
     }
 
-    internal static void ti(DocxConditionalFormatStyle dstCnfStyle, DocxConditionalFormatStyle srcCnfStyle)
+    internal static void CopyConditionalFormatStyle(DocxConditionalFormatStyle dstCnfStyle, DocxConditionalFormatStyle srcCnfStyle)
     {
         dstCnfStyle.band1Horz = srcCnfStyle.band1Horz;
         dstCnfStyle.band1Vert = srcCnfStyle.band1Vert;
@@ -531,7 +530,7 @@ internal partial class Module1
         dstCnfStyle.swCell = srcCnfStyle.swCell;
     }
 
-    internal static int tj(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
+    internal static int ReadTableGrid(DocxInfo docxInfo, OpenXmlElement element, DocxTblPr docxTblPr)
     {
         int i;
         OpenXmlElement? gridColumnElement;

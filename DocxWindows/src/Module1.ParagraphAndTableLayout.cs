@@ -7,7 +7,7 @@ using DocxWindows;
 internal partial class Module1
 {
     /// <summary>
-    /// Lays out the siblings of element from the childFirst-th (lu skips to it), childLast -
+    /// Lays out the siblings of element from the childFirst-th (SkipSiblings skips to it), childLast -
     /// childFirst of them, at the current position and logicalWidth wide: paragraphs and
     /// tables stack down from controls.yPos, runs and the other run content go onto the current
     /// paragraph's lines, content controls and hyperlinks are entered. With sdtContBlock each
@@ -18,7 +18,7 @@ internal partial class Module1
     internal static int LfDocx_Set_Att_Style_Paragraph(DocxInfo docxInfo, OpenXmlElement element, DocxSdtContentBlock sdtContBlock, DocxPrgShapes docxPrgShapes, bool isParent, bool isParentfirst, int childFirst, int childLast, double logicalWidth)
     {
         int ret = 1;
-        element = lu(docxInfo, element, childFirst);
+        element = SkipSiblings(docxInfo, element, childFirst);
         for (int i = childFirst; i < childLast && element != null; i++, element = element.NextSibling())
         {
             double yPos = docxInfo.controls.yPos;
@@ -36,7 +36,7 @@ internal partial class Module1
             }
             else if (element is Run)
             {
-                ret = ru(docxInfo, element.FirstChild, docxPrgShapes, docxInfo.docxRunPr);
+                ret = LayoutRun(docxInfo, element.FirstChild, docxPrgShapes, docxInfo.docxRunPr);
             }
             else if (element is SimpleField simpleField && simpleField.Instruction != null && is_rt_field(simpleField.Instruction.Value, null))
             {
@@ -84,7 +84,7 @@ internal partial class Module1
         DocxPrgPr docxPrgPr = docxInfo.docxPrgPr;
         DocxControls controls = docxInfo.controls;
         CopyParagraphProperties(docxPrgPr, docxInfo.docxPrgPrDefault);
-        la(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
+        CopyRunProperties(docxInfo.docxRunPr, docxInfo.docxRunPrDefault);
         DocxNum docxNum = new DocxNum();
         if (paragraph.ParagraphProperties != null)
         {
@@ -92,7 +92,7 @@ internal partial class Module1
         }
         if (docxNum.numId == 0 && docxPrgPr.pStyle != null)
         {
-            docxNum.numId = Math.Max(su(docxInfo, docxPrgPr.pStyle), 0);
+            docxNum.numId = Math.Max(GetStyleNumId(docxInfo, docxPrgPr.pStyle), 0);
         }
         docxInfo.docxCurNum = null;
         if (docxNum.numId > 0)
@@ -102,7 +102,7 @@ internal partial class Module1
 
         double spacingBefore = PointsToPixels(docxPrgPr.spacing.before, docxInfo.pageDPI);
         double spacingAfter = PointsToPixels(docxPrgPr.spacing.after, docxInfo.pageDPI);
-        lx(lines, lines, logicalWidth);
+        StartLineList(lines, lines, logicalWidth);
         lines.currPrgStyle = docxPrgPr.pStyle;
         lines.currPrgContextualSpacing = docxPrgPr.contextualSpacing;
         lines.isListParagraph = docxInfo.docxCurNum != null ? 1 : 0;
@@ -195,7 +195,7 @@ internal partial class Module1
         if (docxInfo.docxCurNum != null && docxNum.text != null)
         {
             DocxRunPr labelRunPr = new DocxRunPr();
-            la(labelRunPr, docxInfo.docxRunPr);
+            CopyRunProperties(labelRunPr, docxInfo.docxRunPr);
             if (docxNum.rPrElement != null)
             {
                 LfDocx_Set_Att_Style_Paragraph(docxInfo, docxNum.rPrElement, labelRunPr, 1);
@@ -265,20 +265,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Lays out one table at controls.yPos into docxTableHeight: ud measures its rows (ub) and
+    /// Lays out one table at controls.yPos into docxTableHeight: LayoutTableRows measures its rows (MeasureTable) and
     /// places the cells of rows rowFirst..rowLast (-1: through the last), and when rendering
     /// those cells are drawn (LfDxu_DrawTable). controls.yPos ends below them.
     /// </summary>
     internal static int LfDocx_Layout_Table(DocxInfo docxInfo, Table table, DocxPrgShapes docxPrgShapes, bool isParent, DocxTableHeight docxTableHeight, int rowFirst, int rowLast)
     {
         DocxTblPr docxTblPr = new DocxTblPr();
-        lf(docxTblPr);
+        InitTableProperties(docxTblPr);
         docxTableHeight.xTableStartPos = docxInfo.controls.xPrgPos;
         docxTableHeight.yTableStartPos = docxInfo.controls.yStartPos + docxInfo.controls.yPos;
         double top = docxInfo.controls.yPos;
         int isTable = docxInfo.flags.isTable;
         docxInfo.flags.isTable = 1;
-        double height = ud(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, rowFirst, rowLast);
+        double height = LayoutTableRows(docxInfo, docxTableHeight, docxTblPr, table.FirstChild, top, isParent, 0, table.ChildElements.Count, rowFirst, rowLast);
         int ret = 1;
         if (docxInfo.flags.isRender != 0)
         {
@@ -294,12 +294,12 @@ internal partial class Module1
     /// children: the table properties (its style, or the default table style) and grid, then for
     /// each row its properties, flags and cells. A cell takes the width of the grid columns it
     /// spans, the default then its own margins and borders, the table style's conditional formats
-    /// (tx), and is as high as its content measured at that width plus its margins; a row is as
+    /// (ApplyCellConditionalFormat), and is as high as its content measured at that width plus its margins; a row is as
     /// high as its tallest cell, or its exact height. Returns 1.
     /// </summary>
-    internal static int ub(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
+    internal static int MeasureTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, OpenXmlElement element, bool isParent, int childFirst, int childLast, int rowFirst, int rowlast)
     {
-        int rowsCount = ua(element, childFirst, childLast);
+        int rowsCount = CountRows(element, childFirst, childLast);
         docxTableHeight.rowsCount = rowsCount;
         docxTableHeight.rows = new DocxRowHeight[rowsCount];
         int rowIndex = 0;
@@ -315,7 +315,7 @@ internal partial class Module1
             }
             else if (element is TableGrid)
             {
-                tj(docxInfo, element, docxTblPr);
+                ReadTableGrid(docxInfo, element, docxTblPr);
             }
             else if (element is TableRow tableRow)
             {
@@ -348,17 +348,17 @@ internal partial class Module1
 
     /// <summary>
     /// Reads a cell's properties into docxTblPr.cell: the table's default margins, then the
-    /// cell's tcPr (tt). Returns the first content element after the tcPr.
+    /// cell's tcPr (ReadTableCellProperties). Returns the first content element after the tcPr.
     /// </summary>
     internal static OpenXmlElement LfDxu_ReadCell(DocxInfo docxInfo, DocxTblPr docxTblPr, TableCell tableCell)
     {
         docxTblPr.defCellMargin.CopyTo(docxTblPr.cell.cellMargin);
-        ti(docxTblPr.cell.cnfStyle, new DocxConditionalFormatStyle());
+        CopyConditionalFormatStyle(docxTblPr.cell.cnfStyle, new DocxConditionalFormatStyle());
         docxTblPr.cell.bVerMerge = false;
         OpenXmlElement content = tableCell.FirstChild;
         if (content is TableCellProperties)
         {
-            tt(docxInfo, content.FirstChild, docxTblPr);
+            ReadTableCellProperties(docxInfo, content.FirstChild, docxTblPr);
             content = content.NextSibling();
         }
         return content;
@@ -380,10 +380,10 @@ internal partial class Module1
         row.isCantSplit = false;
         row.bTableHeader = 0;
         row.gridBefore = 0.0;
-        ti(row.cnfStyle, new DocxConditionalFormatStyle());
+        CopyConditionalFormatStyle(row.cnfStyle, new DocxConditionalFormatStyle());
         if (tableRow.TableRowProperties != null)
         {
-            tr(docxInfo, tableRow.TableRowProperties.FirstChild, docxTblPr);
+            ReadTableRowProperties(docxInfo, tableRow.TableRowProperties.FirstChild, docxTblPr);
         }
         docxRowHeight.bCannotSplit = row.isCantSplit ? 1 : 0;
         docxRowHeight.gridBefore = row.gridBefore;
@@ -436,7 +436,7 @@ internal partial class Module1
             DocxCellMargin margin = docxCellHeight.cellMargin;
             docxCellHeight.cellContentHeight = contentHeight + margin.top + margin.bottom;
             rowHeight = Math.Max(rowHeight, docxCellHeight.cellContentHeight);
-            lh(docxTblPr);
+            NextTableCell(docxTblPr);
         }
         if (object.Equals(row.height.rule, HeightRuleValues.Exact))
         {
@@ -452,7 +452,7 @@ internal partial class Module1
     /// <summary>
     /// Lays out a cell's content at its width less the margins: measured (render 0) or drawn at
     /// x, y. For that time the defaults carry the table style's paragraph and run properties and
-    /// its conditional formats for the cell (tx). Returns the content's height.
+    /// its conditional formats for the cell (ApplyCellConditionalFormat). Returns the content's height.
     /// </summary>
     internal static unsafe double LfDxu_LayoutCell(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, int rowIndex, int cellIndex, OpenXmlElement content, DocxPrgShapes docxPrgShapes, double x, double y, int render)
     {
@@ -460,26 +460,26 @@ internal partial class Module1
         DocxPrgPr docxPrgPrDefault = new DocxPrgPr();
         DocxRunPr docxRunPrDefault = new DocxRunPr();
         CopyParagraphProperties(docxPrgPrDefault, docxInfo.docxPrgPrDefault);
-        la(docxRunPrDefault, docxInfo.docxRunPrDefault);
-        DocxStyle tableStyle = docxTblPr.tblSyleID != null ? st(docxInfo, docxTblPr.tblSyleID) : null;
+        CopyRunProperties(docxRunPrDefault, docxInfo.docxRunPrDefault);
+        DocxStyle tableStyle = docxTblPr.tblSyleID != null ? FindStyle(docxInfo, docxTblPr.tblSyleID) : null;
         if (tableStyle != null)
         {
-            sw(docxInfo, tableStyle, null, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault);
+            ApplyStyle(docxInfo, tableStyle, null, docxInfo.docxPrgPrDefault, docxInfo.docxRunPrDefault);
         }
-        tx(docxInfo, docxTableHeight, docxTblPr, rowIndex, cellIndex);
+        ApplyCellConditionalFormat(docxInfo, docxTableHeight, docxTblPr, rowIndex, cellIndex);
         double height = 0.0;
         DocxCellMargin margin = docxCellHeight.cellMargin;
         LfDxu_LayoutContent(docxInfo, content, docxPrgShapes, x, y, docxCellHeight.cellWidth - margin.left - margin.right, render, &height);
         CopyParagraphProperties(docxInfo.docxPrgPrDefault, docxPrgPrDefault);
-        la(docxInfo.docxRunPrDefault, docxRunPrDefault);
+        CopyRunProperties(docxInfo.docxRunPrDefault, docxRunPrDefault);
         return height;
     }
 
     /// <summary>
     /// Draws the rows rowFirst..rowLast (-1: through the last) of a measured table, and the
-    /// header rows that ud repeats above a continued table: for each cell its shading, its
+    /// header rows that LayoutTableRows repeats above a continued table: for each cell its shading, its
     /// content at the top left inside its margins (moved down by its vertical alignment) and its
-    /// merged borders (uc). Returns 1, or -100 when drawing was stopped.
+    /// merged borders (MergeCellBorders). Returns 1, or -100 when drawing was stopped.
     /// </summary>
     internal static int LfDxu_DrawTable(DocxInfo docxInfo, DocxTableHeight docxTableHeight, DocxTblPr docxTblPr, Table table, DocxPrgShapes docxPrgShapes, int rowFirst, int rowLast)
     {
@@ -503,7 +503,7 @@ internal partial class Module1
             for (int c = 0; c < docxRowHeight.cellsCount && c < cells.Count; c++)
             {
                 DocxCellHeight docxCellHeight = docxRowHeight.cells[c];
-                lh(docxTblPr);
+                NextTableCell(docxTblPr);
                 OpenXmlElement content = LfDxu_ReadCell(docxInfo, docxTblPr, cells[c]);
                 double x = controls.xPrgPos + docxCellHeight.xCellPos;
                 double y = controls.yStartPos + docxCellHeight.yCellPos;
@@ -521,7 +521,7 @@ internal partial class Module1
                     cellShapes.haveCellBackClr = true;
                     cellShapes.cellBackClr = docxTblPr.cell.shadingBackgroundColor;
                 }
-                double offset = ls(docxTblPr.cell.align, height - margin.top - margin.bottom, docxCellHeight.cellContentHeight - margin.top - margin.bottom);
+                double offset = GetCellVerticalOffset(docxTblPr.cell.align, height - margin.top - margin.bottom, docxCellHeight.cellContentHeight - margin.top - margin.bottom);
                 LfDxu_LayoutCell(docxInfo, docxTableHeight, docxTblPr, rowIndex, c, content, cellShapes, x + margin.left, y + margin.top + offset, 1);
                 cellShapes.haveCellBackClr = haveCellBackClr;
                 cellShapes.cellBackClr = cellBackClr;
@@ -608,11 +608,11 @@ internal partial class Module1
     /// *contentHeight, else drawn while rendering. A text box that continues in another
     /// (nextTextbox) is recorded in docxInfo.docxTextBox when measured. Returns 1, or -100.
     /// </summary>
-    internal static unsafe int pe(DocxInfo docxInfo, OpenXmlElement nextElement, DocxPrgShapes docxPrgShapes, double shapeWidth, DocxPictureStyle pictStyle, string nextTextbox, double* contentHeight, int measure)
+    internal static unsafe int LayoutTextBox(DocxInfo docxInfo, OpenXmlElement nextElement, DocxPrgShapes docxPrgShapes, double shapeWidth, DocxPictureStyle pictStyle, string nextTextbox, double* contentHeight, int measure)
     {
         if (nextTextbox != null && measure != 0 && nextElement != null)
         {
-            pd(docxInfo, nextElement.Parent, nextTextbox);
+            AddTextBox(docxInfo, nextElement.Parent, nextTextbox);
         }
         int isTextBox = docxInfo.flags.isTextBox;
         docxInfo.flags.isTextBox = 1;
@@ -623,14 +623,14 @@ internal partial class Module1
 
     /// <summary>
     /// Closes the current page, when there is one, by gathering its behind-text drawings into its
-    /// record (mp), and makes sure docxPageElements has a record for every page up to the one
+    /// record (CollectImagesBehindText), and makes sure docxPageElements has a record for every page up to the one
     /// after it, so a page break can open the next page. Returns 1.
     /// </summary>
     internal static int LfDxu_AddInfoPageElements(DocxInfo docxInfo)
     {
         if (docxInfo.docxPageElements != null)
         {
-            mp(docxInfo);
+            CollectImagesBehindText(docxInfo);
         }
         int count = docxInfo.curPageNum + 1;
         DocxPageElements[] pageElements = docxInfo.docxPageElements;
@@ -656,7 +656,7 @@ internal partial class Module1
     /// <summary>
     /// Sets up the page that curPageNum has just moved to: the section's header and footer areas
     /// and body size for that page (BrabeRioRefreshSectionLogicalInfo), the body's top left, and
-    /// the per-page state (mq). Returns 1.
+    /// the per-page state (ResetPageState). Returns 1.
     /// </summary>
     internal static int LfDxu_CalculateNewPagePositions(DocxInfo docxInfo)
     {
@@ -664,13 +664,13 @@ internal partial class Module1
         docxInfo.controls.yStartPos = docxInfo.curSectPr.headerHeight;
         docxInfo.controls.xPrgPos = docxInfo.curSectPr.marginLeft;
         docxInfo.controls.yPos = 0.0;
-        mq(docxInfo);
+        ResetPageState(docxInfo);
         return 1;
     }
 
     /// <summary>
     /// Restarts the line state at position: x and y move there, the next line is a first line,
-    /// and the paragraph laid out before is not carried over to the next one (lx), so no
+    /// and the paragraph laid out before is not carried over to the next one (StartLineList), so no
     /// contextual spacing is taken against it. Returns 1.
     /// </summary>
     internal static int LfDxu_NewLineDataReset(DocxInfo docxInfo, DocxCurrentPosition position)
@@ -690,7 +690,7 @@ internal partial class Module1
     /// drawing lists. What the host still holds through GCHandles (numbering, page records) is not
     /// touched.
     /// </summary>
-    internal static void mi(DocxInfo docxInfo)
+    internal static void ReleaseDocumentState(DocxInfo docxInfo)
     {
         docxInfo.docxStyles.first = null;
         docxInfo.docxStyles.last = null;

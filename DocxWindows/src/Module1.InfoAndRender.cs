@@ -68,7 +68,7 @@ internal partial class Module1
         {
         }
 
-        mj(docxInfo);
+        CloseDocument(docxInfo);
         return ret;
     }
 
@@ -106,7 +106,7 @@ internal partial class Module1
         {
             DocxAbstractNumbering[] startNumbering = (DocxAbstractNumbering[])GCHandle.FromIntPtr(record->m_closeLink).Target;
             DocxAbstractNumbering[] docxAbstractNumList = new DocxAbstractNumbering[startNumbering.Length];
-            mo(startNumbering, docxAbstractNumList);
+            CopyNumbering(startNumbering, docxAbstractNumList);
             numbering = GCHandle.Alloc(docxAbstractNumList);
         }
         pPageInfo->docxAbstractNumListPtr = numbering.IsAllocated ? GCHandle.ToIntPtr(numbering) : 0;
@@ -128,7 +128,7 @@ internal partial class Module1
             docxInfo.secFirstPageNumNumbering = page.sectPr.secFirstPageNumbering;
             docxInfo.docxPageElements = new DocxPageElements[pageNumber];
             docxInfo.docxPageElements[pageNumber - 1] = page;
-            lt(docxInfo, page.first.parent);
+            SeekBodyElement(docxInfo, page.first.parent);
             LfDxu_CalculateNewPagePositions(docxInfo);
             DocxSectPr sectPr = docxInfo.curSectPr;
 
@@ -159,7 +159,7 @@ internal partial class Module1
             ret = -9;
         }
 
-        mj(docxInfo);
+        CloseDocument(docxInfo);
         pPageInfo->docxAbstractNumListPtr = 0;
         if (numbering.IsAllocated)
         {
@@ -170,8 +170,8 @@ internal partial class Module1
 
     /// <summary>
     /// Draws the page curPageNum, set up by LoadFile: the behind-text pictures the info pass
-    /// gathered into page (mp), each in the part it was found in, then the page's header and
-    /// footer, its part of the body and the page border (px). Returns 1, or -100 when drawing
+    /// gathered into page (CollectImagesBehindText), each in the part it was found in, then the page's header and
+    /// footer, its part of the body and the page border (DrawPageBorder). Returns 1, or -100 when drawing
     /// was stopped.
     /// </summary>
     internal static unsafe int LfDxu_DrawPage(DocxInfo docxInfo, DocxPageElements page)
@@ -204,7 +204,7 @@ internal partial class Module1
         }
         if (ret != -100)
         {
-            ret = px(docxInfo);
+            ret = DrawPageBorder(docxInfo);
         }
         return ret;
     }
@@ -212,7 +212,7 @@ internal partial class Module1
     /// <summary>
     /// The header or footer of refs that the current page shows: the first page's on page 1 of
     /// a section with a title page, the even pages' on even pages when the document has them,
-    /// else the default one (as BrabeRioRefreshSectionLogicalInfo and mp choose it).
+    /// else the default one (as BrabeRioRefreshSectionLogicalInfo and CollectImagesBehindText choose it).
     /// </summary>
     internal static DocxHeaderFooterRef LfDxu_PageHeaderFooter(DocxInfo docxInfo, DocxHeaderFooter refs)
     {
@@ -225,8 +225,8 @@ internal partial class Module1
 
     /// <summary>
     /// Reads what the pages are laid out with, for the info and the render pass: the settings,
-    /// the styles and theme (ss), the font table, the numbering (LfDxu_GetNumbering, which
-    /// reuses the list pPageInfo holds when loading), the VML shape types (pq) and the sections:
+    /// the styles and theme (ReadStyles), the font table, the numbering (LfDxu_GetNumbering, which
+    /// reuses the list pPageInfo holds when loading), the VML shape types (ReadShapeTypes) and the sections:
     /// one for each paragraph that ends a section, then the body's own (US Letter when the body
     /// has none), each with the heights of its headers and footers. Returns 1.
     /// </summary>
@@ -235,10 +235,10 @@ internal partial class Module1
         docxInfo.docPart = docxInfo.wordDoc.MainDocumentPart;
         Body body = docxInfo.docPart.Document.Body;
         LfDxu_GetSettings(docxInfo);
-        ss(docxInfo);
+        ReadStyles(docxInfo);
         LfDxu_GetFontTable(docxInfo);
         LfDxu_GetNumbering(docxInfo, pPageInfo);
-        pq(docxInfo);
+        ReadShapeTypes(docxInfo);
 
         DocxHeaderFooter tempHeaderRef = new DocxHeaderFooter();
         DocxHeaderFooter tempFooterRef = new DocxHeaderFooter();
@@ -348,7 +348,7 @@ internal partial class Module1
         }
 
         docxInfo.parentElementsCount = page.first.parent;
-        for (OpenXmlElement element = lt(docxInfo, page.first.parent); element != null && ret != -100; element = element.NextSibling())
+        for (OpenXmlElement element = SeekBodyElement(docxInfo, page.first.parent); element != null && ret != -100; element = element.NextSibling())
         {
             int parent = docxInfo.parentElementsCount;
             if (docxInfo.flags.isInfo == 0 && parent > page.last.parent)
@@ -380,7 +380,7 @@ internal partial class Module1
             last.parent = docxInfo.parentElementsCount - 1;
             last.child = -1;
             last.prgLineNum = -1;
-            mp(docxInfo);
+            CollectImagesBehindText(docxInfo);
             docxInfo.totalPages = docxInfo.curPageNum;
         }
         return ret;
@@ -489,7 +489,7 @@ internal partial class Module1
 
     /// <summary>
     /// Info pass: pages the paragraph just laid out, which ends at controls.yPos; its lines are
-    /// in docxPrgLinePr. Its lines stay on the page while they fit (me says how many, with its
+    /// in docxPrgLinePr. Its lines stay on the page while they fit (GetOverflowHeight says how many, with its
     /// widow control) and the others go to the next pages; a page or column break in it ends the
     /// page after its line. When none of its lines fits below other content, the paragraph moves
     /// whole to the next page; at the top of a page at least one line stays. controls.yPos ends
@@ -510,7 +510,7 @@ internal partial class Module1
         while (start != null)
         {
             // The piece from start to the line with the break, or to the paragraph's end, is
-            // what me measures.
+            // what GetOverflowHeight measures.
             DocxPrgLinePr end = start;
             double height = start.lineHeight;
             while (end.next != null && end.pageBreak == 0)
@@ -522,7 +522,7 @@ internal partial class Module1
             end.next = null;
             lines.first = start;
             lines.linesCount = end.lineNum - start.lineNum + 1;
-            double fit = height - me(docxInfo, y, before, next == null ? after : 0.0);
+            double fit = height - GetOverflowHeight(docxInfo, y, before, next == null ? after : 0.0);
             end.next = next;
 
             DocxPrgLinePr line = start;
@@ -619,7 +619,7 @@ internal partial class Module1
         if (docxAbstractNumList != null && docxAbstractNumList.Length > 0)
         {
             page.docxAbstractNumList = new DocxAbstractNumbering[docxAbstractNumList.Length];
-            mo(docxAbstractNumList, page.docxAbstractNumList);
+            CopyNumbering(docxAbstractNumList, page.docxAbstractNumList);
             DocxNum docxNum = docxInfo.docxCurNum;
             if (isTable == 0 && docxNum != null && parent == docxInfo.parentElementsCount && child == docxInfo.childElementsCount)
             {
